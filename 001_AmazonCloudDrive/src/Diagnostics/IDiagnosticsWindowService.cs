@@ -1,0 +1,10 @@
+namespace Amazon.CloudDrive.Diagnostics
+{
+  /// <summary>
+  /// Opens the diagnostics window.
+  /// </summary>
+  public interface IDiagnosticsWindowService
+  {
+    void Show();
+  }
+}

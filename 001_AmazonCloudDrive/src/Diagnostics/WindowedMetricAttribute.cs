@@ -1,0 +1,18 @@
+using System;
+
+namespace Amazon.CloudDrive.Diagnostics
+{
+    /// <summary>
+    /// Records the time window, in seconds, for a metric field.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Field)]
+    public class WindowedMetricAttribute : Attribute
+    {
+        public int WindowSeconds { get; }
+
+        public WindowedMetricAttribute(int windowSeconds)
+        {
+            WindowSeconds = windowSeconds;
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System.Diagnostics.CodeAnalysis;
+
+namespace Amazon.CloudDrive.Services.CloudDrive
+{
+    using System;
+    using Amazon.CloudDrive.Services.CloudDrive.Model;
+
+    [ExcludeFromCodeCoverage]
+    public class FolderIgnoredException : Exception
+    {
+        public Node Node { get; private set; }
+
+        /// <summary>
+        /// Requires a non-null message and node, so UploadFolder always has the existing node to
+        /// report with Ignored.
+        /// </summary>
+        public FolderIgnoredException(string message, Node node)
+            : base(message)
+        {
+            if (message == null) { throw new ArgumentNullException(nameof(message), "[NullGuard] message is null."); }
+
+            Node = node ?? throw new ArgumentNullException(nameof(node), "[NullGuard] node is null.");
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Amazon.CloudDrive.Services.Cognito.Models
+{
+    public class GetCredentialsForIdentityResponse : CognitoIdentityResponse
+    {
+        public CognitoIdentityCredentials Credentials { get; set; }
+
+        public string IdentityId { get; set; }
+    }
+}

@@ -1,0 +1,45 @@
+namespace Amazon.CloudDrive.Services.Events
+{
+    using System;
+    using System.Reactive.Subjects;
+    using System.Reactive.Linq;
+    using System.Reactive.Concurrency;
+    using System.Reactive.Disposables;
+    using JetBrains.Annotations;
+    using Serilog;
+
+    /// <summary>
+    /// Publishers push into _producers and subscribers read from _consumers. Events only reach
+    /// subscribers if the two subjects are connected.
+    /// </summary>
+    public class EventServiceBase<TEvent> : IEventServiceBase<TEvent>
+    {
+        protected ILogger Logger { get; }
+
+        private readonly Subject<TEvent> _consumers;
+        private readonly Subject<TEvent> _producers;
+        private readonly CompositeDisposable _disposable;
+
+        public void Dispose()
+        {
+            _disposable.Dispose();
+        }
+
+        public void Publish([NotNull] TEvent e)
+        {
+            // Logged at Verbose level, so this is usually filtered out.
+            Logger.Verbose("published {event}", e);
+            _producers.OnNext(e);
+        }
+
+        IDisposable IObservable<TEvent>.Subscribe(IObserver<TEvent> observer)
+        {
+            return _consumers.Subscribe(observer);
+        }
+
+        private void LogSlowEvent(TEvent e, long ms)
+        {
+            Logger.Error("{eventType} took {ms} ms to execute", e.GetType().Name, ms);
+        }
+    }
+}

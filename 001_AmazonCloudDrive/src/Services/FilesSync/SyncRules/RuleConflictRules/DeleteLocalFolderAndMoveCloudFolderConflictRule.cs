@@ -1,0 +1,23 @@
+using System;
+
+using Amazon.CloudDrive.Services.CloudDrive.Model;
+using Amazon.CloudDrive.Services.FilesSync.Model;
+using Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules;
+
+using JetBrains.Annotations;
+using Splat;
+
+namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.RuleConflictRules
+{
+    /// <summary>
+    /// Move variant: a cloud folder move paired with a local synced-folder deletion re-creates the
+    /// cloud folder.
+    /// </summary>
+    public class DeleteLocalFolderAndMoveCloudFolderConflictRule : DeleteLocalFolderAndUpdateCloudFolderBase<MoveCloudRuleBase>
+    {
+        public DeleteLocalFolderAndMoveCloudFolderConflictRule([NotNull] IDependencyResolver dependencyResolver) : base(dependencyResolver)
+        {
+            if (dependencyResolver == null) throw new ArgumentNullException(nameof(dependencyResolver));
+        }
+    }
+}

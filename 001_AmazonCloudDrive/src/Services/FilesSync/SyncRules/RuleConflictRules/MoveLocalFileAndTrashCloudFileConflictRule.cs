@@ -1,0 +1,18 @@
+using System;
+using Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules;
+using JetBrains.Annotations;
+using Splat;
+
+namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.RuleConflictRules
+{
+    /// <summary>
+    /// Move variant of the trash conflict; the file is downloaded again.
+    /// </summary>
+    public class MoveLocalFileAndTrashCloudFileConflictRule : UpdateLocalFileAndTrashCloudFileBase<MoveLocalFileRule>
+    {
+        public MoveLocalFileAndTrashCloudFileConflictRule([NotNull] IDependencyResolver dependencyResolver) : base(dependencyResolver)
+        {
+            if (dependencyResolver == null) throw new ArgumentNullException(nameof(dependencyResolver));
+        }
+    }
+}

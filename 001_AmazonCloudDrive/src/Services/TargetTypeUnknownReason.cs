@@ -1,0 +1,12 @@
+namespace Amazon.CloudDrive.Services
+{
+    /// <summary>
+    /// Why a TargetType came out Unknown. None means there was no failure.
+    /// </summary>
+    public enum TargetTypeUnknownReason
+    {
+        None,
+        NotFound,
+        Permissions
+    }
+}

@@ -1,0 +1,23 @@
+using Amazon.CloudDrive.UI.AboutWindow;
+using Amazon.CloudDrive.UI.AboutWindow.Mac;
+
+namespace Amazon.CloudDrive.UI.Commands
+{
+    /// <summary>
+    /// Closes the About window through its service.
+    /// </summary>
+    public class CloseAboutWindowCommand : CommandBase
+    {
+        private readonly IAboutWindowService _aboutWindowService;
+
+        public CloseAboutWindowCommand(IAboutWindowService aboutWindowService)
+        {
+            _aboutWindowService = aboutWindowService;
+        }
+
+        public override void Execute(object parameter)
+        {
+            _aboutWindowService.Close();
+        }
+    }
+}

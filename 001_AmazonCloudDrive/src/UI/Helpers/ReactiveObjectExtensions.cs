@@ -1,0 +1,23 @@
+using System;
+using System.Linq.Expressions;
+using System.Reactive.Linq;
+using ReactiveUI;
+
+namespace Amazon.CloudDrive.UI.Helpers
+{
+    public static class ReactiveObjectExtensions
+    {
+        /// <summary>
+        /// Emits only later changes, not the current value, because ObservableForProperty is called
+        /// with beforeChange and skipInitialValue set to false.
+        /// </summary>
+        public static IObservable<TValue> ObservableForPropertyValue<TViewModel, TValue>(this TViewModel source, Expression<Func<TViewModel, TValue>> property)
+            where TViewModel : IReactiveNotifyPropertyChanged<TViewModel>, IReactiveObject
+        {
+            if (source == null) throw new ArgumentNullException(nameof(source));
+            if (property == null) throw new ArgumentNullException(nameof(property));
+            return source.ObservableForProperty(property, false, false)
+                .Select(c => c.Value);
+        }
+    }
+}

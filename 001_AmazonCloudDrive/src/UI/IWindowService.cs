@@ -1,0 +1,10 @@
+namespace Amazon.CloudDrive.UI
+{
+    public interface IWindowService : IWindowServiceBase
+    {
+        /// <summary>
+        /// Parameterless Show, unlike IAsyncWindowService, which takes a parameter.
+        /// </summary>
+        void Show();
+    }
+}

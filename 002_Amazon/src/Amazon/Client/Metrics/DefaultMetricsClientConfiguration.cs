@@ -1,0 +1,15 @@
+using NullGuard;
+
+namespace Amazon.Client.Metrics {
+    /// <summary>
+    /// 1024 * 64 = 65,536 bytes per batch. 3600 seconds means an hourly upload.
+    /// </summary>
+    internal class DefaultMetricsClientConfiguration : IMetricsClientConfiguration {
+        public int MaxRetainFileCount => 20;
+        public int MaxMetricEntriesPerBatch => 300;
+        public long MaxMetricBatchFileSizeInBytes => 1024 * 64;
+        public int MaxMetricBatchOpenTimeInMinutes => 30;
+        public int MinMetricBatchUploadIntervalInSeconds => 3600;
+        public int MaxMetricBatchExpirationTimeInDays => 7;
+    }
+}
