@@ -105,14 +105,7 @@ namespace SQLite
 
         public int Execute(string query, params object[] args)
         {
-            using (var stmt = Prepare(query, args))
-            {
-                while (Step(stmt))
-                {
-                }
-            }
-
-            return raw.sqlite3_changes(_db);
+            return Execute(query, args, null);
         }
 
         /// <summary>The first column of the first row, or default(T) when there is no row or it is NULL.</summary>
@@ -248,7 +241,7 @@ namespace SQLite
             }
 
             var args = columns.Select(c => c.GetValue(obj)).Append(key.GetValue(obj)).ToArray();
-            return Execute($"update {Quote(map.TableName)} set {string.Join(", ", columns.Select(c => Quote(c.Name) + " = ?"))} where {Quote(key.Name)} = ?", args);
+            return Execute($"update {Quote(map.TableName)} set {string.Join(", ", columns.Select(c => Quote(c.Name) + " = ?"))} where {Quote(key.Name)} = ?", args, map);
         }
 
         public int UpdateAll(IEnumerable objects, bool runInTransaction = true)
@@ -278,7 +271,7 @@ namespace SQLite
         {
             var map = GetMapping(obj.GetType());
             var key = map.PK ?? throw new NotSupportedException("Cannot delete from " + map.TableName + ": it has no primary key");
-            return Execute($"delete from {Quote(map.TableName)} where {Quote(key.Name)} = ?", key.GetValue(obj));
+            return Execute($"delete from {Quote(map.TableName)} where {Quote(key.Name)} = ?", new[] { key.GetValue(obj) }, map);
         }
 
         public void BeginTransaction()
@@ -354,9 +347,9 @@ namespace SQLite
             var columns = map.Columns.Where(c => !c.IsAutoInc || (replace && Convert.ToInt64(c.GetValue(obj) ?? 0L) != 0)).ToArray();
             var table = Quote(map.TableName);
             var count = columns.Length == 0
-                ? Execute($"insert {extra} into {table} default values")
+                ? Execute($"insert {extra} into {table} default values", null, map)
                 : Execute($"insert {extra} into {table} ({string.Join(", ", columns.Select(c => Quote(c.Name)))}) values ({string.Join(", ", columns.Select(c => "?"))})",
-                    columns.Select(c => c.GetValue(obj)).ToArray());
+                    columns.Select(c => c.GetValue(obj)).ToArray(), map);
             var key = map.PK;
             if (count > 0 && key != null && key.IsAutoInc && !columns.Contains(key))
             {
@@ -365,6 +358,19 @@ namespace SQLite
             }
 
             return count;
+        }
+
+        /// <summary>Runs one statement; <paramref name="map"/> (the written object's) names the column of a unique violation.</summary>
+        private int Execute(string query, object[] args, TableMapping map)
+        {
+            using (var stmt = Prepare(query, args))
+            {
+                while (Step(stmt, map))
+                {
+                }
+            }
+
+            return raw.sqlite3_changes(_db);
         }
 
         private sqlite3_stmt Prepare(string query, object[] args)
@@ -390,7 +396,7 @@ namespace SQLite
         }
 
         /// <summary>True when a row is ready, false when the statement is done.</summary>
-        private bool Step(sqlite3_stmt stmt)
+        private bool Step(sqlite3_stmt stmt, TableMapping map = null)
         {
             var rc = raw.sqlite3_step(stmt);
             if (rc == raw.SQLITE_ROW)
@@ -403,23 +409,23 @@ namespace SQLite
                 return false;
             }
 
-            throw Error(rc);
+            throw Error(rc, map);
         }
 
-        private SQLiteException Error(int rc)
+        private SQLiteException Error(int rc, TableMapping map = null)
         {
             var message = _db == null ? "cannot open database" : raw.sqlite3_errmsg(_db).utf8_to_string();
             var extended = _db == null ? rc : raw.sqlite3_extended_errcode(_db);
             if (extended == raw.SQLITE_CONSTRAINT_UNIQUE || extended == raw.SQLITE_CONSTRAINT_PRIMARYKEY)
             {
-                return new UniqueConstraintViolationException((SQLite3.ExtendedResult)extended, message, ViolatedColumn(message));
+                return new UniqueConstraintViolationException((SQLite3.ExtendedResult)extended, message, ViolatedColumn(message, map));
             }
 
             return new SQLiteException((SQLite3.Result)(rc & 0xff), (SQLite3.ExtendedResult)extended, message);
         }
 
         /// <summary>The mapped column named first in "UNIQUE constraint failed: table.column[, ...]".</summary>
-        private static TableMapping.Column ViolatedColumn(string message)
+        private static TableMapping.Column ViolatedColumn(string message, TableMapping map)
         {
             var start = message.IndexOf(": ", StringComparison.Ordinal);
             var name = start < 0 ? new string[0] : message.Substring(start + 2).Split(',')[0].Trim().Split('.');
@@ -428,8 +434,8 @@ namespace SQLite
                 return null;
             }
 
-            return Mappings.Values
-                .Where(m => string.Equals(m.TableName, name[0], StringComparison.OrdinalIgnoreCase))
+            return new[] { map }.Concat(Mappings.Values)
+                .Where(m => m != null && string.Equals(m.TableName, name[0], StringComparison.OrdinalIgnoreCase))
                 .Select(m => m.FindColumn(name[1]))
                 .FirstOrDefault(c => c != null);
         }
