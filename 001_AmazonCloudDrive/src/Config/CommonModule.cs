@@ -42,6 +42,7 @@ namespace Amazon.CloudDrive.Config
 
     using IFeedbackProvider = Client.Metrics.IFeedbackProvider;
     using IThumbnailService = global::Amazon.CloudDrive.Services.Photos.IThumbnailService;
+    using AmazonHttpMessageHandler = global::Amazon.Auth.Map.AmazonHttpMessageHandler;
 
     [ExcludeFromCodeCoverage]
     public class CommonModule : Module

@@ -18,6 +18,7 @@ using Amazon.CloudDrive.Services.CloudDrive.Workers;
 using Amazon.CloudDrive.StartupTasks;
 using ReactiveUI;
 using Serilog;
+using ILogger = Serilog.ILogger;
 
 namespace Amazon.CloudDrive.Infrastructure
 {

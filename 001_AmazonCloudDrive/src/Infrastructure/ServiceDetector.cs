@@ -11,6 +11,9 @@ namespace Amazon.CloudDrive.Infrastructure
 	using JetBrains.Annotations;
 	using Newtonsoft.Json.Linq;
 	using Serilog;
+	using ILogger = Serilog.ILogger;
+	using IAppInfo = global::Amazon.CloudDrive.IAppInfo;
+	using ILocalization = global::Amazon.CloudDrive.ILocalization;
 	using static Amazon.CloudDrive.Helpers.StringExtensions;
 
 	/// <summary>

@@ -8,6 +8,7 @@ using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Workers;
 using JetBrains.Annotations;
 using Serilog;
+using ILogger = Serilog.ILogger;
 
 namespace Amazon.CloudDrive.StartupTasks
 {

@@ -6,6 +6,7 @@ using JetBrains.Annotations;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using System;
 using System.IO;
 using System.Linq;

@@ -7,6 +7,7 @@ using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using JetBrains.Annotations;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using Splat;
 
 namespace Amazon.CloudDrive.StartupTasks {

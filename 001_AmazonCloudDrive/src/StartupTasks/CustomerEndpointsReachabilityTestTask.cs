@@ -7,6 +7,7 @@ using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.UI;
 using JetBrains.Annotations;
 using Serilog;
+using ILogger = Serilog.ILogger;
 
 namespace Amazon.CloudDrive.StartupTasks {
   public class CustomerEndpointsReachabilityTestTask : StartupTask {

@@ -9,6 +9,7 @@ using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.PushNotifications.Mqtt;
 using JetBrains.Annotations;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using uPLibrary.Networking.M2Mqtt;
 using uPLibrary.Networking.M2Mqtt.Exceptions;
 using uPLibrary.Networking.M2Mqtt.Messages;

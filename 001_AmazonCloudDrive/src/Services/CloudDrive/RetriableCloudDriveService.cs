@@ -4,6 +4,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
     using Amazon.CloudDrive.Helpers;
     using Amazon.CloudDrive.Services.CloudDrive.Model;
     using Serilog;
+    using ILogger = Serilog.ILogger;
     using System;
     using System.Diagnostics.CodeAnalysis;
     using System.IO;

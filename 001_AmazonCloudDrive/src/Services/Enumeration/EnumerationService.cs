@@ -23,6 +23,7 @@ using Amazon.CloudDrive.Services.Schedules;
 using Amazon.CloudDrive.UI.Intents;
 using JetBrains.Annotations;
 using Serilog;
+using ILogger = Serilog.ILogger;
 
 using Database = Amazon.CloudDrive.Database.ManualUpload;
 

@@ -11,6 +11,7 @@ using Amazon.CloudDrive.Services.PushNotifications.Model;
 using Amazon.CloudDrive.Services.PushNotifications.Mqtt;
 using ReactiveUI;
 using Serilog;
+using ILogger = Serilog.ILogger;
 
 namespace Amazon.CloudDrive.Services.PushNotifications
 {

@@ -11,6 +11,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NullGuard;
 using Serilog;
+using ILogger = Serilog.ILogger;
 
 namespace Amazon.CloudDrive.Services.Settings
 {

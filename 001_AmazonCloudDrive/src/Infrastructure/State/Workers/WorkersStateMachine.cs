@@ -23,6 +23,7 @@ using DynamicData.Binding;
 using Newtonsoft.Json.Linq;
 using ReactiveUI;
 using Serilog;
+using ILogger = Serilog.ILogger;
 
 namespace Amazon.CloudDrive.Infrastructure.State.Workers
 {

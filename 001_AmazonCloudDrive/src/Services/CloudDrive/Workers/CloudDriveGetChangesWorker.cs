@@ -17,6 +17,7 @@ using Amazon.CloudDrive.Workers;
 using Autofac;
 using Newtonsoft.Json.Linq;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using Serilog.Events;
 
 namespace Amazon.CloudDrive.Services.CloudDrive.Workers

@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Amazon.Auth.Map;
 using Amazon.CloudDrive;
+using IAppInfo = Amazon.CloudDrive.IAppInfo;
 using Amazon.CloudDrive.Diagnostics;
 using JetBrains.Annotations;
 

@@ -7,6 +7,7 @@ namespace Amazon.Diagnostics.Spectator.Shared
     using System.Threading.Tasks;
     using Amazon.Auth.Map;
     using Amazon.CloudDrive;
+    using IAppInfo = global::Amazon.CloudDrive.IAppInfo;
     using Amazon.CloudDrive.HealthMetrics;
     using Serilog.Events;
 
