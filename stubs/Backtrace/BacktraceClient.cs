@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Backtrace.Base;
@@ -72,7 +73,7 @@ namespace Backtrace
                         file.Delete();
                     }
                 }
-                var json = JsonSerializer.Serialize(record, new JsonSerializerOptions { WriteIndented = true });
+                var json = JsonSerializer.Serialize(record, new JsonSerializerOptions { WriteIndented = true, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping });
                 File.WriteAllText(Path.Combine(folder, report.Uuid + ".json"), json);
             }
         }

@@ -83,7 +83,7 @@ public class ModuleWeaver : BaseModuleWeaver
 
         var rt = method.ReturnType;
         if ((flags & ReturnValues) != 0 && !method.IsConstructor && IsNullable(rt) && !AllowsNull(method.MethodReturnType)
-            && !AllowsNull(method) && !IsStateMachine(method) && !rt.FullName.StartsWith("System.Threading.Tasks.Task"))
+            && !AllowsNull(method) && !IsStateMachine(method) && !IsTask(rt))
         {
             var rets = body.Instructions.Where(i => i.OpCode == OpCodes.Ret).ToList();
             var temp = new VariableDefinition(rt);
@@ -118,6 +118,12 @@ public class ModuleWeaver : BaseModuleWeaver
         if (t is GenericInstanceType)
             return !t.IsValueType;
         return !(t is TypeSpecification) && !t.IsValueType && t.FullName != "System.Void";
+    }
+
+    static bool IsTask(TypeReference t)
+    {
+        var name = (t is GenericInstanceType g ? g.ElementType : t).FullName;
+        return name == "System.Threading.Tasks.Task" || name == "System.Threading.Tasks.Task`1";
     }
 
     static int? GetFlags(ICustomAttributeProvider provider)
