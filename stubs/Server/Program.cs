@@ -59,7 +59,14 @@ namespace StandIn.Server
                 }
                 else
                 {
-                    await next();
+                    try
+                    {
+                        await next();
+                    }
+                    catch (Exception e) when ((e is JsonException || e is FormatException || e is InvalidDataException) && !c.Response.HasStarted)
+                    {
+                        await Http.Send(c, Http.Fail(400, "InvalidParameter", "unreadable request: " + e.Message));
+                    }
                 }
                 Store.Flush();
                 Console.Error.WriteLine($"{c.Request.Method} {c.Request.Path}{c.Request.QueryString} -> {c.Response.StatusCode}");
