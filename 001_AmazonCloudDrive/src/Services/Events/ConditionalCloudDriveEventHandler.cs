@@ -6,6 +6,7 @@ namespace Amazon.CloudDrive.Services.Events
     using System;
     using System.Reactive.Linq;
     using JetBrains.Annotations;
+    using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
     /// <summary>
     /// Extends <see cref="ConditionalEventHandler{TEvent}"/>to include <see cref="ICloudDriveEvent"/> handling

@@ -3,6 +3,7 @@ namespace Amazon.CloudDrive.Services.Events
     using Serilog;
     using System.Diagnostics.CodeAnalysis;
     using JetBrains.Annotations;
+    using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
     /// <summary>
     /// A conditional handler fed from the transfer event stream.

@@ -7,7 +7,7 @@ namespace Amazon.CloudDrive.Services.Events
     using System.Reactive.Subjects;
     using System.Threading.Tasks;
     using Amazon.CloudDrive.Diagnostics;
-    using Amazon.CloudDrive.Diagnostics.HealthMetrics;
+    using static Amazon.CloudDrive.HealthMetrics;
     using Amazon.CloudDrive.Infrastructure;
     using Amazon.CloudDrive.Services.Events.Models;
     using Amazon.CloudDrive.Workers;

@@ -20,6 +20,15 @@ namespace Amazon.CloudDrive.Services.Events
         private readonly Subject<TEvent> _producers;
         private readonly CompositeDisposable _disposable;
 
+        public EventServiceBase([NotNull] IScheduler scheduler, [NotNull] ILogger logger)
+        {
+            Logger = logger;
+            _consumers = new Subject<TEvent>();
+            _producers = new Subject<TEvent>();
+            _disposable = new CompositeDisposable(_consumers, _producers,
+                _producers.ObserveOn(scheduler).DoWithTimerWarning(_consumers.OnNext, 1000, LogSlowEvent).Subscribe());
+        }
+
         public void Dispose()
         {
             _disposable.Dispose();

@@ -8,8 +8,6 @@ using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Services.Events.Models;
 using Serilog.Events;
 using Amazon.CloudDrive.Services.CloudDrive.Workers;
-using Amazon.CloudDrive.Auth;
-using Amazon.CloudDrive.Diagnostics.HealthLogger;
 using Amazon.CloudDrive.StartupTasks;
 using Amazon.Auth.Map;
 

@@ -1,5 +1,3 @@
-using Amazon.CloudDrive.CDObject;
-using Amazon.CloudDrive.DeviceId;
 using System;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Helpers;

@@ -1,6 +1,4 @@
 using System;
-using Amazon.CloudDrive.CDObject;
-using Amazon.CloudDrive.DeviceId;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Services.CloudDrive.Workers;
 using JetBrains.Annotations;

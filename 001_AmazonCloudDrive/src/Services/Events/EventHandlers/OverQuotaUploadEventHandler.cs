@@ -1,8 +1,6 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Amazon.CloudDrive.CDObject;
-using Amazon.CloudDrive.DeviceId;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.Photos;

@@ -1,5 +1,4 @@
 using System;
-using Amazon.CloudDrive.Services.Transfer;
 
 namespace Amazon.CloudDrive.Services.Events.EventHandlers
 {

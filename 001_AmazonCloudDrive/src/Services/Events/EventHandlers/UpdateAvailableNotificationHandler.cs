@@ -3,7 +3,6 @@ using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.Events.Notifications;
-using Amazon.CloudDrive.Services.CloudDrive.Authentication;
 using Amazon.CloudDrive.Services.PopupNotificationCenter;
 using JetBrains.Annotations;
 using Amazon.CloudDrive.Diagnostics;
