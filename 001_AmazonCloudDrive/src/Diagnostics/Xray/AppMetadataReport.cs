@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Amazon.CloudDrive.Common.Domain;
 using Amazon.CloudDrive.Helpers;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ReactiveUI;
-using Shimmer.Client.Environment;
 
 namespace Amazon.CloudDrive.Diagnostics.Xray
 {

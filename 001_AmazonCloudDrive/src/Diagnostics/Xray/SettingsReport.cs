@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Amazon.CloudDrive.Common.Domain;
 using Amazon.CloudDrive.Diagnostics.Xray.models;
 using Amazon.CloudDrive.Helpers;
 using Newtonsoft.Json;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Amazon.CloudDrive.Common.Domain;
 using Amazon.CloudDrive.Helpers;
 using Amazon.Diagnostics.Spectator.Shared;
 using Newtonsoft.Json;

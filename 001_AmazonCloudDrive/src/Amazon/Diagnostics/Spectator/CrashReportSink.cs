@@ -10,6 +10,7 @@ using Serilog.Debugging;
 using Serilog.Events;
 using Serilog.Formatting;
 using Serilog.Formatting.Display;
+using Constants = Amazon.CloudDrive.Constants;
 
 namespace Amazon.Diagnostics.Spectator
 {

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Amazon.Auth.Map;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Diagnostics;
+using IAppInfo = Amazon.CloudDrive.IAppInfo;
 using JetBrains.Annotations;
 
 
@@ -85,7 +86,7 @@ namespace Amazon.Diagnostics.Spectator.Shared
         ///      HttpResponseMessage uploadResponse
         /// ).
         /// </returns>
-        public virtual async Task<(bool, HttpRequestMessage, HttpResponseMessage)> Upload([NotNull] FileInfo fileInfo)
+        public virtual async Task<(bool Success, HttpRequestMessage Request, HttpResponseMessage Response)> Upload([NotNull] FileInfo fileInfo)
         {
             if (fileInfo == null)
             {

@@ -7,7 +7,8 @@ namespace Amazon.Diagnostics.Spectator.Shared
     using System.Threading.Tasks;
     using Amazon.Auth.Map;
     using Amazon.CloudDrive;
-    using Amazon.CloudDrive.HealthMetrics;
+    using static Amazon.CloudDrive.HealthMetrics;
+    using IAppInfo = Amazon.CloudDrive.IAppInfo;
     using Serilog.Events;
 
     [ExcludeFromCodeCoverage]
