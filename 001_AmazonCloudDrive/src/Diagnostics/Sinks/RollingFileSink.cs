@@ -265,7 +265,7 @@ namespace Amazon.CloudDrive.Diagnostics.Sinks
             if (!_retainedFileCountLimit.HasValue) return;
 
             var existingFiles = GetExistingLogFiles();
-            var currentFile = Path.GetFileName(_currentFilePath);
+            var currentFile = Path.GetFullPath(_currentFilePath);
 
             if (existingFiles.Contains(currentFile))
                 existingFiles.Remove(currentFile);

@@ -72,7 +72,7 @@ namespace Amazon.CloudDrive.Services.Events.EventHandlers
 			}
 			// ShouldShowOverQuota is only evaluated for Inactive, so any other state never touches
 			// the stored timestamp.
-			if (value.State == AccountState.Inactive && ShouldShowOverQuota())
+			if (value.State == AccountState.OverQuota && ShouldShowOverQuota())
 			{
 				_notificationService.Publish(GetAccountStatusNotification());
 				// The time is stored only after publishing, so the next Inactive event within

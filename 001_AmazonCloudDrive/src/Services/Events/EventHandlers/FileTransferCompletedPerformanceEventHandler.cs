@@ -111,9 +111,9 @@ namespace Amazon.CloudDrive.Services.Events.EventHandlers
         private Enum GetPivotNameByFileSize(long lower, long upper, long size)
         {
             return
-                (size <= lower) ? Pivots.FileSize.WithinSmallSizeRange :
-                (size <= upper) ? Pivots.FileSize.WithinLargeSizeRange :
-                Pivots.FileSize.WithinExtraLargeSizeRange;
+                (size <= lower) ? Pivots.FileSize.Small :
+                (size <= upper) ? Pivots.FileSize.Medium :
+                Pivots.FileSize.Large;
         }
 
         /// <summary>
@@ -123,14 +123,14 @@ namespace Amazon.CloudDrive.Services.Events.EventHandlers
         private void PublishBusinessMetrics(long lower, long upper, FileTransferCompletedEvent metric)
         {
             var countName =
-                (metric.TotalBytes <= lower) ? BusinessMetrics.TransferCountSmall :
-                (metric.TotalBytes <= upper) ? BusinessMetrics.TransferCountMedium :
-                BusinessMetrics.TransferCountLarge;
+                (metric.TotalBytes <= lower) ? BusinessMetrics.FileSizeSmall :
+                (metric.TotalBytes <= upper) ? BusinessMetrics.FileSizeMedium :
+                BusinessMetrics.FileSizeLarge;
 
             var timeName =
-                (metric.TotalBytes <= lower) ? BusinessMetrics.TransferTimeSmall :
-                (metric.TotalBytes <= upper) ? BusinessMetrics.TransferTimeMedium :
-                BusinessMetrics.TransferTimeLarge;
+                (metric.TotalBytes <= lower) ? BusinessMetrics.FileSizeSmallTime :
+                (metric.TotalBytes <= upper) ? BusinessMetrics.FileSizeMediumTime :
+                BusinessMetrics.FileSizeLargeTime;
 
             var operation =
                 (metric.ImageType) ? "Image" :

@@ -65,7 +65,7 @@ namespace Amazon.CloudDrive.Services.Events.EventHandlers
 
             // Account state events of every kind arrive here; only OverQuotaUpload triggers the
             // dialog.
-            if (value.State != AccountState.OverQuotaUpload)
+            if (value.State != AccountState.OverQuota)
                 return;
 
             // Checking the persisted window before the lock avoids taking the semaphore for events

@@ -49,7 +49,7 @@ namespace Amazon.CloudDrive.Services.Events.EventHandlers
 			// The reported value is the boot time minus the onboarding time, in whole seconds. For
 			// example, 42.6 s minus 10.0 s is sent as 33.
 			var time = BootPerformanceTasks.BootTime.Value - BootPerformanceTasks.OnBoardingTime.Value;
-			App.AddHealthMetric(isColdBoot ? HealthMetrics.Startup.ColdBoot : HealthMetrics.Startup.WarmBoot, Convert.ToInt64(time.TotalSeconds));
+			App.AddHealthMetric(isColdBoot ? HealthMetrics.Startup.ColdBootInSeconds : HealthMetrics.Startup.WarmBootInSeconds, Convert.ToInt64(time.TotalSeconds));
 			// Unsubscribing here makes a successful send happen at most once.
 			Unsubscribe();
 		}

@@ -7,7 +7,7 @@ namespace Amazon.Diagnostics.Spectator.Shared
     using System.Threading.Tasks;
     using Amazon.Auth.Map;
     using Amazon.CloudDrive;
-    using static Amazon.CloudDrive.HealthMetrics;
+    using DetMetrics = Amazon.CloudDrive.HealthMetrics.DetMetrics;
     using IAppInfo = Amazon.CloudDrive.IAppInfo;
     using Serilog.Events;
 
