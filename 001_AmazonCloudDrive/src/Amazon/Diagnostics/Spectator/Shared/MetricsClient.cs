@@ -7,8 +7,8 @@ namespace Amazon.Diagnostics.Spectator.Shared
     using System.Threading.Tasks;
     using Amazon.Auth.Map;
     using Amazon.CloudDrive;
-    using IAppInfo = global::Amazon.CloudDrive.IAppInfo;
-    using Amazon.CloudDrive.HealthMetrics;
+    using DetMetrics = Amazon.CloudDrive.HealthMetrics.DetMetrics;
+    using IAppInfo = Amazon.CloudDrive.IAppInfo;
     using Serilog.Events;
 
     [ExcludeFromCodeCoverage]
