@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace Foundation
 {
-    public class NSDictionary : NSObject, IDictionary<NSObject, NSObject>
+    public class NSDictionary : NSObject, IDictionary<NSObject, NSObject>, IDictionary
     {
         protected readonly Dictionary<NSObject, NSObject> items = new Dictionary<NSObject, NSObject>();
 
@@ -68,6 +68,27 @@ namespace Foundation
         bool ICollection<KeyValuePair<NSObject, NSObject>>.Remove(KeyValuePair<NSObject, NSObject> item) => items.Remove(item.Key);
         public IEnumerator<KeyValuePair<NSObject, NSObject>> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+        // Non-generic view (e.g. Exception.Data).
+        object IDictionary.this[object key]
+        {
+            get => ObjectForKey(FromObject(key));
+            set => items[FromObject(key)] = FromObject(value);
+        }
+
+        ICollection IDictionary.Keys => items.Keys;
+        ICollection IDictionary.Values => items.Values;
+        bool IDictionary.IsReadOnly => !(this is NSMutableDictionary);
+        bool IDictionary.IsFixedSize => false;
+        int ICollection.Count => items.Count;
+        bool ICollection.IsSynchronized => false;
+        object ICollection.SyncRoot => items;
+        void IDictionary.Add(object key, object value) => items.Add(FromObject(key), FromObject(value));
+        void IDictionary.Clear() => items.Clear();
+        bool IDictionary.Contains(object key) => ContainsKey(FromObject(key));
+        void IDictionary.Remove(object key) => items.Remove(FromObject(key));
+        IDictionaryEnumerator IDictionary.GetEnumerator() => ((IDictionary)items).GetEnumerator();
+        void ICollection.CopyTo(Array array, int index) => ((ICollection)items).CopyTo(array, index);
     }
 
     public class NSMutableDictionary : NSDictionary

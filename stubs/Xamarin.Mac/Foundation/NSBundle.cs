@@ -2,7 +2,6 @@
 // folder shipped beside the program), user defaults and process information.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -302,38 +301,12 @@ namespace Foundation
         public static NSProcessInfo ProcessInfo { get; } = new NSProcessInfo();
 
         // The program path first, then the arguments, as on macOS.
-        public string[] Arguments => Environment.GetCommandLineArgs() is string[] a && a.Length > 0
-            ? new[] { Environment.ProcessPath ?? a[0] }.Concat(a.Skip(1)).ToArray()
-            : new string[0];
+        public string[] Arguments => Environment.GetCommandLineArgs();
 
         public ulong PhysicalMemory => (ulong)GC.GetGCMemoryInfo().TotalAvailableMemoryBytes;
-        public string OperatingSystemVersionString => "Version " + System.Environment.OSVersion.Version;
-
-        public NSOperatingSystemVersion OperatingSystemVersion
-        {
-            get
-            {
-                Version v = System.Environment.OSVersion.Version;
-                return new NSOperatingSystemVersion(v.Major, Math.Max(v.Minor, 0), Math.Max(v.Build, 0));
-            }
-        }
 
         // Activities (App Nap / sleep prevention) have no effect here; the token is kept for EndActivity.
         public NSObject BeginActivity(NSActivityOptions options, string reason) => new NSObject();
         public void EndActivity(NSObject activity) { }
-    }
-
-    public struct NSOperatingSystemVersion
-    {
-        public nint Major;
-        public nint Minor;
-        public nint PatchVersion;
-
-        public NSOperatingSystemVersion(nint major, nint minor, nint patchVersion)
-        {
-            Major = major;
-            Minor = minor;
-            PatchVersion = patchVersion;
-        }
     }
 }
