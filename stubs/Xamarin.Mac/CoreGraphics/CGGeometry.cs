@@ -12,12 +12,9 @@ namespace CoreGraphics
         public CGPoint(nfloat x, nfloat y) { X = x; Y = y; }
         public CGPoint(double x, double y) { X = (nfloat)x; Y = (nfloat)y; }
         public CGPoint(float x, float y) { X = x; Y = y; }
-        public CGPoint(CGPoint point) { X = point.X; Y = point.Y; }
 
         public bool IsEmpty => X == 0 && Y == 0;
 
-        public static CGPoint Add(CGPoint pt, CGSize sz) => pt + sz;
-        public static CGPoint Subtract(CGPoint pt, CGSize sz) => pt - sz;
         public static CGPoint operator +(CGPoint pt, CGSize sz) => new CGPoint(pt.X + sz.Width, pt.Y + sz.Height);
         public static CGPoint operator -(CGPoint pt, CGSize sz) => new CGPoint(pt.X - sz.Width, pt.Y - sz.Height);
         public static bool operator ==(CGPoint a, CGPoint b) => a.X == b.X && a.Y == b.Y;
@@ -37,16 +34,13 @@ namespace CoreGraphics
         public CGSize(nfloat width, nfloat height) { Width = width; Height = height; }
         public CGSize(double width, double height) { Width = (nfloat)width; Height = (nfloat)height; }
         public CGSize(float width, float height) { Width = width; Height = height; }
-        public CGSize(CGSize size) { Width = size.Width; Height = size.Height; }
 
         public bool IsEmpty => Width == 0 && Height == 0;
-        public CGPoint ToCGPoint() => new CGPoint(Width, Height);
 
         public static CGSize operator +(CGSize a, CGSize b) => new CGSize(a.Width + b.Width, a.Height + b.Height);
         public static CGSize operator -(CGSize a, CGSize b) => new CGSize(a.Width - b.Width, a.Height - b.Height);
         public static bool operator ==(CGSize a, CGSize b) => a.Width == b.Width && a.Height == b.Height;
         public static bool operator !=(CGSize a, CGSize b) => !(a == b);
-        public static explicit operator CGPoint(CGSize size) => new CGPoint(size.Width, size.Height);
         public bool Equals(CGSize other) => this == other;
         public override bool Equals(object obj) => obj is CGSize s && this == s;
         public override int GetHashCode() => HashCode.Combine(Width, Height);
@@ -87,7 +81,6 @@ namespace CoreGraphics
         public nfloat Bottom => Y + Height;
         public bool IsEmpty => Width <= 0 || Height <= 0;
         public bool IsNull => nfloat.IsInfinity(X) || nfloat.IsInfinity(Y);
-        public bool IsInfinite => nfloat.IsInfinity(Width) || nfloat.IsInfinity(Height);
 
         nfloat MinX => Width < 0 ? X + Width : X;
         nfloat MinY => Height < 0 ? Y + Height : Y;
@@ -104,7 +97,6 @@ namespace CoreGraphics
         public CGRect Standardize() => new CGRect(MinX, MinY, AbsW, AbsH);
 
         public bool Contains(CGPoint pt) => pt.X >= MinX && pt.X < GetMaxX() && pt.Y >= MinY && pt.Y < GetMaxY();
-        public bool Contains(nfloat x, nfloat y) => Contains(new CGPoint(x, y));
         public bool Contains(CGRect r) => !r.IsNull && !IsNull && r.GetMinX() >= MinX && r.GetMinY() >= MinY && r.GetMaxX() <= GetMaxX() && r.GetMaxY() <= GetMaxY();
 
         public bool IntersectsWith(CGRect r) =>
@@ -166,15 +158,6 @@ namespace CoreGraphics
             Height += 2 * y;
         }
 
-        public void Inflate(CGSize size) => Inflate(size.Width, size.Height);
-
-        public void Offset(nfloat dx, nfloat dy)
-        {
-            X += dx;
-            Y += dy;
-        }
-
-        public void Offset(CGPoint pos) => Offset(pos.X, pos.Y);
 
         public static bool operator ==(CGRect a, CGRect b) => a.X == b.X && a.Y == b.Y && a.Width == b.Width && a.Height == b.Height;
         public static bool operator !=(CGRect a, CGRect b) => !(a == b);

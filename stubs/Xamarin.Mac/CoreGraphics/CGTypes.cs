@@ -13,10 +13,7 @@ namespace CoreGraphics
 
         public IntPtr Handle => IntPtr.Zero;
         public nfloat[] Components { get; }
-        public nint NumberOfComponents => Components.Length;
         public nfloat Alpha => Components[3];
-
-        public static CGColor CreateSrgb(nfloat red, nfloat green, nfloat blue, nfloat alpha) => new CGColor(red, green, blue, alpha);
 
         public static bool operator ==(CGColor a, CGColor b) => ReferenceEquals(a, b) || (a is not null && b is not null && a.Equals(b));
         public static bool operator !=(CGColor a, CGColor b) => !(a == b);
@@ -53,14 +50,7 @@ namespace CoreGraphics
         public void RestoreState() { }
         public void ClipToRect(CGRect rect) { }
         public void SetStrokeColor(CGColor color) { }
-        public void SetFillColor(CGColor color) { }
-        public void SetLineWidth(nfloat w) { }
         public void TranslateCTM(nfloat tx, nfloat ty) { }
-        public void ScaleCTM(nfloat sx, nfloat sy) { }
-        public void RotateCTM(nfloat angle) { }
-        public void FillRect(CGRect rect) { }
-        public void StrokeRect(CGRect rect) { }
-        public void DrawImage(CGRect rect, CGImage image) { }
         public void Dispose() { }
     }
 }

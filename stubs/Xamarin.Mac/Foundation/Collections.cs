@@ -12,7 +12,6 @@ namespace Foundation
 
         public NSDictionary() { }
         public NSDictionary(NSObject key, NSObject value) { items[key] = value; }
-        public NSDictionary(object key, object value) : this(FromObject(key), FromObject(value)) { }
         public NSDictionary(NSDictionary other) { if (other != null) foreach (var kv in other.items) items[kv.Key] = kv.Value; }
 
         public NSDictionary(NSObject[] keys, NSObject[] values)
@@ -22,11 +21,6 @@ namespace Foundation
                 items[keys[i]] = values[i];
             }
         }
-
-        public static NSDictionary FromObjectsAndKeys(object[] objects, object[] keys) =>
-            new NSDictionary(keys.Select(FromObject).ToArray(), objects.Select(FromObject).ToArray());
-
-        public static NSDictionary FromObjectAndKey(NSObject obj, NSObject key) => new NSDictionary(key, obj);
 
         public nuint Count => (nuint)items.Count;
         public NSObject[] Keys => items.Keys.ToArray();
@@ -98,7 +92,6 @@ namespace Foundation
 
         public void Add(NSObject key, NSObject value) => items[key] = value;
         public bool Remove(NSObject key) => key != null && items.Remove(key);
-        public void RemoveObjectForKey(NSObject key) => Remove(key);
         public void Clear() => items.Clear();
         public override void SetValueForKey(NSObject value, NSString key) => items[key] = value;
     }
@@ -110,21 +103,8 @@ namespace Foundation
         public NSArray() { }
         protected NSArray(IEnumerable<NSObject> objects) { items.AddRange(objects); }
 
-        public static NSArray FromNSObjects(params NSObject[] items) => new NSArray(items);
-        public static NSArray FromObjects(params object[] items) => new NSArray(items.Select(FromObject));
-        public static NSArray FromStrings(params string[] items) => new NSArray(items.Select(s => (NSObject)new NSString(s)));
-        public static NSArray FromArray<T>(T[] items) where T : NSObject => new NSArray(items);
-
         public nuint Count => (nuint)items.Count;
         public IntPtr ValueAt(nuint idx) => items[(int)idx]?.Handle ?? IntPtr.Zero;
-        public T GetItem<T>(nuint index) where T : NSObject => items[(int)index] as T;
-        public NSObject this[nuint index] => items[(int)index];
-        public bool Contains(NSObject obj) => items.Contains(obj);
-        public nuint IndexOf(NSObject obj) { int i = items.IndexOf(obj); return i < 0 ? nuint.MaxValue : (nuint)i; }
-
-        public static T[] ArrayFromHandle<T>(IntPtr handle) where T : NSObject =>
-            NSObjectRegistry.Lookup(handle) is NSArray a ? a.items.OfType<T>().ToArray() : null;
-
         public IEnumerator<NSObject> GetEnumerator() => items.ToList().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -132,14 +112,11 @@ namespace Foundation
     public class NSMutableArray : NSArray
     {
         public NSMutableArray() { }
-        public NSMutableArray(nuint capacity) { }
 
         public void Add(NSObject obj) => items.Add(obj);
         public void AddObjects(params NSObject[] objs) => items.AddRange(objs);
         public void Insert(NSObject obj, nint index) => items.Insert((int)index, obj);
         public void RemoveObject(nint index) => items.RemoveAt((int)index);
-        public void RemoveAllObjects() => items.Clear();
-        public void ReplaceObject(nint index, NSObject obj) => items[(int)index] = obj;
 
         public void InsertObjects(NSObject[] objects, NSIndexSet atIndexes)
         {
@@ -157,11 +134,8 @@ namespace Foundation
 
         public NSSet() { }
         public NSSet(params NSObject[] objs) { foreach (var o in objs) AddItem(o); }
-        public NSSet(NSSet other) : this(other?.items.ToArray() ?? new NSObject[0]) { }
 
         public nuint Count => (nuint)items.Count;
-        public NSObject AnyObject => items.FirstOrDefault();
-        public bool Contains(NSObject obj) => items.Contains(obj);
         public NSObject[] ToArray() => items.ToArray();
         public T[] ToArray<T>() where T : NSObject => items.OfType<T>().ToArray();
 
@@ -185,7 +159,6 @@ namespace Foundation
         public NSSet() { }
         public NSSet(params T[] objs) : base(objs) { }
 
-        public new T AnyObject => (T)base.AnyObject;
         public new T[] ToArray() => ToArray<T>();
         public new IEnumerator<T> GetEnumerator() => items.Cast<T>().ToList().GetEnumerator();
         IEnumerator<T> IEnumerable<T>.GetEnumerator() => GetEnumerator();
@@ -236,9 +209,6 @@ namespace Foundation
         protected readonly SortedSet<nuint> indexes = new SortedSet<nuint>();
 
         public NSIndexSet() { }
-        public NSIndexSet(nuint value) { indexes.Add(value); }
-        public NSIndexSet(nint value) { indexes.Add((nuint)value); }
-        public NSIndexSet(int value) { indexes.Add((nuint)value); }
 
         public static NSIndexSet FromNSRange(NSRange range)
         {
@@ -251,28 +221,10 @@ namespace Foundation
             return set;
         }
 
-        public static NSIndexSet FromArray(nuint[] items)
-        {
-            var set = new NSIndexSet();
-            set.indexes.UnionWith(items);
-            return set;
-        }
-
         public nuint Count => (nuint)indexes.Count;
-        public nuint FirstIndex => indexes.Count == 0 ? (nuint)NSRange.NotFound : indexes.Min;
-        public nuint LastIndex => indexes.Count == 0 ? (nuint)NSRange.NotFound : indexes.Max;
-        public bool Contains(nuint index) => indexes.Contains(index);
         public nuint[] ToArray() => indexes.ToArray();
         public IEnumerator<nuint> GetEnumerator() => indexes.ToList().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
-
-    public class NSMutableIndexSet : NSIndexSet
-    {
-        public NSMutableIndexSet() { }
-        public void Add(nuint index) => indexes.Add(index);
-        public void Remove(nuint index) => indexes.Remove(index);
-        public void Clear() => indexes.Clear();
     }
 
     public class NSIndexPath : NSObject
@@ -283,13 +235,9 @@ namespace Foundation
         NSIndexPath(nint[] path) { this.path = path; }
 
         public static NSIndexPath FromItemSection(nint item, nint section) => new NSIndexPath(new[] { section, item });
-        public static NSIndexPath FromIndex(nuint index) => new NSIndexPath(new[] { (nint)index });
-        public static NSIndexPath Create(params int[] indexes) => new NSIndexPath(indexes.Select(i => (nint)i).ToArray());
 
         public nint Item => path.Length > 1 ? path[1] : 0;
         public nint Section => path.Length > 0 ? path[0] : 0;
-        public nint Length => path.Length;
-        public nuint IndexAtPosition(nint position) => (nuint)path[(int)position];
 
         public override bool IsEqual(NSObject other) => other is NSIndexPath p && p.path.SequenceEqual(path);
         public override int GetHashCode() => path.Aggregate(17, (h, i) => h * 31 + i.GetHashCode());

@@ -44,7 +44,6 @@ namespace Foundation
         string InfoPlistPath { get; }
         public string BundlePath { get; }
         public string ResourcePath { get; }
-        public string ExecutablePath => Environment.ProcessPath;
         public string BundleIdentifier => ObjectForInfoDictionary("CFBundleIdentifier")?.ToString();
 
         public NSDictionary InfoDictionary
@@ -109,8 +108,6 @@ namespace Foundation
 
             return strings.TryGetValue(key, out string found) ? found : string.IsNullOrEmpty(value) ? key : value;
         }
-
-        public string LocalizedString(string key, string comment) => LocalizedString(key, comment, null);
 
         public NSString GetLocalizedString(string key, string value = null, string table = null) =>
             new NSString(LocalizedString(key, value, table));

@@ -18,9 +18,6 @@ namespace Foundation
         public ulong? Size { get; set; }
         public ulong? SystemNumber { get; set; }
         public ulong? SystemFileNumber { get; set; }
-        public NSDate CreationDate { get; set; }
-        public NSDate ModificationDate { get; set; }
-        public uint? PosixPermissions { get; set; }
     }
 
     public class NSFileManager : NSObject
@@ -53,9 +50,6 @@ namespace Foundation
                 Size = (ulong)st.Size,
                 SystemNumber = (ulong)st.Device,
                 SystemFileNumber = (ulong)st.Inode,
-                CreationDate = NSDate.FromTimeIntervalSince1970(st.CreationTime),
-                ModificationDate = NSDate.FromTimeIntervalSince1970(st.ModificationTime),
-                PosixPermissions = (uint)(st.Mode & 0xfff),
             };
         }
 
@@ -107,8 +101,6 @@ namespace Foundation
                 }
             });
         }
-
-        public bool Remove(NSUrl url, out NSError error) => Remove(url.Path, out error);
 
         // Moves the item into ~/.Trash (with a numbered name when taken).
         public bool TrashItem(NSUrl url, out NSUrl resultingItemUrl, out NSError error)
@@ -209,8 +201,6 @@ namespace Foundation
             this.handler = handler;
         }
 
-        public nuint Level => (nuint)pending.Count;
-
         public override NSObject NextObject()
         {
             if (root != null)
@@ -251,14 +241,6 @@ namespace Foundation
             }
 
             return null;
-        }
-
-        public void SkipDescendents()
-        {
-            if (pending.Count > 1)
-            {
-                pending.Pop().Dispose();
-            }
         }
 
         bool Open(string dir, NSUrl url)
@@ -350,11 +332,7 @@ namespace Foundation
 
         public string LaunchPath { get; set; }
         public string[] Arguments { get; set; }
-        public string CurrentDirectoryPath { get; set; }
         public NSObject StandardOutput { get; set; }
-        public NSObject StandardError { get; set; }
-        public bool IsRunning => process != null && !process.HasExited;
-        public int ProcessIdentifier => process?.Id ?? 0;
         public int TerminationStatus => process != null && process.HasExited ? process.ExitCode : 0;
 
         public static NSTask LaunchFromPath(string path, string[] arguments)
@@ -370,13 +348,7 @@ namespace Foundation
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = StandardOutput is NSPipe,
-                RedirectStandardError = StandardError is NSPipe,
             };
-            if (CurrentDirectoryPath != null)
-            {
-                info.WorkingDirectory = CurrentDirectoryPath;
-            }
-
             foreach (string a in Arguments ?? new string[0])
             {
                 info.ArgumentList.Add(a);
@@ -386,11 +358,6 @@ namespace Foundation
             if (StandardOutput is NSPipe o)
             {
                 o.Output = ReadAll(process.StandardOutput.BaseStream);
-            }
-
-            if (StandardError is NSPipe e)
-            {
-                e.Output = ReadAll(process.StandardError.BaseStream);
             }
         }
 
@@ -404,7 +371,6 @@ namespace Foundation
         });
 
         public void WaitUntilExit() => process?.WaitForExit();
-        public void Terminate() => process?.Kill();
     }
 
     // stat, access, flags and extended attributes of the Linux file system (through the native stand-in

@@ -80,14 +80,6 @@ namespace Foundation
             }
         }
 
-        public void RemoveObservers(IEnumerable<NSObject> keys)
-        {
-            foreach (NSObject k in keys)
-            {
-                RemoveObserver(k);
-            }
-        }
-
         public void PostNotificationName(string aName, NSObject anObject) => PostNotification(NSNotification.FromName(aName, anObject));
         public void PostNotificationName(string aName, NSObject anObject, NSDictionary aUserInfo) => PostNotification(NSNotification.FromName(aName, anObject, aUserInfo));
 

@@ -20,7 +20,6 @@ namespace Foundation
 
         public NSObject() { }
         public NSObject(IntPtr handle) { this.handle = handle; }
-        public NSObject(IntPtr handle, bool alloced) : this(handle) { }
         public NSObject(NSCoder coder) : this() { }
         protected NSObject(NSObjectFlag x) : this() { }
 
@@ -60,7 +59,6 @@ namespace Foundation
         }
         public virtual Class Class => new Class(GetType());
         public virtual string Description => ToString();
-        public virtual string DebugDescription => Description;
         public override string ToString() => GetType().FullName;
 
         public void Dispose()
@@ -76,25 +74,6 @@ namespace Foundation
 
         public void InvokeOnMainThread(Action action) => MainLoop.Invoke(action);
         public void BeginInvokeOnMainThread(Action action) => MainLoop.Post(action);
-        public void InvokeOnMainThread(Selector sel, NSObject obj) => MainLoop.Invoke(() => SelectorDispatch.Invoke(this, sel, obj));
-        public void BeginInvokeOnMainThread(Selector sel, NSObject obj) => MainLoop.Post(() => SelectorDispatch.Invoke(this, sel, obj));
-
-        public void PerformSelector(Selector sel, NSObject obj, double delay)
-        {
-            if (delay <= 0)
-            {
-                BeginInvokeOnMainThread(sel, obj);
-            }
-            else
-            {
-                NSTimer.CreateScheduledTimer(delay, _ => SelectorDispatch.Invoke(this, sel, obj));
-            }
-        }
-
-        public NSObject PerformSelector(Selector sel) => SelectorDispatch.Invoke(this, sel) as NSObject;
-        public NSObject PerformSelector(Selector sel, NSObject obj) => SelectorDispatch.Invoke(this, sel, obj) as NSObject;
-        public virtual bool RespondsToSelector(Selector sel) => sel != null && SelectorDispatch.Find(GetType(), sel.Name) != null;
-
         // Key-value coding over [Export]ed properties (or same-named .NET properties).
         public virtual NSObject ValueForKey(NSString key)
         {

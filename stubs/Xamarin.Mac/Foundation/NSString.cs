@@ -16,7 +16,6 @@ namespace Foundation
 
         public NSString() : this(string.Empty) { }
         public NSString(string str) { value = str ?? throw new ArgumentNullException(nameof(str)); }
-        public NSString(IntPtr handle) : this(FromHandle(handle) ?? string.Empty) { }
 
         public nint Length => value.Length;
         public char this[nint index] => value[(int)index];
@@ -54,13 +53,6 @@ namespace Foundation
         public NSString CreateStringByAddingPercentEscapes(NSStringEncoding encoding) =>
             new NSString(Uri.EscapeUriString(value));
 
-        public NSString CreateStringByReplacingPercentEscapes(NSStringEncoding encoding) =>
-            new NSString(Uri.UnescapeDataString(value));
-
-        public NSString LocalizedFormat(params object[] args) => new NSString(string.Format(value, args));
-
-        public NSData Encode(NSStringEncoding enc) => NSData.FromArray(Encoding.UTF8.GetBytes(value));
-
         // Text drawing and measuring: there is no rendering here.
         public CGSize StringSize(NSStringAttributes attributes) => CGSize.Empty;
         public CGSize StringSize(NSDictionary attributes) => CGSize.Empty;
@@ -68,8 +60,6 @@ namespace Foundation
         public void DrawString(CGRect rect, NSStringAttributes attributes) { }
         public void DrawString(CGPoint point, NSDictionary attributes) { }
         public void DrawString(CGRect rect, NSDictionary attributes) { }
-        public void DrawInRect(CGRect rect, NSStringAttributes attributes) { }
-        public void DrawInRect(CGRect rect, NSDictionary attributes) { }
 
         public CGRect GetBoundingRect(CGSize size, NSStringDrawingOptions options, NSStringAttributes attributes, NSObject context) =>
             CGRect.Empty;
@@ -87,7 +77,6 @@ namespace Foundation
         public NSAttributedString(string str, NSDictionary attributes) : this(str) { CopyAttrs(attributes); }
         public NSAttributedString(string str, NSStringAttributes attributes) : this(str) { CopyAttrs(attributes?.Dictionary); }
         public NSAttributedString(NSAttributedString other) : this(other?.Value) { CopyAttrs(other?.attrs); }
-        public NSAttributedString(IntPtr handle) : base(handle) { Text = string.Empty; }
 
         protected string Text { get; set; }
         public string Value => Text;
@@ -96,19 +85,10 @@ namespace Foundation
         public override bool IsEqual(NSObject other) => other is NSAttributedString s && s.Text == Text;
         public override int GetHashCode() => Text.GetHashCode();
 
-        public NSDictionary GetAttributes(nint location, out NSRange effectiveRange)
-        {
-            effectiveRange = new NSRange(0, Length);
-            return attrs;
-        }
-
-        public NSAttributedString Substring(nint start, nint len) => new NSAttributedString(Text.Substring((int)start, (int)len), attrs);
-
         // Measuring and drawing are inert (no text layout here).
         public CGSize Size => CGSize.Empty;
         public void DrawString(CGPoint point) { }
         public void DrawString(CGRect rect) { }
-        public CGRect BoundingRectWithSize(CGSize size, NSStringDrawingOptions options) => CGRect.Empty;
 
         protected void CopyAttrs(NSDictionary d)
         {
@@ -130,20 +110,10 @@ namespace Foundation
         public NSMutableAttributedString(string str, NSStringAttributes attributes) : base(str, attributes) { }
         public NSMutableAttributedString(NSAttributedString other) : base(other) { }
 
-        public NSMutableString MutableString => new NSMutableString(Text);
-
         public void SetString(NSString str) => Text = str?.ToString() ?? string.Empty;
         public void AddAttribute(NSString name, NSObject value, NSRange range) => attrs[name] = value;
         public void AddAttributes(NSDictionary attributes, NSRange range) => CopyAttrs(attributes);
         public void AddAttributes(NSStringAttributes attributes, NSRange range) => CopyAttrs(attributes?.Dictionary);
-        public void RemoveAttribute(string name, NSRange range) => attrs.Remove(new NSString(name));
-        public void SetAttributes(NSDictionary attributes, NSRange range) { attrs.Clear(); CopyAttrs(attributes); }
-        public void Append(NSAttributedString other) => Text += other?.Value;
-        public void Insert(NSAttributedString other, nint index) => Text = Text.Insert((int)index, other?.Value ?? string.Empty);
-        public void Replace(NSRange range, string str) => Text = Text.Remove((int)range.Location, (int)range.Length).Insert((int)range.Location, str ?? string.Empty);
-        public void DeleteRange(NSRange range) => Text = Text.Remove((int)range.Location, (int)range.Length);
-        public void BeginEditing() { }
-        public void EndEditing() { }
 
         // Fluent helper the app calls with one argument (applies to the whole string).
         public NSMutableAttributedString AddAttributes(NSStringAttributes attributes)
@@ -151,11 +121,6 @@ namespace Foundation
             CopyAttrs(attributes?.Dictionary);
             return this;
         }
-    }
-
-    public class NSMutableString : NSString
-    {
-        public NSMutableString(string str) : base(str) { }
     }
 }
 

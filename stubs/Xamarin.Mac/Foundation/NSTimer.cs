@@ -25,18 +25,14 @@ namespace Foundation
         internal bool Repeats { get; }
         public double TimeInterval { get; }
         public bool IsValid { get; private set; }
-        public NSObject UserInfo { get; private set; }
-        public NSDate FireDate => (NSDate)FireTime;
 
         public static NSTimer CreateScheduledTimer(double seconds, Action<NSTimer> action) => Schedule(new NSTimer(seconds, false, action));
         public static NSTimer CreateScheduledTimer(TimeSpan when, Action<NSTimer> action) => CreateScheduledTimer(when.TotalSeconds, action);
-        public static NSTimer CreateScheduledTimer(double seconds, bool repeats, Action<NSTimer> action) => Schedule(new NSTimer(seconds, repeats, action));
         public static NSTimer CreateRepeatingScheduledTimer(double seconds, Action<NSTimer> action) => Schedule(new NSTimer(seconds, true, action));
-        public static NSTimer CreateRepeatingScheduledTimer(TimeSpan when, Action<NSTimer> action) => CreateRepeatingScheduledTimer(when.TotalSeconds, action);
 
         public static NSTimer CreateScheduledTimer(double seconds, NSObject target, Selector selector, NSObject userInfo, bool repeats)
         {
-            var timer = new NSTimer(seconds, repeats, t => SelectorDispatch.Invoke(target, selector, t)) { UserInfo = userInfo };
+            var timer = new NSTimer(seconds, repeats, t => SelectorDispatch.Invoke(target, selector, t));
             return Schedule(timer);
         }
 
@@ -50,18 +46,6 @@ namespace Foundation
         {
             IsValid = false;
             MainLoop.RemoveTimer(this);
-        }
-
-        public void Fire()
-        {
-            if (IsValid)
-            {
-                callback(this);
-                if (!Repeats)
-                {
-                    Invalidate();
-                }
-            }
         }
 
         internal void Reschedule(DateTime now)
@@ -110,7 +94,5 @@ namespace Foundation
         public static NSThread MainThread => For(MainLoop.MainThread);
         public static bool IsMain => MainLoop.IsMainThread;
         public bool IsMainThread => thread == MainLoop.MainThread;
-        public string Name => thread.Name;
-        public static void SleepFor(double seconds) => Thread.Sleep(TimeSpan.FromSeconds(seconds));
     }
 }

@@ -32,7 +32,6 @@ namespace Foundation
         }
 
         public static NSUrl FromFilename(string url) => new NSUrl(url, Directory.Exists(url));
-        public static NSUrl CreateFileUrl(string path, bool isDir, NSUrl relativeToUrl) => new NSUrl(path, isDir);
 
         public static NSUrl FromString(string s) =>
             Uri.TryCreate(s, UriKind.Absolute, out _) || Uri.TryCreate(s, UriKind.Relative, out _) ? new NSUrl(s) : null;
@@ -41,10 +40,8 @@ namespace Foundation
 
         public string AbsoluteString => absolute;
         public bool IsFileUrl => filePath != null || absolute.StartsWith("file:", StringComparison.OrdinalIgnoreCase);
-        public string Scheme => Parsed?.Scheme;
         public string Host => Parsed?.Host;
         public string Query => Parsed is Uri u && u.Query.Length > 0 ? u.Query.Substring(1) : null;
-        public string Fragment => Parsed is Uri u && u.Fragment.Length > 0 ? u.Fragment.Substring(1) : null;
 
         public string Path
         {
@@ -60,7 +57,6 @@ namespace Foundation
             }
         }
 
-        public string LastPathComponent => System.IO.Path.GetFileName(Path ?? string.Empty);
         public string PathExtension => System.IO.Path.GetExtension(Path ?? string.Empty).TrimStart('.');
 
         // The URL-decoded value of a query parameter, or null.

@@ -1,7 +1,5 @@
 // Stand-in for the Apple Foundation framework (Xamarin.Mac is not available on Linux): value boxes and errors.
 using System;
-using System.IO;
-using System.Text;
 
 namespace Foundation
 {
@@ -32,25 +30,10 @@ namespace Foundation
         public static NSNumber FromDouble(double value) => new NSNumber(value);
         public static NSNumber FromFloat(float value) => new NSNumber(value);
         public static NSNumber FromNFloat(nfloat value) => new NSNumber(value);
-        public static NSNumber FromNInt(nint value) => new NSNumber((long)value);
-        public static NSNumber FromUInt64(ulong value) => new NSNumber((double)value) { Boxed = value };
 
         public bool BoolValue => value != 0;
-        public int Int32Value => (int)value;
         public long Int64Value => Boxed is ulong u ? (long)u : Boxed is long l ? l : (long)value;
-        public ulong UInt64Value => Boxed is ulong u ? u : (ulong)value;
-        public uint UInt32Value => (uint)value;
-        public nint NIntValue => (nint)value;
         public double DoubleValue => value;
-        public float FloatValue => (float)value;
-        public nfloat NFloatValue => (nfloat)value;
-
-        public static implicit operator NSNumber(int v) => new NSNumber(v);
-        public static implicit operator NSNumber(double v) => new NSNumber(v);
-        public static implicit operator NSNumber(bool v) => new NSNumber(v);
-        public static explicit operator int(NSNumber n) => n.Int32Value;
-        public static explicit operator double(NSNumber n) => n.DoubleValue;
-        public static explicit operator bool(NSNumber n) => n.BoolValue;
 
         public override bool IsEqual(NSObject other) => other is NSNumber n && n.value == value;
         public override int GetHashCode() => value.GetHashCode();
@@ -60,24 +43,13 @@ namespace Foundation
 
     public class NSDate : NSObject, IComparable<NSDate>
     {
-        static readonly DateTime ReferenceDate = new DateTime(2001, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-
         public NSDate() : this(DateTime.UtcNow) { }
         NSDate(DateTime utc) { Utc = utc; }
 
         internal DateTime Utc { get; }
 
         public static NSDate Now => new NSDate();
-        public static NSDate DistantFuture => new NSDate(new DateTime(4001, 1, 1, 0, 0, 0, DateTimeKind.Utc));
-        public static NSDate DistantPast => new NSDate(new DateTime(1, 1, 1, 0, 0, 0, DateTimeKind.Utc));
-        public double SecondsSinceReferenceDate => (Utc - ReferenceDate).TotalSeconds;
-        public double SecondsSince1970 => (Utc - DateTime.UnixEpoch).TotalSeconds;
-
-        public static NSDate FromTimeIntervalSinceNow(double secs) => new NSDate(DateTime.UtcNow.AddSeconds(secs));
-        public static NSDate FromTimeIntervalSinceReferenceDate(double secs) => new NSDate(ReferenceDate.AddSeconds(secs));
         public static NSDate FromTimeIntervalSince1970(double secs) => new NSDate(DateTime.UnixEpoch.AddSeconds(secs));
-        public NSDate AddSeconds(double secs) => new NSDate(Utc.AddSeconds(secs));
-        public double GetSecondsSince(NSDate other) => (Utc - other.Utc).TotalSeconds;
 
         // As on Xamarin.Mac: an Unspecified kind is taken as local time; the result is UTC.
         public static explicit operator NSDate(DateTime dt)
@@ -106,37 +78,10 @@ namespace Foundation
         NSData(byte[] bytes) { this.bytes = bytes ?? new byte[0]; }
 
         public static NSData FromArray(byte[] buffer) => new NSData((byte[])buffer.Clone());
-        public static NSData FromString(string s) => new NSData(Encoding.UTF8.GetBytes(s));
-        public static NSData FromString(string s, NSStringEncoding encoding) => FromString(s);
-        public static NSData FromFile(string path) => File.Exists(path) ? new NSData(File.ReadAllBytes(path)) : null;
-        public static NSData FromUrl(NSUrl url) => url?.Path == null ? null : FromFile(url.Path);
-        public static NSData FromStream(Stream stream)
-        {
-            using (var ms = new MemoryStream())
-            {
-                stream.CopyTo(ms);
-                return new NSData(ms.ToArray());
-            }
-        }
-
         public nuint Length => (nuint)bytes.Length;
         public byte[] ToArray() => (byte[])bytes.Clone();
-        public Stream AsStream() => new MemoryStream(bytes, false);
-        public byte this[nint idx] => bytes[(int)idx];
-        public string GetBase64EncodedString(NSDataBase64EncodingOptions options) => Convert.ToBase64String(bytes);
-
-        public bool Save(string file, bool auxiliaryFile)
-        {
-            File.WriteAllBytes(file, bytes);
-            return true;
-        }
-
         // The bytes as UTF-8 text (as NSString would read them).
-        public override string ToString() => Encoding.UTF8.GetString(bytes);
-    }
-
-    public class NSMutableData : NSData
-    {
+        public override string ToString() => System.Text.Encoding.UTF8.GetString(bytes);
     }
 
     public class NSError : NSObject
@@ -152,11 +97,8 @@ namespace Foundation
         }
 
         public static NSString CocoaErrorDomain { get; } = new NSString("NSCocoaErrorDomain");
-        public static NSString PosixErrorDomain { get; } = new NSString("NSPOSIXErrorDomain");
-        public static NSString OsStatusErrorDomain { get; } = new NSString("NSOSStatusErrorDomain");
         public static NSString LocalizedDescriptionKey { get; } = new NSString("NSLocalizedDescription");
         public static NSString FilePathErrorKey { get; } = new NSString("NSFilePath");
-        public static NSString UnderlyingErrorKey { get; } = new NSString("NSUnderlyingError");
 
         public string Domain { get; }
         public nint Code { get; }
@@ -167,11 +109,6 @@ namespace Foundation
             UserInfo[LocalizedDescriptionKey]?.ToString()
             ?? $"The operation couldn’t be completed. ({Domain} error {Code}.)";
 
-        public string LocalizedFailureReason => UserInfo[new NSString("NSLocalizedFailureReason")]?.ToString();
-
-        public static NSError FromDomain(NSString domain, nint code) => new NSError(domain, code);
-        public static NSError FromDomain(NSString domain, nint code, NSDictionary userInfo) => new NSError(domain, code, userInfo);
-
         public override string ToString() => LocalizedDescription;
     }
 
@@ -179,7 +116,5 @@ namespace Foundation
     {
         public NSErrorException(NSError error) : base(error?.LocalizedDescription) { Error = error; }
         public NSError Error { get; }
-        public nint Code => Error.Code;
-        public string Domain => Error.Domain;
     }
 }

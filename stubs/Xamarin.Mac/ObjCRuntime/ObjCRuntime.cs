@@ -12,7 +12,6 @@ namespace ObjCRuntime
     {
         public Selector(string name) { Name = name; }
         public string Name { get; }
-        public IntPtr Handle => IntPtr.Zero;
         public bool Equals(Selector other) => other != null && other.Name == Name;
         public override bool Equals(object obj) => Equals(obj as Selector);
         public override int GetHashCode() => Name?.GetHashCode() ?? 0;
@@ -31,7 +30,6 @@ namespace ObjCRuntime
         public Class(string name) { Name = name; }
         public Type Type { get; }
         public string Name { get; }
-        public IntPtr Handle => IntPtr.Zero;
     }
 
     [AttributeUsage(AttributeTargets.All)]
@@ -41,9 +39,8 @@ namespace ObjCRuntime
 
     public static class Runtime
     {
-        // There are no native objects behind handles here; only objects the stand-in created are known.
-        public static T GetNSObject<T>(IntPtr ptr) where T : NSObject => null;
-        public static NSObject GetNSObject(IntPtr ptr) => null;
+        // Only objects of the stand-in have handles (native ones are unknown here).
+        public static T GetNSObject<T>(IntPtr ptr) where T : NSObject => NSObjectRegistry.Lookup(ptr) as T;
     }
 
     public static class Dlfcn
@@ -70,12 +67,6 @@ namespace ObjCRuntime
 
         public static IntPtr dlsym(IntPtr handle, string symbol) =>
             NativeLibrary.TryGetExport(handle, symbol, out IntPtr p) ? p : IntPtr.Zero;
-
-        public static int dlclose(IntPtr handle)
-        {
-            NativeLibrary.Free(handle);
-            return 0;
-        }
 
         // The value stored at the symbol's address (as for a global constant pointer).
         public static IntPtr GetIntPtr(IntPtr handle, string symbol)
