@@ -12,7 +12,7 @@ namespace Amazon.CloudDrive.UI.Helpers
         /// with beforeChange and skipInitialValue set to false.
         /// </summary>
         public static IObservable<TValue> ObservableForPropertyValue<TViewModel, TValue>(this TViewModel source, Expression<Func<TViewModel, TValue>> property)
-            where TViewModel : IReactiveNotifyPropertyChanged<TViewModel>, IReactiveObject
+            where TViewModel : class
         {
             if (source == null) throw new ArgumentNullException(nameof(source));
             if (property == null) throw new ArgumentNullException(nameof(property));
