@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Threading.Tasks;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Services;

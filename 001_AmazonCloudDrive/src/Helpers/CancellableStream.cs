@@ -25,6 +25,14 @@ namespace Amazon.CloudDrive.Helpers
         }
 
         /// <summary>
+        /// The stream is canceled with the given token; the inner stream is disposed with this one unless leaveOpen.
+        /// </summary>
+        public CancellableStream( Stream innerStream, CancellationToken cancellationToken, bool leaveOpen = false )
+            : this( innerStream, CancellationTokenSource.CreateLinkedTokenSource( cancellationToken ), !leaveOpen )
+        {
+        }
+
+        /// <summary>
         /// Fires when stream is canceled.
         /// </summary>
         public IObservable<Unit> OnCancel => _onCancel;

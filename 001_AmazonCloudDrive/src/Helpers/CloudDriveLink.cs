@@ -3,7 +3,6 @@ using System.Collections.Specialized;
 using System.Linq;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Services.Photos.Model;
-using Amazon.Services.AccountInfo;
 using JetBrains.Annotations;
 
 namespace Amazon.CloudDrive.Helpers

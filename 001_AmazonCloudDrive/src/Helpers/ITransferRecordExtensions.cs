@@ -1,3 +1,4 @@
+using System.Diagnostics.CodeAnalysis;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Services.Events;
 

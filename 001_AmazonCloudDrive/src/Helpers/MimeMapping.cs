@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics.CodeAnalysis;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.FileSystem.Model;
@@ -32,7 +33,7 @@ namespace Amazon.CloudDrive.Helpers
             return MimeTypeMap.GetMimeType(lookupStr);
         }
 
-        public static bool IsImageType([DisallowNull] string fileName)
+        public static bool IsImageType([DisallowNull] this string fileName)
         {
             return GetMimeMapping(fileName).StartsWith(ImageType, StringComparison.OrdinalIgnoreCase);
         }
@@ -46,7 +47,7 @@ namespace Amazon.CloudDrive.Helpers
             return MimeTypeMap.ImageSidecars.Contains(extension);
         }
 
-        public static bool IsVideoType([DisallowNull] string fileName)
+        public static bool IsVideoType([DisallowNull] this string fileName)
         {
             return GetMimeMapping(fileName).StartsWith(VideoType, StringComparison.OrdinalIgnoreCase);
         }

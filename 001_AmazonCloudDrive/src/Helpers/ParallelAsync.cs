@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Amazon.CloudDrive.Extensions;
 using JetBrains.Annotations;
 
 namespace Amazon.CloudDrive.Helpers
@@ -74,7 +73,7 @@ namespace Amazon.CloudDrive.Helpers
         /// Checks cancellation before starting and disposes the enumerator once every item is
         /// processed.
         /// </summary>
-        public static async Task<IList<ParallelAsyncTaskCompleted>> ForEach<TSource>([NotNull] IEnumerable<TSource> source, [NotNull] ParallelAsyncOptions parallelOptions, [NotNull] ParallelAsyncForEachBody<TSource> body, [NotNull] Action<Exception> unhandledException)
+        public static async Task<IList<ParallelAsyncTaskCompleted>> ForEach<TSource>([NotNull] this IEnumerable<TSource> source, [NotNull] ParallelAsyncOptions parallelOptions, [NotNull] ParallelAsyncForEachBody<TSource> body, [NotNull] Action<Exception> unhandledException)
         {
             if (source == null) throw new ArgumentNullException(nameof(source));
             if (parallelOptions == null) throw new ArgumentNullException(nameof(parallelOptions));
@@ -85,13 +84,13 @@ namespace Amazon.CloudDrive.Helpers
             parallelOptions.CancellationToken.ThrowIfCancellationRequested();
 
             using (ParallelAsyncEnumerator<TSource> enumerator =
-                new ParallelAsyncEnumerator<TSource>(source, parallelOptions))
+                new ParallelAsyncEnumerator<TSource>(new ParallelEnumeratorWrapper<TSource>(source), parallelOptions))
             {
                 return await enumerator.ForEach(body, unhandledException).ConfigureAwait(false);
             }
         }
 
-        public static async Task<IList<ParallelAsyncTaskCompleted>> ForEach<TSource>([NotNull] IParallelEnumerator<TSource> source, [NotNull] ParallelAsyncOptions parallelOptions, [NotNull] ParallelAsyncForEachBody<TSource> body, [NotNull] Action<Exception> unhandledException)
+        public static async Task<IList<ParallelAsyncTaskCompleted>> ForEach<TSource>([NotNull] this IParallelEnumerator<TSource> source, [NotNull] ParallelAsyncOptions parallelOptions, [NotNull] ParallelAsyncForEachBody<TSource> body, [NotNull] Action<Exception> unhandledException)
         {
             if (source == null) throw new ArgumentNullException(nameof(source));
             if (parallelOptions == null) throw new ArgumentNullException(nameof(parallelOptions));

@@ -10,12 +10,6 @@ using NullGuard;
 namespace Amazon.CloudDrive.Helpers
 {
     /// <summary>
-    /// Body invoked for each value a worker takes; the token is the enumerator's own source,
-    /// cancelled either by the caller's token or by Dispose.
-    /// </summary>
-    public delegate Task ParallelAsyncForEachBody<in TSource>(TSource value, CancellationToken token);
-
-    /// <summary>
     /// Pulls values from the source and runs them on at most EffectiveMaxDegreeOfParallelism
     /// workers; each worker keeps pulling until the source says no or exit is requested, then
     /// reports a completion.

@@ -209,7 +209,7 @@ namespace Amazon.CloudDrive.Helpers
         /// such as "/" or "C:\".
         /// </summary>
         [CanBeNull]
-        public static string GetParentPathLong([CanBeNull] string path)
+        public static string GetParentPathLong([CanBeNull] this string path)
         {
             if (string.IsNullOrEmpty(path))
             {
@@ -322,7 +322,7 @@ namespace Amazon.CloudDrive.Helpers
         /// </summary>
         /// <param name="path">Path to normalize.</param>
         /// <returns>Normalized path.</returns>
-        public static string NormalizePathWithTrailingSlash(string path)
+        public static string NormalizePathWithTrailingSlash(this string path)
         {
             if (path == null)
             {
@@ -344,7 +344,7 @@ namespace Amazon.CloudDrive.Helpers
         /// </summary>
         /// <param name="path">Path to normalize.</param>
         /// <returns>Normalized path.</returns>
-        public static string NormalizePathWithoutTrailingSlash(string path)
+        public static string NormalizePathWithoutTrailingSlash(this string path)
         {
             if (path == null)
             {
@@ -417,7 +417,7 @@ namespace Amazon.CloudDrive.Helpers
         /// <param name="childPath">Path to check if it's a child path.</param>
         /// <param name="parentPath">Possible parent path.</param>
         /// <returns>True if the path is a child, else false.</returns>
-        public static bool IsPathChildOf([CanBeNull] string childPath, [CanBeNull] string parentPath)
+        public static bool IsPathChildOf([CanBeNull] this string childPath, [CanBeNull] string parentPath)
         {
             if (childPath == null || parentPath == null)
             {
@@ -456,7 +456,7 @@ namespace Amazon.CloudDrive.Helpers
         }
 
         [CanBeNull]
-        public static string GetFileName(string fullPath)
+        public static string GetFileName(this string fullPath)
         {
             if (fullPath == null)
             {

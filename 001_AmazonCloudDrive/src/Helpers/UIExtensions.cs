@@ -5,14 +5,8 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Windows.Input;
 using Amazon.CloudDrive.Controls;
-using Amazon.CloudDrive.Enums;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Nativeimplementation.Common;
-using Amazon.CloudDrive.Nativeimplementation.Controls;
-using Amazon.CloudDrive.Nativeimplementation.Services;
 using Amazon.CloudDrive.Services;
-using Amazon.CloudDrive.Transfers;
-using Amazon.Auth.Account;
 using AppKit;
 using Autofac;
 using Autofac.Core;
@@ -24,8 +18,6 @@ using ObjCRuntime;
 using ReactiveUI;
 using Serilog;
 using Splat;
-using Amazon.CloudDrive.Common;
-using Amazon.CloudDrive.Nativeimplementation.ViewModels;
 using Amazon.CloudDrive.UI;
 using Amazon.CloudDrive.UI.Controls;
 
@@ -260,9 +252,9 @@ namespace Amazon.CloudDrive.Helpers
         public static CABasicAnimation GetAnimationForRotation(RotationAxis axis)
         {
             CABasicAnimation animation;
-            // Only X and Pitch are singled out, so any other axis value, including any that may be
+            // Only Yaw and Pitch are singled out, so any other axis value, including any that may be
             // added later, rotates around z.
-            if (axis == RotationAxis.X)
+            if (axis == RotationAxis.Yaw)
             {
                 animation = CABasicAnimation.FromKeyPath("transform.rotation.x");
             }

@@ -9,7 +9,7 @@ using Amazon.CloudDrive;
 using static Amazon.CloudDrive.App;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.HealthMetrics;
+using static Amazon.CloudDrive.HealthMetrics;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive;
@@ -20,7 +20,7 @@ using JetBrains.Annotations;
 using SQLite;
 using Serilog.Events;
 using System.Diagnostics;
-using Amazon.CloudDrive.Constants;
+using static Amazon.CloudDrive.Constants;
 
 namespace System
 {

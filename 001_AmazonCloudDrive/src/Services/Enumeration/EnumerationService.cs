@@ -174,7 +174,7 @@ namespace Amazon.CloudDrive.Services.Enumeration
             var batch = new List<WalkedFileSystemObject>();
 
             var allWalkedFsosPaths = new List<string>();
-            BlockingCollection<WalkedFileSystemObject> fileSystemStream = _fileSystemWalker.WalkAsync(path, maxSize: _appSettings.FileSystemDatabaseMaxInsertSize, cancellationToken: cancellationToken);
+            BlockingCollection<WalkedFileSystemObject> fileSystemStream = _fileSystemWalker.WalkAsync(path, capacity: _appSettings.FileSystemDatabaseMaxInsertSize, cancellationToken: cancellationToken);
             foreach (var walkedFso in fileSystemStream.GetConsumingEnumerable())
             {
                 // The full batch is flushed before the next item is added, so each batch holds at

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Logging;
 using Serilog;
 
 namespace Amazon.CloudDrive.Services.FileSystem

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Amazon.CloudDrive.Helpers.Announcements;
 using Amazon.CloudDrive.UI;
 using JetBrains.Annotations;
 
