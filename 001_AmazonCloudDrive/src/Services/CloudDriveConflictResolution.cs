@@ -17,6 +17,10 @@ namespace Amazon.CloudDrive.Services {
         /// Cloud Drive will be changed with a "name(X).txt" postfix where X is the next
         /// highest number and the file being uploaded will be left to its original file name.
         /// </summary>
-        RenameExisting
+        RenameExisting,
+        /// <summary>
+        /// If a file with the same name already exists its content is replaced by the upload.
+        /// </summary>
+        Overwrite
     }
 }

@@ -9,10 +9,9 @@ using System.Threading.Tasks;
 using AppKit;
 using Foundation;
 using ObjCRuntime;
-using App;
 using Splat;
 using Environment = App.Environment;
-using IAppShutdown = Amazon.CloudDrive.Worker.IAppShutdown;
+using IAppShutdown = Amazon.CloudDrive.IAppShutdown;
 
 namespace Amazon.CloudDrive.Services
 {

@@ -1,5 +1,5 @@
 namespace Amazon.CloudDrive.Services {
-    using Diagnostics;
+    using Amazon.CloudDrive.Diagnostics;
     using Serilog.Events;
 
     /// <summary>

@@ -3,12 +3,9 @@ using System.Net.Http;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using Amazon.CloudDrive.Services.CloudDrive;
-using AmazonClientMetrics;
 using Newtonsoft.Json;
 using JetBrains.Annotations;
-using Amazon.CloudDrive.Errors;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Responses;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 

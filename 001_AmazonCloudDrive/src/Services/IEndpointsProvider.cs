@@ -1,4 +1,3 @@
-using Amazon.CloudDrive.Responses;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using System.Threading.Tasks;
 

@@ -3,7 +3,6 @@ using System;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using Amazon.CloudDrive.Services.CloudDrive;
-using AmazonClientMetrics;
 using Newtonsoft.Json;
 using System.Reactive.Subjects;
 using Amazon.CloudDrive.Services.CloudDrive.Model;

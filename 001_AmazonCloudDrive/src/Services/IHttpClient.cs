@@ -1,9 +1,7 @@
 using Amazon.CloudDrive.Services.CloudDrive;
-using AmazonClientMetrics;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using Amazon.CloudDrive.Errors;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 
 namespace Amazon.CloudDrive.Services

@@ -1,6 +1,5 @@
 using Amazon.CloudDrive.Helpers;
 using AppKit;
-using App;
 using Foundation;
 using JetBrains.Annotations;
 using System;

@@ -1,17 +1,12 @@
-using Amazon.CloudDrive.IoC;
-using Amazon.CloudDrive.Services.Startup;
 using Autofac;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.Feedback;
 using Amazon.CloudDrive.Services.Events.Models;
-using Amazon.CloudDrive.Services.Security;
 using Amazon.CloudDrive.Services.FileSystem;
 using Amazon.CloudDrive.Services.FileSystem.Model;
 using Amazon.CloudDrive.Services.CloudDrive;
-using Amazon.CloudDrive.Infrastructure.Settings;
-using Amazon.CloudDrive.UI.Events;
 
 namespace Amazon.CloudDrive.Services
 {

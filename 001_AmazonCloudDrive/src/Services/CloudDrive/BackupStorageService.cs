@@ -6,7 +6,6 @@ namespace Amazon.CloudDrive.Services.CloudDrive
     using System.IO;
     using System.Threading;
     using System.Threading.Tasks;
-    using Amazon.CloudDrive.Configuration;
     using Amazon.CloudDrive.Database;
     using Amazon.CloudDrive.Database.ManualUpload;
     using Amazon.CloudDrive.Helpers;

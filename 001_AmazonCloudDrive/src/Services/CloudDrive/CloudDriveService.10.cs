@@ -1,15 +1,7 @@
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
-using Amazon.CloudDrive.Services.Account.Model;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
-using Amazon.CloudDrive.Services.Content.Model;
-using Amazon.CloudDrive.Services.Notifications.Model;
-using Amazon.ClientMetrics;
-using Amazon.ClientMetrics.Contracts.Dimensions;
-using Amazon.Services.Authorization;
-using Amazon.Services.Authorization.Auth;
-using Amazon.Util;
 using Autofac;
 using Newtonsoft.Json;
 using NullGuard;

@@ -7,11 +7,8 @@ using System.Net.Http.Headers;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
-using Amazon.CloudDrive.Framework.Services.NetworkStatus.Model;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
-using Amazon.CloudDrive.Util.IdentityManagement;
-using Amazon.Util;
 using Newtonsoft.Json;
 
 namespace Amazon.CloudDrive.Services.CloudDrive
@@ -22,48 +19,6 @@ namespace Amazon.CloudDrive.Services.CloudDrive
     public partial class CloudDriveService : BaseService, ICloudDriveService, IEndpointsProvider, IDisposable
     {
         #region Account And Settings APIs
-        public async Task<AmazonHttpResponse<Node>> TrashNode(string nodeId, bool recurse = true)
-        {
-            if (nodeId == null)
-            {
-                throw new ArgumentNullException(nameof(nodeId), "[NullGuard] " + nameof(nodeId) + " is null.");
-            }
-            // recurse prints as True or False in the query. The PATCH carries no body.
-            var contentUrl = await GetContentUrl($"trash/{nodeId}?recurse={recurse}").ConfigureAwait(false);
-            var response = await PerformPatchRequest(contentUrl).ConfigureAwait(false);
-            return response.TryReadAs<Node>();
-        }
-
-        public async Task<AmazonHttpResponse<Node>> RestoreTrashedNode(string nodeId)
-        {
-            if (nodeId == null)
-            {
-                throw new ArgumentNullException(nameof(nodeId), "[NullGuard] " + nameof(nodeId) + " is null.");
-            }
-            // Restore is a bodiless PATCH on the node id, mirroring TrashNode.
-            var contentUrl = await GetContentUrl($"restore/{nodeId}").ConfigureAwait(false);
-            var response = await PerformPatchRequest(contentUrl).ConfigureAwait(false);
-            return response.TryReadAs<Node>();
-        }
-
-        /// <summary>
-        /// This Api retrieves account endpoints. 
-        /// </summary>
-        public async Task<AmazonHttpResponse<GetEndpointsResponse>> GetEndpoints()
-        {
-            var contentUrl = await GetContentUrl("endpoint").ConfigureAwait(false);
-            // It is CRUCIAL that we "dispose of this" here. Not doing it
-            // caused memory to slowly build-up in the AppExContainer causing it
-            // to be terminated randomly by the OS
-            using (var response = await PerformGetRequest(contentUrl).ConfigureAwait(false))
-            {
-                // Every call replaces the cached _endpoints with this result, and that cache is
-                // what InternalGetEndpoints and all the URL builders read.
-                _endpoints = await response.TryReadAsAmazonResponseAsync<GetEndpointsResponse>().ConfigureAwait(false);
-                return _endpoints;
-            }
-        }
-
         /// <summary>
         /// This shares the cache and the semaphore with the URL builders, so it never triggers a
         /// parallel refresh.
@@ -103,65 +58,6 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                 }
             }
             return _endpoints;
-        }
-
-        /// <summary>
-        /// This Api retrieves the content url.
-        /// </summary>
-        public async Task<string> GetContentUrl(string path)
-        {
-            if (path == null)
-            {
-                throw new ArgumentNullException(nameof(path), "[NullGuard] " + nameof(path) + " is null.");
-            }
-            var endpoints = await InternalGetEndpoints().ConfigureAwait(false);
-            if (endpoints == null) throw new InvalidOperationException($"Don't have content url endpoints. Unable to procceed with request");
-            Uri baseUrl;
-            if (Uri.TryCreate(endpoints.Content.ContentUrl, UriKind.Absolute, out baseUrl))
-            {
-                // Resolution follows Uri rules. A base of ".../drive/v1/" with "nodes" gives
-                // ".../drive/v1/nodes". Without the trailing slash, the last segment is replaced,
-                // giving ".../drive/nodes". A query string inside path is kept.
-                return new Uri(baseUrl, path).ToString();
-            }
-            throw new ServiceUriException("Unable to resolve content url: " + endpoints.Content.ContentUrl + "  for path " + path);
-        }
-
-        /// <summary>
-        /// This Api retrieves the metadata url.
-        /// </summary>
-        public async Task<string> GetMetadataUrl(string path)
-        {
-            if (path == null)
-            {
-                throw new ArgumentNullException(nameof(path), "[NullGuard] " + nameof(path) + " is null.");
-            }
-            var endpoints = await InternalGetEndpoints().ConfigureAwait(false);
-            if (endpoints == null) throw new InvalidOperationException($"Don't have metadata url endpoints. Unable to procceed with request");
-            Uri baseUrl;
-            if (Uri.TryCreate(endpoints.Content.MetadataUrl, UriKind.Absolute, out baseUrl))
-            {
-                return new Uri(baseUrl, path).ToString();
-            }
-            throw new ServiceUriException("Unable to resolve content url: " + endpoints.Content.ContentUrl + "  for path " + path);
-        }
-
-        public async Task<string> GetThumbnailUrl(string nodeId)
-        {
-            if (nodeId == null)
-            {
-                throw new ArgumentNullException(nameof(nodeId), "[NullGuard] " + nameof(nodeId) + " is null.");
-            }
-            var endpoints = await InternalGetEndpoints().ConfigureAwait(false);
-            if (endpoints == null) throw new InvalidOperationException("Don't have thumbnail url endpoints. Unable to procceed with request");
-            Uri baseUrl;
-            if (Uri.TryCreate(endpoints.Content.ContentUrl, UriKind.Absolute, out baseUrl))
-            {
-                // The thumbnail path hangs off the content URL, not the metadata URL.
-                var path = $"nodes/{nodeId}/thumbnail";
-                return new Uri(baseUrl, path).ToString();
-            }
-            throw new ServiceUriException("Unable to build thumbnail path. " + endpoints.Content.ContentUrl);
         }
 
         #endregion
@@ -867,86 +763,6 @@ namespace Amazon.CloudDrive.Services.CloudDrive
         }
 
         /// <summary>
-        /// This Api creates a folders. Either with or without specified parent.
-        /// </summary>
-        public async Task<AmazonHttpResponse<Node>> CreateFolder(CloudDriveFolderMetadata metadata, string localId = null)
-        {
-            if (metadata == null)
-            {
-                throw new ArgumentNullException(nameof(metadata), "[NullGuard] " + nameof(metadata) + " is null.");
-            }
-            var contentUrl = await GetContentUrl("nodes").ConfigureAwait(false);
-            // localId is added only when non-null; an empty string still yields "?localId=".
-            if (localId != null)
-            {
-                contentUrl += $"?localId={localId}";
-            }
-            // It is CRUCIAL that we "dispose of this" here. Not doing it
-            // caused memory to slowly build-up in the AppExContainer causing it
-            // to be terminated randomly by the OS
-            using (var response = await PerformPostRequest(contentUrl, metadata).ConfigureAwait(false))
-            {
-                return response.TryReadAs<Node>();
-            }
-        }
-
-        /// <summary>
-        ///  This Api retrieves the children under a folder. Any of those children could be a file or a folder itself.
-        /// </summary>
-        public async Task<AmazonHttpResponse<ListChildrenResponse>> ListChildren(string parentNodeId, string filters = null, string startToken = null, string sort = null, int? limit = null, string assetMapping = null, bool? tempLink = null)
-        {
-            if (parentNodeId == null)
-            {
-                throw new ArgumentNullException(nameof(parentNodeId), "[NullGuard] " + nameof(parentNodeId) + " is null.");
-            }
-            var query = BuildListQueryParameters(filters, startToken, sort, limit, assetMapping, tempLink);
-            // The query is part of the relative path, so it survives Uri resolution against the
-            // content URL.
-            var contentUrl = await GetContentUrl($"nodes/{parentNodeId}/children" + query).ConfigureAwait(false);
-
-            // It is CRUCIAL that we "dispose of this" here. Not doing it
-            // caused memory to slowly build-up in the AppExContainer causing it
-            // to be terminated randomly by the OS
-            using (var response = await PerformGetRequest(contentUrl).ConfigureAwait(false))
-            {
-                return response.TryReadAs<ListChildrenResponse>();
-            }
-        }
-
-        /// <summary>
-        ///  This Api retrieves the nodes matching the given filters.
-        /// </summary>
-        public async Task<AmazonHttpResponse<ListNodesResponse>> ListNodes(string filters = null, string startToken = null, string sort = null, int? limit = null, string assetMapping = null, bool? tempLink = null)
-        {
-            var query = BuildListQueryParameters(filters, startToken, sort, limit, assetMapping, tempLink);
-            var contentUrl = await GetContentUrl($"nodes" + query).ConfigureAwait(false);
-            
-            // It is CRUCIAL that we "dispose of this" here. Not doing it
-            // caused memory to slowly build-up in the AppExContainer causing it
-            // to be terminated randomly by the OS
-            using (var response = await PerformGetRequest(contentUrl).ConfigureAwait(false))
-            {
-                return response.TryReadAs<ListNodesResponse>();
-            }
-        }
-
-        public async Task<AmazonHttpResponse<NodeIdListResponse>> GetReupdateList(string startToken = null, int limit = 200)
-        {
-            // The fixed query is already percent-encoded: owner-only nodes with
-            // removeFromReupdateList false, newest removeFromReupdateListTime first. startToken is
-            // added only when non-blank; a null interpolates to nothing.
-            var contentUrl = await GetContentUrl($"nodes?filters=ownerOnly%3Atrue+AND+removeFromReupdateList%3Afalse&sort=%5B%22removeFromReupdateListTime+DESC%22%5D&limit={limit}{(string.IsNullOrWhiteSpace(startToken) ? null : $"&startToken={startToken}")}").ConfigureAwait(false);
-            
-            // It is CRUCIAL that we "dispose of this" here. Not doing it
-            // caused memory to slowly build-up in the AppExContainer causing it
-            // to be terminated randomly by the OS
-            using (var response = await PerformGetRequest(contentUrl).ConfigureAwait(false))
-            {
-                return response.TryReadAs<NodeIdListResponse>();
-            }
-        }
-
-        /// <summary>
         /// Every query starts with resourceVersion, V2 by default. Each present value adds
         /// "name=value&amp;", and the trailing "&amp;" is trimmed at the end. For example, limit 50
         /// alone gives "?resourceVersion=V2&amp;limit=50". Values are appended as given, so callers
@@ -981,75 +797,6 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             }
             queryParams = queryParams.TrimEnd('?', '&');
             return queryParams;
-        }
-
-        /// <summary>
-        /// Adds property to a certain node.
-        /// It populates the global property repo per requirement of PF Group and also stores the property
-        /// under the property key in the node in case extra opertions are requireds.
-        /// </summary>
-        public async Task<AmazonHttpResponse<PropertyResponse>> AddPropertyToNode(string nodeId, string owner, string key, string value)
-        {
-            if (nodeId == null)
-            {
-                throw new ArgumentNullException(nameof(nodeId), "[NullGuard] " + nameof(nodeId) + " is null.");
-            }
-            if (owner == null)
-            {
-                throw new ArgumentNullException(nameof(owner), "[NullGuard] " + nameof(owner) + " is null.");
-            }
-            if (key == null)
-            {
-                throw new ArgumentNullException(nameof(key), "[NullGuard] " + nameof(key) + " is null.");
-            }
-            if (value == null)
-            {
-                throw new ArgumentNullException(nameof(value), "[NullGuard] " + nameof(value) + " is null.");
-            }
-
-            // The segments are joined as given, so a slash inside nodeId, owner or key adds extra
-            // path segments.
-            var contentUrl = await GetContentUrl("properties/" + nodeId + "/" + owner + "/" + key).ConfigureAwait(false);
-
-            // The body repeats the key and node id alongside the value.
-            var serializedData = JsonConvert.SerializeObject(new PropertyResponse()
-            {
-                Value = value,
-                Key = key,
-                Nodeid = nodeId
-            });
-            using (var response = await PerformPutRequest(contentUrl, serializedData).ConfigureAwait(false))
-            {
-                return response.TryReadAs<PropertyResponse>();
-            }
-        }
-
-        /// <summary>
-        /// Gets property from a certain node through the property key once the property was added.
-        /// It retreieves the property as a stand-alone object from the global property. 
-        /// </summary>
-        public async Task<AmazonHttpResponse<PropertyResponse>> GetPropertyFromNode(string nodeId, string owner, string key)
-        {
-            if (nodeId == null)
-            {
-                throw new ArgumentNullException(nameof(nodeId), "[NullGuard] " + nameof(nodeId) + " is null.");
-            }
-            if (owner == null)
-            {
-                throw new ArgumentNullException(nameof(owner), "[NullGuard] " + nameof(owner) + " is null.");
-            }
-            if (key == null)
-            {
-                throw new ArgumentNullException(nameof(key), "[NullGuard] " + nameof(key) + " is null.");
-            }
-
-            // Same path layout as AddPropertyToNode, so a property is read back with the same
-            // nodeId, owner and key it was written with.
-            var contentUrl = await GetContentUrl("properties/" + nodeId + "/" + owner + "/" + key).ConfigureAwait(false);
-            using (var response = await PerformGetRequest(contentUrl).ConfigureAwait(false))
-            {
-                return response.TryReadAs<PropertyResponse>();
-            }
         }
 
         #endregion

@@ -6,21 +6,14 @@ using System.Reactive;
 using System.Reactive.Concurrency;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
-using Amazon.Common;
-using Amazon.CloudDrive.ConditionHandlers;
-using Amazon.CloudDrive.Data;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Services.AmazonDrive.Model;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
-using Amazon.CloudDrive.Model.Common;
 using Autofac;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using ReactiveUI;
 using Splat;
-using Common.Helpers;
-using Amazon.CloudDrive.Model;
 using Serilog.Events;
 using System.Collections.Concurrent;
 using System.Net.Http.Headers;
@@ -30,45 +23,6 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 {
 	public partial class CloudDriveService : BaseService, ICloudDriveService, IEndpointsProvider, IDisposable
 	{
-        public async Task<AmazonHttpResponse> DeletePropertyFromNode(
-            string nodeId,
-            string owner,
-            string key)
-        {
-            if (nodeId == null)
-            {
-                throw new ArgumentNullException(nameof(nodeId));
-            }
-            if (owner == null)
-            {
-                throw new ArgumentNullException(nameof(owner));
-            }
-            if (key == null)
-            {
-                throw new ArgumentNullException(nameof(key));
-            }
-            HttpRequestMessage req = null;
-            try
-            {
-                var url = $"{NodesUrl}/{nodeId}/properties/{owner}/{key}";
-                req = CreateRequest(HttpMethod.Delete, url);
-                var res = await Client.SendAsync(req).ConfigureAwait(false);
-                var result = await res.TryReadAsAmazonResponseAsync<EmptyResponse>().ConfigureAwait(false);
-                return result;
-            }
-            finally
-            {
-                // req is only assigned after the try begins, so if CreateRequest or the URL build
-                // throws, req is still null here and this dereference replaces the original
-                // exception.
-                App.AddHealthMetricWithPivot(
-                    HealthMetrics.CloudDriveService.DeleteProperty,
-                    _localization.RegionPivot,
-                    1,
-                    string.Format("{0}: {1}", req.Method, req.RequestUri.PathAndQuery));
-            }
-        }
-
         public async Task<AmazonHttpResponse<AggregationResponse>> GetAggregation(
             AggregationCategory category,
             AggregationContext aggregationContext,
@@ -221,7 +175,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             // Converts seconds to milliseconds, so 5 becomes 5000.
             return _appSettings.NetworkThrottlingMaxSleepTimeInSeconds * 1000;
         }
-        public async Task<AmazonHttpResponse<ObservableStream>> GetThumbnail(
+        public async Task<AmazonHttpResponse<ObservableStream>> DownloadThumbnail(
                 string nodeId,
                 string ownerId = null,
                 string viewBox = null,
@@ -290,35 +244,6 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             };
 
             return result;
-        }
-        public async Task<AmazonHttpResponse<ListPropertiesResponse>> ListPropertyOnNode(
-            string nodeId,
-            string owner)
-        {
-            if (nodeId == null)
-            {
-                throw new ArgumentNullException(nameof(nodeId));
-            }
-            if (owner == null)
-            {
-                throw new ArgumentNullException(nameof(owner));
-            }
-            try
-            {
-                var url = $"{NodesUrl}/{nodeId}/properties/{owner}";
-                var req = CreateRequest(HttpMethod.Get, url);
-                var res = await Client.SendAsync(req).ConfigureAwait(false);
-                var result = await res.TryReadAsAmazonResponseAsync<ListPropertiesResponse>().ConfigureAwait(false);
-                return result;
-            }
-            finally
-            {
-                // Recorded even when the request throws, but without the method and path that the
-                // other metrics carry.
-                App.AddHealthMetricWithPivot(
-                    HealthMetrics.CloudDriveService.ListProperty,
-                    _localization.RegionPivot);
-            }            
         }
     }
 }

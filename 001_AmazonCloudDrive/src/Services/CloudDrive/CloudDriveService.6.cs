@@ -6,11 +6,8 @@ using System.Net.Http.Headers;
 using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Database;
-using Amazon.CloudDrive.Flags;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
-using Amazon.Core;
-using Amazon.Core.Constants;
 using Newtonsoft.Json;
 using Serilog.Events;
 using Splat;
@@ -37,7 +34,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                         onNext(response);
                         // The checkpoint is recorded only after onNext returns, so a page whose
                         // handler threw is not counted as delivered.
-                        lastCheckpoints.Add(response.Content.Checkpoint);
+                        lastCheckpoints.Add(response.Data.Checkpoint);
                     });
             do
             {
@@ -207,41 +204,6 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 
             var httpResponse = await Client.SendAsync(httpRequest).ConfigureAwait(false);
             var response = await httpResponse.TryReadAsAmazonResponseAsync<Node>().ConfigureAwait(false);
-
-            return response!;
-        }
-
-        public async Task<AmazonHttpResponse<GetNodeResumeResponse>> GetNodeResume(string id, CloudDriveIdType resumeIdType)
-        {
-            string url;
-            switch (resumeIdType)
-            {
-                case CloudDriveIdType.NodeId:
-                    // NodeId is the only branch with no query parameter. For this case the id is
-                    // carried only in the request body below.
-                    url = await GetMetadataUrl("resume/node").ConfigureAwait(false);
-                    break;
-                case CloudDriveIdType.SingleUseDownloadId:
-                    url = await GetMetadataUrl($"resume/download?downloadId={id}").ConfigureAwait(false);
-                    break;
-                case CloudDriveIdType.TransactionId:
-                    url = await GetMetadataUrl($"resume/transaction?transactionId={id}").ConfigureAwait(false);
-                    break;
-                case CloudDriveIdType.UploadId:
-                    url = await GetMetadataUrl($"resume/upload?uploadId={id}").ConfigureAwait(false);
-                    break;
-                default:
-                    throw new ArgumentOutOfRangeException(nameof(resumeIdType), resumeIdType, null);
-            }
-
-            var httpRequest = CreateRequest(HttpMethod.Get, url);
-            // The body is attached for every id type, and nodeId is set to the id whatever kind of
-            // id it is.
-            var content = new AmazonJsonContent(new GetNodeResumeRequest { nodeId = id });
-            httpRequest.Content = content;
-
-            var httpResponse = await Client.SendAsync(httpRequest).ConfigureAwait(false);
-            var response = await httpResponse.TryReadAsAmazonResponseAsync<GetNodeResumeResponse>().ConfigureAwait(false);
 
             return response!;
         }

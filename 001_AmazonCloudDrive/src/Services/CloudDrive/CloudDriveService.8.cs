@@ -59,7 +59,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 		/// <returns>The content URL</returns>
 		public async Task<string> GetContentUrl(string path)
 		{
-			GetEndpointsResponse result = await InternalGetEndpoints().ConfigureAwait(false);
+			GetEndpointsResponse result = (await InternalGetEndpoints().ConfigureAwait(false)).Data;
 			// The path is appended without a separator, so it must fit the form of contentUrl,
 			// e.g. "nodes/abc" after a base ending in "/".
 			return result.contentUrl + path;
@@ -72,7 +72,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 		/// <returns>The metadata URL</returns>
 		public async Task<string> GetMetadataUrl(string path)
 		{
-			GetEndpointsResponse result = await InternalGetEndpoints().ConfigureAwait(false);
+			GetEndpointsResponse result = (await InternalGetEndpoints().ConfigureAwait(false)).Data;
 			return result.metadataUrl + path;
 		}
 
@@ -83,7 +83,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 		/// <returns>The thumbnail URL</returns>
 		public async Task<string> GetThumbnailUrl(string nodeId)
 		{
-			GetEndpointsResponse result = await InternalGetEndpoints().ConfigureAwait(false);
+			GetEndpointsResponse result = (await InternalGetEndpoints().ConfigureAwait(false)).Data;
 			// Gives thumbnailServiceUrl + "v1/thumbnail/" + nodeId, e.g. "v1/thumbnail/abc" after
 			// the base; the base must end in "/" for a valid address.
 			return result.thumbnailServiceUrl + "v1" + "/thumbnail/" + nodeId;

@@ -3,16 +3,10 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
-using Amazon.CloudDrive.Services.AccountCloudProperties;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
-using Amazon.CloudDrive.Services.Models;
-using Amazon.Foundation.Extensibility;
-using CloudDrive.Helpers;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
-using OdinSDK.OdinLibrary.Metrics;
-using OdinSDK.OdinLibrary.Model;
 using Serilog.Events;
 
 namespace Amazon.CloudDrive.Services.CloudDrive

@@ -3,12 +3,10 @@ using Amazon.CloudDrive.Services.FileSystem.Model;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using AmazonClientMetrics;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using Amazon.CloudDrive.Database.ManualUpload;
 using JetBrains.Annotations;
-using Amazon.CloudDrive.Responses;
 
 namespace Amazon.CloudDrive.Services.CloudDrive
 {

@@ -3,11 +3,9 @@ using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FileSystem.Model;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Responses;
 using System.Threading;
 using System.Threading.Tasks;
 using JetBrains.Annotations;
-using Amazon.CloudDrive.Errors;
 
 namespace Amazon.CloudDrive.Services.CloudDrive
 {

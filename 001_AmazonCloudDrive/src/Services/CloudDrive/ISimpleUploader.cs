@@ -3,10 +3,8 @@ using Amazon.CloudDrive.Services.FileSystem.Model;
 using System.IO;
 using Amazon.CloudDrive.Services.CloudDrive;
 using Newtonsoft.Json;
-using Amazon.CloudDrive.Responses;
 using System.Threading.Tasks;
 using JetBrains.Annotations;
-using Amazon.CloudDrive.Errors;
 
 namespace Amazon.CloudDrive.Services.CloudDrive
 {

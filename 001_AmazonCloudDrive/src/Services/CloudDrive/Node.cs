@@ -1,5 +1,4 @@
 using Amazon.CloudDrive.Database.ManualUpload;
-using Amazon.CloudDrive.Infrastructure.Settings;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.FileSystem.Model;

@@ -10,10 +10,8 @@ using Akavache;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.CloudDrive;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Helpers.Pivots;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.Photos;
-using Amazon.CloudDrive.Settings;
 using Amazon.CloudDrive.StartupTasks;
 using Amazon.CloudDrive.UI;
 using JetBrains.Annotations;
@@ -126,7 +124,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             
             
             // Get the current nodes children.
-            List<Node> children = await GetChildren(nodeId, NodeKind.FOLDER).ConfigureAwait(false);
+            List<Node> children = await GetChildren(nodeId, NodeKind.Folder).ConfigureAwait(false);
             var childrenWithPath = children.Select(c => new PathNode(c, current.Depth + 1));
             
             var nodePath = new NodeBranch
@@ -256,7 +254,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             }
 
             // We didn't get it. Fake it!
-            return new Node {Name = string.Empty, NodeId = null, Kind = NodeKind.FOLDER, IsRoot = true};
+            return new Node {Name = string.Empty, NodeId = null, Kind = NodeKind.Folder, IsRoot = true};
         }
 
         /// <summary>
@@ -385,7 +383,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             if (childNode == null) throw new ArgumentNullException(nameof(childNode));
             var nodes = new List<Node>();
             // A root child returns null here, so the root has an empty parent list.
-            Node current = await GetParent(childNode.NodeId, NodeKind.FOLDER, source: source).ConfigureAwait(false);
+            Node current = await GetParent(childNode.NodeId, NodeKind.Folder, source: source).ConfigureAwait(false);
             if (current == null)
             {
                 return new PathNodeList();
@@ -399,7 +397,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                 {
                     nodes.Add(current);
                     
-                    current = await GetParent(current.NodeId, NodeKind.FOLDER, source: source).ConfigureAwait(false);
+                    current = await GetParent(current.NodeId, NodeKind.Folder, source: source).ConfigureAwait(false);
                 }
                 catch (NodeNotFoundException)
                 {
@@ -453,7 +451,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             {
                 PathNodeList parents = await GetParents(node).ConfigureAwait(false);
                 // This is true only when the node itself is available but some ancestor is not.
-                return node.Status == NodeStatus.AVAILABLE && parents.Any(x => x.Node.Status != NodeStatus.AVAILABLE);
+                return node.Status == NodeStatus.Available && parents.Any(x => x.Node.Status != NodeStatus.Available);
             }
             catch (NodeNotFoundException)
             {
@@ -478,7 +476,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             
             // The node's own status is checked first, which avoids a parent walk for nodes that
             // are plainly deleted.
-            if (node.Status == NodeStatus.TRASH || node.Status == NodeStatus.PURGED)
+            if (node.Status == NodeStatus.Trash || node.Status == NodeStatus.Purged)
             {
                 return true;
             }
@@ -486,7 +484,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             try
             {
                 var parentPath = await GetParents(node, source).ConfigureAwait(false);
-                return parentPath.Any(x => x.Node?.Status == NodeStatus.TRASH || x.Node?.Status == NodeStatus.PURGED);
+                return parentPath.Any(x => x.Node?.Status == NodeStatus.Trash || x.Node?.Status == NodeStatus.Purged);
             }
             catch (NodeNotFoundException)
             {
@@ -531,7 +529,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                 Node node = await GetNode(nodeId, source).ConfigureAwait(false);
                 // Either the node itself is not available, or one of its ancestors is trashed or
                 // purged. A node that cannot be found counts as unavailable.
-                return node.Status != NodeStatus.AVAILABLE || await IsNodeDeleted(node, source);
+                return node.Status != NodeStatus.Available || await IsNodeDeleted(node, source);
             }
             catch (NodeNotFoundException)
             {
@@ -552,7 +550,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
         /// <param name="source">Where the data should be retrieved from, defaults to NetworkIfNotInDatabase.</param>
         /// <returns>The parent Node of the child node, or null of the node is a root node.</returns>
         [ItemCanBeNull]
-        public async Task<Node> GetParent([NotNull] string childNodeId, [NotNull] string nodeKind = NodeKind.FOLDER, [CanBeNull] string status = null, NodeSource source = NodeSource.NetworkIfNotInDatabase)
+        public async Task<Node> GetParent([NotNull] string childNodeId, [NotNull] string nodeKind = NodeKind.Folder, [CanBeNull] string status = null, NodeSource source = NodeSource.NetworkIfNotInDatabase)
         {
             if (childNodeId == null) throw new ArgumentNullException(nameof(childNodeId));
             if (nodeKind == null) throw new ArgumentNullException(nameof(nodeKind));
@@ -615,7 +613,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
         ///  <exception cref="Exception">
         ///  Will throw an exception if it is unable to retrieve the nodes or they don't exist.
         ///  </exception>
-        public async Task<List<Node>> GetChildren([NotNull] string nodeId, [CanBeNull]string nodeKind = null, [NotNull] string status = NodeStatus.AVAILABLE, NodeSource source = NodeSource.NetworkIfNotInDatabase)
+        public async Task<List<Node>> GetChildren([NotNull] string nodeId, [CanBeNull]string nodeKind = null, [NotNull] string status = NodeStatus.Available, NodeSource source = NodeSource.NetworkIfNotInDatabase)
         {
             if (nodeId == null) throw new ArgumentNullException(nameof(nodeId));
             if (status == null) throw new ArgumentNullException(nameof(status));
@@ -672,7 +670,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
         public async Task<int> GetDirectChildCount(
             [NotNull] string nodeId,
             [CanBeNull] string nodeKind = null,
-            [NotNull] string status = NodeStatus.AVAILABLE,
+            [NotNull] string status = NodeStatus.Available,
             NodeSource source = NodeSource.NetworkIfNotInDatabase)
         {
             if (nodeId == null) throw new ArgumentNullException(nameof(nodeId));
@@ -753,7 +751,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
         public async Task<IEnumerable<AlbumMetadata>> GetAllAlbumMetadata()
         {
             var albums = new List<AlbumMetadata>();
-            var albumNodes = _cloudDriveDatabase.ListNodes(NodeKind.VISUAL_COLLECTION, NodeStatus.AVAILABLE);
+            var albumNodes = _cloudDriveDatabase.ListNodes(NodeKind.VisualCollection, NodeStatus.Available);
 
             foreach (var node in albumNodes)
             {

@@ -3,7 +3,6 @@ using System.IO;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Infrastructure.FileSystem.Mac;
 using Serilog;
 
 namespace Amazon.CloudDrive.Services.MultipartUpload

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.FileSystem;

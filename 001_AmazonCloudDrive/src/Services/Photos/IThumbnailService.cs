@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Amazon.CloudDrive.Services.DI;
 using JetBrains.Annotations;
 
 namespace Amazon.CloudDrive.Services.Photos

@@ -8,7 +8,6 @@ using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.Photos.Model;
 using Amazon.CloudDrive.Services.PushNotifications.Model;
 using Newtonsoft.Json;
-using Amazon.CloudDrive.Services.Resources;
 
 namespace Amazon.CloudDrive.Services.Photos
 {

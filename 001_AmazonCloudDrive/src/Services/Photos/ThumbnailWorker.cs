@@ -16,7 +16,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Serilog;
-using Constants = Amazon.CloudDrive.Services.CloudDrive.Constants;
+using Constants = Amazon.CloudDrive.Constants;
 
 namespace Amazon.CloudDrive.Services.Photos
 {

@@ -5,9 +5,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive.Model
     using System;
     using System.Reactive.Linq;
     using System.Threading.Tasks;
-    using Components.AWACSLogging;
     using JetBrains.Annotations;
-    using Logging;
     using ReactiveUI;
     using Services;
     using Workers;

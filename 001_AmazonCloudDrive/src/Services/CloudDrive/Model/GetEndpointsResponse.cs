@@ -5,7 +5,6 @@ namespace Amazon.CloudDrive.Services.CloudDrive.Model
     using System.Diagnostics.CodeAnalysis;
     using Infrastructure.Json;
     using JetBrains.Annotations;
-    using Network;
     using Newtonsoft.Json;
 
     #endregion

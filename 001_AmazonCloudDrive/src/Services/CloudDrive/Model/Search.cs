@@ -1,11 +1,9 @@
-using Amazon.CloudDrive.Services.Logging;
 using Newtonsoft.Json;
 using Amazon.CloudDrive.Database;
 using Newtonsoft.Json.Linq;
 using System.Dynamic;
 using Newtonsoft.Json.Converters;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
-using Amazon.CloudDrive.Responses;
 
 namespace Amazon.CloudDrive.Services.CloudDrive.Model
 {

@@ -6,7 +6,6 @@ namespace Amazon.CloudDrive.Services.CloudDrive.Model
     using System.Linq;
     using Database.CloudDrive;
     using JetBrains.Annotations;
-    using Network;
     using Newtonsoft.Json;
 
     #endregion

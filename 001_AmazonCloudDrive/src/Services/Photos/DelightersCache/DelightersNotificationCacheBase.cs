@@ -4,8 +4,6 @@ namespace Amazon.CloudDrive.Services.Photos.DelightersCache
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading.Tasks;
-    using CloudDrive.Services;
-    using CloudDrive.Services.Cache;
     using Helpers;
     using JetBrains.Annotations;
     using PopupNotificationCenter;

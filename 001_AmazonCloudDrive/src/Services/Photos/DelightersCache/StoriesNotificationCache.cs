@@ -2,7 +2,6 @@ namespace Amazon.CloudDrive.Services.Photos.DelightersCache
 {
     using System;
     using System.Collections.Generic;
-    using CloudDrive.Services.Cache;
     using JetBrains.Annotations;
     using PopupNotificationCenter.Story;
     using Serilog;

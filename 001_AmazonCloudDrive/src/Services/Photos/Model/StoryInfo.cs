@@ -3,7 +3,7 @@ namespace Amazon.CloudDrive.Services.Photos.Model
     using System;
     using System.Collections.Generic;
     using System.Globalization;
-    using CloudDrive.Helpers;
+    using Amazon.CloudDrive.Helpers;
     using JetBrains.Annotations;
 
     /// <summary>
