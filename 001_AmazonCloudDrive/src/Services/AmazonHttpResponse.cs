@@ -43,5 +43,10 @@ namespace Amazon.CloudDrive.Services
     public class AmazonHttpResponse<T> : AmazonHttpResponse where T : class
     {
         public T Data { get; set; }
+
+        /// <summary>
+        /// The parsed body (null when there is none), e.g. (Node)await service.GetNode(id).
+        /// </summary>
+        public static explicit operator T(AmazonHttpResponse<T> response) => response?.Data;
     }
 }

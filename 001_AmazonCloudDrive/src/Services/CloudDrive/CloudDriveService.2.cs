@@ -121,14 +121,14 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                 // The marketplace decides which download path template is used; see
                 // GetDownloadPath.
                 string downloadUrl = GetDownloadPath(nodeId, ServiceHost.MarketPlaceId);
+                if (ServiceHost.MarketPlaceId == Marketplaces.Default.Id) downloadUrl = downloadUrl + "?" + "download=true";
                 var contentUrl = await GetContentUrl(downloadUrl).ConfigureAwait(false);
 
-                if (ServiceHost.MarketPlaceId == Marketplaces.Default.Id) downloadUrl = downloadUrl + "?" + "download=true";
                 // The first GET returns a recipe whose Content.Uri is where the bytes are served;
                 // the second request goes to that address.
                 var response = await PerformGetRequest(contentUrl, null);
                 var amazonHttpResponse = response.TryReadAs<RecipeResponse>();
-                httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, amazonHttpResponse.Content.Uri);
+                httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, amazonHttpResponse.Data.Uri);
                 // byteFrom defaults to 0, so a Range header is sent unless the caller passes null.
                 // A null byteTo leaves the range open-ended. From 100 to 199 requests bytes 100
                 // through 199 inclusive, which is 100 bytes.
@@ -166,15 +166,6 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             {
                 throw new ArgumentNullException(nameof(rawStream), "[NullGuard] " + nameof(rawStream) + " is null.");
             }
-            // Only SHA-256 keywords pass; a null Keyword skips the check.
-            if (metadata.Keyword != null)
-            {
-                if (metadata.Keyword.Type != "SHA-256")
-                {
-                    throw new ArgumentException("[ArgumentTypeGuard] CreateFile only supports type 'SHA-256'.");
-                }
-            }
-
             var contentUrl = await GetContentUrl("nodes").ConfigureAwait(false);
             // For example, suppress Deduplication with localId "abc" gives
             // "nodes?suppress=deduplication&localId=abc", with the enum name lowercased. Because
@@ -199,7 +190,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 
             using (
                 var str =
-                    new AmazonStreamContent(rawStream, buffer: _appSettings.CloudDriveServiceUploadNetworkBuffer,
+                    new AmazonStreamContent(rawStream, bufferSize: _appSettings.CloudDriveServiceUploadNetworkBuffer,
                             cancellationToken: cancellationToken))
             {
                 // The boundary comes from the local clock's ticks, so it differs from call to
@@ -208,16 +199,15 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                 {
                     {new StringContent(JsonConvert.SerializeObject(metadata)), "metadata"}
                 };
-                var content = new MultipartContent() { multiPartContent, str };
                 var response = await UploadFileWithTimeoutAsync<TResult>(
                     rawStream,
-                    null,
-                    new HttpRequestMessage(HttpMethod.Post, contentUrl) { Content = content },
-                    cancellationToken).ConfigureAwait(false);
+                    metadata.Md5,
+                    new HttpRequestMessage(HttpMethod.Post, contentUrl),
+                    cancellationToken, c => { multiPartContent.Add(c); return multiPartContent; }).ConfigureAwait(false);
 
                 var props = ConvertStreamToProperties(rawStream);
                 props[DiagnosticsReport.UploadRequestID] = response.AmazonRequestId;
-                props[DiagnosticsReport.CloudDriveClientSideId] = metadata.ClientSideId;
+                props[DiagnosticsReport.CloudDriveClientSideId] = localId;
 
                 // Conflict, OK and Accepted responses are passed back unchanged.
                 if (response.StatusCode == System.Net.HttpStatusCode.Conflict || response.StatusCode == System.Net.HttpStatusCode.OK || response.StatusCode == System.Net.HttpStatusCode.Accepted)
@@ -229,7 +219,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 
                 // For any other status, the caller gets a fresh TResult carrying only the request,
                 // status and error fields of the response; its parsed content is not kept.
-                var cloudNode = new TResult();
+                var cloudNode = new AmazonHttpResponse<TResult>();
                 AmazonHttpResponse cloudResponse = cloudNode;
                 SetGenericProperties(ref cloudResponse, response);
                 props["CloudDriveServcie_ServerResponseForUploadRequest"] = cloudNode.RawBody;
@@ -239,7 +229,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                 if (response.ErrorType != null || cloudNode.RawBody.Length == 0)
                 {
                     var ex = new CloudUploadException(ExceptionType.UploadRequestFailed, cloudNode.StatusCode.ToString(), cloudNode.AmazonRequestId, cloudNode.Error);
-                    ex.Data.Add(DiagnosticsReport.CloudDriveClientSideId, metadata.ClientSideId);
+                    ex.Data.Add(DiagnosticsReport.CloudDriveClientSideId, localId);
                     cancellationToken.TrackSentry(Result.UploadRequestFailed, ex, props);
                     App.AddHealthMetric(HealthMetrics.Failure.CloudUploadExceptionCreateFileResponseException,
                         1, response.StatusCode, nameof(CreateFile));
@@ -276,19 +266,13 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                 cancellationTokenRegistration = cancellationToken.RegisterSentryBreadcrumb(Result.AbortedByClient, extra);
                 isAbortedByClient = true;
 
-                var contentUrl = await GetContentUrl("tree").ConfigureAwait(false);
+                var contentUrl = await GetContentUrl("tree" + metadata.ToUrlEncodedQuery()).ConfigureAwait(false);
                 using (
                     var request = new HttpRequestMessage(HttpMethod.Put, contentUrl))
                 {
                     request.Headers.Add("x-cd-overwrite", "true");
                     request.Headers.Add("x-cd-name", metadata.Name);
                     request.Headers.Add("x-cd-kind", "FILE");
-                    request.Headers.Add("x-cd-path", metadata.Path);
-                    // The client-side id header is sent only when there is a non-empty value.
-                    if (!string.IsNullOrEmpty(metadata.ClientSideId))
-                    {
-                        request.Headers.Add("x-cd-client-side-id", metadata.ClientSideId);
-                    }
                     var response = await UploadFileWithTimeoutAsync<TResult>(
                         rawStream,
                         md5,
@@ -355,16 +339,12 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                 // finally block reports AbortedByClient.
                 isAbortedByClient = true;
 
-                // The resume PUT targets the upload URL for the resume record's ID. Its Version
-                // goes out as the content-version header beside the identity From header.
-                var contentUrl = await GetUploadUrl(resumeInfo.ID);
-                var appendVersion = IdentityManagement.GetIdentityHeaderValue(_appSettings);
+                // The resume PUT targets the upload URL for the resume record's node id.
+                var contentUrl = await GetUploadUrl(resumeInfo.NodeId, null);
 
                 using (var request = new HttpRequestMessage(HttpMethod.Put, contentUrl))
                 {
-                    request.Headers.Add("x-cd-content-version", resumeInfo.Version.ToString());
                     request.Headers.Add("x-cd-overwrite", "true");
-                    request.Headers.Add("From", appendVersion);
                     var response = await UploadFileWithTimeoutAsync<TResult>(
                         rawStream,
                         md5,
@@ -432,7 +412,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                 cancellationTokenRegistration = cancellationToken.RegisterSentryBreadcrumb(Result.AbortedByClient, extra);
                 isAbortedByClient = true;
 
-                var contentUrl = await GetUploadUrl(nodeId);
+                var contentUrl = await GetUploadUrl(nodeId, null);
                 using (var request = new HttpRequestMessage(HttpMethod.Put, contentUrl))
                 {
                     // bool.ToString sends "True" or "False".
@@ -443,16 +423,6 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                         md5,
                         request,
                         cancellationToken).ConfigureAwait(false);
-                    // A 200 here returns a new TResult flagged AbortedByClient with only RawBody
-                    // copied. It skips the breadcrumb and metric branch below, but the finally
-                    // block still runs.
-                    if (response.StatusCode == System.Net.HttpStatusCode.OK)
-                    {
-                        var cNode = new TResult();
-                        cNode.AbortedByClient = true;
-                        cNode.RawBody = response.RawBody;
-                        return cNode;
-                    }
                     var props = extra;
                     props[DiagnosticsReport.UploadRequestID] = response.AmazonRequestId;
 

@@ -92,7 +92,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 
                         try
                         {
-                            App.AddHealthMetric(HealthMetrics.CloudDriveService.GetChanges, 1, LogEventLevel.Information);
+                            App.AddHealthMetric(HealthMetrics.CloudDriveService.GetChanges, 1, null, LogEventLevel.Information);
                             httpResponseMessage = await client.SendAsync(httpRequest, CancellationToken.None).ConfigureAwait(false);
                             amazonRequestId = httpResponseMessage.Headers.GetValue(UploadHeaderRequestId);
                         }
@@ -157,7 +157,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                     }
                     catch (GetChangesStreamException e)
                     {
-                        App.AddHealthMetric(HealthMetrics.CloudDriveDatabase.GetChangesResponseReadError, 1, LogEventLevel.Error);
+                        App.AddHealthMetric(HealthMetrics.CloudDriveDatabase.GetChangesResponseReadError, 1, null, LogEventLevel.Error);
                         
                         _logger.Warning("getChanges stream failed; retry {0} of {1}", i, _appSettings.CloudDriveServiceRetries);
                         // Resume from the oldest of the last three checkpoints delivered to

@@ -37,7 +37,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 				_endpoints = answer;
 				// Subscribers are notified on every successful fetch, even when the endpoints
 				// returned are unchanged.
-				_endpointsChangingSubject.OnNext(_endpoints);
+				_endpointsChangingSubject.OnNext(_endpoints.Data);
 				_logger.Information("Endpoints Changed");
 			}
 

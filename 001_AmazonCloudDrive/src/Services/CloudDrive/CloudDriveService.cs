@@ -350,10 +350,10 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             // rebuilding the service.
             _getMaxDownloadBytesPerSecond = CacheHelper.CacheValue(() => Math.Max(
                     CustomerSettings.DownloadTransferKiloBytesPerSecond,
-                    _appSettings.NetworkThrottlingMaxDownloadTransferKiloBytesPerSecond) * 1024,
+                    _appSettings.NetworkThrottlingMaxDownloadTransferKiloBytesPerSecond) * 1024L,
                 TimeSpan.FromSeconds(10));
             _getMaxUploadBytesPerSecond = CacheHelper.CacheValue(() => Math.Max(CustomerSettings.UploadTransferKiloBytesPerSecond,
-                    _appSettings.NetworkThrottlingMaxUploadTransferKiloBytesPerSecond) * 1024,
+                    _appSettings.NetworkThrottlingMaxUploadTransferKiloBytesPerSecond) * 1024L,
                 TimeSpan.FromSeconds(10));
             // Seconds are converted to milliseconds, so 3 becomes 3000. The value is cached for 10
             // seconds like the rate caps.

@@ -9,7 +9,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Diagnostics;
-using Amazon.CloudDrive.Extensions;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FileSystem.Model;

@@ -8,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Amazon.Auth.Map;
 using Amazon.CloudDrive.Database;
-using Amazon.CloudDrive.Extensions;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Workers;
