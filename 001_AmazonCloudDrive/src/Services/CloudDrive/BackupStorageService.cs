@@ -312,7 +312,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             try
             {
                 node = await _storageService
-                    .CreateFolder(fso, lastAncestor.NodeId, forceIfExcluded: true)
+                    .CreateFolder(fso, lastAncestor.NodeId, throwOnIgnored: true)
                     .ConfigureAwait(false);
             }
             catch (FolderIgnoredException ioe)
@@ -326,7 +326,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             if (node != null && _appModeHandler.IsSyncModeOn)
             {
                 var syncResult = await _selectiveSyncService
-                    .UpdateNode(node, forceIfExcluded: false, ExcludedFolderReason.ManualUpload)
+                    .UpdateNode(node, selected: false, ExcludedFolderReason.ManualUpload)
                     .ConfigureAwait(false);
 
                 _logger.Write(syncResult ? LogEventLevel.Information : LogEventLevel.Warning, $"Selective Sync Update Result for folder '{record.Path}': {syncResult}");
