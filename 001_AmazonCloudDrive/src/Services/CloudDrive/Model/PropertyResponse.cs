@@ -14,6 +14,10 @@ namespace Amazon.CloudDrive.Services.CloudDrive.Model
         [JsonProperty("value")]
         public string Value { get; set; }
 
+        /// <summary>Same as Value.</summary>
+        [JsonIgnore]
+        public string value => Value;
+
         [JsonProperty("nodeid")]
         public string Nodeid { get; set; }
     }
