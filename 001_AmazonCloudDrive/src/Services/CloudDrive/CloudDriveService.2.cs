@@ -7,11 +7,8 @@ using System.Net.Http.Headers;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
-using Amazon.CloudDrive.Framework.Services.NetworkStatus.Model;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
-using Amazon.CloudDrive.Util.IdentityManagement;
-using Amazon.Util;
 using Newtonsoft.Json;
 
 namespace Amazon.CloudDrive.Services.CloudDrive
@@ -22,48 +19,6 @@ namespace Amazon.CloudDrive.Services.CloudDrive
     public partial class CloudDriveService : BaseService, ICloudDriveService, IEndpointsProvider, IDisposable
     {
         #region Account And Settings APIs
-        public async Task<AmazonHttpResponse<Node>> TrashNode(string nodeId, bool recurse = true)
-        {
-            if (nodeId == null)
-            {
-                throw new ArgumentNullException(nameof(nodeId), "[NullGuard] " + nameof(nodeId) + " is null.");
-            }
-            // recurse prints as True or False in the query. The PATCH carries no body.
-            var contentUrl = await GetContentUrl($"trash/{nodeId}?recurse={recurse}").ConfigureAwait(false);
-            var response = await PerformPatchRequest(contentUrl).ConfigureAwait(false);
-            return response.TryReadAs<Node>();
-        }
-
-        public async Task<AmazonHttpResponse<Node>> RestoreTrashedNode(string nodeId)
-        {
-            if (nodeId == null)
-            {
-                throw new ArgumentNullException(nameof(nodeId), "[NullGuard] " + nameof(nodeId) + " is null.");
-            }
-            // Restore is a bodiless PATCH on the node id, mirroring TrashNode.
-            var contentUrl = await GetContentUrl($"restore/{nodeId}").ConfigureAwait(false);
-            var response = await PerformPatchRequest(contentUrl).ConfigureAwait(false);
-            return response.TryReadAs<Node>();
-        }
-
-        /// <summary>
-        /// This Api retrieves account endpoints. 
-        /// </summary>
-        public async Task<AmazonHttpResponse<GetEndpointsResponse>> GetEndpoints()
-        {
-            var contentUrl = await GetContentUrl("endpoint").ConfigureAwait(false);
-            // It is CRUCIAL that we "dispose of this" here. Not doing it
-            // caused memory to slowly build-up in the AppExContainer causing it
-            // to be terminated randomly by the OS
-            using (var response = await PerformGetRequest(contentUrl).ConfigureAwait(false))
-            {
-                // Every call replaces the cached _endpoints with this result, and that cache is
-                // what InternalGetEndpoints and all the URL builders read.
-                _endpoints = await response.TryReadAsAmazonResponseAsync<GetEndpointsResponse>().ConfigureAwait(false);
-                return _endpoints;
-            }
-        }
-
         /// <summary>
         /// This shares the cache and the semaphore with the URL builders, so it never triggers a
         /// parallel refresh.
@@ -103,65 +58,6 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                 }
             }
             return _endpoints;
-        }
-
-        /// <summary>
-        /// This Api retrieves the content url.
-        /// </summary>
-        public async Task<string> GetContentUrl(string path)
-        {
-            if (path == null)
-            {
-                throw new ArgumentNullException(nameof(path), "[NullGuard] " + nameof(path) + " is null.");
-            }
-            var endpoints = await InternalGetEndpoints().ConfigureAwait(false);
-            if (endpoints == null) throw new InvalidOperationException($"Don't have content url endpoints. Unable to procceed with request");
-            Uri baseUrl;
-            if (Uri.TryCreate(endpoints.Content.ContentUrl, UriKind.Absolute, out baseUrl))
-            {
-                // Resolution follows Uri rules. A base of ".../drive/v1/" with "nodes" gives
-                // ".../drive/v1/nodes". Without the trailing slash, the last segment is replaced,
-                // giving ".../drive/nodes". A query string inside path is kept.
-                return new Uri(baseUrl, path).ToString();
-            }
-            throw new ServiceUriException("Unable to resolve content url: " + endpoints.Content.ContentUrl + "  for path " + path);
-        }
-
-        /// <summary>
-        /// This Api retrieves the metadata url.
-        /// </summary>
-        public async Task<string> GetMetadataUrl(string path)
-        {
-            if (path == null)
-            {
-                throw new ArgumentNullException(nameof(path), "[NullGuard] " + nameof(path) + " is null.");
-            }
-            var endpoints = await InternalGetEndpoints().ConfigureAwait(false);
-            if (endpoints == null) throw new InvalidOperationException($"Don't have metadata url endpoints. Unable to procceed with request");
-            Uri baseUrl;
-            if (Uri.TryCreate(endpoints.Content.MetadataUrl, UriKind.Absolute, out baseUrl))
-            {
-                return new Uri(baseUrl, path).ToString();
-            }
-            throw new ServiceUriException("Unable to resolve content url: " + endpoints.Content.ContentUrl + "  for path " + path);
-        }
-
-        public async Task<string> GetThumbnailUrl(string nodeId)
-        {
-            if (nodeId == null)
-            {
-                throw new ArgumentNullException(nameof(nodeId), "[NullGuard] " + nameof(nodeId) + " is null.");
-            }
-            var endpoints = await InternalGetEndpoints().ConfigureAwait(false);
-            if (endpoints == null) throw new InvalidOperationException("Don't have thumbnail url endpoints. Unable to procceed with request");
-            Uri baseUrl;
-            if (Uri.TryCreate(endpoints.Content.ContentUrl, UriKind.Absolute, out baseUrl))
-            {
-                // The thumbnail path hangs off the content URL, not the metadata URL.
-                var path = $"nodes/{nodeId}/thumbnail";
-                return new Uri(baseUrl, path).ToString();
-            }
-            throw new ServiceUriException("Unable to build thumbnail path. " + endpoints.Content.ContentUrl);
         }
 
         #endregion
@@ -225,14 +121,14 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                 // The marketplace decides which download path template is used; see
                 // GetDownloadPath.
                 string downloadUrl = GetDownloadPath(nodeId, ServiceHost.MarketPlaceId);
+                if (ServiceHost.MarketPlaceId == Marketplaces.Default.Id) downloadUrl = downloadUrl + "?" + "download=true";
                 var contentUrl = await GetContentUrl(downloadUrl).ConfigureAwait(false);
 
-                if (ServiceHost.MarketPlaceId == Marketplaces.Default.Id) downloadUrl = downloadUrl + "?" + "download=true";
                 // The first GET returns a recipe whose Content.Uri is where the bytes are served;
                 // the second request goes to that address.
                 var response = await PerformGetRequest(contentUrl, null);
                 var amazonHttpResponse = response.TryReadAs<RecipeResponse>();
-                httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, amazonHttpResponse.Content.Uri);
+                httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, amazonHttpResponse.Data.Uri);
                 // byteFrom defaults to 0, so a Range header is sent unless the caller passes null.
                 // A null byteTo leaves the range open-ended. From 100 to 199 requests bytes 100
                 // through 199 inclusive, which is 100 bytes.
@@ -270,15 +166,6 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             {
                 throw new ArgumentNullException(nameof(rawStream), "[NullGuard] " + nameof(rawStream) + " is null.");
             }
-            // Only SHA-256 keywords pass; a null Keyword skips the check.
-            if (metadata.Keyword != null)
-            {
-                if (metadata.Keyword.Type != "SHA-256")
-                {
-                    throw new ArgumentException("[ArgumentTypeGuard] CreateFile only supports type 'SHA-256'.");
-                }
-            }
-
             var contentUrl = await GetContentUrl("nodes").ConfigureAwait(false);
             // For example, suppress Deduplication with localId "abc" gives
             // "nodes?suppress=deduplication&localId=abc", with the enum name lowercased. Because
@@ -303,7 +190,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 
             using (
                 var str =
-                    new AmazonStreamContent(rawStream, buffer: _appSettings.CloudDriveServiceUploadNetworkBuffer,
+                    new AmazonStreamContent(rawStream, bufferSize: _appSettings.CloudDriveServiceUploadNetworkBuffer,
                             cancellationToken: cancellationToken))
             {
                 // The boundary comes from the local clock's ticks, so it differs from call to
@@ -312,16 +199,15 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                 {
                     {new StringContent(JsonConvert.SerializeObject(metadata)), "metadata"}
                 };
-                var content = new MultipartContent() { multiPartContent, str };
                 var response = await UploadFileWithTimeoutAsync<TResult>(
                     rawStream,
-                    null,
-                    new HttpRequestMessage(HttpMethod.Post, contentUrl) { Content = content },
-                    cancellationToken).ConfigureAwait(false);
+                    metadata.Md5,
+                    new HttpRequestMessage(HttpMethod.Post, contentUrl),
+                    cancellationToken, c => { multiPartContent.Add(c); return multiPartContent; }).ConfigureAwait(false);
 
                 var props = ConvertStreamToProperties(rawStream);
                 props[DiagnosticsReport.UploadRequestID] = response.AmazonRequestId;
-                props[DiagnosticsReport.CloudDriveClientSideId] = metadata.ClientSideId;
+                props[DiagnosticsReport.CloudDriveClientSideId] = localId;
 
                 // Conflict, OK and Accepted responses are passed back unchanged.
                 if (response.StatusCode == System.Net.HttpStatusCode.Conflict || response.StatusCode == System.Net.HttpStatusCode.OK || response.StatusCode == System.Net.HttpStatusCode.Accepted)
@@ -333,7 +219,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 
                 // For any other status, the caller gets a fresh TResult carrying only the request,
                 // status and error fields of the response; its parsed content is not kept.
-                var cloudNode = new TResult();
+                var cloudNode = new AmazonHttpResponse<TResult>();
                 AmazonHttpResponse cloudResponse = cloudNode;
                 SetGenericProperties(ref cloudResponse, response);
                 props["CloudDriveServcie_ServerResponseForUploadRequest"] = cloudNode.RawBody;
@@ -343,7 +229,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                 if (response.ErrorType != null || cloudNode.RawBody.Length == 0)
                 {
                     var ex = new CloudUploadException(ExceptionType.UploadRequestFailed, cloudNode.StatusCode.ToString(), cloudNode.AmazonRequestId, cloudNode.Error);
-                    ex.Data.Add(DiagnosticsReport.CloudDriveClientSideId, metadata.ClientSideId);
+                    ex.Data.Add(DiagnosticsReport.CloudDriveClientSideId, localId);
                     cancellationToken.TrackSentry(Result.UploadRequestFailed, ex, props);
                     App.AddHealthMetric(HealthMetrics.Failure.CloudUploadExceptionCreateFileResponseException,
                         1, response.StatusCode, nameof(CreateFile));
@@ -380,19 +266,13 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                 cancellationTokenRegistration = cancellationToken.RegisterSentryBreadcrumb(Result.AbortedByClient, extra);
                 isAbortedByClient = true;
 
-                var contentUrl = await GetContentUrl("tree").ConfigureAwait(false);
+                var contentUrl = await GetContentUrl("tree" + metadata.ToUrlEncodedQuery()).ConfigureAwait(false);
                 using (
                     var request = new HttpRequestMessage(HttpMethod.Put, contentUrl))
                 {
                     request.Headers.Add("x-cd-overwrite", "true");
                     request.Headers.Add("x-cd-name", metadata.Name);
                     request.Headers.Add("x-cd-kind", "FILE");
-                    request.Headers.Add("x-cd-path", metadata.Path);
-                    // The client-side id header is sent only when there is a non-empty value.
-                    if (!string.IsNullOrEmpty(metadata.ClientSideId))
-                    {
-                        request.Headers.Add("x-cd-client-side-id", metadata.ClientSideId);
-                    }
                     var response = await UploadFileWithTimeoutAsync<TResult>(
                         rawStream,
                         md5,
@@ -459,16 +339,12 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                 // finally block reports AbortedByClient.
                 isAbortedByClient = true;
 
-                // The resume PUT targets the upload URL for the resume record's ID. Its Version
-                // goes out as the content-version header beside the identity From header.
-                var contentUrl = await GetUploadUrl(resumeInfo.ID);
-                var appendVersion = IdentityManagement.GetIdentityHeaderValue(_appSettings);
+                // The resume PUT targets the upload URL for the resume record's node id.
+                var contentUrl = await GetUploadUrl(resumeInfo.NodeId, null);
 
                 using (var request = new HttpRequestMessage(HttpMethod.Put, contentUrl))
                 {
-                    request.Headers.Add("x-cd-content-version", resumeInfo.Version.ToString());
                     request.Headers.Add("x-cd-overwrite", "true");
-                    request.Headers.Add("From", appendVersion);
                     var response = await UploadFileWithTimeoutAsync<TResult>(
                         rawStream,
                         md5,
@@ -536,7 +412,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                 cancellationTokenRegistration = cancellationToken.RegisterSentryBreadcrumb(Result.AbortedByClient, extra);
                 isAbortedByClient = true;
 
-                var contentUrl = await GetUploadUrl(nodeId);
+                var contentUrl = await GetUploadUrl(nodeId, null);
                 using (var request = new HttpRequestMessage(HttpMethod.Put, contentUrl))
                 {
                     // bool.ToString sends "True" or "False".
@@ -547,16 +423,6 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                         md5,
                         request,
                         cancellationToken).ConfigureAwait(false);
-                    // A 200 here returns a new TResult flagged AbortedByClient with only RawBody
-                    // copied. It skips the breadcrumb and metric branch below, but the finally
-                    // block still runs.
-                    if (response.StatusCode == System.Net.HttpStatusCode.OK)
-                    {
-                        var cNode = new TResult();
-                        cNode.AbortedByClient = true;
-                        cNode.RawBody = response.RawBody;
-                        return cNode;
-                    }
                     var props = extra;
                     props[DiagnosticsReport.UploadRequestID] = response.AmazonRequestId;
 
@@ -867,86 +733,6 @@ namespace Amazon.CloudDrive.Services.CloudDrive
         }
 
         /// <summary>
-        /// This Api creates a folders. Either with or without specified parent.
-        /// </summary>
-        public async Task<AmazonHttpResponse<Node>> CreateFolder(CloudDriveFolderMetadata metadata, string localId = null)
-        {
-            if (metadata == null)
-            {
-                throw new ArgumentNullException(nameof(metadata), "[NullGuard] " + nameof(metadata) + " is null.");
-            }
-            var contentUrl = await GetContentUrl("nodes").ConfigureAwait(false);
-            // localId is added only when non-null; an empty string still yields "?localId=".
-            if (localId != null)
-            {
-                contentUrl += $"?localId={localId}";
-            }
-            // It is CRUCIAL that we "dispose of this" here. Not doing it
-            // caused memory to slowly build-up in the AppExContainer causing it
-            // to be terminated randomly by the OS
-            using (var response = await PerformPostRequest(contentUrl, metadata).ConfigureAwait(false))
-            {
-                return response.TryReadAs<Node>();
-            }
-        }
-
-        /// <summary>
-        ///  This Api retrieves the children under a folder. Any of those children could be a file or a folder itself.
-        /// </summary>
-        public async Task<AmazonHttpResponse<ListChildrenResponse>> ListChildren(string parentNodeId, string filters = null, string startToken = null, string sort = null, int? limit = null, string assetMapping = null, bool? tempLink = null)
-        {
-            if (parentNodeId == null)
-            {
-                throw new ArgumentNullException(nameof(parentNodeId), "[NullGuard] " + nameof(parentNodeId) + " is null.");
-            }
-            var query = BuildListQueryParameters(filters, startToken, sort, limit, assetMapping, tempLink);
-            // The query is part of the relative path, so it survives Uri resolution against the
-            // content URL.
-            var contentUrl = await GetContentUrl($"nodes/{parentNodeId}/children" + query).ConfigureAwait(false);
-
-            // It is CRUCIAL that we "dispose of this" here. Not doing it
-            // caused memory to slowly build-up in the AppExContainer causing it
-            // to be terminated randomly by the OS
-            using (var response = await PerformGetRequest(contentUrl).ConfigureAwait(false))
-            {
-                return response.TryReadAs<ListChildrenResponse>();
-            }
-        }
-
-        /// <summary>
-        ///  This Api retrieves the nodes matching the given filters.
-        /// </summary>
-        public async Task<AmazonHttpResponse<ListNodesResponse>> ListNodes(string filters = null, string startToken = null, string sort = null, int? limit = null, string assetMapping = null, bool? tempLink = null)
-        {
-            var query = BuildListQueryParameters(filters, startToken, sort, limit, assetMapping, tempLink);
-            var contentUrl = await GetContentUrl($"nodes" + query).ConfigureAwait(false);
-            
-            // It is CRUCIAL that we "dispose of this" here. Not doing it
-            // caused memory to slowly build-up in the AppExContainer causing it
-            // to be terminated randomly by the OS
-            using (var response = await PerformGetRequest(contentUrl).ConfigureAwait(false))
-            {
-                return response.TryReadAs<ListNodesResponse>();
-            }
-        }
-
-        public async Task<AmazonHttpResponse<NodeIdListResponse>> GetReupdateList(string startToken = null, int limit = 200)
-        {
-            // The fixed query is already percent-encoded: owner-only nodes with
-            // removeFromReupdateList false, newest removeFromReupdateListTime first. startToken is
-            // added only when non-blank; a null interpolates to nothing.
-            var contentUrl = await GetContentUrl($"nodes?filters=ownerOnly%3Atrue+AND+removeFromReupdateList%3Afalse&sort=%5B%22removeFromReupdateListTime+DESC%22%5D&limit={limit}{(string.IsNullOrWhiteSpace(startToken) ? null : $"&startToken={startToken}")}").ConfigureAwait(false);
-            
-            // It is CRUCIAL that we "dispose of this" here. Not doing it
-            // caused memory to slowly build-up in the AppExContainer causing it
-            // to be terminated randomly by the OS
-            using (var response = await PerformGetRequest(contentUrl).ConfigureAwait(false))
-            {
-                return response.TryReadAs<NodeIdListResponse>();
-            }
-        }
-
-        /// <summary>
         /// Every query starts with resourceVersion, V2 by default. Each present value adds
         /// "name=value&amp;", and the trailing "&amp;" is trimmed at the end. For example, limit 50
         /// alone gives "?resourceVersion=V2&amp;limit=50". Values are appended as given, so callers
@@ -981,75 +767,6 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             }
             queryParams = queryParams.TrimEnd('?', '&');
             return queryParams;
-        }
-
-        /// <summary>
-        /// Adds property to a certain node.
-        /// It populates the global property repo per requirement of PF Group and also stores the property
-        /// under the property key in the node in case extra opertions are requireds.
-        /// </summary>
-        public async Task<AmazonHttpResponse<PropertyResponse>> AddPropertyToNode(string nodeId, string owner, string key, string value)
-        {
-            if (nodeId == null)
-            {
-                throw new ArgumentNullException(nameof(nodeId), "[NullGuard] " + nameof(nodeId) + " is null.");
-            }
-            if (owner == null)
-            {
-                throw new ArgumentNullException(nameof(owner), "[NullGuard] " + nameof(owner) + " is null.");
-            }
-            if (key == null)
-            {
-                throw new ArgumentNullException(nameof(key), "[NullGuard] " + nameof(key) + " is null.");
-            }
-            if (value == null)
-            {
-                throw new ArgumentNullException(nameof(value), "[NullGuard] " + nameof(value) + " is null.");
-            }
-
-            // The segments are joined as given, so a slash inside nodeId, owner or key adds extra
-            // path segments.
-            var contentUrl = await GetContentUrl("properties/" + nodeId + "/" + owner + "/" + key).ConfigureAwait(false);
-
-            // The body repeats the key and node id alongside the value.
-            var serializedData = JsonConvert.SerializeObject(new PropertyResponse()
-            {
-                Value = value,
-                Key = key,
-                Nodeid = nodeId
-            });
-            using (var response = await PerformPutRequest(contentUrl, serializedData).ConfigureAwait(false))
-            {
-                return response.TryReadAs<PropertyResponse>();
-            }
-        }
-
-        /// <summary>
-        /// Gets property from a certain node through the property key once the property was added.
-        /// It retreieves the property as a stand-alone object from the global property. 
-        /// </summary>
-        public async Task<AmazonHttpResponse<PropertyResponse>> GetPropertyFromNode(string nodeId, string owner, string key)
-        {
-            if (nodeId == null)
-            {
-                throw new ArgumentNullException(nameof(nodeId), "[NullGuard] " + nameof(nodeId) + " is null.");
-            }
-            if (owner == null)
-            {
-                throw new ArgumentNullException(nameof(owner), "[NullGuard] " + nameof(owner) + " is null.");
-            }
-            if (key == null)
-            {
-                throw new ArgumentNullException(nameof(key), "[NullGuard] " + nameof(key) + " is null.");
-            }
-
-            // Same path layout as AddPropertyToNode, so a property is read back with the same
-            // nodeId, owner and key it was written with.
-            var contentUrl = await GetContentUrl("properties/" + nodeId + "/" + owner + "/" + key).ConfigureAwait(false);
-            using (var response = await PerformGetRequest(contentUrl).ConfigureAwait(false))
-            {
-                return response.TryReadAs<PropertyResponse>();
-            }
         }
 
         #endregion
