@@ -9,7 +9,7 @@ using Amazon.CloudDrive;
 using static Amazon.CloudDrive.App;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Helpers;
-using static Amazon.CloudDrive.HealthMetrics;
+using Crash = Amazon.CloudDrive.HealthMetrics.Crash;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive;

@@ -127,7 +127,7 @@ namespace Amazon.CloudDrive.Services.Diagnostics
         {
             // Will bucket this metric by app pivots.
             var appPivot = _appStatus.IsTransferring ? Pivots.AppState.Transferring : Pivots.AppState.Idle;
-            var windowPivot = _driveWindowService.IsOpen ? Pivots.DriveWindowState.Activated : Pivots.DriveWindowState.Deactivated;
+            var windowPivot = _driveWindowService.IsOpen ? Pivots.DriveWindowState.Open : Pivots.DriveWindowState.Closed;
             var pivots = new Enum[] { appPivot, windowPivot };
 
             foreach (var aggregation in _aggregations)

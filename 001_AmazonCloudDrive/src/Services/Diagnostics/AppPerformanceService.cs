@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Amazon.CloudDrive.AppServices.HealthMetrics.Counters;
 using Amazon.CloudDrive.UI.DriveWindow;
 using NullGuard;
 using Serilog;

@@ -72,8 +72,8 @@ namespace Amazon.CloudDrive.Services.DragDrop
         /// </summary>
         protected async Task EnumerateOneTimeBackup(IEnumerable<string?>? paths, string destinationNodeId)
         {
-            _enumerationService.EnumerateOneTimeBackupUploadPaths(paths, destinationNodeId, skipMidUploadCompletion: false);
-            _windowService.ShowToast(string.Format(Strings.clouddrive_desktop_hometab_uploadstarted_toast, paths.Count()), suppressMenu: false);
+            _enumerationService.EnumerateOneTimeBackupUploadPaths(paths, destinationNodeId);
+            _windowService.ShowToast(string.Format(Strings.clouddrive_desktop_hometab_uploadstarted_toast, paths.Count()));
         }
     }
 }

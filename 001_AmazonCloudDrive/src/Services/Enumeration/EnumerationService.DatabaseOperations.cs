@@ -59,19 +59,19 @@ namespace Amazon.CloudDrive.Services.Enumeration
                     Path = fileSystemObject.Path,
                     EditedPath = photoLibraryFileSystemObject?.EditedFilePath,
                     UploadRootPath = rootDirPath,
-                    TargetType = fileSystemObject.TargetType == TargetType.File ? Database.TargetType.File : Database.TargetType.Folder,
+                    TargetType = fileSystemObject.TargetType == TargetType.File ? TargetType.File : TargetType.Folder,
                     Size = fileSystemObject.Size,
                     CreatedDate = fileSystemObject.CreatedDate,
                     ModifiedDate = fileSystemObject.ModifiedDate,
                     DestinationNodeId = destinationNodeId,
-                    ScheduleId = record?.ScheduleId ?? UploadRecord.ManualUploadSchedule,
+                    ScheduleId = record?.ScheduleId ?? Constants.ManualUploadDefaultScheduleId,
                     UploadType = uploadType,
                     PhotoLibraryPath = photoLibraryPath ?? photoLibraryFileSystemObject?.PhotoLibraryPath,
                     NextRetry = nextRetry,
                     RetryReason = retryReason,
                     PrecomputedMd5 = precomputedMd5,
                     ContentType = MimeMapping.GetContentType(fileSystemObject),
-                    SuspendedReason = record != null && record.IsPaused ? UploadSuspendedReason.User : UploadSuspendedReason.None
+                    SuspendedReason = record != null && record.IsPaused ? UploadSuspendedReason.SchedulePaused : UploadSuspendedReason.None
                 };
         }
 
@@ -104,8 +104,8 @@ namespace Amazon.CloudDrive.Services.Enumeration
                 !string.IsNullOrEmpty(photoLibraryPath) && folderPath.IsPathChildOf(photoLibraryPath);
 
             // The switch matches exact values only. Photos and PhotosAndVideo are handled there,
-            // Everything passes everything, and any other combination, such as PhotosAndVideo |
-            // RawFiles, throws NotImplementedException.
+            // Everything (= PhotosAndVideo | Other) passes everything, and any other combination
+            // throws NotImplementedException.
             bool DoesFilePassContentFilterCheck(string filePath, ContentFilter contentFilter)
             {
                 switch (contentFilter)
@@ -122,11 +122,11 @@ namespace Amazon.CloudDrive.Services.Enumeration
                 throw new NotImplementedException("Need to Implement This Filter - " + contentFilter);
             }
 
-            // Clearing RawFiles turns the manual-upload filter PhotosAndVideo | RawFiles back into
+            // Clearing Other turns the manual-upload filter PhotosAndVideo | Other back into
             // plain PhotosAndVideo, which the switch accepts. This clearing only happens for photo
             // library content.
             var tempNoPhotoLibraryContentFilter =
-                filter & ~(ContentFilter.RawFiles); // If we are importing a photo library, there's no RAW files
+                filter & ~(ContentFilter.Other); // If we are importing a photo library, there's no RAW files
             if (!string.IsNullOrEmpty(photoLibraryPath)) filter = tempNoPhotoLibraryContentFilter;
             switch (targetType)
             {
@@ -257,7 +257,7 @@ namespace Amazon.CloudDrive.Services.Enumeration
                 {
                     var uploadRecord = GetUploadRecord(scheduleRecord.LocalPath, walked.FileSystemObject,
                                                        scheduleRecord.DestinationNodeId, scheduleRecord,
-                                                       photoLibraryPath, nextUploadTime, nextUploadTime == null ? RetryReason.None : RetryReason.AddDelay);
+                                                       photoLibraryPath, nextUploadTime, nextUploadTime == null ? RetryReason.None : RetryReason.DeferredUploads);
                     newUploadRecords.Add(uploadRecord);
                     newAutoSaveRecords.Add(new AutoSaveRecord(uploadRecord, scheduleRecord.LocalPath, sfi));
                 }
@@ -339,7 +339,7 @@ namespace Amazon.CloudDrive.Services.Enumeration
  
                                 uploadRecord = GetUploadRecord(scheduleRecord.LocalPath, walked.FileSystemObject,
                                     scheduleRecord.DestinationNodeId,
-                                    scheduleRecord, photoLibraryPath, nextUploadTime, nextUploadTime == null ? RetryReason.None : RetryReason.AddDelay);
+                                    scheduleRecord, photoLibraryPath, nextUploadTime, nextUploadTime == null ? RetryReason.None : RetryReason.DeferredUploads);
                                 
                                 // Process modifications
                                 fileId = systemFileId?.ToString();
@@ -504,7 +504,7 @@ namespace Amazon.CloudDrive.Services.Enumeration
                             {
                                 Path = er.Path,
                                 DestinationNodeId = destinationNodeId,
-                                ScheduleId = scheduleRecord?.ScheduleId ?? UploadRecord.ManualUploadSchedule,
+                                ScheduleId = scheduleRecord?.ScheduleId ?? Constants.ManualUploadDefaultScheduleId,
                                 Status = er.ToTransferStatus(),
                                 ErrorCode = er.ToTransferError()
                             };
@@ -540,7 +540,7 @@ namespace Amazon.CloudDrive.Services.Enumeration
                     _manualUploadDatabase.DeleteUploadRecordsForPaths(
                                                                       asrToDeleteOnError.Select(r => r.Path),
                                                                       scheduleRecord?.ScheduleId ??
-                                                                      UploadRecord.ManualUploadSchedule);
+                                                                      Constants.ManualUploadDefaultScheduleId);
                     var errorCount = _autoSaveDatabase.DeleteAutoSaveRecords(asrToDeleteOnError);
                     _logger.Information($"Cleaning up {errorCount} backup records " +
                                         $"since they were not found on the file-system.");
@@ -611,7 +611,7 @@ namespace Amazon.CloudDrive.Services.Enumeration
                         continue;
                     }
                     _photoLibraryService.TryGetPhotoLibrary(autoSaveRecord.Path, out var photoLibrary);
-                    changedUploadRecords.Add(GetUploadRecord(rootDirPath, localFso, record.DestinationNodeId, record, photoLibrary?.Path, nextUploadTime, nextUploadTime == null ? RetryReason.None : RetryReason.AddDelay));
+                    changedUploadRecords.Add(GetUploadRecord(rootDirPath, localFso, record.DestinationNodeId, record, photoLibrary?.Path, nextUploadTime, nextUploadTime == null ? RetryReason.None : RetryReason.DeferredUploads));
                 }
                 catch (Exception e) when
                     (e is System.Security.SecurityException || e is UnauthorizedAccessException || e is System.IO.IOException)
@@ -808,9 +808,9 @@ namespace Amazon.CloudDrive.Services.Enumeration
             in IDictionary<string, long> ignoredChangesMap,
             ref long noChangeCount)
         {
-            // Skips records whose status is below PendingEnoughInfo, and records with no NodeId.
+            // Skips records whose status is below Completing, and records with no NodeId.
             // These have no cloud copy to compare against.
-            if (autoSaveRecord.Status < (int) TransferStatus.PendingEnoughInfo)
+            if (autoSaveRecord.Status < TransferStatus.Completing)
                 return;
             
             if (string.IsNullOrEmpty(autoSaveRecord.NodeId))
@@ -1025,7 +1025,7 @@ namespace Amazon.CloudDrive.Services.Enumeration
             try
             {
                 using (var stream = _fileSystem.OpenRead(path))
-                using (var hashingStream = new HashStream(stream, closeUnderlyingStream: true, leaveOpen: false))
+                using (var hashingStream = new HashStream(stream, disposeStream: true))
                 {
 
                     if (!hashingStream.CanRead)

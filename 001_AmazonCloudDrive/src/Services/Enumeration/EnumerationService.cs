@@ -330,7 +330,7 @@ namespace Amazon.CloudDrive.Services.Enumeration
             if (paths == null) throw new ArgumentNullException(nameof(paths));
             
             App.AddBusinessMetric(BusinessMetrics.ManualUploadStart, 1,
-                tag1: _networkDetector.IsAvailable ? null : "NetworkUnavailable");
+                eventTag: _networkDetector.IsAvailable ? null : "NetworkUnavailable");
             _logger.Debug("Walking paths {paths} for upload", paths);
             var token = _manualEnumeratingCancellationTokenSource.Token;
             EnumeratePaths(paths, destinationNodeId, token, uploadMediaOnly);
@@ -362,7 +362,7 @@ namespace Amazon.CloudDrive.Services.Enumeration
                     _photoLibraryService.TryGetPhotoLibrary(path, out var photoLibrary);
                     
                     // Walk throws on error
-                    stats.Add(Walk(path, destinationNodeId, uploadMediaOnly ? (ContentFilter.PhotosAndVideo ) : (ContentFilter.PhotosAndVideo | ContentFilter.RawFiles), token, identifyDeletions: false, photoLibraryPath: photoLibrary?.Path));
+                    stats.Add(Walk(path, destinationNodeId, uploadMediaOnly ? (ContentFilter.PhotosAndVideo ) : (ContentFilter.PhotosAndVideo | ContentFilter.Other), token, identifyDeletions: false, photoLibraryPath: photoLibrary?.Path));
                 }
                 _logger.Information("all children of paths {paths} for {type} have been queued to be uploaded.", paths, uploadMediaOnly ? "photos & videos" : "all files");
             }

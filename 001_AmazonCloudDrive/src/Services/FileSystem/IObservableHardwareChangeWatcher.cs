@@ -1,5 +1,4 @@
 using System;
-using Amazon.CloudDrive.Services.FileSystem.Providers;
 using JetBrains.Annotations;
 using Serilog;
 

@@ -1,8 +1,6 @@
 using System.Runtime.CompilerServices;
-using Amazon.CloudDrive.Logging;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.FilesSync;
-using Amazon.CloudDrive.Services.MacSpecific;
 using JetBrains.Annotations;
 using Serilog;
 

@@ -10,7 +10,6 @@ using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Infrastructure.State;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Services.Account;
 using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.Events.Models;
@@ -528,7 +527,7 @@ namespace Amazon.CloudDrive.Services.ManualUpload
 
                     // Only results with no error count as completed transfers, including for the
                     // business metric.
-                    if (result.Error == TransferError.Undefined)
+                    if (result.Error == TransferError.None)
                     {
                         Interlocked.Increment(ref _currentTransferCompletedCount);
                     }
@@ -679,7 +678,7 @@ namespace Amazon.CloudDrive.Services.ManualUpload
                     }
                 }
             }
-            else if (errorCode == TransferError.FileConflict && record.TargetType == Database.TargetType.Folder)
+            else if (errorCode == TransferError.FileConflict && record.TargetType == TargetType.Folder)
             {
                 var scheduleRecord = _schedulesManager.GetScheduleRecordById(record.ScheduleId);
                 if (scheduleRecord != null)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.ManualUpload;
-using Amazon.CloudDrive.Database.Transactional;
 using Amazon.CloudDrive.Helpers;
 using JetBrains.Annotations;
 
@@ -47,7 +46,7 @@ namespace Amazon.CloudDrive.Services.Schedules
             var attachAs = "clouddb";
             var manUploadAttachAs = "uploadsdb";
 
-            var result = _cloudDriveDatabase.Attach(() => _manualUploadDatabase, attachAs, manUploadAttachAs, conn =>
+            var result = BaseDatabase.Attach((BaseDatabase)_cloudDriveDatabase, (BaseDatabase)_manualUploadDatabase, attachAs, manUploadAttachAs, conn =>
             {
                 // The first half of the union returns every backup record at or below a folder
                 // whose node changed name, status or parents. The match uses the folder's full
@@ -66,7 +65,7 @@ namespace Amazon.CloudDrive.Services.Schedules
                           join nodes on backup_modified_files.node_id = nodes.id
                               where backup_modified_files.version != nodes.version and backup_modified_files.target_type={(int) TargetType.File}
                                   and (backup_modified_files.cloud_name != nodes.name or backup_modified_files.content_version != nodes.content_version or nodes.status != 'AVAILABLE' or nodes.parents != backup_modified_files.node_parents);", scheduleId);
-            }, nameof(GetCloudChanges));
+            }, operation: nameof(GetCloudChanges));
 
             return result ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.Collections.Generic.List`1<Amazon.CloudDrive.Database.ManualUpload.AutoSaveRecord> Amazon.CloudDrive.Services.Schedules.AutoSaveCloudChanges::GetCloudChanges(System.String)' is null.");
         }

@@ -10,10 +10,6 @@ namespace Amazon.CloudDrive.Services.Schedules
     /// </summary>
     public class BackupScanRequest
     {
-        /// <summary>
-        /// Nothing shown sets this field, so it keeps its default value unless the serializer fills
-        /// it.
-        /// </summary>
         private readonly DateTimeOffset _requestCreatedDate;
 
         /// <summary>
@@ -35,6 +31,13 @@ namespace Amazon.CloudDrive.Services.Schedules
         [ExcludeFromCodeCoverage] // custom used by shared json serializer and so does not get covered in tests
         private BackupScanRequest()
         {
+        }
+
+        public BackupScanRequest([NotNull] IScheduleRecord record, BackupScanType backupScanType)
+        {
+            Record = record ?? throw new ArgumentNullException(nameof(record));
+            BackupScanType = backupScanType;
+            _requestCreatedDate = DateTimeOffset.Now;
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.ManualUpload;
-using Amazon.CloudDrive.Extensions;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.Services.CloudDrive;
@@ -19,7 +18,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using HealthMetrics = Amazon.CloudDrive.Operation.HealthMetrics;
+using HealthMetrics = Amazon.CloudDrive.HealthMetrics;
 
 namespace Amazon.CloudDrive.Services.Schedules
 {
@@ -191,7 +190,7 @@ namespace Amazon.CloudDrive.Services.Schedules
                 DeduplicateOptions = AppSettings.DefaultOnboardingContentFilter == ContentFilter.Everything
                     ? DeduplicateOptions.None
                     : AppSettings.DefaultOnboardingDedupeChecked
-                      ? DeduplicateOptions.LibraryOnly | DeduplicateOptions.SelectedOnly
+                      ? DeduplicateOptions.PhotosAndVideos
                       : DeduplicateOptions.None
             };
             // A scan is requested only if the record was saved.
@@ -270,7 +269,7 @@ namespace Amazon.CloudDrive.Services.Schedules
                 _schedulesManager.AddExternalDriveIdentifier(args.NewDetails.ExternalDriveIdentifier, args.Path);
             }
 
-            var backupsOnNewExternalDrive = _schedulesManager.ListSchedules(externalDriveIdentifier: args.NewDetails.ExternalDriveIdentifier);
+            var backupsOnNewExternalDrive = _schedulesManager.ListSchedules(driveIdentifier: args.NewDetails.ExternalDriveIdentifier);
             // The auto-connect prompt is offered only for a drive that no backup uses yet.
             if (!backupsOnNewExternalDrive.Any()
                 && _customerSettings.EnableAutoConnect
@@ -384,7 +383,7 @@ namespace Amazon.CloudDrive.Services.Schedules
             // Uploads that failed for photo library permissions trigger a quick scan of their
             // schedule. Schedules that no longer exist are skipped.
             var uploadsWithErrors = _manualUploadDatabase.GetAll(DateTimeOffset.MinValue, transferStatus: TransferStatus.Errored,
-                error: TransferError.NeedsPhotoLibraryPermissions);
+                transferError: TransferError.NeedsPhotoLibraryPermissions);
             foreach (var upload in uploadsWithErrors)
             {
                 var scheduleRecord = _schedulesManager.GetScheduleRecordById(upload.ScheduleId);

@@ -8,15 +8,12 @@ using System.Reactive.Subjects;
 using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Database;
-using Amazon.CloudDrive.Database.Exceptions;
-using Amazon.CloudDrive.Database.ExternalDrive;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.FileSystem;
 using Amazon.CloudDrive.Workers;
-using Amazon.DS.ClientMetricsLib;
 using JetBrains.Annotations;
 using Serilog;
 
