@@ -20,7 +20,7 @@ namespace Amazon.CloudDrive.Services.FileSystem
 
         [DllImport("/usr/lib/libSystem.dylib", EntryPoint = "removexattr")]
         public static extern long removexattr([MarshalAs(UnmanagedType.LPStr)] string path,
-            [MarshalAs(UnmanagedType.LPStr)] string name);
+            [MarshalAs(UnmanagedType.LPStr)] string name, int options);
 
         /// <summary>
         /// __error returns the address of the calling thread's errno, not its value.
@@ -61,7 +61,7 @@ namespace Amazon.CloudDrive.Services.FileSystem
 
         public bool RemoveAttribute(string filePath, string attributeName)
         {
-            var result = removexattr(filePath, attributeName);
+            var result = removexattr(filePath, attributeName, 0);
 
             return result == 0;
         }

@@ -1,0 +1,169 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using AppKit;
+using Foundation;
+using JetBrains.Annotations;
+using Newtonsoft.Json;
+using Serilog;
+
+namespace Amazon.CloudDrive.Services.FileSystem
+{
+    /// <summary>
+    /// Drive details come from IFileSystem.GetDriveDetails (diskutil); without the tool there are none. A drive's
+    /// details as first seen are kept in a file at its root. Where the system posts no volume notifications
+    /// (Linux), mounts under the volume folders are polled and posted as the workspace's mount notifications.
+    /// </summary>
+    public class ExternalDriveService : IExternalDriveService
+    {
+        private const string ConfigFileName = ".drive-details.json";
+        private static readonly TimeSpan MountPollInterval = TimeSpan.FromSeconds(2);
+        private static readonly NSString VolumeUrlKey = new NSString("NSWorkspaceVolumeURLKey");
+        private static readonly object MonitorLock = new object();
+        private static Timer _mountMonitor;
+        private static HashSet<string> _mounted;
+
+        private readonly IFileSystem _fileSystem;
+        private readonly ILogger _logger;
+
+        public ExternalDriveService([NotNull] IFileSystem fileSystem, [NotNull] ILogger logger)
+        {
+            _fileSystem = fileSystem ?? throw new ArgumentNullException(nameof(fileSystem));
+            _logger = logger ?? throw new ArgumentNullException(nameof(logger));
+            if (!OperatingSystem.IsMacOS())
+                StartMountMonitor();
+        }
+
+        public DriveDetails GetDetails(string path)
+        {
+            DriveDetails details;
+            try
+            {
+                details = _fileSystem.GetDriveDetails(path);
+            }
+            catch (Exception e)
+            {
+                _logger.Debug("No drive details for {path}: {error}", path, e.Message);
+                return null;
+            }
+
+            if (details?.IsExternal == true && !details.IsReadOnly && GetConfigFileDriveDetails(details.Volume) == null)
+                TryWriteConfigFile(details);
+            return details;
+        }
+
+        /// <summary>
+        /// Null when no mounted volume is the drive; otherwise its details and whether it now sits at another path.
+        /// </summary>
+        public Tuple<DriveDetails, bool> HasExternalDriveChanged(string driveIdentifier, string path)
+        {
+            if (string.IsNullOrEmpty(driveIdentifier))
+                return null;
+            foreach (var volume in MountedVolumes())
+            {
+                var details = GetDetails(volume);
+                if (details?.ExternalDriveIdentifier == driveIdentifier)
+                    return Tuple.Create(details, !IsUnder(path, details.Volume ?? volume));
+            }
+            return null;
+        }
+
+        public DriveDetails GetConfigFileDriveDetails(string path)
+        {
+            var file = ConfigFile(path);
+            try
+            {
+                return file != null && File.Exists(file) ? JsonConvert.DeserializeObject<DriveDetails>(File.ReadAllText(file)) : null;
+            }
+            catch (Exception e)
+            {
+                _logger.Warning(e, "Could not read {file}", file);
+                return null;
+            }
+        }
+
+        private void TryWriteConfigFile(DriveDetails details)
+        {
+            var file = ConfigFile(details.Volume);
+            try
+            {
+                if (file != null)
+                    File.WriteAllText(file, JsonConvert.SerializeObject(details));
+            }
+            catch (Exception e)
+            {
+                _logger.Warning(e, "Could not write {file}", file);
+            }
+        }
+
+        [CanBeNull]
+        private static string ConfigFile(string path)
+        {
+            var volume = MountedVolumes().Where(v => IsUnder(path, v)).OrderByDescending(v => v.Length).FirstOrDefault();
+            return volume == null ? null : Path.Combine(volume, ConfigFileName);
+        }
+
+        private static bool IsUnder(string path, string volume) =>
+            path != null && (path.TrimEnd('/') + "/").StartsWith(volume.TrimEnd('/') + "/", StringComparison.Ordinal);
+
+        /// <summary>
+        /// Mount points below /Volumes, /media (and /media/$USER), /run/media/$USER and /mnt.
+        /// </summary>
+        private static IEnumerable<string> MountedVolumes()
+        {
+            var user = Environment.UserName;
+            var roots = new[] { "/Volumes", "/media", "/media/" + user, "/run/media/" + user, "/mnt" };
+            try
+            {
+                return DriveInfo.GetDrives()
+                    .Select(d => d.Name.TrimEnd('/'))
+                    .Where(name => roots.Contains(Path.GetDirectoryName(name)))
+                    .ToList();
+            }
+            catch (Exception)
+            {
+                return Enumerable.Empty<string>();
+            }
+        }
+
+        private void StartMountMonitor()
+        {
+            lock (MonitorLock)
+            {
+                if (_mountMonitor != null)
+                    return;
+                _mounted = new HashSet<string>(MountedVolumes());
+                _mountMonitor = new Timer(_ => PollMounts(), null, MountPollInterval, MountPollInterval);
+            }
+        }
+
+        private void PollMounts()
+        {
+            lock (MonitorLock)
+            {
+                var now = new HashSet<string>(MountedVolumes());
+                foreach (var volume in now.Except(_mounted))
+                    Post(NSWorkspace.DidMountNotification, volume);
+                foreach (var volume in _mounted.Except(now))
+                    Post(NSWorkspace.DidUnmountNotification, volume);
+                _mounted = now;
+            }
+        }
+
+        private void Post(NSString notification, string volume)
+        {
+            _logger.Information("{notification} {volume}", notification, volume);
+            try
+            {
+                NSWorkspace.SharedWorkspace.NotificationCenter.PostNotificationName(notification, NSWorkspace.SharedWorkspace,
+                    new NSDictionary(VolumeUrlKey, NSUrl.FromFilename(volume)));
+            }
+            catch (Exception e)
+            {
+                _logger.Error(e, "Posting {notification} for {volume} failed", notification, volume);
+            }
+        }
+    }
+}
