@@ -8,11 +8,6 @@ namespace Amazon.CloudDrive.Helpers
     public static class EnumExtensions
     {
         /// <summary>
-        /// True when every bit of flag is set in value.
-        /// </summary>
-        public static bool IsFlagSet<T>(this T value, T flag) where T : struct, Enum => value.HasFlag(flag);
-
-        /// <summary>
         /// The member's [Description] text, or its name when it has none.
         /// </summary>
         public static string GetDescription<T>(this T value) where T : struct

@@ -36,6 +36,7 @@ namespace Amazon.CloudDrive.Services.FileSystem
                 StartMountMonitor();
         }
 
+        [CanBeNull]
         public DriveDetails GetDetails(string path)
         {
             DriveDetails details;
@@ -57,6 +58,7 @@ namespace Amazon.CloudDrive.Services.FileSystem
         /// <summary>
         /// Null when no mounted volume is the drive; otherwise its details and whether it now sits at another path.
         /// </summary>
+        [CanBeNull]
         public Tuple<DriveDetails, bool> HasExternalDriveChanged(string driveIdentifier, string path)
         {
             if (string.IsNullOrEmpty(driveIdentifier))
@@ -70,6 +72,7 @@ namespace Amazon.CloudDrive.Services.FileSystem
             return null;
         }
 
+        [CanBeNull]
         public DriveDetails GetConfigFileDriveDetails(string path)
         {
             var file = ConfigFile(path);
