@@ -1,0 +1,173 @@
+// Stand-in for the Apple AppKit framework (Xamarin.Mac is not available on Linux): alerts, open/save panels
+// and the pasteboard. Modal runs return a default answer (first button; OK with no URLs) unless a test or
+// a run sets Answer beforehand.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Foundation;
+
+namespace AppKit
+{
+    public delegate bool NSAlertPredicate(NSAlert alert);
+
+    public class NSAlert : NSObject
+    {
+        readonly List<NSButton> buttons = new List<NSButton>();
+        NSPanel window;
+
+        // The user's answer to a modal alert (a button's tag, 1000 = first). Null: the first button.
+        public static Func<NSAlert, nint> Answer { get; set; }
+
+        public virtual string MessageText { get; set; } = string.Empty;
+        public virtual string InformativeText { get; set; } = string.Empty;
+        public virtual NSAlertStyle AlertStyle { get; set; }
+        public virtual NSImage Icon { get; set; }
+        public virtual bool ShowsHelp { get; set; }
+        public virtual bool ShowsSuppressionButton { get; set; }
+        public virtual NSButton SuppressionButton { get; } = new NSButton { Title = "Do not show this message again" };
+        public virtual NSView AccessoryView { get; set; }
+        public virtual NSButton[] Buttons => buttons.ToArray();
+        public NSAlertPredicate ShowHelp { get; set; }
+        public virtual NSWindow Window => window ??= new NSPanel { StyleMask = NSWindowStyle.Titled };
+
+        public virtual NSButton AddButton(string title)
+        {
+            var b = new NSButton { Title = title, Tag = (nint)(long)NSAlertButtonReturn.First + buttons.Count };
+            buttons.Add(b);
+            return b;
+        }
+
+        // Shows the alert's window modally; AbortModal (e.g. from a close observer) ends it with Abort.
+        public virtual nint RunModal()
+        {
+            if (buttons.Count == 0)
+            {
+                AddButton("OK");
+            }
+
+            SuppressionButton.SetButtonType(NSButtonType.Switch);
+            return NSApplication.SharedApplication.RunModalSession(Window, () => Answer?.Invoke(this) ?? (nint)(long)NSAlertButtonReturn.First);
+        }
+
+        public virtual void BeginSheet(NSWindow window, Action<nint> onEnded) => onEnded?.Invoke(RunModal());
+
+        // The user's click on the help button.
+        public bool PerformHelp() => ShowHelp?.Invoke(this) ?? false;
+    }
+
+    public class NSOpenSavePanelDelegate : NSObject
+    {
+        public virtual bool ShouldEnableUrl(NSSavePanel panel, NSUrl url) => true;
+        public virtual bool ValidateUrl(NSSavePanel panel, NSUrl url, out NSError outError)
+        {
+            outError = null;
+            return true;
+        }
+    }
+
+    public class NSSavePanel : NSPanel
+    {
+        // The user's answer to a modal panel: sets panel.Urls and returns NSModalResponse OK (1) or Cancel (0).
+        // Null: OK with no URLs.
+        public static Func<NSSavePanel, nint> Answer { get; set; }
+
+        public static NSSavePanel SavePanel => new NSSavePanel();
+
+        public virtual bool CanCreateDirectories { get; set; }
+        public virtual string Directory { get => DirectoryUrl?.Path; set => DirectoryUrl = value == null ? null : NSUrl.FromFilename(value); }
+        public virtual NSUrl DirectoryUrl { get; set; }
+        public virtual string Message { get; set; }
+        public virtual string Prompt { get; set; }
+        public virtual string NameFieldStringValue { get; set; }
+        public virtual string[] AllowedFileTypes { get; set; }
+        public virtual NSOpenSavePanelDelegate Delegate { get; set; }
+        public virtual NSUrl Url => Urls.FirstOrDefault();
+        public virtual NSUrl[] Urls { get; set; } = new NSUrl[0];
+
+        // Chosen URLs the delegate does not enable or validate are not accepted (the user would have to
+        // choose again), so the run ends with Cancel.
+        public virtual nint RunModal()
+        {
+            Urls = new NSUrl[0];
+            return NSApplication.SharedApplication.RunModalSession(this, () =>
+            {
+                nint result = Answer?.Invoke(this) ?? (nint)(long)NSModalResponse.OK;
+                if (result == (nint)(long)NSModalResponse.OK && Delegate != null
+                    && !Urls.All(u => Delegate.ShouldEnableUrl(this, u) && Delegate.ValidateUrl(this, u, out _)))
+                {
+                    Urls = new NSUrl[0];
+                    return (nint)(long)NSModalResponse.Cancel;
+                }
+
+                return result;
+            });
+        }
+    }
+
+    public class NSOpenPanel : NSSavePanel
+    {
+        public static NSOpenPanel OpenPanel => new NSOpenPanel();
+
+        public virtual bool CanChooseFiles { get; set; } = true;
+        public virtual bool CanChooseDirectories { get; set; }
+        public virtual bool AllowsMultipleSelection { get; set; }
+        public virtual bool ResolvesAliases { get; set; } = true;
+    }
+
+    // An in-process pasteboard: what is written can be read back.
+    public class NSPasteboard : NSObject
+    {
+        public const string NSStringType = "NSStringPboardType";
+        public const string NSFilenamesType = "NSFilenamesPboardType";
+
+        readonly Dictionary<string, NSObject> data = new Dictionary<string, NSObject>();
+
+        public static NSPasteboard GeneralPasteboard { get; } = new NSPasteboard();
+
+        public virtual string[] Types => data.Keys.ToArray();
+        public virtual NSPasteboardItem[] PasteboardItems => data.Count == 0 ? new NSPasteboardItem[0] : new[] { new NSPasteboardItem(this) };
+
+        public virtual nint DeclareTypes(string[] newTypes, NSObject newOwner)
+        {
+            data.Clear();
+            foreach (string t in newTypes ?? new string[0])
+            {
+                data[t] = null;
+            }
+
+            return data.Count;
+        }
+
+        public virtual nint ClearContents()
+        {
+            data.Clear();
+            return 0;
+        }
+
+        public virtual bool SetStringForType(string str, string dataType)
+        {
+            data[dataType] = new NSString(str);
+            return true;
+        }
+
+        public virtual bool SetPropertyListForType(NSObject plist, string dataType)
+        {
+            data[dataType] = plist;
+            return true;
+        }
+
+        public virtual string GetStringForType(string dataType) => data.TryGetValue(dataType, out NSObject o) ? o?.ToString() : null;
+        public virtual NSObject GetPropertyListForType(string dataType) => data.TryGetValue(dataType, out NSObject o) ? o : null;
+    }
+
+    public class NSPasteboardItem : NSObject
+    {
+        readonly NSPasteboard board;
+
+        internal NSPasteboardItem(NSPasteboard board) { this.board = board; }
+
+        public virtual string[] Types => board.Types;
+        public virtual string GetStringForType(string type) => board.GetStringForType(type);
+        public virtual NSObject GetPropertyListForType(string type) => board.GetPropertyListForType(type);
+    }
+}

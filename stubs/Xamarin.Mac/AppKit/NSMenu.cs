@@ -1,0 +1,310 @@
+// Stand-in for the Apple AppKit framework (Xamarin.Mac is not available on Linux): menus, the menu-bar
+// status item and popovers. Opening, choosing and closing call the delegates as AppKit does; nothing is shown.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CoreGraphics;
+using Foundation;
+using ObjCRuntime;
+
+namespace AppKit
+{
+    public class NSMenu : NSObject
+    {
+        readonly List<NSMenuItem> items = new List<NSMenuItem>();
+
+        public NSMenu() { }
+        public NSMenu(string aTitle) { Title = aTitle; }
+
+        public virtual string Title { get; set; } = string.Empty;
+        public virtual bool AutoEnablesItems { get; set; } = true;
+        public virtual NSObject WeakDelegate { get; set; }
+        public virtual CGSize Size => new CGSize(200, 22 * items.Count(i => !i.Hidden));
+        public virtual NSMenuItem[] Items { get => items.ToArray(); set { RemoveAllItems(); foreach (NSMenuItem i in value ?? new NSMenuItem[0]) AddItem(i); } }
+        public virtual nint Count => items.Count;
+        public virtual NSMenuItem[] ItemArray() => Items;
+        public virtual NSMenuItem ItemAt(nint index) => index >= 0 && index < items.Count ? items[(int)index] : null;
+        public virtual NSMenuItem ItemWithTitle(string title) => items.FirstOrDefault(i => i.Title == title);
+        public virtual nint IndexOf(NSMenuItem item) => items.IndexOf(item);
+
+        public virtual void AddItem(NSMenuItem newItem) => InsertItem(newItem, items.Count);
+
+        public virtual void InsertItem(NSMenuItem newItem, nint index)
+        {
+            if (newItem == null)
+            {
+                return;
+            }
+
+            newItem.Menu?.RemoveItem(newItem);
+            items.Insert((int)Math.Min(index, items.Count), newItem);
+            newItem.Menu = this;
+        }
+
+        public virtual void RemoveItem(NSMenuItem item)
+        {
+            if (items.Remove(item))
+            {
+                item.Menu = null;
+            }
+        }
+
+        public virtual void RemoveItemAt(nint index) => RemoveItem(ItemAt(index));
+
+        public virtual void RemoveAllItems()
+        {
+            foreach (NSMenuItem i in items.ToArray())
+            {
+                RemoveItem(i);
+            }
+        }
+
+        public bool IsOpen { get; private set; }
+
+        // Tracking a pop-up menu is modal in AppKit: it opens, the user chooses (see ChooseOnPopUp) or
+        // dismisses, and it closes before this returns.
+        public virtual bool PopUpMenu(NSMenuItem item, CGPoint location, NSView view)
+        {
+            Open();
+            NSMenuItem chosen = ChooseOnPopUp?.Invoke(this);
+            Close();
+            if (chosen != null && chosen.Menu == this)
+            {
+                return chosen.PerformClick();
+            }
+
+            return false;
+        }
+
+        // Set by a test or a run to pick the item a user would choose when a pop-up menu opens.
+        public static Func<NSMenu, NSMenuItem> ChooseOnPopUp { get; set; }
+
+        // The menu opening and closing (status-item menu click, pop-up): the delegate's menuWillOpen:/menuDidClose:.
+        public void Open()
+        {
+            IsOpen = true;
+            Notify("menuWillOpen:");
+        }
+
+        public void Close()
+        {
+            if (IsOpen)
+            {
+                IsOpen = false;
+                Notify("menuDidClose:");
+            }
+        }
+
+        public virtual void CancelTracking() => Close();
+
+        void Notify(string selector)
+        {
+            var sel = new Selector(selector);
+            if (WeakDelegate != null && SelectorDispatch.CanInvoke(WeakDelegate, sel))
+            {
+                SelectorDispatch.Invoke(WeakDelegate, sel, this);
+            }
+        }
+    }
+
+    public class NSMenuItem : NSObject
+    {
+        public NSMenuItem() { }
+        public NSMenuItem(string title) { Title = title; }
+        public NSMenuItem(string title, string charCode) : this(title) { KeyEquivalent = charCode; }
+        public NSMenuItem(string title, EventHandler handler) : this(title) { Activated += handler; }
+        public NSMenuItem(string title, string charCode, EventHandler handler) : this(title, charCode) { Activated += handler; }
+        public NSMenuItem(string title, Selector selectorAction, string charCode) : this(title, charCode) { Action = selectorAction; }
+
+        public static NSMenuItem SeparatorItem => new NSMenuItem { IsSeparatorItem = true };
+
+        public virtual string Title { get; set; } = string.Empty;
+        public virtual NSAttributedString AttributedTitle { get; set; }
+        public virtual bool Enabled { get; set; } = true;
+        public virtual bool Hidden { get; set; }
+        public virtual NSImage Image { get; set; }
+        public virtual NSCellStateValue State { get; set; }
+        public virtual string KeyEquivalent { get; set; } = string.Empty;
+        public virtual NSEventModifierMask KeyEquivalentModifierMask { get; set; }
+        public virtual NSMenu Menu { get; internal set; }
+        public virtual NSMenu Submenu { get; set; }
+        public virtual bool HasSubmenu => Submenu != null;
+        public virtual bool IsSeparatorItem { get; private set; }
+        public virtual NSObject Target { get; set; }
+        public virtual Selector Action { get; set; }
+        public virtual nint Tag { get; set; }
+        public virtual NSObject RepresentedObject { get; set; }
+        public virtual string ToolTip { get; set; }
+        public virtual NSView View { get; set; }
+        public event EventHandler Activated;
+
+        // A user choosing the item: disabled, hidden and separator items do nothing.
+        public bool PerformClick()
+        {
+            if (!Enabled || Hidden || IsSeparatorItem)
+            {
+                return false;
+            }
+
+            Activated?.Invoke(this, EventArgs.Empty);
+            NSControl.SendAction(Target, Action, this);
+            return true;
+        }
+    }
+
+    public class NSStatusBar : NSObject
+    {
+        readonly List<NSStatusItem> items = new List<NSStatusItem>();
+
+        public static NSStatusBar SystemStatusBar { get; } = new NSStatusBar();
+        public virtual nfloat Thickness => 22;
+        public NSStatusItem[] Items => items.ToArray();
+
+        public virtual NSStatusItem CreateStatusItem(nfloat length)
+        {
+            var item = new NSStatusItem(this, length);
+            items.Add(item);
+            return item;
+        }
+
+        public virtual NSStatusItem CreateStatusItem(NSStatusItemLength length) => CreateStatusItem((nfloat)(int)length);
+
+        public virtual void RemoveStatusItem(NSStatusItem item)
+        {
+            if (items.Remove(item))
+            {
+                item.Button.Window?.Close();
+            }
+        }
+    }
+
+    // The window AppKit keeps in NSApplication.Windows for each status item (named as AppKit names it).
+    [Register("NSStatusBarWindow")]
+    internal class NSStatusBarWindow : NSWindow
+    {
+    }
+
+    public class NSStatusItem : NSObject
+    {
+        internal NSStatusItem(NSStatusBar bar, nfloat length)
+        {
+            StatusBar = bar;
+            Length = length;
+            Button = new NSStatusBarButton { Item = this };
+            var window = new NSStatusBarWindow { ContentView = Button };
+            window.OrderFront(null);
+        }
+
+        public virtual NSStatusBar StatusBar { get; }
+        public virtual nfloat Length { get; set; }
+        public virtual NSStatusBarButton Button { get; }
+        public virtual NSMenu Menu { get; set; }
+        public virtual NSImage Image { get => Button.Image; set => Button.Image = value; }
+        public virtual string Title { get => Button.Title; set => Button.Title = value; }
+        public virtual string ToolTip { get => Button.ToolTip; set => Button.ToolTip = value; }
+        public virtual bool Visible { get; set; } = true;
+    }
+
+    public class NSStatusBarButton : NSButton
+    {
+        internal NSStatusItem Item { get; set; }
+
+        // A click on the menu-bar icon: with a menu set the menu opens (and closes), otherwise the action is sent.
+        public override void PerformClick(NSObject sender)
+        {
+            NSMenu menu = Item?.Menu;
+            if (menu == null)
+            {
+                base.PerformClick(sender);
+                return;
+            }
+
+            menu.PopUpMenu(null, CGPoint.Empty, this);
+        }
+    }
+
+    public interface INSPopoverDelegate : IDisposable
+    {
+    }
+
+    [Register("_NSPopoverWindow")]
+    internal class NSPopoverWindow : NSWindow
+    {
+    }
+
+    public class NSPopover : NSResponder
+    {
+        NSPopoverWindow window;
+
+        public virtual NSViewController ContentViewController { get; set; }
+        public virtual NSObject WeakDelegate { get; set; }
+        public virtual NSPopoverBehavior Behavior { get; set; }
+        public virtual bool Animates { get; set; } = true;
+        public virtual CGSize ContentSize { get; set; }
+        public virtual bool Shown => window != null;
+        public virtual NSAppearance Appearance { get; set; }
+        public virtual void SetAppearance(NSAppearance appearance) => Appearance = appearance;
+
+        // Shows the content in a child window of the positioning view's window (as AppKit does).
+        public virtual void Show(CGRect relativeToRect, NSView positioningView, NSRectEdge preferredEdge)
+        {
+            if (window != null || ContentViewController == null)
+            {
+                return;
+            }
+
+            Notify("popoverWillShow:");
+            NSView content = ContentViewController.View;
+            ContentViewController.NotifyWillAppear();
+            window = new NSPopoverWindow { ContentView = content };
+            positioningView?.Window?.AddChildWindow(window, NSWindowOrderingMode.Above);
+            window.OrderFront(this);
+            ContentViewController.NotifyDidAppear();
+            Notify("popoverDidShow:");
+        }
+
+        public virtual void PerformClose(NSObject sender)
+        {
+            if (window == null)
+            {
+                return;
+            }
+
+            object shouldClose = SelectorDispatch.CanInvoke(WeakDelegate, new Selector("popoverShouldClose:"))
+                ? SelectorDispatch.Invoke(WeakDelegate, new Selector("popoverShouldClose:"), this)
+                : true;
+            if (shouldClose is bool b && !b)
+            {
+                return;
+            }
+
+            Close();
+        }
+
+        public virtual void Close()
+        {
+            if (window == null)
+            {
+                return;
+            }
+
+            Notify("popoverWillClose:");
+            NSPopoverWindow w = window;
+            window = null;
+            ContentViewController?.NotifyWillDisappear();
+            w.ParentWindow?.RemoveChildWindow(w);
+            w.Close();
+            ContentViewController?.NotifyDidDisappear();
+            Notify("popoverDidClose:");
+        }
+
+        void Notify(string selector)
+        {
+            var sel = new Selector(selector);
+            if (WeakDelegate != null && SelectorDispatch.CanInvoke(WeakDelegate, sel))
+            {
+                SelectorDispatch.Invoke(WeakDelegate, sel, NSNotification.FromName(selector.Replace(":", string.Empty), this));
+            }
+        }
+    }
+}
