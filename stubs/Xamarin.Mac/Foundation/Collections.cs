@@ -136,6 +136,7 @@ namespace Foundation
         public NSSet(params NSObject[] objs) { foreach (var o in objs) AddItem(o); }
 
         public nuint Count => (nuint)items.Count;
+        public NSObject AnyObject => items.FirstOrDefault();
         public NSObject[] ToArray() => items.ToArray();
         public T[] ToArray<T>() where T : NSObject => items.OfType<T>().ToArray();
 

@@ -64,6 +64,7 @@ namespace Foundation
         public void Dispose()
         {
             Dispose(true);
+            ReleaseHandle();
             GC.SuppressFinalize(this);
         }
 
@@ -74,6 +75,9 @@ namespace Foundation
 
         public void InvokeOnMainThread(Action action) => MainLoop.Invoke(action);
         public void BeginInvokeOnMainThread(Action action) => MainLoop.Post(action);
+        public virtual bool RespondsToSelector(Selector sel) => SelectorDispatch.CanInvoke(this, sel);
+        public NSObject PerformSelector(Selector sel) => FromObject(SelectorDispatch.Invoke(this, sel));
+
         // Key-value coding over [Export]ed properties (or same-named .NET properties).
         public virtual NSObject ValueForKey(NSString key)
         {

@@ -69,7 +69,7 @@ namespace Foundation
 
     public partial class NSAttributedString : NSObject
     {
-        protected NSMutableDictionary attrs = new NSMutableDictionary();
+        internal readonly NSMutableDictionary attrs = new NSMutableDictionary();
 
         public NSAttributedString() : this(string.Empty) { }
         public NSAttributedString(string str) { Text = str ?? string.Empty; }
@@ -110,7 +110,12 @@ namespace Foundation
         public NSMutableAttributedString(string str, NSStringAttributes attributes) : base(str, attributes) { }
         public NSMutableAttributedString(NSAttributedString other) : base(other) { }
 
-        public void SetString(NSString str) => Text = str?.ToString() ?? string.Empty;
+        public void SetString(NSAttributedString attrString)
+        {
+            Text = attrString?.Value ?? string.Empty;
+            attrs.Clear();
+            CopyAttrs(attrString?.attrs);
+        }
         public void AddAttribute(NSString name, NSObject value, NSRange range) => attrs[name] = value;
         public void AddAttributes(NSDictionary attributes, NSRange range) => CopyAttrs(attributes);
         public void AddAttributes(NSStringAttributes attributes, NSRange range) => CopyAttrs(attributes?.Dictionary);

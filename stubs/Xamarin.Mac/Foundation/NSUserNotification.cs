@@ -11,7 +11,6 @@ namespace Foundation
         public const string NSUserNotificationDefaultSoundName = "DefaultSoundName";
 
         public virtual string Title { get; set; }
-        public virtual string Subtitle { get; set; }
         public virtual string InformativeText { get; set; }
         public virtual string SoundName { get; set; }
         public virtual bool HasActionButton { get; set; } = true;
@@ -19,14 +18,12 @@ namespace Foundation
         public virtual string OtherButtonTitle { get; set; }
         public virtual NSDictionary UserInfo { get; set; }
         public virtual NSDate DeliveryDate { get; set; }
-        public virtual NSDate ActualDeliveryDate { get; internal set; }
         public virtual bool Presented { get; internal set; }
         public virtual NSUserNotificationActivationType ActivationType { get; internal set; }
     }
 
     public class NSUserNotificationCenterDelegate : NSObject
     {
-        public virtual void DidDeliverNotification(NSUserNotificationCenter center, NSUserNotification notification) { }
         public virtual void DidActivateNotification(NSUserNotificationCenter center, NSUserNotification notification) { }
         public virtual bool ShouldPresentNotification(NSUserNotificationCenter center, NSUserNotification notification) => false;
     }
@@ -53,22 +50,12 @@ namespace Foundation
         // Delivery: the delegate decides whether it is presented while the app is frontmost.
         public virtual void DeliverNotification(NSUserNotification notification)
         {
-            notification.ActualDeliveryDate = NSDate.Now;
             lock (delivered)
             {
                 delivered.Add(notification);
             }
 
             notification.Presented = Delegate?.ShouldPresentNotification(this, notification) ?? false;
-            Delegate?.DidDeliverNotification(this, notification);
-        }
-
-        public virtual void RemoveDeliveredNotification(NSUserNotification notification)
-        {
-            lock (delivered)
-            {
-                delivered.Remove(notification);
-            }
         }
 
         public virtual void RemoveAllDeliveredNotifications()

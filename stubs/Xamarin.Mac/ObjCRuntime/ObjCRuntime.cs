@@ -112,15 +112,20 @@ namespace ObjCRuntime
                 ?? props.FirstOrDefault(p => string.Equals(p.Name, key, StringComparison.OrdinalIgnoreCase));
         }
 
-        public static bool CanInvoke(object target, Selector sel) => target != null && Find(target.GetType(), sel?.Name) != null;
+        // A method for the selector, or for a selector without arguments a property getter.
+        public static bool CanInvoke(object target, Selector sel) =>
+            target != null && sel?.Name != null && (Find(target.GetType(), sel.Name) != null || Getter(target.GetType(), sel.Name) != null);
 
-        // Calls the matching method; returns its result, or null when there is none.
+        static PropertyInfo Getter(Type type, string selector) =>
+            selector.Contains(':') ? null : FindProperty(type, selector) is PropertyInfo p && p.CanRead && p.GetIndexParameters().Length == 0 ? p : null;
+
+        // Calls the matching method (or getter); returns its result, or null when there is none.
         public static object Invoke(object target, Selector sel, params object[] args)
         {
             MethodInfo m = Find(target?.GetType(), sel?.Name);
             if (m == null)
             {
-                return null;
+                return sel?.Name != null && target != null ? Getter(target.GetType(), sel.Name)?.GetValue(target) : null;
             }
 
             ParameterInfo[] ps = m.GetParameters();
