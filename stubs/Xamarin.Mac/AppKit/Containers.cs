@@ -55,15 +55,12 @@ namespace AppKit
         public virtual bool DrawsBackground { get => contentView.DrawsBackground; set => contentView.DrawsBackground = value; }
         public virtual NSColor BackgroundColor { get => contentView.BackgroundColor; set => contentView.BackgroundColor = value; }
         public virtual NSEdgeInsets ContentInsets { get; set; }
-        public virtual bool AutomaticallyAdjustsContentInsets { get; set; } = true;
     }
 
     public class NSStackView : NSView
     {
         readonly List<NSView> arranged = new List<NSView>();
         readonly Dictionary<NSView, NSStackViewGravity> gravities = new Dictionary<NSView, NSStackViewGravity>();
-        readonly Dictionary<NSView, nfloat> customSpacing = new Dictionary<NSView, nfloat>();
-        readonly Dictionary<NSView, float> visibility = new Dictionary<NSView, float>();
 
         public NSStackView() { }
         public NSStackView(CGRect frameRect) : base(frameRect) { }
@@ -74,7 +71,6 @@ namespace AppKit
         public virtual NSLayoutAttribute Alignment { get; set; }
         public virtual NSEdgeInsets EdgeInsets { get; set; }
         public virtual NSView[] Views => arranged.ToArray();
-        public virtual NSView[] ArrangedSubviews => arranged.ToArray();
 
         public virtual void AddView(NSView aView, NSStackViewGravity gravity) => InsertView(aView, (nuint)arranged.Count, gravity);
 
@@ -113,12 +109,9 @@ namespace AppKit
             }
         }
 
-        public virtual NSView[] ViewsInGravity(NSStackViewGravity gravity) => arranged.Where(v => gravities[v] == gravity).ToArray();
-        public virtual void SetCustomSpacing(nfloat spacing, NSView afterView) => customSpacing[afterView] = spacing;
-        public virtual nfloat CustomSpacingAfterView(NSView aView) => customSpacing.TryGetValue(aView, out nfloat s) ? s : Spacing;
+        public virtual void SetCustomSpacing(nfloat spacing, NSView afterView) { }
         public virtual void SetHuggingPriority(float priority, NSLayoutConstraintOrientation orientation) { }
-        public virtual void SetVisibilityPriority(float priority, NSView aView) => visibility[aView] = priority;
-        public virtual float VisibilityPriority(NSView aView) => visibility.TryGetValue(aView, out float p) ? p : 1000;
+        public virtual void SetVisibilityPriority(float priority, NSView aView) { }
     }
 
     public class NSSplitView : NSView
@@ -147,7 +140,6 @@ namespace AppKit
             }
         }
 
-        public virtual void AdjustSubviews() => Delegate?.Resize(this, Frame.Size);
     }
 
     public class NSSplitViewDelegate : NSObject
@@ -169,9 +161,6 @@ namespace AppKit
         public virtual string Label { get; set; } = string.Empty;
         public virtual NSView View { get; set; }
         public virtual NSViewController ViewController { get; set; }
-        public virtual NSTabView TabView { get; internal set; }
-        public virtual NSImage Image { get; set; }
-        public virtual string ToolTip { get; set; }
     }
 
     // Only the selected item's view is in the hierarchy, as in AppKit.
@@ -200,7 +189,6 @@ namespace AppKit
             }
 
             items.Insert((int)Math.Min(index, items.Count), tabViewItem);
-            tabViewItem.TabView = this;
             if (selected == null)
             {
                 Select(tabViewItem);
@@ -214,7 +202,6 @@ namespace AppKit
                 return;
             }
 
-            tabViewItem.TabView = null;
             if (selected == tabViewItem)
             {
                 ItemView(tabViewItem)?.RemoveFromSuperview();

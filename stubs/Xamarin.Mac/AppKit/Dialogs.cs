@@ -21,12 +21,9 @@ namespace AppKit
         public virtual string MessageText { get; set; } = string.Empty;
         public virtual string InformativeText { get; set; } = string.Empty;
         public virtual NSAlertStyle AlertStyle { get; set; }
-        public virtual NSImage Icon { get; set; }
         public virtual bool ShowsHelp { get; set; }
         public virtual bool ShowsSuppressionButton { get; set; }
         public virtual NSButton SuppressionButton { get; } = new NSButton { Title = "Do not show this message again" };
-        public virtual NSView AccessoryView { get; set; }
-        public virtual NSButton[] Buttons => buttons.ToArray();
         public NSAlertPredicate ShowHelp { get; set; }
         public virtual NSWindow Window => window ??= new NSPanel { StyleMask = NSWindowStyle.Titled };
 
@@ -49,7 +46,6 @@ namespace AppKit
             return NSApplication.SharedApplication.RunModalSession(Window, () => Answer?.Invoke(this) ?? (nint)(long)NSAlertButtonReturn.First);
         }
 
-        public virtual void BeginSheet(NSWindow window, Action<nint> onEnded) => onEnded?.Invoke(RunModal());
 
         // The user's click on the help button.
         public bool PerformHelp() => ShowHelp?.Invoke(this) ?? false;
@@ -71,17 +67,10 @@ namespace AppKit
         // Null: OK with no URLs.
         public static Func<NSSavePanel, nint> Answer { get; set; }
 
-        public static NSSavePanel SavePanel => new NSSavePanel();
 
         public virtual bool CanCreateDirectories { get; set; }
-        public virtual string Directory { get => DirectoryUrl?.Path; set => DirectoryUrl = value == null ? null : NSUrl.FromFilename(value); }
-        public virtual NSUrl DirectoryUrl { get; set; }
-        public virtual string Message { get; set; }
-        public virtual string Prompt { get; set; }
-        public virtual string NameFieldStringValue { get; set; }
-        public virtual string[] AllowedFileTypes { get; set; }
+        public virtual string Directory { get; set; }
         public virtual NSOpenSavePanelDelegate Delegate { get; set; }
-        public virtual NSUrl Url => Urls.FirstOrDefault();
         public virtual NSUrl[] Urls { get; set; } = new NSUrl[0];
 
         // Chosen URLs the delegate does not enable or validate are not accepted (the user would have to
@@ -106,12 +95,10 @@ namespace AppKit
 
     public class NSOpenPanel : NSSavePanel
     {
-        public static NSOpenPanel OpenPanel => new NSOpenPanel();
 
         public virtual bool CanChooseFiles { get; set; } = true;
         public virtual bool CanChooseDirectories { get; set; }
         public virtual bool AllowsMultipleSelection { get; set; }
-        public virtual bool ResolvesAliases { get; set; } = true;
     }
 
     // An in-process pasteboard: what is written can be read back.
@@ -125,7 +112,7 @@ namespace AppKit
         public static NSPasteboard GeneralPasteboard { get; } = new NSPasteboard();
 
         public virtual string[] Types => data.Keys.ToArray();
-        public virtual NSPasteboardItem[] PasteboardItems => data.Count == 0 ? new NSPasteboardItem[0] : new[] { new NSPasteboardItem(this) };
+        public virtual NSPasteboardItem[] PasteboardItems => data.Count == 0 ? new NSPasteboardItem[0] : new[] { new NSPasteboardItem() };
 
         public virtual nint DeclareTypes(string[] newTypes, NSObject newOwner)
         {
@@ -136,12 +123,6 @@ namespace AppKit
             }
 
             return data.Count;
-        }
-
-        public virtual nint ClearContents()
-        {
-            data.Clear();
-            return 0;
         }
 
         public virtual bool SetStringForType(string str, string dataType)
@@ -162,12 +143,5 @@ namespace AppKit
 
     public class NSPasteboardItem : NSObject
     {
-        readonly NSPasteboard board;
-
-        internal NSPasteboardItem(NSPasteboard board) { this.board = board; }
-
-        public virtual string[] Types => board.Types;
-        public virtual string GetStringForType(string type) => board.GetStringForType(type);
-        public virtual NSObject GetPropertyListForType(string type) => board.GetPropertyListForType(type);
     }
 }

@@ -22,7 +22,6 @@ namespace AppKit
         public static NSColor FromRgba(nfloat red, nfloat green, nfloat blue, nfloat alpha) => new NSColor(red, green, blue, alpha);
         public static NSColor FromDeviceRgba(nfloat red, nfloat green, nfloat blue, nfloat alpha) => new NSColor(red, green, blue, alpha);
         public static NSColor FromWhite(nfloat white, nfloat alpha) => new NSColor(white, white, white, alpha);
-        public static NSColor FromCGColor(CGColor color) => new NSColor(color.Components[0], color.Components[1], color.Components[2], color.Alpha);
 
         public static NSColor Clear => new NSColor(0, 0, 0, 0);
         public static NSColor White => new NSColor(1, 1, 1, 1);
@@ -39,15 +38,10 @@ namespace AppKit
         public virtual nfloat AlphaComponent { get; }
         public virtual CGColor CGColor => new CGColor(RedComponent, GreenComponent, BlueComponent, AlphaComponent);
         public virtual NSColor UsingColorSpace(NSColorSpace space) => this;
-        public virtual NSColor ColorWithAlphaComponent(nfloat alpha) => new NSColor(RedComponent, GreenComponent, BlueComponent, alpha);
         public virtual void Set() { }
         public virtual void SetFill() { }
         public virtual void SetStroke() { }
 
-        public override bool IsEqual(NSObject other) => other is NSColor c && c.RedComponent == RedComponent && c.GreenComponent == GreenComponent
-            && c.BlueComponent == BlueComponent && c.AlphaComponent == AlphaComponent;
-
-        public override int GetHashCode() => HashCode.Combine(RedComponent, GreenComponent, BlueComponent, AlphaComponent);
     }
 
     public class NSColorSpace : NSObject
@@ -57,11 +51,7 @@ namespace AppKit
 
     public static class NSFontWeight
     {
-        public static nfloat UltraLight => -0.8f;
         public static nfloat Light => -0.4f;
-        public static nfloat Regular => 0;
-        public static nfloat Medium => 0.23f;
-        public static nfloat Bold => 0.4f;
     }
 
     public class NSFont : NSObject
@@ -73,10 +63,10 @@ namespace AppKit
             Weight = weight;
         }
 
-        public static NSFont SystemFontOfSize(nfloat fontSize) => new NSFont(".AppleSystemUIFont", fontSize, NSFontWeight.Regular);
+        public static NSFont SystemFontOfSize(nfloat fontSize) => new NSFont(".AppleSystemUIFont", fontSize, 0);
         public static NSFont SystemFontOfSize(nfloat fontSize, nfloat weight) => new NSFont(".AppleSystemUIFont", fontSize, weight);
-        public static NSFont BoldSystemFontOfSize(nfloat fontSize) => new NSFont(".AppleSystemUIFontBold", fontSize, NSFontWeight.Bold);
-        public static NSFont FromFontName(string fontName, nfloat fontSize) => new NSFont(fontName, fontSize, NSFontWeight.Regular);
+        public static NSFont BoldSystemFontOfSize(nfloat fontSize) => new NSFont(".AppleSystemUIFontBold", fontSize, 0.4f);
+        public static NSFont FromFontName(string fontName, nfloat fontSize) => new NSFont(fontName, fontSize, 0);
 
         public virtual string FontName { get; }
         public virtual nfloat PointSize { get; }
@@ -122,7 +112,6 @@ namespace AppKit
         public virtual CGSize Size { get; set; }
         public virtual bool Template { get; set; }
         public virtual CGImage CGImage => new CGImage((nint)(long)Math.Max(1, (double)Size.Width), (nint)(long)Math.Max(1, (double)Size.Height));
-        public virtual NSImageRep[] Representations() => representations.ToArray();
         public virtual void AddRepresentation(NSImageRep imageRep) => representations.Add(imageRep);
         public virtual NSImageRep BestRepresentation(CGRect rect, NSGraphicsContext context, NSDictionary hints) => new NSImageRep { Size = Size };
         public virtual NSData AsTiff() => NSData.FromArray(new byte[0]);
@@ -138,10 +127,6 @@ namespace AppKit
     {
         public static NSCursor PointingHandCursor { get; } = new NSCursor();
         public static NSCursor ArrowCursor { get; } = new NSCursor();
-        public static NSCursor CurrentCursor { get; private set; } = ArrowCursor;
-        public virtual void Set() => CurrentCursor = this;
-        public virtual void Push() => Set();
-        public virtual void Pop() => CurrentCursor = ArrowCursor;
     }
 
     public class NSBezierPath : NSObject

@@ -31,12 +31,9 @@ namespace AppKit
         public virtual NSMenu MainMenu { get; set; }
         public virtual NSApplicationActivationPolicy ActivationPolicy { get; set; }
         public virtual bool Active { get; private set; }
-        public virtual NSWindow ModalWindow { get; private set; }
-        public virtual bool RelaunchOnLogin { get; private set; } = true;
 
         public virtual void ActivateIgnoringOtherApps(bool flag) => Active = true;
-        public virtual void DisableRelaunchOnLogin() => RelaunchOnLogin = false;
-        public virtual void EnableRelaunchOnLogin() => RelaunchOnLogin = true;
+        public virtual void DisableRelaunchOnLogin() { }
 
         internal void WindowShown(NSWindow w)
         {
@@ -119,8 +116,6 @@ namespace AppKit
         internal NSModalResponse? ModalEnd;
 
         public virtual void AbortModal() => EndModal(NSModalResponse.Abort);
-        public virtual void StopModal() => EndModal(NSModalResponse.Stop);
-        public virtual void StopModalWithCode(nint returnCode) => EndModal((NSModalResponse)(long)returnCode);
 
         void EndModal(NSModalResponse response)
         {
@@ -132,8 +127,6 @@ namespace AppKit
 
         internal nint RunModalSession(NSWindow window, System.Func<nint> answer)
         {
-            NSWindow saved = ModalWindow;
-            ModalWindow = window;
             ModalDepth++;
             ModalEnd = null;
             try
@@ -146,11 +139,9 @@ namespace AppKit
             {
                 ModalDepth--;
                 ModalEnd = null;
-                ModalWindow = saved;
                 window?.OrderOut(this);
             }
         }
 
-        public virtual nint RunModalForWindow(NSWindow theWindow) => RunModalSession(theWindow, () => (nint)(long)NSModalResponse.Stop);
     }
 }

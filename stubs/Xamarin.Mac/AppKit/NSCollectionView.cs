@@ -66,8 +66,6 @@ namespace AppKit
 
         public virtual bool Selected { get; set; }
         public virtual NSCollectionView CollectionView { get; internal set; }
-        public virtual NSImageView ImageView { get; set; }
-        public virtual NSTextField TextField { get; set; }
     }
 
     public class NSCollectionViewLayoutAttributes : NSObject
@@ -76,10 +74,6 @@ namespace AppKit
 
         public virtual NSIndexPath IndexPath { get; private set; }
         public virtual CGRect Frame { get; set; }
-        public virtual CGSize Size { get => Frame.Size; set => Frame = new CGRect(Frame.Location, value); }
-        public virtual nfloat Alpha { get; set; } = 1;
-        public virtual bool Hidden { get; set; }
-        public virtual nint ZIndex { get; set; }
     }
 
     public class NSCollectionViewLayout : NSObject
@@ -90,7 +84,6 @@ namespace AppKit
         public virtual NSCollectionViewLayoutAttributes[] GetLayoutAttributesForElements(CGRect rect) => new NSCollectionViewLayoutAttributes[0];
         public virtual NSCollectionViewLayoutAttributes GetLayoutAttributesForItem(NSIndexPath indexPath) => null;
         public virtual bool ShouldInvalidateLayout(CGRect newBounds) => false;
-        public virtual void InvalidateLayout() { }
     }
 
     // Lays the items out in one line along the scroll direction, with the delegate's sizes and spacing.
@@ -100,7 +93,6 @@ namespace AppKit
         CGSize content;
 
         public virtual CGSize ItemSize { get; set; } = new CGSize(50, 50);
-        public virtual CGSize EstimatedItemSize { get; set; }
         public virtual nfloat MinimumLineSpacing { get; set; } = 10;
         public virtual nfloat MinimumInteritemSpacing { get; set; } = 10;
         public virtual NSEdgeInsets SectionInset { get; set; }
@@ -246,7 +238,6 @@ namespace AppKit
 
         public virtual NSCollectionViewItem GetItem(NSIndexPath indexPath) => indexPath != null && items.TryGetValue(indexPath, out NSCollectionViewItem i) ? i : null;
         public virtual NSCollectionViewItem ItemAtIndex(nint index) => GetItem(NSIndexPath.FromItemSection(index, 0));
-        public virtual NSCollectionViewItem[] VisibleItems() => items.Values.ToArray();
         public virtual NSCollectionViewLayoutAttributes GetLayoutAttributes(NSIndexPath indexPath) => layout?.GetLayoutAttributesForItem(indexPath);
 
         public virtual void ReloadData()

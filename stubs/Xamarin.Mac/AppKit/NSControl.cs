@@ -148,8 +148,6 @@ namespace AppKit
         public virtual string StringValue { get => Cell.StringValue; set => Cell.StringValue = value ?? string.Empty; }
         public virtual NSAttributedString AttributedStringValue { get => Cell.AttributedStringValue; set => Cell.AttributedStringValue = value; }
         public virtual int IntValue { get => (int)DoubleValue; set => DoubleValue = value; }
-        public virtual nint IntegerValue { get => (nint)(long)DoubleValue; set => DoubleValue = value; }
-        public virtual float FloatValue { get => (float)DoubleValue; set => DoubleValue = value; }
 
         public virtual double DoubleValue
         {
@@ -225,17 +223,14 @@ namespace AppKit
         public virtual string Title { get => Cell.Title; set => Cell.Title = value ?? string.Empty; }
         public virtual NSAttributedString AttributedTitle { get => Cell.AttributedTitle; set => Cell.AttributedTitle = value; }
         public virtual NSImage Image { get => Cell.Image; set => Cell.Image = value; }
-        public virtual NSImage AlternateImage { get; set; }
         public virtual NSCellStateValue State { get => Cell.State; set => Cell.State = value; }
         public virtual bool AllowsMixedState { get => Cell.AllowsMixedState; set => Cell.AllowsMixedState = value; }
         public virtual bool Bordered { get; set; } = true;
-        public virtual bool Transparent { get; set; }
         public virtual NSCellImagePosition ImagePosition { get; set; }
         public virtual NSImageScale ImageScaling { get; set; }
         public virtual NSBezelStyle BezelStyle { get; set; }
         public virtual string KeyEquivalent { get; set; } = string.Empty;
         public virtual NSEventModifierMask KeyEquivalentModifierMask { get; set; }
-        public virtual bool ShowsBorderOnlyWhileMouseInside { get; set; }
         public virtual void SetButtonType(NSButtonType aType) => Cell.SetButtonType(aType);
 
         internal override void OnClicked() => Cell.OnClicked();
@@ -250,9 +245,6 @@ namespace AppKit
 
         internal override NSCell CreateCell() => new NSTextFieldCell();
 
-        public static NSTextField CreateLabel(string stringValue) =>
-            new NSTextField { StringValue = stringValue, Editable = false, Selectable = false, Bezeled = false, DrawsBackground = false };
-
         public virtual bool Editable { get; set; } = true;
         public virtual bool Selectable { get; set; } = true;
         public virtual bool Bordered { get; set; }
@@ -261,12 +253,7 @@ namespace AppKit
         public virtual NSColor TextColor { get; set; }
         public virtual NSColor BackgroundColor { get; set; }
         public virtual nint MaximumNumberOfLines { get; set; }
-        public virtual nfloat PreferredMaxLayoutWidth { get; set; }
-        public virtual string PlaceholderString { get; set; }
-        public virtual NSAttributedString PlaceholderAttributedString { get; set; }
-        public virtual NSObject WeakDelegate { get; set; }
         public event EventHandler Changed;
-        public event EventHandler EditingBegan;
         public event EventHandler EditingEnded;
 
         // Plays a user typing into the field: the value changes and Changed is raised.
@@ -277,7 +264,6 @@ namespace AppKit
                 return;
             }
 
-            EditingBegan?.Invoke(this, EventArgs.Empty);
             StringValue = text;
             Changed?.Invoke(this, EventArgs.Empty);
         }
@@ -299,8 +285,6 @@ namespace AppKit
 
     public class NSComboBox : NSTextField
     {
-        public virtual NSComboBoxDataSource DataSource { get; set; }
-        public virtual bool UsesDataSource { get; set; }
     }
 
     public class NSComboBoxDataSource : NSObject
@@ -351,31 +335,22 @@ namespace AppKit
         public virtual nint SelectedSegment { get; set; } = -1;
         public virtual NSSegmentSwitchTracking TrackingMode { get; set; }
         public virtual void SetLabel(string label, nint segment) => labels[segment] = label;
-        public virtual string GetLabel(nint segment) => labels.TryGetValue(segment, out string l) ? l : null;
-        public virtual void SelectSegment(nint segment) => SelectedSegment = segment;
     }
 
+    // The selection is one of the menu's items (the first one until another is selected), as in AppKit.
     public class NSPopUpButton : NSButton
     {
+        NSMenuItem selected;
+
         public NSPopUpButton() { Menu = new NSMenu(); }
-        public NSPopUpButton(CGRect frameRect, bool pullsDown) : base(frameRect) { Menu = new NSMenu(); PullsDown = pullsDown; }
 
-        public virtual bool PullsDown { get; set; }
-        public virtual nint IndexOfSelectedItem { get; private set; } = -1;
-        public virtual NSMenuItem SelectedItem => IndexOfSelectedItem >= 0 && IndexOfSelectedItem < Menu.Count ? Menu.ItemAt(IndexOfSelectedItem) : null;
+        public virtual NSMenuItem SelectedItem =>
+            selected != null && selected.Menu == Menu ? selected : Menu.Items.FirstOrDefault(i => !i.IsSeparatorItem);
+
+        public virtual nint IndexOfSelectedItem => SelectedItem == null ? -1 : Menu.IndexOf(SelectedItem);
         public virtual string TitleOfSelectedItem => SelectedItem?.Title;
-        public virtual nint ItemCount => Menu.Count;
-        public virtual NSMenuItem[] Items() => Menu.Items;
-        public virtual NSMenuItem ItemAtIndex(nint index) => Menu.ItemAt(index);
 
-        public virtual void AddItem(string title)
-        {
-            Menu.AddItem(new NSMenuItem(title));
-            if (IndexOfSelectedItem < 0)
-            {
-                IndexOfSelectedItem = 0;
-            }
-        }
+        public virtual void AddItem(string title) => Menu.AddItem(new NSMenuItem(title));
 
         public virtual void AddItems(string[] itemTitles)
         {
@@ -385,15 +360,10 @@ namespace AppKit
             }
         }
 
-        public virtual void RemoveAllItems()
-        {
-            Menu.RemoveAllItems();
-            IndexOfSelectedItem = -1;
-        }
-
-        public virtual void SelectItem(nint index) => IndexOfSelectedItem = index >= 0 && index < Menu.Count ? index : -1;
-        public virtual void SelectItem(string title) => SelectItem(Array.FindIndex(Menu.Items, i => i.Title == title));
-        public virtual void SelectItem(NSMenuItem item) => SelectItem(Array.IndexOf(Menu.Items, item));
+        public virtual void RemoveAllItems() => Menu.RemoveAllItems();
+        public virtual void SelectItem(nint index) => selected = Menu.ItemAt(index);
+        public virtual void SelectItem(string title) => selected = Menu.Items.FirstOrDefault(i => i.Title == title);
+        public virtual void SelectItem(NSMenuItem item) => selected = item;
         public override string Title { get => TitleOfSelectedItem ?? base.Title; set => base.Title = value; }
     }
 
@@ -414,15 +384,12 @@ namespace AppKit
         public bool Animating { get; private set; }
         public virtual void StartAnimation(NSObject sender) => Animating = true;
         public virtual void StopAnimation(NSObject sender) => Animating = false;
-        public virtual void IncrementBy(double delta) => DoubleValue += delta;
         public virtual void SizeToFit() => SetFrameSize(Style == NSProgressIndicatorStyle.Spinning ? new CGSize(32, 32) : new CGSize(Frame.Width, 20));
     }
 
     public class NSDatePicker : NSControl
     {
         public virtual NSDate DateValue { get; set; }
-        public virtual NSDate MinDate { get; set; }
-        public virtual NSDate MaxDate { get; set; }
         public virtual bool Bezeled { get; set; }
         public virtual bool DrawsBackground { get; set; }
         public virtual NSColor TextColor { get; set; }
@@ -487,7 +454,6 @@ namespace AppKit
         public virtual bool AutoRecalculatesCellSize { get; set; }
         public virtual NSCell[] Cells => grid.Cast<NSCell>().ToArray();
         public NSCell this[nint row, nint column] => grid[(int)row, (int)column];
-        public virtual NSCell SelectedCell => Cells.FirstOrDefault(c => c.State == NSCellStateValue.On);
 
         internal void CellClicked(NSCell clicked)
         {

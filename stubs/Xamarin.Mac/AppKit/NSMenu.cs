@@ -20,16 +20,13 @@ namespace AppKit
         public virtual bool AutoEnablesItems { get; set; } = true;
         public virtual NSObject WeakDelegate { get; set; }
         public virtual CGSize Size => new CGSize(200, 22 * items.Count(i => !i.Hidden));
-        public virtual NSMenuItem[] Items { get => items.ToArray(); set { RemoveAllItems(); foreach (NSMenuItem i in value ?? new NSMenuItem[0]) AddItem(i); } }
+        public virtual NSMenuItem[] Items => items.ToArray();
         public virtual nint Count => items.Count;
         public virtual NSMenuItem[] ItemArray() => Items;
         public virtual NSMenuItem ItemAt(nint index) => index >= 0 && index < items.Count ? items[(int)index] : null;
-        public virtual NSMenuItem ItemWithTitle(string title) => items.FirstOrDefault(i => i.Title == title);
         public virtual nint IndexOf(NSMenuItem item) => items.IndexOf(item);
 
-        public virtual void AddItem(NSMenuItem newItem) => InsertItem(newItem, items.Count);
-
-        public virtual void InsertItem(NSMenuItem newItem, nint index)
+        public virtual void AddItem(NSMenuItem newItem)
         {
             if (newItem == null)
             {
@@ -37,7 +34,7 @@ namespace AppKit
             }
 
             newItem.Menu?.RemoveItem(newItem);
-            items.Insert((int)Math.Min(index, items.Count), newItem);
+            items.Add(newItem);
             newItem.Menu = this;
         }
 
@@ -49,7 +46,6 @@ namespace AppKit
             }
         }
 
-        public virtual void RemoveItemAt(nint index) => RemoveItem(ItemAt(index));
 
         public virtual void RemoveAllItems()
         {
@@ -95,7 +91,6 @@ namespace AppKit
             }
         }
 
-        public virtual void CancelTracking() => Close();
 
         void Notify(string selector)
         {
@@ -114,12 +109,10 @@ namespace AppKit
         public NSMenuItem(string title, string charCode) : this(title) { KeyEquivalent = charCode; }
         public NSMenuItem(string title, EventHandler handler) : this(title) { Activated += handler; }
         public NSMenuItem(string title, string charCode, EventHandler handler) : this(title, charCode) { Activated += handler; }
-        public NSMenuItem(string title, Selector selectorAction, string charCode) : this(title, charCode) { Action = selectorAction; }
 
         public static NSMenuItem SeparatorItem => new NSMenuItem { IsSeparatorItem = true };
 
         public virtual string Title { get; set; } = string.Empty;
-        public virtual NSAttributedString AttributedTitle { get; set; }
         public virtual bool Enabled { get; set; } = true;
         public virtual bool Hidden { get; set; }
         public virtual NSImage Image { get; set; }
@@ -128,14 +121,10 @@ namespace AppKit
         public virtual NSEventModifierMask KeyEquivalentModifierMask { get; set; }
         public virtual NSMenu Menu { get; internal set; }
         public virtual NSMenu Submenu { get; set; }
-        public virtual bool HasSubmenu => Submenu != null;
         public virtual bool IsSeparatorItem { get; private set; }
         public virtual NSObject Target { get; set; }
         public virtual Selector Action { get; set; }
-        public virtual nint Tag { get; set; }
-        public virtual NSObject RepresentedObject { get; set; }
         public virtual string ToolTip { get; set; }
-        public virtual NSView View { get; set; }
         public event EventHandler Activated;
 
         // A user choosing the item: disabled, hidden and separator items do nothing.
@@ -157,8 +146,6 @@ namespace AppKit
         readonly List<NSStatusItem> items = new List<NSStatusItem>();
 
         public static NSStatusBar SystemStatusBar { get; } = new NSStatusBar();
-        public virtual nfloat Thickness => 22;
-        public NSStatusItem[] Items => items.ToArray();
 
         public virtual NSStatusItem CreateStatusItem(nfloat length)
         {
@@ -168,14 +155,6 @@ namespace AppKit
         }
 
         public virtual NSStatusItem CreateStatusItem(NSStatusItemLength length) => CreateStatusItem((nfloat)(int)length);
-
-        public virtual void RemoveStatusItem(NSStatusItem item)
-        {
-            if (items.Remove(item))
-            {
-                item.Button.Window?.Close();
-            }
-        }
     }
 
     // The window AppKit keeps in NSApplication.Windows for each status item (named as AppKit names it).
@@ -202,7 +181,6 @@ namespace AppKit
         public virtual NSImage Image { get => Button.Image; set => Button.Image = value; }
         public virtual string Title { get => Button.Title; set => Button.Title = value; }
         public virtual string ToolTip { get => Button.ToolTip; set => Button.ToolTip = value; }
-        public virtual bool Visible { get; set; } = true;
     }
 
     public class NSStatusBarButton : NSButton
@@ -255,11 +233,9 @@ namespace AppKit
 
             Notify("popoverWillShow:");
             NSView content = ContentViewController.View;
-            ContentViewController.NotifyWillAppear();
             window = new NSPopoverWindow { ContentView = content };
             positioningView?.Window?.AddChildWindow(window, NSWindowOrderingMode.Above);
             window.OrderFront(this);
-            ContentViewController.NotifyDidAppear();
             Notify("popoverDidShow:");
         }
 
@@ -291,10 +267,8 @@ namespace AppKit
             Notify("popoverWillClose:");
             NSPopoverWindow w = window;
             window = null;
-            ContentViewController?.NotifyWillDisappear();
             w.ParentWindow?.RemoveChildWindow(w);
             w.Close();
-            ContentViewController?.NotifyDidDisappear();
             Notify("popoverDidClose:");
         }
 

@@ -56,9 +56,6 @@ namespace AppKit
 
         [Export("tableView:didAddRowView:forRow:")]
         public virtual void DidAddRowView(NSTableView tableView, NSTableRowView rowView, nint row) { }
-
-        [Export("tableViewSelectionDidChange:")]
-        public virtual void SelectionDidChange(NSNotification notification) { }
     }
 
     public class NSOutlineViewDataSource : NSObject, INSOutlineViewDataSource
@@ -81,7 +78,6 @@ namespace AppKit
         public virtual string Identifier { get; set; }
         public virtual nfloat Width { get; set; } = 100;
         public virtual nfloat MinWidth { get; set; } = 10;
-        public virtual nfloat MaxWidth { get; set; } = nfloat.MaxValue;
         public virtual bool Editable { get; set; } = true;
         public virtual bool Hidden { get; set; }
         public virtual NSTableColumnResizing ResizingMask { get; set; }
@@ -112,7 +108,6 @@ namespace AppKit
         public virtual bool Selected { get; set; }
         public virtual bool Emphasized { get; set; } = true;
         public virtual NSColor BackgroundColor { get; set; }
-        public virtual NSTableViewSelectionHighlightStyle SelectionHighlightStyle { get; set; }
         public virtual void DrawBackground(CGRect dirtyRect) { }
         public virtual void DrawSelection(CGRect dirtyRect) { }
         public virtual void DrawSeparator(CGRect dirtyRect) { }
@@ -122,7 +117,6 @@ namespace AppKit
         public virtual NSView ViewAtColumn(nint column) => column >= 0 && column < Cells.Length ? Cells[(int)column] : null;
     }
 
-    public enum NSTableViewSelectionHighlightStyle : long { None = -1, Regular = 0, SourceList = 1 }
 
     public class NSTableCellView : NSView
     {
@@ -132,8 +126,6 @@ namespace AppKit
 
         public virtual NSBackgroundStyle BackgroundStyle { get; set; }
         public virtual NSObject ObjectValue { get; set; }
-        public virtual NSTextField TextField { get; set; }
-        public virtual NSImageView ImageView { get; set; }
     }
 
     public class NSTableView : NSControl
@@ -161,24 +153,17 @@ namespace AppKit
         public virtual CGSize IntercellSpacing { get; set; } = new CGSize(3, 2);
         public virtual bool AllowsColumnReordering { get; set; } = true;
         public virtual bool AllowsColumnResizing { get; set; } = true;
-        public virtual bool AllowsMultipleSelection { get; set; }
-        public virtual bool AllowsEmptySelection { get; set; } = true;
         public virtual NSTableViewColumnAutoresizingStyle ColumnAutoresizingStyle { get; set; }
         public virtual NSTableViewGridStyle GridStyleMask { get; set; }
         public virtual NSColor GridColor { get; set; }
         public virtual NSColor BackgroundColor { get; set; }
         public virtual NSTableViewStyle Style { get; set; }
-        public virtual NSTableViewSelectionHighlightStyle SelectionHighlightStyle { get; set; }
-        public virtual bool UsesAlternatingRowBackgroundColors { get; set; }
         public virtual NSSortDescriptor[] SortDescriptors { get; set; } = new NSSortDescriptor[0];
-        public virtual NSTableColumn[] TableColumns() => columns.ToArray();
         public virtual nint ColumnCount => columns.Count;
         public virtual nint RowCount => rows.Count;
         public virtual nint SelectedRow => selected.Count == 0 ? -1 : selected.Min;
-        public virtual nint SelectedRowCount => selected.Count;
         public virtual nint ClickedRow { get; private set; } = -1;
         public virtual nint ClickedColumn { get; private set; } = -1;
-        public virtual bool IsRowSelected(nint row) => selected.Contains(row);
 
         public virtual void AddColumn(NSTableColumn tableColumn)
         {
@@ -186,13 +171,6 @@ namespace AppKit
             tableColumn.TableView = this;
         }
 
-        public virtual void RemoveColumn(NSTableColumn tableColumn)
-        {
-            columns.Remove(tableColumn);
-            tableColumn.TableView = null;
-        }
-
-        public virtual NSTableColumn FindTableColumn(NSString identifier) => columns.FirstOrDefault(c => c.Identifier == identifier?.ToString());
         public virtual void SizeLastColumnToFit() { }
         public virtual void SizeToFit() { }
 
@@ -215,8 +193,6 @@ namespace AppKit
             return null;
         }
 
-        public virtual NSTableRowView GetRowView(nint row, bool makeIfNecessary) => row >= 0 && row < rows.Count ? rows[(int)row] : null;
-        public virtual NSView GetView(nint column, nint row, bool makeIfNecessary) => GetRowView(row, false)?.ViewAtColumn(column);
 
         // Asks the data source for the row count, then the delegate for every row's views.
         public virtual void ReloadData()
@@ -231,7 +207,6 @@ namespace AppKit
             selected.RemoveWhere(i => i >= count);
         }
 
-        public virtual void ReloadData(NSIndexSet rowIndexes, NSIndexSet columnIndexes) => ReloadData();
 
         internal virtual nint RowCountFromSource() => (nint)(Ask(WeakDataSource, "numberOfRowsInTableView:", this) as nint? ?? 0);
         internal virtual NSObject RowItem(nint row) => null;
@@ -344,33 +319,9 @@ namespace AppKit
             SyncRowSelection();
         }
 
-        public virtual void SelectRows(NSIndexSet indexes, bool byExtendingSelection)
-        {
-            if (!byExtendingSelection)
-            {
-                selected.Clear();
-            }
-
-            foreach (nuint i in indexes)
-            {
-                if ((nint)i < rows.Count)
-                {
-                    selected.Add((nint)i);
-                }
-            }
-
-            SyncRowSelection();
-        }
-
         public virtual void DeselectRow(nint row)
         {
             selected.Remove(row);
-            SyncRowSelection();
-        }
-
-        public virtual void DeselectAll(NSObject sender)
-        {
-            selected.Clear();
             SyncRowSelection();
         }
 
@@ -430,8 +381,6 @@ namespace AppKit
 
         public new INSOutlineViewDataSource DataSource { get => WeakDataSource as INSOutlineViewDataSource; set => WeakDataSource = value as NSObject; }
         public new INSOutlineViewDelegate Delegate { get => WeakDelegate as INSOutlineViewDelegate; set => WeakDelegate = value as NSObject; }
-        public virtual NSTableColumn OutlineTableColumn { get; set; }
-        public virtual nfloat IndentationPerLevel { get; set; } = 16;
 
         internal override nint RowCountFromSource()
         {
@@ -455,14 +404,8 @@ namespace AppKit
         }
 
         internal override NSObject RowItem(nint row) => row >= 0 && row < visibleItems.Count ? visibleItems[(int)row] : null;
-        public virtual NSObject ItemAtRow(nint row) => RowItem(row);
-        public virtual nint RowForItem(NSObject item) => visibleItems.IndexOf(item);
-        public virtual bool IsItemExpanded(NSObject item) => item != null && expanded.Contains(item);
-        public virtual bool IsExpandable(NSObject item) => Ask(WeakDataSource, "outlineView:isItemExpandable:", this, item) is bool b && b;
+        bool IsExpandable(NSObject item) => Ask(WeakDataSource, "outlineView:isItemExpandable:", this, item) is bool b && b;
 
-        public virtual void ReloadItem(NSObject item, bool reloadChildren) => ReloadData();
-        public virtual void ReloadItem(NSObject item) => ReloadData();
-        public virtual void ExpandItem(NSObject item) => ExpandItem(item, false);
 
         public virtual void ExpandItem(NSObject item, bool expandChildren)
         {
@@ -492,12 +435,5 @@ namespace AppKit
             }
         }
 
-        public virtual void CollapseItem(NSObject item)
-        {
-            if (item != null && expanded.Remove(item))
-            {
-                ReloadData();
-            }
-        }
     }
 }

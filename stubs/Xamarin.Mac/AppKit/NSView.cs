@@ -216,12 +216,6 @@ namespace AppKit
             return new CGPoint(aPoint.X + a.X - b.X, aPoint.Y + a.Y - b.Y);
         }
 
-        public virtual CGPoint ConvertPointToView(CGPoint aPoint, NSView aView)
-        {
-            CGPoint a = OriginInWindow(), b = aView?.OriginInWindow() ?? CGPoint.Empty;
-            return new CGPoint(aPoint.X + a.X - b.X, aPoint.Y + a.Y - b.Y);
-        }
-
 
         CGPoint OriginInWindow()
         {
@@ -260,7 +254,7 @@ namespace AppKit
             }
         }
 
-        public virtual void AddConstraints(NSLayoutConstraint[] constraints)
+        public virtual void AddConstraints(params NSLayoutConstraint[] constraints)
         {
             foreach (NSLayoutConstraint c in constraints ?? new NSLayoutConstraint[0])
             {

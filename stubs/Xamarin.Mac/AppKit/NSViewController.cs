@@ -12,7 +12,6 @@ namespace AppKit
 {
     public class NSViewController : NSResponder
     {
-        readonly List<NSViewController> children = new List<NSViewController>();
         NSView view;
         bool loading;
 
@@ -32,13 +31,8 @@ namespace AppKit
         public virtual string NibName { get; }
         public virtual NSBundle NibBundle { get; }
         public virtual string Identifier { get; set; }
-        public virtual string Title { get; set; }
-        public virtual NSObject RepresentedObject { get; set; }
         public virtual CGSize PreferredContentSize { get; set; }
         public virtual bool ViewLoaded => view != null;
-        public virtual NSStoryboard Storyboard { get; internal set; }
-        public virtual NSViewController ParentViewController { get; private set; }
-        public virtual NSViewController[] ChildViewControllers => children.ToArray();
         internal bool Appeared { get; private set; }
 
         // First access loads the view: LoadView, then ViewDidLoad (as AppKit does).
@@ -96,40 +90,19 @@ namespace AppKit
         public virtual void ViewDidLoad() { }
         public virtual void ViewWillAppear() { }
         public virtual void ViewDidAppear() { }
-        public virtual void ViewWillDisappear() { }
-        public virtual void ViewDidDisappear() { }
-        public virtual void ViewWillLayout() { }
         public virtual void ViewDidLayout() { }
-        public virtual void UpdateViewConstraints() { }
 
-        public virtual void AddChildViewController(NSViewController childViewController)
-        {
-            childViewController?.RemoveFromParentViewController();
-            if (childViewController != null)
-            {
-                children.Add(childViewController);
-                childViewController.ParentViewController = this;
-            }
-        }
+        // No child view controllers are kept here, so there is no parent to leave.
+        public virtual void RemoveFromParentViewController() { }
 
-        public virtual void RemoveFromParentViewController()
-        {
-            ParentViewController?.children.Remove(this);
-            ParentViewController = null;
-        }
-
+        // Appearing: ViewWillAppear, a layout pass (ViewDidLayout), then ViewDidAppear once shown.
         internal void NotifyWillAppear()
         {
             if (!Appeared)
             {
                 _ = View;
                 ViewWillAppear();
-                ViewWillLayout();
                 ViewDidLayout();
-                foreach (NSViewController c in children.ToArray())
-                {
-                    c.NotifyWillAppear();
-                }
             }
         }
 
@@ -139,37 +112,10 @@ namespace AppKit
             {
                 Appeared = true;
                 ViewDidAppear();
-                foreach (NSViewController c in children.ToArray())
-                {
-                    c.NotifyDidAppear();
-                }
             }
         }
 
-        internal void NotifyWillDisappear()
-        {
-            if (Appeared)
-            {
-                ViewWillDisappear();
-                foreach (NSViewController c in children.ToArray())
-                {
-                    c.NotifyWillDisappear();
-                }
-            }
-        }
-
-        internal void NotifyDidDisappear()
-        {
-            if (Appeared)
-            {
-                Appeared = false;
-                ViewDidDisappear();
-                foreach (NSViewController c in children.ToArray())
-                {
-                    c.NotifyDidDisappear();
-                }
-            }
-        }
+        internal void NotifyDidDisappear() => Appeared = false;
     }
 
     public class NSStoryboard : NSObject
@@ -191,7 +137,7 @@ namespace AppKit
         {
             string className = InitialControllers.TryGetValue(Name, out string n) ? n : NibLoader.UniqueRegisteredName(Name, typeof(NSViewController));
             var controller = new NSWindowController { Window = new NSWindow() };
-            if (className != null && NibLoader.Create(className, this) is NSViewController content)
+            if (className != null && NibLoader.Create(className) is NSViewController content)
             {
                 controller.ContentViewController = content;
             }
@@ -207,7 +153,7 @@ namespace AppKit
                 : Scenes.TryGetValue(identifier, out string b) ? b
                 : NibLoader.FindType(identifier) != null ? identifier
                 : NibLoader.UniqueRegisteredName(identifier, typeof(NSObject), contains: true);
-            return className == null ? null : NibLoader.Create(className, this)
+            return className == null ? null : NibLoader.Create(className)
                 ?? throw new InvalidOperationException("Storyboard " + Name + " has no scene " + identifier);
         }
     }
@@ -285,9 +231,9 @@ namespace AppKit
 
         // Instantiates a registered class as a nib does ((IntPtr) constructor, else (NSCoder), else ()),
         // fills its outlets and calls AwakeFromNib.
-        public static NSObject Create(string registeredName, NSStoryboard storyboard = null) => Create(FindType(registeredName), storyboard, 0);
+        public static NSObject Create(string registeredName) => Create(FindType(registeredName), 0);
 
-        static NSObject Create(Type type, NSStoryboard storyboard, int depth)
+        static NSObject Create(Type type, int depth)
         {
             if (type == null || type.IsAbstract)
             {
@@ -303,7 +249,6 @@ namespace AppKit
             if (obj is NSViewController vc)
             {
                 vc.FromNib = true;
-                vc.Storyboard = storyboard;
             }
             else
             {
@@ -360,7 +305,7 @@ namespace AppKit
                         continue;
                     }
 
-                    NSObject value = Create(p.PropertyType, null, depth);
+                    NSObject value = Create(p.PropertyType, depth);
                     p.SetValue(owner, value);
                     if (value is NSView v && root != null && v != root)
                     {

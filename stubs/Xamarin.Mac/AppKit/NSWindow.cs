@@ -18,8 +18,6 @@ namespace AppKit
     public class NSWindow : NSResponder
     {
         public static readonly NSString WillCloseNotification = new NSString("NSWindowWillCloseNotification");
-        public static readonly NSString DidResizeNotification = new NSString("NSWindowDidResizeNotification");
-        public static readonly NSString DidBecomeKeyNotification = new NSString("NSWindowDidBecomeKeyNotification");
 
         readonly List<NSWindow> childWindows = new List<NSWindow>();
         NSView contentView;
@@ -51,7 +49,6 @@ namespace AppKit
         public virtual bool IsMainWindow => NSApplication.SharedApplication.MainWindow == this;
         public virtual CGPoint MouseLocationOutsideOfEventStream { get; set; }
         public virtual NSWindow ParentWindow { get; private set; }
-        public virtual NSWindow[] ChildWindows => childWindows.ToArray();
         public virtual NSWindow SheetParent { get; private set; }
         public virtual NSWindow AttachedSheet { get; private set; }
         public virtual NSResponder FirstResponder { get; private set; }
@@ -75,7 +72,6 @@ namespace AppKit
             if (resized)
             {
                 DidResize?.Invoke(this, EventArgs.Empty);
-                NSNotificationCenter.DefaultCenter.PostNotificationName(DidResizeNotification, this);
             }
         }
 
@@ -118,11 +114,6 @@ namespace AppKit
             set
             {
                 NSViewController old = contentViewController;
-                if (IsVisible)
-                {
-                    old?.NotifyWillDisappear();
-                }
-
                 contentViewController = value;
                 ContentView = value?.View;
                 if (IsVisible)
@@ -168,7 +159,6 @@ namespace AppKit
             }
 
             NSViewController vc = ShownController;
-            vc?.NotifyWillDisappear();
             IsVisible = false;
             NSApplication.SharedApplication.WindowHidden(this);
             vc?.NotifyDidDisappear();
@@ -179,11 +169,9 @@ namespace AppKit
             if (IsVisible)
             {
                 NSApplication.SharedApplication.SetKeyWindow(this);
-                NSNotificationCenter.DefaultCenter.PostNotificationName(DidBecomeKeyNotification, this);
             }
         }
 
-        public virtual void MakeMainWindow() => MakeKeyWindow();
 
         public virtual bool MakeFirstResponder(NSResponder aResponder)
         {
@@ -323,46 +311,22 @@ namespace AppKit
 
     public class NSPanel : NSWindow
     {
-        public NSPanel() { }
-        public virtual bool FloatingPanel { get; set; }
     }
 
     public class NSWindowController : NSResponder
     {
         NSWindow window;
-        bool windowLoaded;
 
         public NSWindowController() { }
         public NSWindowController(IntPtr handle) : base(handle) { }
         public NSWindowController(NSCoder coder) : base(coder) { }
         public NSWindowController(NSWindow window) { Window = window; }
-        public NSWindowController(string windowNibName) { WindowNibName = windowNibName; }
-        public NSWindowController(string windowNibName, NSObject owner) : this(windowNibName) { }
 
-        public virtual string WindowNibName { get; }
-        public virtual bool IsWindowLoaded => window != null;
-
-        // First access loads the window (LoadWindow, then WindowDidLoad), as AppKit does.
         public virtual NSWindow Window
         {
-            get
-            {
-                if (window == null && !windowLoaded)
-                {
-                    windowLoaded = true;
-                    WindowWillLoad();
-                    LoadWindow();
-                    if (window != null)
-                    {
-                        WindowDidLoad();
-                    }
-                }
-
-                return window;
-            }
+            get => window;
             set
             {
-                windowLoaded = true;
                 window = value;
                 if (value != null)
                 {
@@ -385,17 +349,6 @@ namespace AppKit
             }
         }
 
-        public virtual void LoadWindow()
-        {
-            if (WindowNibName != null)
-            {
-                window = new NSWindow { WindowController = this };
-                NibLoader.FillOutlets(this);
-            }
-        }
-
-        public virtual void WindowWillLoad() { }
-        public virtual void WindowDidLoad() { }
         public virtual void ShowWindow(NSObject sender) => Window?.MakeKeyAndOrderFront(sender);
         public virtual void Close() => window?.Close();
     }

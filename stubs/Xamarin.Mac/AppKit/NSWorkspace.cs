@@ -56,13 +56,6 @@ namespace AppKit
         public virtual bool OpenUrl(NSUrl url) => url != null && Record("open:" + url.AbsoluteString);
         public virtual bool OpenFile(string fullPath) => fullPath != null && Record("file:" + fullPath);
         public virtual bool SelectFile(string fullPath, string rootFullPath) => Record("select:" + fullPath);
-        public virtual void ActivateFileViewer(NSUrl[] fileUrls)
-        {
-            foreach (NSUrl u in fileUrls ?? new NSUrl[0])
-            {
-                Record("select:" + u.Path);
-            }
-        }
 
         public virtual NSImage IconForFile(string fullPath) => new NSImage { Name = fullPath };
         public virtual NSImage IconForFileType(string fileType) => new NSImage { Name = fileType };

@@ -31,7 +31,6 @@ namespace CoreAnimation
         public virtual string ContentsGravity { get; set; }
         public virtual CALayer SuperLayer { get; private set; }
         public virtual CALayer[] Sublayers => sublayers.ToArray();
-        public virtual string[] AnimationKeys => new List<string>(animations.Keys).ToArray();
 
         public virtual void AddSublayer(CALayer layer)
         {
@@ -53,7 +52,6 @@ namespace CoreAnimation
 
         public virtual void AddAnimation(CAAnimation animation, string key) => animations[key ?? "animation" + animations.Count] = animation;
         public virtual void RemoveAllAnimations() => animations.Clear();
-        public virtual void RemoveAnimation(string key) => animations.Remove(key);
     }
 
     public class CAAnimation : NSObject
@@ -61,7 +59,6 @@ namespace CoreAnimation
         public virtual double Duration { get; set; }
         public virtual bool AutoReverses { get; set; }
         public virtual double RepeatDuration { get; set; }
-        public virtual float RepeatCount { get; set; }
         public virtual CAMediaTimingFunction TimingFunction { get; set; }
     }
 
