@@ -11,6 +11,7 @@ namespace AppKit
     {
         readonly List<NSWindow> windows = new List<NSWindow>();
         NSWindow keyWindow;
+        NSWindow mainWindow;
 
         public static bool CheckForIllegalCrossThreadCalls { get; set; } = true;
 
@@ -27,7 +28,7 @@ namespace AppKit
         }
 
         public virtual NSWindow KeyWindow => keyWindow;
-        public virtual NSWindow MainWindow => keyWindow;
+        public virtual NSWindow MainWindow => mainWindow;
         public virtual NSMenu MainMenu { get; set; }
         public virtual NSApplicationActivationPolicy ActivationPolicy { get; set; }
         public virtual bool Active { get; private set; }
@@ -53,12 +54,27 @@ namespace AppKit
                 windows.Remove(w);
                 if (keyWindow == w)
                 {
-                    keyWindow = windows.LastOrDefault(x => !(x is NSStatusBarWindow) && !(x is NSPopoverWindow));
+                    keyWindow = windows.LastOrDefault(x => !(x is NSStatusBarWindow));
+                }
+
+                if (mainWindow == w)
+                {
+                    mainWindow = windows.LastOrDefault(CanBeMain);
                 }
             }
         }
 
-        internal void SetKeyWindow(NSWindow w) => keyWindow = w;
+        // Panels, popovers and the status bar window can be key but not main, as in AppKit.
+        static bool CanBeMain(NSWindow w) => !(w is NSPanel) && !(w is NSStatusBarWindow) && !(w is NSPopoverWindow);
+
+        internal void SetKeyWindow(NSWindow w)
+        {
+            keyWindow = w;
+            if (CanBeMain(w))
+            {
+                mainWindow = w;
+            }
+        }
 
         // Sends an action: to the target, else along the key window's responder chain (first responder,
         // its views, the window, its controller), then the application and its delegate.

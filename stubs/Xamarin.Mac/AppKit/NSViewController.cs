@@ -246,6 +246,12 @@ namespace AppKit
                 return null;
             }
 
+            // A table in a nib has at least one column.
+            if (obj is NSTableView table && table.ColumnCount == 0)
+            {
+                table.AddColumn(new NSTableColumn());
+            }
+
             if (obj is NSViewController vc)
             {
                 vc.FromNib = true;
