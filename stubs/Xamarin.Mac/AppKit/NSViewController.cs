@@ -1,6 +1,8 @@
 // Stand-in for the Apple AppKit framework (Xamarin.Mac is not available on Linux): view controllers,
 // storyboards and nib loading. There are no nib or storyboard files: a "nib" is the project class
 // registered ([Register]) under a name, with each [Outlet] property filled with a new instance of its type.
+// What a storyboard would say can be set by a run: NSStoryboard.InitialControllers / Scenes (and
+// NSTableView.NibViews for the cell views a table's nib provides).
 using System;
 using System.Collections.Generic;
 using System.Linq;

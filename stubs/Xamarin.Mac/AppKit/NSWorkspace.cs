@@ -61,11 +61,11 @@ namespace AppKit
         public virtual NSImage IconForFileType(string fileType) => new NSImage { Name = fileType };
         public virtual bool SetIconforFile(NSImage image, string fullPath, NSWorkspaceIconCreationOptions options) => false;
 
-        // Posts a workspace notification as the system would (for a mount, with the volume's path).
+        // Posts a workspace notification as the system would, on the main thread (for a mount, with the volume's path).
         public static void Post(NSString name, string volumePath = null)
         {
             NSDictionary info = volumePath == null ? null : new NSDictionary(NSWorkspaceMountEventArgs.VolumeUrlKey, NSUrl.FromFilename(volumePath));
-            SharedWorkspace.NotificationCenter.PostNotificationName(name, SharedWorkspace, info);
+            MainLoop.Invoke(() => SharedWorkspace.NotificationCenter.PostNotificationName(name, SharedWorkspace, info));
         }
 
         public static class Notifications

@@ -66,11 +66,11 @@ namespace Foundation
             }
         }
 
-        // Plays the user clicking a delivered notification (its body or action button).
+        // Plays the user clicking a delivered notification (its body or action button); the delegate hears it on the main thread.
         public void Activate(NSUserNotification notification, NSUserNotificationActivationType how = NSUserNotificationActivationType.ActionButtonClicked)
         {
             notification.ActivationType = how;
-            Delegate?.DidActivateNotification(this, notification);
+            AppKit.MainLoop.Invoke(() => Delegate?.DidActivateNotification(this, notification));
         }
     }
 }
