@@ -1,0 +1,18 @@
+using AppKit;
+
+namespace Amazon.CloudDrive
+{
+    public static class Program
+    {
+        /// <summary>
+        /// Starts the framework, hands the app to its delegate and runs the main loop until the
+        /// app terminates.
+        /// </summary>
+        public static void Main(string[] args)
+        {
+            NSApplication.Init();
+            NSApplication.SharedApplication.Delegate = new AppDelegate();
+            NSApplication.Main(args);
+        }
+    }
+}
