@@ -155,18 +155,24 @@ namespace Amazon.CloudDrive.Services.FileSystem
             }
         }
 
+        /// <summary>
+        /// On the main thread, as the system does.
+        /// </summary>
         private void Post(NSString notification, string volume)
         {
             _logger.Information("{notification} {volume}", notification, volume);
-            try
+            var workspace = NSWorkspace.SharedWorkspace;
+            workspace.BeginInvokeOnMainThread(() =>
             {
-                NSWorkspace.SharedWorkspace.NotificationCenter.PostNotificationName(notification, NSWorkspace.SharedWorkspace,
-                    new NSDictionary(VolumeUrlKey, NSUrl.FromFilename(volume)));
-            }
-            catch (Exception e)
-            {
-                _logger.Error(e, "Posting {notification} for {volume} failed", notification, volume);
-            }
+                try
+                {
+                    workspace.NotificationCenter.PostNotificationName(notification, workspace, new NSDictionary(VolumeUrlKey, NSUrl.FromFilename(volume)));
+                }
+                catch (Exception e)
+                {
+                    _logger.Error(e, "Posting {notification} for {volume} failed", notification, volume);
+                }
+            });
         }
     }
 }
