@@ -22,17 +22,12 @@ using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.Metrics;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Diagnostics.Sinks;
-using Amazon.CloudDrive.Entities;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure;
-using Amazon.CloudDrive.Localization;
-using Amazon.CloudDrive.Offline;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.Feedback;
-using Amazon.CloudDrive.Services.Server;
 using Amazon.CloudDrive.StartupTasks;
-using Amazon.CloudDrive.Transfers;
 using Amazon.CloudDrive.UI;
 using Amazon.Diagnostics.Spectator.Shared;
 using AppKit;
@@ -49,9 +44,8 @@ using Serilog.Events;
 using Serilog.Parsing;
 using Splat;
 using SQLite;
-using static Amazon.CloudDrive.Diagnostics.HealthMetrics;
+using static Amazon.CloudDrive.HealthMetrics;
 using Amazon.Client.Metrics;
-using Network;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using SuperSocket.ClientEngine;
@@ -362,7 +356,6 @@ namespace Amazon.CloudDrive {
             // Old listeners are dropped now. BootstrapLogger clears them again and adds the
             // Serilog listener once Serilog is configured.
             Trace.Listeners.Clear();
-            Debug.Listeners.Clear();
             FodySetup.Validate();
             // This runs before the Serilog logger is built, so the lines it logs go to whatever
             // Log.Logger held before. The level switch and crash settings are still set in time
@@ -536,15 +529,13 @@ namespace Amazon.CloudDrive {
                 .WriteTo.AmazonLog(kindleLogFormat11Uploader, Path.Combine(Info.LogsPath,"SolraBex.log"), new LogEventLevel(),
                     outputTemplate:
                     "[{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} {Level}] [{SourceContext}] {Message}{NewLine}{Exception}",
-                    rollingLogSizeLimitBytes: 10 * 1024 * 1024,
-                    totalLogSizeLimitMegaBytes: 10,
+                    fileSizeLimitBytes: 10 * 1024 * 1024,
                     registerSink:
                         sink => Locator.CurrentMutable.RegisterConstant(sink, typeof(IAmazonLogs)))
                 .WriteTo.AmazonLog(kindleLogFormat11Uploader, Path.Combine(Info.LogsPath, "SolraBex.error.log"), 
                             LogEventLevel.Error, 
                             outputTemplate: "[{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} {Level}] [{SourceContext}] {Message}{NewLine}{Exception}", 
-                            rollingLogSizeLimitBytes: 10 * 1024 * 1024, 
-                            totalLogSizeLimitMegaBytes: 10)
+                            fileSizeLimitBytes: 10 * 1024 * 1024)
                 .WriteTo.Pmet(kindleLogFormat10Uploader, Path.Combine(Info.LogsPath, "SolraBex.health.log"), timer, appSettings, 5 * 1024 * 1024, 25)
                 .WriteTo.BusinessMetrics(sdkMetricUploader, Path.Combine(Info.LogsPath, "SolraBex.business.log"), timer, appSettings, 5 * 1024 * 1024, 5)
                 .WriteTo.CrashReport(Info.CrashLogsPath + "/");
@@ -553,7 +544,6 @@ namespace Amazon.CloudDrive {
 
             // logged internal errors will appear in the debugger via the serilog trace listener.
             Trace.Listeners.Clear();
-            Debug.Listeners.Clear();
             Trace.Listeners.Add(new SerilogTraceListener(){Name = "Serilog"});
         }
 
@@ -753,7 +743,7 @@ namespace Amazon.CloudDrive {
             {
                 // The Version pivot is replaced by the app version. Every other pivot sends its
                 // member name under its enum type name.
-                var pivotValue = pivotName is Pivots.SoftwareVersion && (Pivots.SoftwareVersion)pivotName == Pivots.SoftwareVersion.Version ? _appInfo.Version : pivotName.ToString();
+                var pivotValue = pivotName is Pivots.SoftwareVersion && (Pivots.SoftwareVersion)pivotName == Pivots.SoftwareVersion.CurrentVersion ? _appInfo.Version : pivotName.ToString();
                 metricEntry.AddString(pivotName.GetType().Name, pivotValue);
             }
             _metricsService.Record(metricEntry);
@@ -947,7 +937,7 @@ namespace Amazon.CloudDrive {
         static string GetCrashType(Crash type)
         {
             // Gives for example "Managed_App" or "Managed_SuperSocket".
-            var crashType = $"{nameof(HealthMetrics.Crash.Managed)}_{type}";
+            var crashType = $"Managed_{type}";
             return crashType;
         }
 

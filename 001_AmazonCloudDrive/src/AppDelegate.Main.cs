@@ -5,15 +5,9 @@ using System.Threading.Tasks;
 
 using AppKit;
 
-using Amazon.CloudDrive.AppLogic;
-using Amazon.CloudDrive.AppLogic.Caching;
-using Amazon.CloudDrive.AppLogic.Injection;
 using Amazon.CloudDrive.Diagnostics;
-using Amazon.CloudDrive.Diagnostics.Databinding;
 using Amazon.CloudDrive.Infrastructure;
-using Amazon.CloudDrive.Infrastructure.Environment;
 using Amazon.CloudDrive.Infrastructure.Url;
-using Amazon.CloudDrive.Logging;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.StartupTasks;
 

@@ -2,6 +2,7 @@ using Serilog;
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using JetBrains.Annotations;
 
 namespace Amazon.CloudDrive
 {
@@ -17,6 +18,7 @@ namespace Amazon.CloudDrive
 
     public static class DependencyResolverMixins
     {
+        [CanBeNull]
         public static T GetService<T>(this IDependencyResolver This, string contract = null)
         {
             if (This == null) throw new ArgumentNullException(nameof(This));

@@ -90,9 +90,9 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
 
             // Resolved directly from the locator and not through GetWorker, so a worker can be
             // added even if it has no state entry yet.
-            var worker = Locator.Current.GetServiceSafe<TWorker>();
+            var worker = Locator.Current.GetService<TWorker>();
 
-            var workerState = new WorkerState(worker, nameof(AddAndStart));
+            var workerState = worker is IPausableWorker pausable ? new PausableWorkerState(pausable) : new WorkerState(worker);
             // async void so it can be passed as a crash callback. An exception escaping
             // OnWorkerCrashed is not observed by any caller.
             async void OnCrash(Exception e)

@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using JetBrains.Annotations;
+using Serilog;
+
+namespace Amazon.CloudDrive.Infrastructure
+{
+    /// <summary>
+    /// Starts this program again, marked as a restart ("--source-restart" plus the arguments
+    /// given), and quits this instance.
+    /// </summary>
+    public class AppRestart : IAppRestart
+    {
+        private const string RestartArgument = "--source-restart";
+        private readonly IAppShutdown _appShutdown;
+        private readonly ILogger _logger;
+
+        public AppRestart([NotNull] IAppShutdown appShutdown, [NotNull] ILogger logger)
+        {
+            _appShutdown = appShutdown ?? throw new ArgumentNullException(nameof(appShutdown));
+            _logger = logger ?? throw new ArgumentNullException(nameof(logger));
+        }
+
+        public void Restart()
+        {
+            Restart(Array.Empty<string>());
+        }
+
+        public void Restart(params string[] additionalArgs)
+        {
+            // A later --source-* argument wins, so the additional ones can name another source.
+            var arguments = new[] { RestartArgument }.Concat(additionalArgs ?? Array.Empty<string>()).ToList();
+            _logger.Information("Restarting the app with {Arguments}", arguments);
+            try
+            {
+                Process.Start(StartInfo(arguments));
+            }
+            catch (Exception ex)
+            {
+                _logger.Error(ex, "Failed to start a new instance of the app");
+            }
+            _appShutdown.Quit();
+        }
+
+        /// <summary>
+        /// How this program is started: its executable, or the runtime host with the app's
+        /// assembly, followed by the arguments.
+        /// </summary>
+        internal static ProcessStartInfo StartInfo(IEnumerable<string> arguments)
+        {
+            var executable = System.Environment.ProcessPath;
+            var startInfo = new ProcessStartInfo(executable) { UseShellExecute = false };
+            if (Path.GetFileNameWithoutExtension(executable) == "dotnet")
+            {
+                startInfo.ArgumentList.Add((Assembly.GetEntryAssembly() ?? typeof(App).Assembly).Location);
+            }
+            foreach (var argument in arguments)
+            {
+                startInfo.ArgumentList.Add(argument);
+            }
+            return startInfo;
+        }
+    }
+}

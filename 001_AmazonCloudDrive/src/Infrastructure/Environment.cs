@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+using JetBrains.Annotations;
+
+namespace Amazon.CloudDrive.Infrastructure
+{
+    /// <summary>
+    /// The operating system the app runs on, with the user's localization and regional domain.
+    /// </summary>
+    public class Environment : IEnvironment
+    {
+        public Environment([NotNull] ILocalization localization, [NotNull] IDomainProvider domainProvider)
+        {
+            Localization = localization ?? throw new ArgumentNullException(nameof(localization));
+            DomainProvider = domainProvider ?? throw new ArgumentNullException(nameof(domainProvider));
+        }
+
+        public int OsFileNameLimit => 255;
+
+        public int OsFilePathLimit => 1024;
+
+        public OSType OSType => OSType.Mac;
+
+        /// <summary>
+        /// The system has no reserved file names.
+        /// </summary>
+        public List<string> InvalidFileNames { get; } = new List<string>();
+
+        public ILocalization Localization { get; }
+
+        public IDomainProvider DomainProvider { get; }
+
+        /// <summary>
+        /// Full description of the system, e.g. "Unix 6.8.0.45".
+        /// </summary>
+        public string OS => System.Environment.OSVersion.VersionString;
+
+        /// <summary>
+        /// The platform name used in update and settings file names and metrics.
+        /// </summary>
+        public string OSModel => OSType.ToString();
+
+        public Version OSVersion => System.Environment.OSVersion.Version;
+
+        public Version DotNetVersion => System.Environment.Version;
+
+        public string MachineName => System.Environment.MachineName;
+    }
+}
