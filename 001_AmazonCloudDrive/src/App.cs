@@ -313,7 +313,7 @@ namespace Amazon.CloudDrive {
 
                                 // we'll use this to duplicate data 
                                 // onto our health metrics in aws
-                                App.AddHealthMetric(fatal ? Crash.Fatal : Crash.Browser_Crash);
+                                App.AddHealthMetric(fatal ? Crash.Foreground : Crash.Native);
                                 // Lines are joined with "\n" here, not System.Environment.NewLine.
                                 // The descriptor hashes type plus codes, so crashes with the same
                                 // type and codes get the same descriptor.

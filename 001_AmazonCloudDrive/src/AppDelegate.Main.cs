@@ -48,7 +48,7 @@ namespace Amazon.CloudDrive
             {
                 AppInfo appInfo = new AppInfo();
                 Console.WriteLine(appInfo.Version);
-                Environment.Exit(0);
+                System.Environment.Exit(0);
             }
 
             // Installer and updater launches skip the wait, since their own launcher may still

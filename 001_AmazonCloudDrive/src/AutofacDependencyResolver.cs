@@ -27,7 +27,7 @@ namespace Amazon.CloudDrive
         {
             return contract == null
                 ? _container.ResolveOptional(serviceType)
-                : _container.ResolveOptionalNamed(contract, serviceType);
+                : _container.ResolveOptionalService(new KeyedService(contract, serviceType));
         }
 
         public IEnumerable<object> GetServices(Type serviceType, string contract = null)

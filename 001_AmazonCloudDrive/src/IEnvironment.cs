@@ -22,5 +22,21 @@ namespace Amazon.CloudDrive
         ILocalization Localization { get; }
 
         IDomainProvider DomainProvider { get; }
+
+        /// <summary>
+        /// Full description of the operating system and its version.
+        /// </summary>
+        string OS { get; }
+
+        /// <summary>
+        /// Platform name, as used in update and settings file names and metrics.
+        /// </summary>
+        string OSModel { get; }
+
+        System.Version OSVersion { get; }
+
+        System.Version DotNetVersion { get; }
+
+        string MachineName { get; }
     }
 }

@@ -14,5 +14,11 @@ namespace Amazon.CloudDrive
         /// value applies.
         /// </summary>
         Pivots.Region RegionPivot { get; }
+
+        /// <summary>
+        /// Country and language of the system settings, e.g. "DE" and "de-DE".
+        /// </summary>
+        string Region { get; }
+        string Culture { get; }
     }
 }

@@ -45,11 +45,11 @@ namespace Amazon.CloudDrive.Config
             App.AddHealthMetric("AmazonAuth", new System.Collections.Generic.Dictionary<string, long>
                 {
                     {counterName, counterValue}
-                }, severity: healthSeverity);
+                }, level: healthSeverity);
 
             if (!isAccessTokenReuse)
             {
-                App.AddBusinessMetric(BusinessMetrics.AmazonAuth, counterValue, counterName, severity: healthSeverity);
+                App.AddBusinessMetric(BusinessMetrics.AmazonAuth, counterValue, counterName, level: healthSeverity);
             }
         }
     }

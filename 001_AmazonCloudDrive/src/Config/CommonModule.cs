@@ -12,7 +12,6 @@ namespace Amazon.CloudDrive.Config
 
     using global::Amazon.CloudDrive.Database;
     using global::Amazon.CloudDrive.Database.Settings;
-    using global::Amazon.CloudDrive.Diagnostics.Backtrace;
     using global::Amazon.CloudDrive.Diagnostics.Metrics;
     using global::Amazon.CloudDrive.Diagnostics.Xray;
     using global::Amazon.CloudDrive.Helpers;
@@ -35,7 +34,6 @@ namespace Amazon.CloudDrive.Config
     using global::Amazon.CloudDrive.UI;
     using global::Amazon.CloudDrive.UI.Feedback;
     using global::Amazon.CloudDrive.Workers;
-    using global::Amazon.Common.DotNetCommon;
     using global::Amazon.Client.Metrics;
 
     using global::Autofac;
@@ -45,7 +43,7 @@ namespace Amazon.CloudDrive.Config
     using AmazonHttpMessageHandler = global::Amazon.Auth.Map.AmazonHttpMessageHandler;
 
     [ExcludeFromCodeCoverage]
-    public class CommonModule : Module
+    public class CommonModule : Autofac.Module
     {
         private static void RegisterMultipartComponents(ContainerBuilder builder)
         {

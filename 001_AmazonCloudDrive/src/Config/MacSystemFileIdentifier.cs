@@ -1,5 +1,4 @@
 using System;
-using Amazon.CloudDrive.Exceptions;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.FileSystem;
 using Amazon.CloudDrive.Services.FileSystem.Model;

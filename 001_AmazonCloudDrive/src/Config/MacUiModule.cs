@@ -45,7 +45,7 @@ namespace Amazon.CloudDrive.Config
             // All five service types share one DriveWindowService instance because of
             // SingleInstance.
             builder.RegisterType<DriveWindowService>().As<IDriveWindowService>()
-                .As<DriveMainView.IDriveWindowController>()
+                .As<UI.DriveWindow.DriveMainView.IDriveWindowController>()
                 .As<IAsyncWindowService<DriveWindowParams>>()
                 .As<IWindowServiceBase>().As<ICloudNodeProvider>()
                 .SingleInstance();

@@ -290,7 +290,7 @@ namespace Amazon.CloudDrive.Infrastructure
         /// </summary>
         [UsedImplicitly]
         public int DownloadQueues =>
-            _db.AutoGet(Convert.ToInt32(Math.Max(1, Math.Min(DownloadMaxQueues, Environment.ProcessorCount * MaxNumberOfQueuesPerProcessorCore))));
+            _db.AutoGet(Convert.ToInt32(Math.Max(1, Math.Min(DownloadMaxQueues, System.Environment.ProcessorCount * MaxNumberOfQueuesPerProcessorCore))));
 
         [UsedImplicitly]
         public int DownloadDelayInSeconds => _db.AutoGet(0);
@@ -359,7 +359,7 @@ namespace Amazon.CloudDrive.Infrastructure
         /// </summary>
         [UsedImplicitly]
         public int UploadQueues =>
-            _db.AutoGet(Convert.ToInt32(Math.Max(1, Math.Min(UploadMaxQueues, Environment.ProcessorCount * MaxNumberOfQueuesPerProcessorCore))));
+            _db.AutoGet(Convert.ToInt32(Math.Max(1, Math.Min(UploadMaxQueues, System.Environment.ProcessorCount * MaxNumberOfQueuesPerProcessorCore))));
 
         [UsedImplicitly]
         public int UploadDelayInSeconds => _db.AutoGet(0);
@@ -398,7 +398,7 @@ namespace Amazon.CloudDrive.Infrastructure
         /// </summary>
         [UsedImplicitly]
         public int MaxNumberOfConcurrentNetworkConnections =>
-            _db.AutoGet(Convert.ToInt32(Math.Max(10.0, Environment.ProcessorCount * MaxNumberOfNetworkConnectionsPerProcessorCore)));
+            _db.AutoGet(Convert.ToInt32(Math.Max(10.0, System.Environment.ProcessorCount * MaxNumberOfNetworkConnectionsPerProcessorCore)));
 
         [UsedImplicitly]
         public int MaxNumberOfServicePoints => _db.AutoGet(0);
@@ -601,10 +601,10 @@ namespace Amazon.CloudDrive.Infrastructure
         public ContentFilter DefaultPostOnboardingContentFilter => _db.AutoGet(ContentFilter.PhotosAndVideo);
 
         [UsedImplicitly]
-        public DesktopBackupLegacyViews.IntervalOption DefaultOnboardingIntervalOption => _db.AutoGet(DesktopBackupLegacyViews.IntervalOption.Immediate);
+        public UI.DriveWindow.DesktopBackupLegacyViews.IntervalOption DefaultOnboardingIntervalOption => _db.AutoGet(UI.DriveWindow.DesktopBackupLegacyViews.IntervalOption.Immediate);
      
         [UsedImplicitly]
-        public DesktopBackupLegacyViews.IntervalOption DefaultPostOnboardingIntervalOption => _db.AutoGet(DesktopBackupLegacyViews.IntervalOption.Immediate);
+        public UI.DriveWindow.DesktopBackupLegacyViews.IntervalOption DefaultPostOnboardingIntervalOption => _db.AutoGet(UI.DriveWindow.DesktopBackupLegacyViews.IntervalOption.Immediate);
         
         [UsedImplicitly]
         public int PendingNodeNeedsCompletionMinRetriesBeforeBackoff => _db.AutoGet(0);

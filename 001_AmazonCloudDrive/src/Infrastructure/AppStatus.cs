@@ -138,10 +138,10 @@ namespace Amazon.CloudDrive.Infrastructure
                     return true;
                 }
 
-                // Any folder status that orders below UpToDate, including the initial None, counts
+                // Any folder status that orders below Synced, including the initial None, counts
                 // as syncing. The status is refreshed only in UpdateStatus while sync is enabled,
                 // so it can lag behind the folder.
-                return _syncFolderStatus < SyncStatus.UpToDate;
+                return _syncFolderStatus < SyncStatus.Synced;
             }
         }
 

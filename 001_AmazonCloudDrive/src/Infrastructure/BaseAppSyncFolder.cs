@@ -145,7 +145,7 @@ namespace Amazon.CloudDrive.Infrastructure
             var isValid = IsPathValidForSyncPath(path);
             if (!isValid)
             {
-                App.AddBusinessMetric(BusinessMetrics.SyncFolderSelection, 1, nameof(BusinessMetrics.Results.BadLocation));
+                App.AddBusinessMetric(BusinessMetrics.SyncFolderSelection, 1, "BadLocation");
             }
             return isValid;
         }
@@ -170,7 +170,7 @@ namespace Amazon.CloudDrive.Infrastructure
             if (!isPathParentsValid)
             {
                 App.AddHealthMetric(HealthMetrics.Onboarding.SyncFolderConflict);
-                App.AddBusinessMetric(BusinessMetrics.SyncFolderSelection, 1, nameof(BusinessMetrics.Results.FolderConflict));
+                App.AddBusinessMetric(BusinessMetrics.SyncFolderSelection, 1, "FolderConflict");
             }
             return isPathParentsValid;
         }

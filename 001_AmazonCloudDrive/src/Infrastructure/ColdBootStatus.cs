@@ -5,7 +5,6 @@ namespace Amazon.CloudDrive.Infrastructure
 	using System.Reactive.Linq;
 	using System.Threading.Tasks;
 	using CloudDrive.Database;
-	using ComponentServices;
 	using Helpers;
 	using Newtonsoft.Json.Linq;
 	using ReactiveUI;
@@ -96,7 +95,7 @@ namespace Amazon.CloudDrive.Infrastructure
 			_coldBootingSubscription = _appStatus.Changed.ObserveOn(_schedulers.TaskpoolScheduler).Subscribe(s =>
 			{
 				// Each app status change restarts the tracking of progress.
-				ColdBootState =  s.IsColdBooting ? ColdBootState.Initializing : ColdBootState.Complete;
+				ColdBootState =  s.IsColdBooting ? ColdBootState.InProgress : ColdBootState.Complete;
 				if (s.IsColdBooting)
 				{
 					_progressUpdateSubscription =

@@ -26,7 +26,7 @@ namespace Amazon.CloudDrive.Infrastructure
         public const int CurrentReleaseNotesVersion = 11;
         public const int CurrentFtueVersion = 1;
         public const string SettingsFile = "settings.json";
-        public static readonly AppMode DefaultAppMode = AppMode.DesktopBackup;
+        public static readonly AppMode DefaultAppMode = AppMode.Backup;
 
         public CustomerSettings(ISettingsDatabase db, IAppSettings appSettings)
         {
@@ -44,7 +44,7 @@ namespace Amazon.CloudDrive.Infrastructure
 
         public string DeviceName
         {
-            get { return _db.AutoGet(Environment.MachineName); }
+            get { return _db.AutoGet(System.Environment.MachineName); }
             set
             {
                 // Setters compare against the current effective value first so that assigning the

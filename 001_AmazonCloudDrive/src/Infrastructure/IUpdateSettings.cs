@@ -1,5 +1,5 @@
 namespace Amazon.CloudDrive.Infrastructure {
-    using Pivots;
+    using static Pivots;
 
     /// <summary>
     /// Interface for the AppUpdateSettings object.

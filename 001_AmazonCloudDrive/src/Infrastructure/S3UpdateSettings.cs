@@ -2,7 +2,7 @@ namespace Amazon.CloudDrive.Infrastructure
 {
 	using System;
 	using Newtonsoft.Json.Linq;
-	using Pivots;
+	using static Pivots;
 
 	/// <summary>
 	/// s3 update settings implementation

@@ -107,7 +107,7 @@ namespace Amazon.CloudDrive.Infrastructure
 				return WebRequest.GetSystemWebProxy();
 			}
 
-			if (_customerSettings.ProxySettingsType == ProxySettingsType.DoNotUseProxyServer)
+			if (_customerSettings.ProxySettingsType == ProxySettingsType.NoProxy)
 			{
 				// If we are forcing no proxy, then return no proxy at all
 				return null;

@@ -72,7 +72,7 @@ namespace Amazon.CloudDrive.Intervals
       {
         return new BackupItemInterval
         {
-          Option = incrementValue.MinutelyIncrementValueToIntervalOption()
+          Option = IntervalOptionEnumExtensions.MinutelyIncrementValueToIntervalOption(incrementValue)
         };
       }
 
@@ -80,7 +80,7 @@ namespace Amazon.CloudDrive.Intervals
       {
         return new BackupItemInterval
         {
-          Option = hourOfDay.HourlyIncrementValueToIntervalOption()
+          Option = IntervalOptionEnumExtensions.HourlyIncrementValueToIntervalOption(hourOfDay)
         };
       }
 

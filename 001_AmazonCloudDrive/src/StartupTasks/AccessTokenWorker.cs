@@ -235,7 +235,7 @@ namespace Amazon.CloudDrive.StartupTasks
                 // Reached only when all maxRetries attempts left the refresh date at or before
                 // this tick. When maxRetries is zero or less, it is reached without any attempt.
                 _logger.Fatal("Failed to refresh access token {0} times.", maxRetries);
-                App.AddHealthMetric(HealthMetrics.Fatal.RefreshAccessToken, value: 1);
+                App.AddHealthMetric(HealthMetrics.Fatal.RefreshAccessToken, counterValue: 1);
             }
             catch (Exception e)
             {

@@ -1,6 +1,4 @@
-using Amazon.Auth.AccountManagement;
 using Amazon.Auth.Map;
-using Amazon.CloudDrive.StartupTasks.PeriodicTasks;
 using Amazon.CloudDrive.Workers;
 using JetBrains.Annotations;
 using Newtonsoft.Json;

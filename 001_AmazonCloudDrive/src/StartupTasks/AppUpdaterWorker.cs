@@ -68,7 +68,7 @@ namespace Amazon.CloudDrive.StartupTasks
                 _unsubscribeTimer = _timer.TickEvery(
                     () => TimeSpan.FromSeconds(_appSettings.SettingsRefreshTimeInSeconds),
                     tick => TimerTick(tick),
-                    runNow: DateTimeOffset.Now);
+                    lastRefreshed: DateTimeOffset.Now);
                 return true;
             });
         }
@@ -90,7 +90,7 @@ namespace Amazon.CloudDrive.StartupTasks
         }
         
         [JetBrains.Annotations.CanBeNull]
-        public async Task<S3UpdateSettings?> GetS3UpdateSettings(CloudDrive.IncompatibilityReason incompatibilityReason)
+        public async Task<S3UpdateSettings?> GetS3UpdateSettings(Services.CloudDrive.IncompatibilityReason incompatibilityReason)
         {
             S3UpdateSettings? updateVersionSettings = null;
             S3UpdateSettings? updateOSAndVersionSettings = null;
@@ -108,7 +108,7 @@ namespace Amazon.CloudDrive.StartupTasks
             await getUpdates.ConfigureAwait(false);
 
             // prefer app version and DSN settings if available.
-            if(incompatibilityReason == CloudDrive.IncompatibilityReason.OS)
+            if(incompatibilityReason == Services.CloudDrive.IncompatibilityReason.OS)
             {
                 return updateOSVersionAndVersionSettings;
             }
@@ -122,25 +122,25 @@ namespace Amazon.CloudDrive.StartupTasks
         public Task<S3UpdateSettings> GetAppVersionS3UpdateIfExists()
         {
             var url = GetAppVersionUrl(AppUpdateSettingsUrl);
-            return MakeHttpRequest(url, ProcessS3UpdateSettings, settings: null);
+            return MakeHttpRequest(url, ProcessS3UpdateSettings, defaultValue: null);
         }
 
         public Task<S3UpdateSettings> GetAppVersionAndOSModelS3UpdateIfExists()
         {
             var url = GetAppVersionAndOSModelUrl(AppUpdateSettingsUrl);
-            return MakeHttpRequest(url, ProcessS3UpdateSettings, settings: null);
+            return MakeHttpRequest(url, ProcessS3UpdateSettings, defaultValue: null);
         }
 
         public Task<S3UpdateSettings> GetAppVersionAndOSModelAndOSVersionS3UpdateIfExists()
         {
             var url = GetAppVersionAndOSModelAndOSVersionUrl(AppUpdateSettingsUrl);
-            return MakeHttpRequest(url, ProcessS3UpdateSettings, settings: null);
+            return MakeHttpRequest(url, ProcessS3UpdateSettings, defaultValue: null);
         }
 
         public Task<S3UpdateSettings> GetAppVersionAndDsnS3UpdateIfExists()
         {
             var url = GetAppVersionAndDeviceSerialNumber(AppUpdateSettingsUrl);
-            return MakeHttpRequest(url, ProcessS3UpdateSettings, settings: null);
+            return MakeHttpRequest(url, ProcessS3UpdateSettings, defaultValue: null);
         }
 
         public Task CheckForUpdate()
@@ -160,7 +160,7 @@ namespace Amazon.CloudDrive.StartupTasks
             await TryPerformUpdate(settings, incompatibilityReason, notify: notify).ConfigureAwait(continueOnCapturedContext: false);
         }
 
-        public async Task<bool> TryPerformUpdate([JetBrains.Annotations.CanBeNull] IUpdateSettings settings, CloudDrive.IncompatibilityReason incompatibilityReason, bool notify)
+        public async Task<bool> TryPerformUpdate([JetBrains.Annotations.CanBeNull] IUpdateSettings settings, Services.CloudDrive.IncompatibilityReason incompatibilityReason, bool notify)
         {
             // If no update settings were found, or if the customer is not eligible for this update, bail out.
             if (settings == null || !_appUpdateService.IsCustomerEligibleForUpdate(settings)) return false;
@@ -169,7 +169,7 @@ namespace Amazon.CloudDrive.StartupTasks
                 // There's an update available for this customer, so raise the appropriate metrics.
                 App.AddHealthMetricWithPivot(HealthMetrics.Updater.UpdateFound, settings.Source, 1, null, LogEventLevel.Information);
 
-                if (incompatibilityReason == CloudDrive.IncompatibilityReason.None)
+                if (incompatibilityReason == Services.CloudDrive.IncompatibilityReason.None)
                 {
                     var success = await PerformCompatibleUpdate(settings, notify).ConfigureAwait(continueOnCapturedContext: false);
                     return success;
@@ -212,7 +212,7 @@ namespace Amazon.CloudDrive.StartupTasks
             return await UpdateApp(settings).ConfigureAwait(false);
         }
 
-        public void PerformIncompatibleUpdate(IUpdateSettings settings, CloudDrive.IncompatibilityReason reason)
+        public void PerformIncompatibleUpdate(IUpdateSettings settings, Services.CloudDrive.IncompatibilityReason reason)
         {
             if (settings == null) throw new ArgumentNullException(nameof(settings));
 

@@ -26,7 +26,7 @@ namespace Amazon.CloudDrive.StartupTasks {
       var regexPattern = "^.*\\.crash$";
 
       // The query is lazy: it enumerates the folder again on each use, newest crash first.
-      var crashFiles = _fileSystem.Enumerate(_appInfo.CrashLogsPath, searchFiles: true, searchPattern: regexPattern).OrderByDescending(fso => fso.CreatedDate).Select(fso => fso.Path);
+      var crashFiles = _fileSystem.Enumerate(_appInfo.CrashLogsPath, files: true, searchPattern: regexPattern).OrderByDescending(fso => fso.CreatedDate).Select(fso => fso.Path);
 
       // Newest reports up to MaxCrashLogsToForceUploadOnStartup are uploaded before startup
       // continues.
@@ -53,7 +53,7 @@ namespace Amazon.CloudDrive.StartupTasks {
       foreach (var filePath in crashes) {
         var result = await _detUploader.Upload(filePath).ConfigureAwait(false);
 
-        if (result.success) {
+        if (result.Item1) {
           uploadCount++;
         }
       }

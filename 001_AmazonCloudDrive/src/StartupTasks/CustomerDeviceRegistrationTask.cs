@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Amazon.Auth.Map;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
-using Amazon.CloudDrive.Services.CloudDrive.Model.Validation;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.Events.Models;
 using JetBrains.Annotations;

@@ -40,7 +40,7 @@ namespace Amazon.CloudDrive.StartupTasks {
         return Task.FromResult(true);
       }
 
-      var filesSyncDatabasePath = Path.Combine(_appInfo.DatabaseStoragePath, _customerInfo.GetCustomerDatabaseFileName(App.SyncDatabaseFileName));
+      var filesSyncDatabasePath = Path.Combine(_appInfo.DatabaseStoragePath, _customerInfo.GetCustomerDatabaseFileName(FilesSyncDatabase.DatabaseName));
 
       // No file means nothing to reset, so no restart is triggered.
       if (!_fileSystem.Exists(filesSyncDatabasePath)) {

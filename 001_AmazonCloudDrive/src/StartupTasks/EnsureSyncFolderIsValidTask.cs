@@ -67,10 +67,10 @@ namespace Amazon.CloudDrive.StartupTasks
                 args.SyncFolderExistsAndIsValid = true;
                 
                 // if the app mode is unexpectedly Desktop, then set it to Sync
-                if (_customerSettings.AppMode == AppMode.Desktop)
+                if (_customerSettings.AppMode == AppMode.Backup)
                 {
                     // Adds the Sync flag to the existing mode rather than replacing it.
-                    _customerSettings.AppMode = _customerSettings.AppMode.SetFlags(AppMode.Sync);
+                    _customerSettings.AppMode = _customerSettings.AppMode | AppMode.Sync;
                 }
             }
             else if (syncFolder != null && !syncFolder.Exists() && _appModeHandler.IsSyncModeOn)

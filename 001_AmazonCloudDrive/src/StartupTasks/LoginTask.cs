@@ -85,7 +85,7 @@ namespace Amazon.CloudDrive.StartupTasks
             } while (!validAccountStatus);
 
             stopwatch.Stop();
-            App.AddBusinessMetric(BusinessMetrics.SignInDwellTime, stopwatch.ElapsedMilliseconds, tags: "sign-in");
+            App.AddBusinessMetric(BusinessMetrics.SignInDwellTime, stopwatch.ElapsedMilliseconds, eventTag: "sign-in");
 
             // The login metric is deferred until customer settings arrive; the handler then
             // disposes this subscription so it fires once.
@@ -110,7 +110,7 @@ namespace Amazon.CloudDrive.StartupTasks
         /// </summary>
         protected void CustomerClosedWindow()
         {
-            App.AddBusinessMetric(BusinessMetrics.OnboardingAbandoned, tags: "sign-in");
+            App.AddBusinessMetric(BusinessMetrics.OnboardingAbandoned, eventTag: "sign-in");
             _appShutdown.Quit();
         }
     }

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
-using Amazon.CloudDrive.AmazonDrive;
-using Amazon.CloudDrive.AmazonDrive.StartupTask;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Services;

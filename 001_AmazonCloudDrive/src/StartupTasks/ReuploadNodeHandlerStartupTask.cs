@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 namespace Amazon.CloudDrive.StartupTasks
 {
     using Amazon.CloudDrive.Services;
-    using AmazonPhotos.Platform.Shared.StartupTasks;
     using System;
 
     /// <summary>

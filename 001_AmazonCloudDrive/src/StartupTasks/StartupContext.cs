@@ -6,7 +6,6 @@ using Mono.Options;
 using Serilog;
 using Serilog.Events;
 using System.Linq;
-using Amazon.CloudDrive.Util;
 using Amazon.CloudDrive.Workers;
 
 namespace Amazon.CloudDrive.StartupTasks {

@@ -1,20 +1,14 @@
 using System;
 using System.Linq;
 using System.Net.Sockets;
-using Amazon.CloudDrive.Alerts;
 using Amazon.CloudDrive.Infrastructure;
-using Amazon.CloudDrive.Services.Alerts;
 using Amazon.CloudDrive.Services.FilesSync;
-using Amazon.CloudDrive.Services.HealthReport;
-using Amazon.CloudDrive.UI.AddToAmazonDrive;
 using Amazon.CloudDrive.UI.StartupWindow;
-using Amazon.CloudDrive.UI.SystemPreferences;
 using Autofac;
 using NullGuard;
 using Serilog;
 using Serilog.Events;
 using Splat;
-using static Amazon.CloudDrive.Services.Alerts.AlertLevel;
 
 namespace Amazon.CloudDrive.StartupTasks
 {

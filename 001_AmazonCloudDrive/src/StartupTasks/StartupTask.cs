@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Infrastructure;
-using Amazon.CloudDrive.ViewModels;
 using JetBrains.Annotations;
 
 namespace Amazon.CloudDrive.StartupTasks

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Infrastructure;
-using Amazon.CloudDrive.StartupTasks.BootPerformanceTasks;
+using static Amazon.CloudDrive.StartupTasks.BootPerformanceTasks;
 using Amazon.CloudDrive.UI;
 using Amazon.CloudDrive.UI.OnboardingWindow;
 using JetBrains.Annotations;

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Amazon.CloudDrive.Util;
 
 namespace Amazon.CloudDrive.StartupTasks {
     /// <summary>

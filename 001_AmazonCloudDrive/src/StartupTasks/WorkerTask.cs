@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
-using Amazon.CloudDrive.Util;
 using Amazon.CloudDrive.Workers;
 
 namespace Amazon.CloudDrive.StartupTasks {

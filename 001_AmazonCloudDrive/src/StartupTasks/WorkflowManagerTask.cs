@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using Amazon.CloudDrive.Util;
 using Amazon.CloudDrive.Workflow;
 
 namespace Amazon.CloudDrive.StartupTasks {

@@ -8,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Infrastructure.Logging;
 using Amazon.CloudDrive.Infrastructure.State;
 using Amazon.CloudDrive.Infrastructure.State.Transfer;
 using Amazon.CloudDrive.Infrastructure.State.Transfer.Stats;
@@ -135,7 +134,7 @@ namespace Amazon.CloudDrive.Workers
             var subscriptionsPerSchedule = new Dictionary<string, IDisposable>();
 
             _globalBackupState
-                .ObserveBackupTransferChange()
+                .OnBackupStateChanged
                 // State could revert to be incomplete if for some reason the DB doesn't show all done.  Until Propel has confidence in that deciding they're complete (on Device) we can't send a metric until we see them fully complete.
                 .Subscribe(change =>
                 {
@@ -227,7 +226,7 @@ namespace Amazon.CloudDrive.Workers
                 backupId = scheduledBackupTransferState.ScheduleId;
             }
 
-            _businessMetricService.AddBusinessMetric(BusinessMetrics.BackupComplete, 1, backupId: backupId, appStatus: BusinessMetricAppStatus(MetricFireSource.BackupComplete).ToString());
+            _businessMetricService.AddBusinessMetric(BusinessMetrics.BackupComplete, 1, pageName: backupId, status: BusinessMetricAppStatus(MetricFireSource.BackupComplete).ToString());
             App.AddHealthMetricWithPivots(HealthMetrics.BackupMetrics.BackupComplete,
                                           new Enum[] { Pivots.BackupSessionEventType.BackupComplete },
                                           1);
@@ -341,13 +340,13 @@ namespace Amazon.CloudDrive.Workers
                                           Func<ITransferStats, int> statFunction)
         {
             var photoStats = state.PhotoStats;
-            _businessMetricService.AddBusinessMetric(metricName, statFunction(photoStats), Pivots.MediaType.Photos.ToString(), backupId: backupId, appStatus: AppStatusPivot(photoStats, source).ToString());
+            _businessMetricService.AddBusinessMetric(metricName, statFunction(photoStats), Pivots.MediaType.Photos.ToString(), pageName: backupId, status: AppStatusPivot(photoStats, source).ToString());
 
             var videoStats = state.VideoStats;
-            _businessMetricService.AddBusinessMetric(metricName, statFunction(videoStats), Pivots.MediaType.Videos.ToString(), backupId: backupId, appStatus: AppStatusPivot(videoStats, source).ToString());
+            _businessMetricService.AddBusinessMetric(metricName, statFunction(videoStats), Pivots.MediaType.Videos.ToString(), pageName: backupId, status: AppStatusPivot(videoStats, source).ToString());
 
             var otherStats = state.OtherStats;
-            _businessMetricService.AddBusinessMetric(metricName, statFunction(otherStats), Pivots.MediaType.Other.ToString(), backupId: backupId, appStatus: AppStatusPivot(otherStats, source).ToString());
+            _businessMetricService.AddBusinessMetric(metricName, statFunction(otherStats), Pivots.MediaType.Other.ToString(), pageName: backupId, status: AppStatusPivot(otherStats, source).ToString());
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
-using Amazon.CloudDrive.Authentication;
 using Amazon.CloudDrive.Helpers;
 using JetBrains.Annotations;
 using Serilog;
@@ -85,7 +84,7 @@ namespace Amazon.CloudDrive.Workers
                 if (marketplaceId.Equals(deprecatedMarketplaceId, StringComparison.OrdinalIgnoreCase))
                 {
                     _logger.Information($"Logging out customer since MarketPlace: {marketplaceId} (https://wiki.example/index.php/MarketplaceID) is no longer supported");
-                    await _signOut.SignOut(appWillContinueRunning: true).ConfigureAwait(false);
+                    await _signOut.SignOut(shouldRestart: true).ConfigureAwait(false);
                 }
             }
         }

@@ -26,9 +26,9 @@ namespace Amazon.CloudDrive.Workers
 
         protected ILogger Logger { get; }
 
-        protected Helpers.TickTockTimer Timer { get; }
+        protected TickTockTimer Timer { get; }
 
-        protected RunLoopWorker([NotNull] IAppSettings appSettings, [NotNull] Helpers.TickTockTimer timer, [NotNull] ILogger logger)
+        protected RunLoopWorker([NotNull] IAppSettings appSettings, [NotNull] TickTockTimer timer, [NotNull] ILogger logger)
         {
             AppSettings = appSettings;
             Timer = timer;

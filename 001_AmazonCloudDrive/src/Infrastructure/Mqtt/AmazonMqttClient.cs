@@ -323,7 +323,7 @@ namespace Amazon.CloudDrive.Infrastructure.Mqtt
             App.AddHealthMetric(
                 "MqttClosingSource",
                 new Dictionary<string, long>() { { closeSource, 1 } },
-                pivotBy: new Enum[] { _localization.RegionPivot });
+                pivotNames: new Enum[] { _localization.RegionPivot });
         }
 
         /// <inheritdoc />

@@ -138,7 +138,7 @@ namespace Amazon.CloudDrive.Infrastructure.State.Transfer
 				.ToUnit()
 				.Merge(transferEvent
 					.OfType<UploadStatusEvent>()
-					.Where(e => e.Status >= UploadStatus.Completed)
+					.Where(e => e.Status >= TransferStatus.Completed)
 					.Throttle(TimeSpan.FromSeconds(2))
 					.ToUnit())
 				.ObserveOn(schedulers.TaskpoolScheduler)

@@ -62,7 +62,7 @@ namespace Amazon.CloudDrive.Infrastructure.State.Transfer
             cloudDriveEvents.OfType<RetryErroredDownloadsIntent>()
                             .ToUnit()
                             .Merge(transferEvent.OfType<DownloadStatusEvent>()
-                                                .Where(e => e.Status >= DownloadStatus.Started)
+                                                .Where(e => e.Status >= Database.TransferStatus.Processing)
                                                 .Throttle(TimeSpan.FromSeconds(2))
                                                 .ToUnit())
                             .ObserveOn(schedulers.TaskpoolScheduler)

@@ -71,7 +71,7 @@ namespace Amazon.CloudDrive.Infrastructure.State.Transfer
                             .ToUnit()
                             .Merge(cloudDriveEvents.OfType<RetryFailedSyncItemsIntent>().ToUnit())
                             .Merge(transferEvent.OfType<SyncStatusEvent>()
-                                                .Where(e => e.Status >= SyncItemStatus.Started)
+                                                .Where(e => e.Status >= SyncStatus.Processing)
                                                 .Throttle(TimeSpan.FromSeconds(2))
                                                 .ToUnit())
                             .ObserveOn(schedulers.TaskpoolScheduler)

@@ -106,7 +106,7 @@ namespace Amazon.CloudDrive.Infrastructure.State.Transfer
         {
             // Events, the timer and the worker watcher can all call Refresh at once. Overlapping
             // calls are dropped, not queued, and the next trigger picks up any missed change.
-            if(!_refreshLock.TryLock())
+            if(!Interlock.TryLock(ref _refreshLock))
             {
                 _logger.Debug("TransferState Refresh already in progress. Ignoring new Refresh request");
                 return;
@@ -126,7 +126,7 @@ namespace Amazon.CloudDrive.Infrastructure.State.Transfer
             finally
             {
                 // Released in finally so a failure cannot leave Refresh locked for good.
-                _refreshLock.Unlock();
+                Interlock.Unlock(ref _refreshLock);
             }
         }
 

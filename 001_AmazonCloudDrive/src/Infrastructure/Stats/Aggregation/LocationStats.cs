@@ -38,7 +38,7 @@ namespace Amazon.CloudDrive.Infrastructure.Stats.Aggregation
 
         protected override async Task<List<AggregationStatValue>> InnerGenerateStats()
         {
-            var response = await _cloudDriveService.GetAggregation(Category).ConfigureAwait(false);
+            var response = await _cloudDriveService.GetAggregation(Category, AggregationContext.Customer).ConfigureAwait(false);
             var data = response.Data?.Aggregations;
             // A missing or empty aggregation yields no stats, which leaves this category invalid
             // and lets the provider pick another.
