@@ -53,7 +53,7 @@ namespace Amazon.CloudDrive
             _container.ComponentRegistry.Register(builder.CreateRegistration());
         }
 
-        public IDisposable ServiceRegistrationCallback(Type serviceType, string contract, Action<IDisposable> callback)
+        public IDisposable ServiceRegistrationCallback(Type serviceType, [CanBeNull] string contract, Action<IDisposable> callback)
         {
             Service service = contract == null ? (Service)new TypedService(serviceType) : new KeyedService(contract, serviceType);
             var subscription = new SingleAssignmentDisposable();

@@ -149,6 +149,7 @@ namespace Amazon.CloudDrive.Config
                             handler.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
                         }
 
+                        c.Resolve<IWebProxyService>().ConfigureProxy(handler);
                         return handler;
                     }).As<CloudDriveHttpMessageHandler>().ExternallyOwned();
 
@@ -167,6 +168,7 @@ namespace Amazon.CloudDrive.Config
                             handler.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
                         }
 
+                        c.Resolve<IWebProxyService>().ConfigureProxy(handler);
                         return handler;
                     }).As<AmazonHttpMessageHandler>().ExternallyOwned();
 
