@@ -37,6 +37,13 @@ namespace Amazon.CloudDrive
 
         System.Version DotNetVersion { get; }
 
+        /// <summary>
+        /// Name and version of the .NET runtime, for reports.
+        /// </summary>
+        string DotNet { get; }
+
+        string OSUserName { get; }
+
         string MachineName { get; }
     }
 }

@@ -44,6 +44,10 @@ namespace Amazon.CloudDrive.Infrastructure
 
         public Version DotNetVersion => System.Environment.Version;
 
+        public string DotNet => System.Runtime.InteropServices.RuntimeInformation.FrameworkDescription;
+
+        public string OSUserName => System.Environment.UserName;
+
         public string MachineName => System.Environment.MachineName;
     }
 }
