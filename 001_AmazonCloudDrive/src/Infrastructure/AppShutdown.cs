@@ -47,7 +47,7 @@ namespace Amazon.CloudDrive.Infrastructure
         public void Sleep()
         {
             _logger.Information("Stopping workers for sleep");
-            _workers()?.StopAll().ContinueWith(t => _logger.Information("Workers stopped for sleep: {Result}", t.IsCompleted && !t.IsFaulted && t.Result));
+            _workers()?.StopAll().ContinueWith(t => _logger.Information("Workers stopped for sleep: {Result}", t.IsCompletedSuccessfully && t.Result));
         }
     }
 }
