@@ -1,19 +1,15 @@
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.ManualUpload;
-using Amazon.CloudDrive.UI.DriveWindow.AutoSyncLegacyViews.Oobe;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.Events.Models;
-using Amazon.CloudDrive.Services.FileApi.Models.Node;
+using Amazon.CloudDrive.Services.MultipartUpload;
 using Amazon.CloudDrive.Services.ManualUpload;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Helpers.Extensions;
-using Amazon.CloudDrive.Preferences;
+using Amazon.CloudDrive.UI.Commands;
 using Amazon.CloudDrive.UI.Intents;
-using Amazon.CloudDrive.UI.Intents.Models;
 using Amazon.CloudDrive.UI.Helpers;
-using Amazon.CloudDrive.UI.Transfers;
 using Amazon.CloudDrive.Resources;
 using System;
 using System.Reactive.Disposables;
@@ -39,6 +35,21 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews
         public ICommand ShowBackupErrorWindowCommand { get; }
 
         public ICommand AddSkippedRecordToQueueCommand { get; }
+
+        public OneTimeBackupItemsViewModel(IManualUploadDatabase db, IObservable<ICloudDriveEvent> events, IObservable<ITransferEvent> transferEvents,
+            IObservable<IPerformanceEvent> performanceEvents, ISchedulers schedulers, IBindingOperations bindingOperations,
+            IEventService eventService, IPartCoordinator partCoordinator)
+            : base(db, events, performanceEvents, schedulers, bindingOperations, eventService, partCoordinator)
+        {
+            _db = db;
+            _events = events;
+            _transferEvents = transferEvents ?? throw new ArgumentNullException(nameof(transferEvents));
+            _schedulers = schedulers;
+            _scope = new CompositeDisposable();
+            ShowBackupErrorWindowCommand = new DelegateCommand(_ => EventService.Publish(new ShowBackupErrorWindowIntent("ManualUpload")));
+            AddSkippedRecordToQueueCommand = new DelegateCommand(id => AddSkippedRecordsToQueue((long)id));
+            WireEvents();
+        }
 
         /// <summary>
         /// All subscriptions go into _scope and end when the view model is disposed.
@@ -71,7 +82,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews
             _events.OfType<RetryErroredUploadsIntent>()
                 .ToUnit()
                 .Merge(_events.OfType<TransferDatabaseRequerySuggestedEvent>().ToUnit())
-                .Merge(_transferEvents.OfType<UploadStatusEvent>().Where(e => e.Status >= Status.Complete).ToUnit())
+                .Merge(_transferEvents.OfType<UploadStatusEvent>().Where(e => e.Status >= TransferStatus.Completed).ToUnit())
                 .Subscribe(_ =>
                 {
                     // Unlike the list updates, this refresh is not gated by
@@ -178,9 +189,9 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews
         protected override IReadOnlyCollection<ITransferRecord> GetRecords(TransferStatus? filter = null)
         {
             return _db.GetAll(
-                filter: filter,
-                showUploadSkipped: true,
-                showUploadRetries: true,
+                transferStatus: filter,
+                includeRetriableErrors: true,
+                filterScheduleId: true,
                 scheduleId: "ManualUpload");
         }
     }

@@ -5,12 +5,14 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DriveBackupTab
     using Amazon.CloudDrive.Diagnostics;
     using Amazon.CloudDrive.Helpers;
     using Amazon.CloudDrive.Infrastructure;
-    using Amazon.CloudDrive.Preferences;
     using Amazon.CloudDrive.Resources;
     using Amazon.CloudDrive.Services;
     using Amazon.CloudDrive.Services.AutoFixError;
     using Amazon.CloudDrive.Services.Events;
+    using Amazon.CloudDrive.Services.Events.Models;
     using Amazon.CloudDrive.Services.ManualUpload;
+    using Amazon.CloudDrive.Services.MultipartUpload;
+    using Amazon.CloudDrive.UI.Commands;
     using Amazon.CloudDrive.UI.DriveWindow.DesktopBackup;
     using Amazon.CloudDrive.UI.Intents;
 
@@ -41,6 +43,29 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DriveBackupTab
         private readonly string _scheduleId;
         private readonly CompositeDisposable _scope;
         private string _title;
+
+        public ErrorWindowViewModel(IManualUploadDatabase db, IObservable<ICloudDriveEvent> events, IObservable<IPerformanceEvent> performanceEvents,
+            IObservable<ITransferEvent> transferEvents, ISchedulers schedulers, IBindingOperations bindingOperations, IEventService eventService,
+            ISchedulesManager schedulesManager, IAutoFixErrorService autoFixErrorService, IPartCoordinator partCoordinator, string scheduleId)
+            : base(db, events, performanceEvents, schedulers, bindingOperations, eventService, partCoordinator)
+        {
+            _db = db;
+            _events = events;
+            _transferEvents = transferEvents ?? throw new ArgumentNullException(nameof(transferEvents));
+            _schedulesManager = schedulesManager ?? throw new ArgumentNullException(nameof(schedulesManager));
+            _autoFixErrorService = autoFixErrorService ?? throw new ArgumentNullException(nameof(autoFixErrorService));
+            _scheduleId = scheduleId;
+            _scope = new CompositeDisposable();
+            RetryErroredUploadsCommand = new DelegateCommand(_ => EventService.Publish(new RetryErroredUploadsIntent(_scheduleId)));
+            RetryErroredRecordCommand = new DelegateCommand(id => RunDbCommand((long)id, _db.RetryErroredRecord));
+            DismissRecordCommand = new DelegateCommand(id => RunDbCommand((long)id, _db.SkipUploadRecord));
+            FixErrorCommand = new DelegateCommand(id => RunDbCommand((long)id, (record, _) => _autoFixErrorService.TryFixError(record) ? 1 : 0));
+            Title = CreateTitle();
+            TransferItemsLoadSuspended = false;
+            // Setting the filter loads the failed uploads.
+            SelectedFilter = TransferItemFilter.Failed;
+            WireEvents();
+        }
 
         /// <summary>
         /// Does nothing when the record no longer exists, so a stale id from the view causes no

@@ -5,6 +5,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.ManualDownload;
+using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.Events.Models;
