@@ -7,7 +7,6 @@ using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.UI.Controls.WindowControls;
-using Amazon.CloudDrive.UI.Mac;
 using CoreGraphics;
 using Foundation;
 using Serilog.Events;

@@ -3,7 +3,6 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Amazon.CloudDrive.Auth;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services;

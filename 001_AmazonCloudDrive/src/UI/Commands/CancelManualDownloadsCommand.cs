@@ -1,7 +1,5 @@
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Diagnostics;
-using Amazon.CloudDrive.Diagnostics.Tracing;
-using Amazon.CloudDrive.Infrastructure.Pipes;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.Events.Models;

@@ -1,5 +1,4 @@
 using System.Threading;
-using Amazon.CloudDrive.Core;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Infrastructure.State.Transfer;

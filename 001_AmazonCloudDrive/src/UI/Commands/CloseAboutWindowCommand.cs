@@ -1,5 +1,4 @@
 using Amazon.CloudDrive.UI.AboutWindow;
-using Amazon.CloudDrive.UI.AboutWindow.Mac;
 
 namespace Amazon.CloudDrive.UI.Commands
 {

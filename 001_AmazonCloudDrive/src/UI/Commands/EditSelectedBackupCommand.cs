@@ -3,13 +3,10 @@ using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.Services;
-using Amazon.CloudDrive.Services.Account;
 using Amazon.CloudDrive.Services.Enumeration;
 using Amazon.CloudDrive.UI.DriveWindow;
 using Amazon.CloudDrive.UI.DriveWindow.DesktopBackup;
 using Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews;
-using Amazon.CloudDrive.UI.DriveWindow.DesktopDashboard;
-using Amazon.CloudDrive.UI.DriveWindow.DesktopDashboardLegacyViews;
 using Amazon.CloudDrive.UI.Intents;
 
 namespace Amazon.CloudDrive.UI.Commands

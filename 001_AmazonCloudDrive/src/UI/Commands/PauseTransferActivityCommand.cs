@@ -1,5 +1,4 @@
 using Amazon.CloudDrive.Diagnostics;
-using Amazon.CloudDrive.Infrastructure.Pipes;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.Services;
 using System.Threading.Tasks;

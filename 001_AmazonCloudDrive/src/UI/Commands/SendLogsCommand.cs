@@ -4,7 +4,6 @@ using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.Diagnostics.Sinks;
-using Amazon.CloudDrive.Infrastructure.Pipes;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.Events;

@@ -5,7 +5,6 @@ using System.Reactive.Linq;
 using System.Windows.Input;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.LocalStorage;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.UI.Commands;

@@ -9,7 +9,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Amazon.CloudDrive.Diagnostics;
-using Amazon.CloudDrive.Exceptions;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.Authentication;

@@ -11,7 +11,6 @@ using Amazon.CloudDrive.Services.AutoFixError;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.MultipartUpload;
-using Amazon.CloudDrive.Services.SystemCalls;
 using Amazon.CloudDrive.UI.BackupErrorWindow;
 using Amazon.CloudDrive.UI.Controls.WindowControls;
 using Amazon.CloudDrive.UI.DriveWindow.DriveBackupTab;

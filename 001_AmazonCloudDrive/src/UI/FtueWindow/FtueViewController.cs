@@ -2,7 +2,6 @@ using System;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.ObjCBinding;
 using Amazon.CloudDrive.UI.Helpers;
 using AppKit;
 using JetBrains.Annotations;

@@ -8,7 +8,6 @@ using CoreGraphics;
 using Foundation;
 
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Logging;
 using Amazon.CloudDrive.Resources.Strings;
 
 namespace Amazon.CloudDrive.UI.FtueWindow

@@ -8,14 +8,12 @@ using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services.Enumeration;
 using Amazon.CloudDrive.Services.Events.EventHandlers;
-using Amazon.CloudDrive.Services.Events.Intents;
 using Amazon.CloudDrive.Services.ManualUpload;
 using Amazon.CloudDrive.Services.Schedules;
 using Amazon.CloudDrive.UI.DriveWindow;
 using Amazon.CloudDrive.UI.DriveWindow.DesktopBackup;
 using Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews;
 using Amazon.CloudDrive.UI.Intents;
-using Amazon.CloudDrive.Extensions;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
 using JetBrains.Annotations;
 

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Host;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services;

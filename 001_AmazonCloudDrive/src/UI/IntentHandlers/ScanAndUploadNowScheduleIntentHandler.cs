@@ -3,7 +3,6 @@ using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Services.Events.EventHandlers;
-using Amazon.CloudDrive.Services.Events.Intents;
 using Amazon.CloudDrive.Services.Schedules;
 using Amazon.CloudDrive.UI.DriveWindow;
 using Amazon.CloudDrive.UI.DriveWindow.DesktopBackup;

@@ -1,7 +1,6 @@
 using System;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Services.Events.EventHandlers;
-using Amazon.CloudDrive.Services.Events.Intents;
 using Amazon.CloudDrive.UI.Intents;
 using Amazon.CloudDrive.UI.SelectiveSync;
 using JetBrains.Annotations;

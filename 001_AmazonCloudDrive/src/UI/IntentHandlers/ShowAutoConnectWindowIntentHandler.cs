@@ -1,6 +1,5 @@
 using System;
 using Amazon.CloudDrive.Services.Events.EventHandlers;
-using Amazon.CloudDrive.Services.Events.Intents;
 using Amazon.CloudDrive.Services.FileSystem;
 using Amazon.CloudDrive.UI.Intents;
 using JetBrains.Annotations;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Services.Events.EventHandlers;
-using Amazon.CloudDrive.Services.Events.Intents;
 using Amazon.CloudDrive.UI.Intents;
 using Amazon.CloudDrive.UI.ReleaseNotesWindow;
 using JetBrains.Annotations;

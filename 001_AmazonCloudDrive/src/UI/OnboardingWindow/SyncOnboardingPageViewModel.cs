@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
-using Amazon.CloudDrive.Extensions;
 using Amazon.CloudDrive.UI.SelectiveSync;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Diagnostics;

@@ -12,7 +12,6 @@ namespace Amazon.CloudDrive.UI.SelectiveSync
     using Amazon.CloudDrive.Resources;
     using Amazon.CloudDrive.UI.Helpers;
     using Amazon.CloudDrive.UI.Intents;
-    using Amazon.CloudDrive.UI.Views;
     using Foundation;
     using JetBrains.Annotations;
     using ReactiveUI;

@@ -7,7 +7,6 @@ using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FilesSync;
-using Amazon.CloudDrive.Services.Utils;
 using JetBrains.Annotations;
 using Serilog.Events;
 

@@ -8,7 +8,6 @@ using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Infrastructure.State.Transfer;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
-using Amazon.CloudDrive.Protocol;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.UI.Commands;
 using Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews;

@@ -1,6 +1,5 @@
 using System;
 using AppKit;
-using Amazon.CloudDrive.Extensions;
 using Amazon.CloudDrive.UI.DragDrop;
 using Foundation;
 using Amazon.CloudDrive.Resources;

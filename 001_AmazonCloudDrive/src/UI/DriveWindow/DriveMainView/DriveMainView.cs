@@ -7,7 +7,6 @@ using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.UI.Controls;
 using Amazon.CloudDrive.UI.Controls.TabControls;
 using Amazon.CloudDrive.UI.DriveWindow.DragDrop;
-using Amazon.CloudDrive.UI.Media;
 using Amazon.CloudDrive.UI.Utilities;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.UI.DriveWindow.PickerViews;

@@ -6,7 +6,6 @@ using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Infrastructure.Stats;
 using Amazon.CloudDrive.Infrastructure.Stats.Aggregation;
-using Amazon.CloudDrive.Infrastructure.Stats.Model;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.Events;

@@ -3,12 +3,13 @@ namespace Amazon.CloudDrive.UI.DriveWindow.SyncTab
     using Amazon.CloudDrive.Database;
     using Amazon.CloudDrive.Helpers;
     using Amazon.CloudDrive.Infrastructure;
-    using Amazon.CloudDrive.Preferences;
     using Amazon.CloudDrive.Services;
+    using Amazon.CloudDrive.Services.Events;
     using Amazon.CloudDrive.Services.Events.Models;
     using Amazon.CloudDrive.Services.FilesSync;
     using Amazon.CloudDrive.Services.FilesSync.Events;
     using Amazon.CloudDrive.Services.FilesSync.Model;
+    using Amazon.CloudDrive.UI.Helpers;
 
     using JetBrains.Annotations;
 
@@ -17,6 +18,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow.SyncTab
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using System.Reactive.Disposables;
+    using System.Reactive.Linq;
     using System.Threading;
 
     /// <summary>
@@ -35,6 +38,38 @@ namespace Amazon.CloudDrive.UI.DriveWindow.SyncTab
         private TransferItemFilter _selectedFilter;
         private bool _transferItemsLoading;
         private bool _syncItemsLoadSuspended;
+
+        public SyncItemsViewModel(IColdBootStatus coldBootStatus, IFilesSyncDatabase db, IAppSettings appSettings,
+            IObservable<ITransferEvent> transferEvents, IObservable<IPerformanceEvent> performanceEvents, ISchedulers schedulers,
+            IBindingOperations bindingOperations)
+        {
+            _coldBootStatus = coldBootStatus ?? throw new ArgumentNullException(nameof(coldBootStatus));
+            _db = db ?? throw new ArgumentNullException(nameof(db));
+            _appSettings = appSettings ?? throw new ArgumentNullException(nameof(appSettings));
+            _transferItemsMapById = new Dictionary<long, TransferItem>();
+            _selectedFilter = TransferItemFilter.Syncing;
+            _syncItemsLoadSuspended = true;
+            AvailableFilters = new[] { TransferItemFilter.Syncing, TransferItemFilter.Failed };
+            TransferItems = new RangeObservableCollection<TransferItem>();
+            bindingOperations.EnableCollectionSynchronization(TransferItems, _itemsLock);
+
+            // A filter change or the tab being shown reloads the list; while shown, sync status
+            // changes update single items and progress events feed the items in progress.
+            _scope = new CompositeDisposable(
+                this.ObservableForPropertyValue(x => x.SelectedFilter).ToUnit()
+                    .Merge(this.ObservableForPropertyValue(x => x.SyncItemsLoadSuspended).Where(suspended => !suspended).ToUnit())
+                    .ObserveOn(schedulers.TaskpoolScheduler)
+                    .Subscribe(_ => UpdateDatabase()),
+                transferEvents.OfType<SyncStatusEvent>()
+                    .Where(_ => !SyncItemsLoadSuspended && !TransferItemsLoading)
+                    .ObserveOn(schedulers.TaskpoolScheduler)
+                    .Select(e => _db.GetFileByLocalPath(e.Path))
+                    .Where(record => record != null)
+                    .Subscribe(ApplyUpdate),
+                performanceEvents.OfType<FileTransferProgressEvent>()
+                    .Where(_ => !SyncItemsLoadSuspended)
+                    .Subscribe(UpdateProgressAndRemainingTime));
+        }
 
         protected override void Dispose(bool disposing)
         {
@@ -241,9 +276,9 @@ namespace Amazon.CloudDrive.UI.DriveWindow.SyncTab
                 TargetType? targetType = null;
                 SyncTransferType? syncTransferType = null;
 
-                // Errored items are fetched with no target or transfer-type restriction and
-                // include subscribed records; other statuses are limited to files and folders
-                // moving by upload, download or folder sync.
+                // Errored items are fetched with no target or transfer-type restriction; other
+                // statuses are limited to files and folders moving by upload, download or folder
+                // sync.
                 if (syncStatus != SyncStatus.Errored)
                 {
                     targetType = EnumExtensions.CombineFlags(new[] { TargetType.File, TargetType.Folder });
@@ -256,15 +291,11 @@ namespace Amazon.CloudDrive.UI.DriveWindow.SyncTab
                 using (((BaseDatabase)_db).GetWriteConnectionLock($"{GetType().Name}.{nameof(UpdateDatabase)}"))
                 {
                     getAllResult = _db.GetAll(
-                        updatedAfter: null,
-                        status: syncStatus,
+                        filter: syncStatus,
                         targetType: targetType,
-                        syncTransferType: syncTransferType,
-                        limit: _appSettings.SyncItemsListSizeLimit,
-                        orderBy: "local_path asc",
-                        onlyWithSyncId: false,
-                        onlyWithFileId: false,
-                        includeSubscribed: syncStatus == SyncStatus.Errored);
+                        transferType: syncTransferType,
+                        count: _appSettings.SyncItemsListSizeLimit,
+                        orderBy: "local_path asc");
                 }
 
 

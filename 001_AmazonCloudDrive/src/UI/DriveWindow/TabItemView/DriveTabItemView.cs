@@ -1,7 +1,6 @@
 using CoreGraphics;
 using AppKit;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.UI.DriveWindow.TableView;
 
 namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView
 {

@@ -7,7 +7,6 @@ using Splat;
 using Locator = Splat.Locator;
 using System.IO;
 
-using Amazon.CloudDrive.ViewModels;
 using Amazon.CloudDrive.Controls;
 using Amazon.CloudDrive.UI.Intents;
 using Amazon.CloudDrive.UI.Intents.Onboarding;

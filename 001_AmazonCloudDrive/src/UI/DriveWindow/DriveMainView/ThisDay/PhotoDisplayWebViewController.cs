@@ -1,6 +1,5 @@
 using System;
 using System.Reactive.Linq;
-using Amazon.CloudDrive.UI.Enums;
 using Amazon.CloudDrive.UI.Webviews;
 using AppKit;
 using Foundation;

@@ -1,7 +1,6 @@
 using System;
 using System.Reactive.Disposables;
 using Amazon.CloudDrive.UI.Controls;
-using Amazon.CloudDrive.UI.Enums;
 using ReactiveUI;
 using AppKit;
 using Foundation;

@@ -7,7 +7,6 @@ using Foundation;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Resources;
 using ReactiveUI;
-using Amazon.CloudDrive.UI.Enums;
 
 namespace Amazon.CloudDrive.UI.DriveWindow.DriveMainView.ThisDay
 {

@@ -2,7 +2,6 @@ using System;
 using AppKit;
 using Foundation;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.ViewModels;
 
 namespace Amazon.CloudDrive.UI.DriveWindow.DriveMainView.ThisDay
 {

@@ -10,7 +10,6 @@ using JetBrains.Annotations;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.Photos.Model;
 using Amazon.CloudDrive.UI.Utilities;
-using Amazon.CloudDrive.ViewModels;
 using Amazon.CloudDrive.Services.Photos;
 
 namespace Amazon.CloudDrive.UI.DriveWindow.DriveMainView.ThisDay

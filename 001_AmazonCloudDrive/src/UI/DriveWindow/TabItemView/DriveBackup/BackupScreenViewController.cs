@@ -7,14 +7,11 @@ using AppKit;
 using Foundation;
 using ReactiveUI;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Infrastructure.Controls;
-using Amazon.CloudDrive.Infrastructure.Navigation;
 using Amazon.CloudDrive.Infrastructure.State.Transfer;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.UI.DriveWindow.DesktopBackup;
 using Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews;
 using Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.DetailsView;
-using Amazon.CloudDrive.UI.Dropbox;
 using Amazon.CloudDrive.UI.Helpers;
 
 namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup

@@ -8,7 +8,6 @@ using ReactiveUI;
 using Foundation;
 using System.Reactive;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.UI.Windows.DriveWindow.HomeTab;
 using Serilog.Events;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews;

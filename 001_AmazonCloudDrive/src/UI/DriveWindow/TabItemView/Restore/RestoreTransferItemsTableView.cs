@@ -1,7 +1,6 @@
 using System;
 using System.Reactive;
 using AppKit;
-using Amazon.CloudDrive.Enum;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.UI.Controls;

@@ -5,7 +5,6 @@ using AppKit;
 using Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews;
 using Foundation;
 using ReactiveUI;
-using Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.DriveBackupViewModel;
 using Amazon.CloudDrive.Helpers;
 
 namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.ScheduledBackupConfigurationView

@@ -2,7 +2,6 @@ using System;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Infrastructure.Configuration;
 using Amazon.CloudDrive.Infrastructure.State.Transfer;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.Resources;

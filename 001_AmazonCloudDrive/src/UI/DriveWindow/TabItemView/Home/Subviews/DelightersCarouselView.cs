@@ -9,7 +9,6 @@ using Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews.Delighters;
 using Amazon.CloudDrive.UI.Controls.Carousel;
 using Amazon.CloudDrive.Services.Photos.Model;
 using Amazon.CloudDrive.UI.DriveWindow.HomeTab;
-using Amazon.CloudDrive.Services.Photos.Delighters;
 
 
 namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews

@@ -6,7 +6,6 @@ using AppKit;
 using CoreAnimation;
 using CoreGraphics;
 using JetBrains.Annotations;
-using Amazon.CloudDrive.Extensions;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.UI.Controls;
 using Amazon.CloudDrive.UI.DriveWindow.HomeTab;

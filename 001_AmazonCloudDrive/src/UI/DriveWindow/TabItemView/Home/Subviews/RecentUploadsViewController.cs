@@ -6,7 +6,6 @@ using System.Reactive.Subjects;
 using ReactiveUI;
 using System.Reactive;
 using AppKit;
-using Amazon.CloudDrive.Core;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.UI.DriveWindow.HomeTab;

@@ -2,7 +2,6 @@ using System;
 using AppKit;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Logging;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.Events;
