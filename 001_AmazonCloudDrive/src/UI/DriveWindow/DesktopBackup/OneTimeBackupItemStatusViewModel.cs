@@ -3,6 +3,7 @@ using System.Reactive.Linq;
 using Amazon.CloudDrive.Infrastructure.State.Transfer;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.Resources;
+using Amazon.CloudDrive.UI.Helpers;
 
 namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
 {
@@ -13,6 +14,16 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
     public sealed class OneTimeBackupItemStatusViewModel : BackupItemStatusViewModel
     {
         readonly IDisposable _otherStateChangedSubscriptions;
+
+        public OneTimeBackupItemStatusViewModel(IBackupTransferState state, IAppStatus appStatus)
+            : base(state, appStatus)
+        {
+            // A change of the global worker state also refreshes the status; the current state is
+            // shown at once.
+            _otherStateChangedSubscriptions = WorkersStateMachine.ObservableForPropertyValue(x => x.GlobalState)
+                .Subscribe(_ => OnStateChanged(state));
+            OnStateChanged(state);
+        }
 
         protected override void OnStateChanged(IBackupTransferState state)
         {
@@ -71,7 +82,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
             {
                 Update(Strings.clouddrive_desktop_contextmenu_message_getchanges, null);
             }
-            else if (state.State == AggregatedTransferState.NoTransfersBegun)
+            else if (state.State == AggregatedTransferState.Unknown)
             {
                 Update(string.Empty, null);
             }

@@ -3,10 +3,12 @@ using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using Amazon.CloudDrive.Database;
+using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure.State.Transfer;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services.Schedules;
+using Amazon.CloudDrive.UI.Helpers;
 using JetBrains.Annotations;
 
 namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
@@ -18,6 +20,17 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
 	{
 		private readonly IDisposable _otherStateChangedSubscriptions;
 		private CompositeDisposable _scope;
+
+		public ScheduledBackupItemStatusViewModel([NotNull] IBackupTransferState state, [NotNull] IAppStatus appStatus)
+			: base(state, appStatus)
+		{
+			// A change of the global worker state or of the schedule's pause or error also
+			// refreshes the status; the current state is shown at once.
+			_otherStateChangedSubscriptions = WorkersStateMachine.ObservableForPropertyValue(x => x.GlobalState).ToUnit()
+				.Merge(state.ObservableForAnyProperty().ToUnit())
+				.Subscribe(_ => OnStateChanged(state));
+			OnStateChanged(state);
+		}
 
 		/// <inheritdoc cref="BackupItemStatusViewModel.OnStateChanged"/>
 		protected override void OnStateChanged([NotNull] IBackupTransferState state)
@@ -80,7 +93,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
 			{
 				Update(Strings.clouddrive_desktop_contextmenu_message_getchanges, null, BackupStatusAlertLevel.Info);
 			}
-			else if (scheduledBackupTransferState.State == AggregatedTransferState.None)
+			else if (scheduledBackupTransferState.State == AggregatedTransferState.Unknown)
 			{
 				Update(string.Empty, null, BackupStatusAlertLevel.Normal);
 			}

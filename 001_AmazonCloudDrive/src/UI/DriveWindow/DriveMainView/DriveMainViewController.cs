@@ -59,9 +59,9 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DriveMainView
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Subscribe(currentGlobalState =>
                 {
-                    // The toggle is enabled for any state but Idle, and shows the paused form only
+                    // The toggle is enabled for any state but Stopped, and shows the paused form only
                     // for Paused.
-                    View.RefreshPauseResume(currentGlobalState != AggregatedWorkerState.Idle, currentGlobalState == AggregatedWorkerState.Paused);
+                    View.RefreshPauseResume(currentGlobalState != AggregatedWorkerState.Stopped, currentGlobalState == AggregatedWorkerState.Paused);
                 })
                 .WithScope(scope);
 

@@ -5,6 +5,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure;
@@ -103,7 +104,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.HomeTab
                 }
 
                 // While cold boot has not finished, the refresh is flagged as from the user.
-                var refreshFromUser = this.ColdBootStatus.ColdBootState == ColdBootState.Uninitialized ||
+                var refreshFromUser = this.ColdBootStatus.ColdBootState == ColdBootState.Unknown ||
                                       this.ColdBootStatus.ColdBootState == ColdBootState.InProgress;
                 YourStatsViewModel.Refresh(refreshFromUser);
                 await RecentUploadsViewModel.Refresh(refreshFromUser).ConfigureAwait(false);
@@ -147,8 +148,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow.HomeTab
             _transferEvents
                 .OfType<UploadStatusEvent>()
                 .Where(_ => IsSelected)
-                .Where(e => e.Status == UploadStatus.UploadCompleted || e.Status == UploadStatus.UploadCancelled ||
-                            e.Status == UploadStatus.UploadError)
+                .Where(e => e.Status == TransferStatus.Completed || e.Status == TransferStatus.Canceled ||
+                            e.Status == TransferStatus.Errored)
                 .Buffer(TimeSpan.FromMinutes(1))
                 .ObserveOn(Schedulers.TaskpoolScheduler)
                 .Subscribe(_ => Task.Run(Refresh).ObserveFaults())
@@ -185,8 +186,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow.HomeTab
 
         protected override void UpdateTabState()
         {
-            // Red whenever any recent uploads exist; none clears the tab state.
-            TabState = RecentUploadsViewModel.RecentUploads.Count > 0 ? DriveWindowTabState.Red : DriveWindowTabState.None;
+            // The main view whenever any recent uploads exist; otherwise the empty view.
+            TabState = RecentUploadsViewModel.RecentUploads.Count > 0 ? DriveWindowTabState.MainTab : DriveWindowTabState.EmptyState;
         }
 
         /// <summary>

@@ -144,7 +144,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.HomeTab
                 // paint does not wait for the server.
                 bool hasEmptyList = isColdBooting && RecentUploads.Count == 0;
                 var mostRecentPhotoNodes = await _nodeService.GetMostRecentPhotoNodes(
-                    _maxThumbnails, hasEmptyList ? NodeSource.Cache : NodeSource.CacheAndServer).ConfigureAwait(false);
+                    _maxThumbnails, hasEmptyList ? NodeSource.Database : NodeSource.Network).ConfigureAwait(false);
                 lock (_recentUploadsLock)
                 {
                     InvokeOnMainThread(() =>

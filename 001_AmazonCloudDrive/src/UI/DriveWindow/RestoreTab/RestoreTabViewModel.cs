@@ -192,7 +192,7 @@ public class RestoreTabViewModel : TabScreenViewModel
         // The tab stays in its normal state after a batch finishes while TotalItemCount is not
         // zero, so finished results stay visible.
         TabState = TransferInProgress || StatusMessageViewModel.TotalItemCount != 0
-                       ? DriveWindowTabState.NormalState
+                       ? DriveWindowTabState.MainTab
                        : DriveWindowTabState.EmptyState;
     }
 

@@ -61,7 +61,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.SyncTab
       SyncItemsViewModel = syncItemsViewModel;
       // Set here as well as in the settings subscription so the tab has a state before Initialize
       // runs.
-      TabState = customerSettings.AppMode.HasFlag( AppMode.Sync ) ? DriveWindowTabState.Active : DriveWindowTabState.Hidden;
+      TabState = customerSettings.AppMode.HasFlag( AppMode.Sync ) ? DriveWindowTabState.MainTab : DriveWindowTabState.EmptyState;
       _scope = new CompositeDisposable();
       Initialize();
     }
@@ -79,7 +79,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.SyncTab
                        .StartWith( _customerSettings )
                        .Subscribe( x =>
                                    {
-                                       TabState = x.AppMode.HasFlag( AppMode.Sync ) ? DriveWindowTabState.Active : DriveWindowTabState.Hidden;
+                                       TabState = x.AppMode.HasFlag( AppMode.Sync ) ? DriveWindowTabState.MainTab : DriveWindowTabState.EmptyState;
                                    } )
                        .WithScope( _scope );
 
@@ -142,7 +142,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.SyncTab
       // Only the two sync filters apply to this tab; any other value falls back to Syncing.
       switch(filter)
       {
-        case TransferItemFilter.Synced:
+        case TransferItemFilter.Failed:
         case TransferItemFilter.Syncing:
           SyncItemsViewModel.SelectedFilter = filter;
           break;
@@ -239,13 +239,13 @@ namespace Amazon.CloudDrive.UI.DriveWindow.SyncTab
     {
       RefreshAppStatus( appStatus );
 
-      // The worker reports Pausing in both directions; the previous state decides the label.
+      // The worker reports Transitioning in both directions; the previous state decides the label.
       // Coming from Running it is pausing, coming from Paused it is resuming.
-      ShouldShowPausing = currentState == AggregatedWorkerState.Pausing
+      ShouldShowPausing = currentState == AggregatedWorkerState.Transitioning
                           && syncWorkerState.PreviousState == AggregatedWorkerState.Running
                           && !ShouldShowConfiguring;
 
-      ShouldShowResuming = currentState == AggregatedWorkerState.Pausing
+      ShouldShowResuming = currentState == AggregatedWorkerState.Transitioning
                            && syncWorkerState.PreviousState == AggregatedWorkerState.Paused
                            && !ShouldShowConfiguring;
 

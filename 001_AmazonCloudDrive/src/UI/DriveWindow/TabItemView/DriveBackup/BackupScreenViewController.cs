@@ -58,7 +58,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup
 					// The order of checks sets precedence: the empty state wins over a selection,
 					// and the blank pane shows only when neither applies.
 					if (backupScreenViewModel.GlobalBackupTransferState.AggregatedBackupTransferState ==
-					    AggregatedBackupTransferState.EmptyState)
+					    AggregatedBackupTransferState.NoBackups)
 					{
 						_backupScreen.ShowEmptyStateView(backupScreenViewModel.EmptyBackupStateViewModel);
 						return;

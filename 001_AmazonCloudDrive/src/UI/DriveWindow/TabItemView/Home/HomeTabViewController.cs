@@ -97,7 +97,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home
                 else if (coldBootState == ColdBootState.Complete
                          || coldBootState == ColdBootState.InProgress && _homeTabViewModel.RecentUploadsViewModel.RecentUploads.Count > 0)
                 {
-                    if (_homeTabViewModel.TabState == DriveWindowTabState.EmptyTab && _homeTabView.State != HomeTabViewState.ShowingEmptyView)
+                    if (_homeTabViewModel.TabState == DriveWindowTabState.EmptyState && _homeTabView.State != HomeTabViewState.ShowingEmptyView)
                     {
                         _homeTabView.AddEmptyView(_homeTabViewModel);
                     }

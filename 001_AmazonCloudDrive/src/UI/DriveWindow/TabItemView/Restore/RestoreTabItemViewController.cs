@@ -98,7 +98,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Restore
                 {
                     // Each view is visible only in its own state; in any other state both are
                     // hidden.
-                    _chooseRestoreTypeView.Hidden = tabState != DriveWindowTabState.EmptyStateTab;
+                    _chooseRestoreTypeView.Hidden = tabState != DriveWindowTabState.EmptyState;
                     _mainView.Hidden = tabState != DriveWindowTabState.MainTab;
                 })
                 .WithScope(_scope);
@@ -257,7 +257,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Restore
             // model.
             _restoreTabViewModel.ForceEmptyState = false;
             // The choose-type view comes back only when the tab state is still the empty state.
-            _chooseRestoreTypeView.Hidden = _restoreTabViewModel.TabState != DriveWindowTabState.EmptyStateTab;
+            _chooseRestoreTypeView.Hidden = _restoreTabViewModel.TabState != DriveWindowTabState.EmptyState;
         }
 
         /// <summary>
@@ -275,7 +275,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Restore
             _cloudPickerConstraints = null;
 
             _restoreTabViewModel.ForceEmptyState = false;
-            _chooseRestoreTypeView.Hidden = _restoreTabViewModel.TabState != DriveWindowTabState.EmptyStateTab;
+            _chooseRestoreTypeView.Hidden = _restoreTabViewModel.TabState != DriveWindowTabState.EmptyState;
         }
 
         /// <summary>

@@ -69,7 +69,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.Deta
                     // goes to DrillDown.
                     var newDisplayMode =
                         scheduledBackupItemsViewModel.DisplayMode == BackupItemsDisplayMode.DrillDown
-                            ? BackupItemsDisplayMode.ListView
+                            ? BackupItemsDisplayMode.List
                             : BackupItemsDisplayMode.DrillDown;
                     scheduledBackupItemsViewModel.ChangeDisplayModeCommand.Execute(newDisplayMode);
                 })
