@@ -201,7 +201,7 @@ namespace Amazon.CloudDrive.UI.ActivityWindow
                             // The friendly name is displayed, and the full path is available as a
                             // tooltip.
                             nameView.StringValue = item.FriendlyName;
-                            nameView.Icon = item.GetIconForItem();
+                            nameView.Icon = UIExtensions.GetIconForItem(item);
                             nameView.TextColor = UIExtensions.NormalFontColor;
                             nameView.ToolTip = item.FullPath;
 

@@ -4,7 +4,7 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using AppKit;
 using CoreGraphics;
-using Amazon.CloudDrive.Constants;
+using static Amazon.CloudDrive.Constants;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.UI.PreferencesWindow;
@@ -54,7 +54,7 @@ namespace Amazon.CloudDrive.UI.ActivityWindow
             _isActive = true;
             // Active headers keep the hover colour all the time, so ResetCursorRects leaves the
             // background alone while _isActive is true.
-            SetBackgroundColor(BackupHoverRowColor);
+            this.SetBackgroundColor(BackupHoverRowColor);
             _headerTextView.Font = NSFont.BoldSystemFontOfSize(12);
             NeedsDisplay = true;
         }
@@ -62,7 +62,7 @@ namespace Amazon.CloudDrive.UI.ActivityWindow
         public void Deactivate()
         {
             _isActive = false;
-            SetBackgroundColor(NSColor.White);
+            this.SetBackgroundColor(NSColor.White);
             _headerTextView.Font = NSFont.SystemFontOfSize(12);
             NeedsDisplay = true;
         }
@@ -76,7 +76,7 @@ namespace Amazon.CloudDrive.UI.ActivityWindow
         void Initialize()
         {
             TranslatesAutoresizingMaskIntoConstraints = false;
-            SetBackgroundColor(NSColor.White);
+            this.SetBackgroundColor(NSColor.White);
             // A half-point border separates stacked headers; it relies on Layer already existing,
             // which SetBackgroundColor is expected to set up.
             Layer.BorderWidth = 0.5f;
@@ -256,7 +256,7 @@ namespace Amazon.CloudDrive.UI.ActivityWindow
             {
                 if (!_isActive)
                 {
-                    SetBackgroundColor(BackupHoverRowColor);
+                    this.SetBackgroundColor(BackupHoverRowColor);
                 }
                 AddCursorRect(Bounds, NSCursor.PointingHandCursor);
             }
@@ -264,7 +264,7 @@ namespace Amazon.CloudDrive.UI.ActivityWindow
             {
                 if (!_isActive)
                 {
-                    SetBackgroundColor(NSColor.White);
+                    this.SetBackgroundColor(NSColor.White);
                 }
                 RemoveCursorRect(Bounds, NSCursor.PointingHandCursor);
             }

@@ -2,7 +2,6 @@ using System;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using AppKit;
-using static Amazon.CloudDrive.Interactions.IInteractionService;
 using System.Reactive.Disposables;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.UI.Helpers;

@@ -146,7 +146,7 @@ namespace Amazon.CloudDrive.UI.AutoConnectWindow
             _checkboxOneTimeBackupSetting.Activated += (sender, e) => { IsOneTimeBackup = _checkboxOneTimeBackupSetting.Enabled; };
 
             // Order in the array is the top-to-bottom order on screen.
-            _viewContainer.SetViews(new[] { _logo, _labelAutoConnectHeader, _labelAutoConnectBodyBackup, _labelAutoConnectBodyKeepPhotosSafe }, NSStackViewGravity.Top);
+            _viewContainer.SetViews(new NSView[] { _logo, _labelAutoConnectHeader, _labelAutoConnectBodyBackup, _labelAutoConnectBodyKeepPhotosSafe }, NSStackViewGravity.Top);
             // Larger 32-point gap after the logo only; the other items keep the 4-point spacing.
             _viewContainer.SetCustomSpacing(32, _logo);
             AddSubview(_viewContainer);

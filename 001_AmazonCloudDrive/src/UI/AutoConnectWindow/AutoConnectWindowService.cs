@@ -1,4 +1,5 @@
 using System;
+using Amazon.CloudDrive.Helpers;
 using AppKit;
 using CoreGraphics;
 using Foundation;

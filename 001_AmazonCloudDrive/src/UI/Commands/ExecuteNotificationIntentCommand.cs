@@ -28,7 +28,7 @@ namespace Amazon.CloudDrive.UI.Commands
             // notification.
             if (parameter is INotification notification)
             {
-                ExecuteCore(notification, notification.CreateIntent());
+                ExecuteCore(notification, notification.CreateIntent(null));
                 return;
             }
 

@@ -72,12 +72,12 @@ namespace Amazon.CloudDrive.UI.Commands
                         {
                             await _service.ShowModalDialog(async d => await d.ShowWarning(Strings.clouddrive_desktop_send_logs_success_dialog_title,
                                 Strings.clouddrive_desktop_send_logs_success_dialog_message)
-                                .ConfigureAwait(false) ? DialogResult.Ok : DialogResult.Cancel).ConfigureAwait(false);
+                                .ConfigureAwait(false) ? DialogResult.PositiveActionClicked : DialogResult.CancelClicked).ConfigureAwait(false);
                         }
                         else
                         {
                             await _service.ShowModalDialog(async d => await d.ShowWarning(Strings.clouddrive_desktop_send_logs_failure_dialog_title,
-                                Strings.clouddrive_desktop_send_logs_failure_dialog_message).ConfigureAwait(false) ? DialogResult.Ok : DialogResult.Cancel).ConfigureAwait(false);
+                                Strings.clouddrive_desktop_send_logs_failure_dialog_message).ConfigureAwait(false) ? DialogResult.PositiveActionClicked : DialogResult.CancelClicked).ConfigureAwait(false);
                         }
 
                     }

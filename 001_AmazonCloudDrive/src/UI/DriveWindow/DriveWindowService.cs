@@ -108,7 +108,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow
                 return;
             }
 
-            App.AddBusinessMetric(BusinessMetrics.StatusScreenLoaded, 1, param.LaunchSource.ToString(), _customerSettings.TryInvoke()?.BackupItemsDisplayMode.ToString());
+            App.AddBusinessMetric(BusinessMetrics.StatusOpen, 1, param.LaunchSource.ToString(), _customerSettings.TryInvoke()?.BackupItemsDisplayMode.ToString());
 
             if (!IsOpen)
             {

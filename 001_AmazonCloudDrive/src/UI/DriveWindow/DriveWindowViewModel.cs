@@ -160,7 +160,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow
         private void FilesDroppedHandler(FilesDroppedEvent dropEvent)
         {
             App.AddHealthMetricWithPivot(HealthMetrics.DragDrop.PathsCount, ActiveTab, dropEvent.Count);
-            const BusinessMetrics metric = BusinessMetrics.BUSINESS_FILESDROPPEDINAPPTRANSMISSIONHEALTH;
+            const BusinessMetrics metric = BusinessMetrics.DragDrop;
             var tag = ActiveTab.ToString();
             App.AddBusinessMetric(metric, dropEvent.Count, dropEvent.OptionTag, tag);
         }

@@ -27,7 +27,7 @@ namespace Amazon.CloudDrive.UI.ErrorWindow
 
         public BackupsErrorTableView(ErrorWindowViewModel viewModel)
         {
-            NullGuard.NotNull(viewModel, nameof(viewModel));
+            Guard.NotNull(viewModel, nameof(viewModel));
             
             ViewModel = viewModel;
         }
@@ -76,7 +76,7 @@ namespace Amazon.CloudDrive.UI.ErrorWindow
             /// </summary>
             public override NSTableRowView CoreGetRowView(NSTableView tableView, nint row)
             {
-                NullGuard.NotNull(tableView, nameof(tableView));
+                Guard.NotNull(tableView, nameof(tableView));
                 
                 NSTableRowView rowView;
                 if (_dataSource.Data.Count > 0)
@@ -114,7 +114,7 @@ namespace Amazon.CloudDrive.UI.ErrorWindow
             [CanBeNull]
             public override NSView GetViewForItem(NSTableView tableView, NSTableColumn tableColumn, nint row)
             {
-                NullGuard.NotNull(tableView, nameof(tableView))
+                Guard.NotNull(tableView, nameof(tableView))
                          .NotNull(tableColumn, nameof(tableColumn));
                 
                 // Out-of-range rows yield no view. This also covers the empty-list case, where a
@@ -139,7 +139,7 @@ namespace Amazon.CloudDrive.UI.ErrorWindow
                         }
                         nameColumnView.TextValue        = item.FriendlyName;
                         nameColumnView.SubTextValue     = item.StatusToolTip;
-                        nameColumnView.Icon             = item.GetIconForItem();
+                        nameColumnView.Icon             = UIExtensions.GetIconForItem(item);
                         // Alternates the row colours: even rows use WhiteButtonColor and odd rows
                         // use TabContentBackground.
                         nameColumnView.SetBackgroundColor(row % 2 == 0 ? UIExtensions.WhiteButtonColor : UIExtensions.TabContentBackground);
@@ -204,7 +204,7 @@ namespace Amazon.CloudDrive.UI.ErrorWindow
 
             public override nfloat GetRowHeight(NSTableView tableView, nint row)
             {
-                NullGuard.NotNull(tableView, nameof(tableView));
+                Guard.NotNull(tableView, nameof(tableView));
                 
                 // Every row is a fixed 75 points tall, leaving room for the name, status text and
                 // buttons.
@@ -213,7 +213,7 @@ namespace Amazon.CloudDrive.UI.ErrorWindow
 
             public override bool ShouldSelectRow(NSTableView tableView, nint row) 
             {
-                NullGuard.NotNull(tableView, nameof(tableView));
+                Guard.NotNull(tableView, nameof(tableView));
                 
                 return false;
             }

@@ -23,12 +23,12 @@ namespace Amazon.CloudDrive.UI.ErrorWindow
 
         public ErrorView(ErrorWindowViewModel viewModel, RangeObservableCollection<TDisplayItem> displayItems)
         {
-            NullGuard.NotNull(viewModel, nameof(viewModel))
+            Guard.NotNull(viewModel, nameof(viewModel))
                      .NotNull(displayItems, nameof(displayItems));
             
             WantsLayer = true;
             CanDrawSubviewsIntoLayer = true;
-            SetBackgroundColor(UIExtensions.WindowBackgroundColor);
+            this.SetBackgroundColor(UIExtensions.WindowBackgroundColor);
 
             // The footer must exist before the table, because the table's scroll view is
             // constrained to sit above it.
@@ -46,7 +46,7 @@ namespace Amazon.CloudDrive.UI.ErrorWindow
 
         public void ReloadTable(RangeObservableCollection<TDisplayItem> displayItems)
         {
-            NullGuard.NotNull(displayItems, nameof(displayItems));
+            Guard.NotNull(displayItems, nameof(displayItems));
             
             // Replaces the table's rows with the given collection. Before the table is built, or
             // after dispose, this does nothing.

@@ -16,7 +16,7 @@ namespace Amazon.CloudDrive.UI.ErrorWindow
 
         public ErrorViewController(ErrorWindowViewModel viewModel) : base()
         {
-            NullGuard.NotNull(viewModel, nameof(viewModel));
+            Guard.NotNull(viewModel, nameof(viewModel));
             
             // Both button subscriptions are kept in this scope, so disposing the controller
             // detaches them from the buttons.

@@ -50,7 +50,7 @@ namespace Amazon.CloudDrive.UI.ErrorWindow
                                   LateBound<IPartCoordinator> partCoordinator)
             : base(dialogService,eventService)
         {
-            NullGuard.NotNull(schedulesManager, nameof(schedulesManager))
+            Guard.NotNull(schedulesManager, nameof(schedulesManager))
                      .NotNull(db, nameof(db))
                      .NotNull(events, nameof(events))
                      .NotNull(performanceEvents, nameof(performanceEvents))

@@ -8,7 +8,7 @@ using CoreGraphics;
 using Foundation;
 
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Resources.Strings;
+using Amazon.CloudDrive.Resources;
 
 namespace Amazon.CloudDrive.UI.FtueWindow
 {

@@ -54,7 +54,7 @@ namespace Amazon.CloudDrive.UI.IntentHandlers
             if (result == DialogResult.PositiveActionClicked)
             {
                 // Limited to manual uploads, so completed scheduled-backup records are kept.
-                _db.ClearCompleted(transferType: TransferType.ManualUpload);
+                _db.ClearCompleted(scheduleId: "ManualUpload");
                 App.AddBusinessMetric(BusinessMetrics.StatusClick, 1, "Clear", "ManualUpload");
             }
         }

@@ -68,8 +68,8 @@ namespace Amazon.CloudDrive.UI.IntentHandlers
             // open during it.
             _preferencesWindowService.Close();
 
-            // Passing true asks for a notification once sign-out succeeds.
-            await _customerSignOut.SignOut(sendSignOutSuccessNotification: true)
+            // Passing true restarts the app once sign-out succeeds, so the sign-in window shows.
+            await _customerSignOut.SignOut(shouldRestart: true)
                                   .ConfigureAwait(false);
         }
 

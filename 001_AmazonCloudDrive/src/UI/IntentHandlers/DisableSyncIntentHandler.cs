@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.Events.EventHandlers;
 using Amazon.CloudDrive.UI.Intents;
 using Amazon.CloudDrive.UI.PreferencesWindow;

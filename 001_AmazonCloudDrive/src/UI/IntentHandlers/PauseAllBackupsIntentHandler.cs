@@ -44,7 +44,7 @@ namespace Amazon.CloudDrive.UI.IntentHandlers
             // update to stopping the uploader.
             await _wsm.Interrupt<BackupUploaderWorker>(PauseSource.UserPaused, () =>
             {
-                _schedulesManager.UpdateSchedulesPauseState(isPaused: true);
+                _schedulesManager.UpdateSchedulesPauseState(pause: true);
             }).ConfigureAwait(false);
         }
     }

@@ -201,8 +201,8 @@ namespace Amazon.CloudDrive.UI.IntentHandlers
         {
             if (_customerSettings.ExcludeNewCloudFolders != viewModel.ExcludeNewCloudFolders)
             {
-                App.AddBusinessMetric(viewModel.ExcludeNewCloudFolders ? BusinessMetrics.ExcludeNewCloudFolders : BusinessMetrics.ExcludeNewCloudFoldersDisable, 1);
-                App.AddHealthMetric(viewModel.ExcludeNewCloudFolders ? HealthMetrics.Preferences.ExcludeNewCloudFolders : HealthMetrics.Preferences.ExcludeNewCloudFoldersDisable, 1);
+                App.AddBusinessMetric(viewModel.ExcludeNewCloudFolders ? BusinessMetrics.ExcludeNewCloudFolders : BusinessMetrics.SyncNewCloudFolders, 1);
+                App.AddHealthMetric(viewModel.ExcludeNewCloudFolders ? HealthMetrics.Preferences.ExcludeNewCloudFolders : HealthMetrics.Preferences.SyncNewCloudFolders, 1);
             }
 
             _customerSettings.ExcludeNewCloudFolders = viewModel.ExcludeNewCloudFolders;
@@ -245,9 +245,9 @@ namespace Amazon.CloudDrive.UI.IntentHandlers
             if (viewModel.ProxySettingsType != ProxySettingsType.Manual)
                 return true;
 
-            var isValidIpAddress = viewModel.IpAddress.IsHostNameValid();
+            var isValidIpAddress = ProxyUriExtensions.IsHostNameValid(viewModel.IpAddress);
             // A null port counts as invalid, so a manual proxy with no port is never saved.
-            var isValidPortNumber = viewModel.PortNumber.HasValue && viewModel.PortNumber.Value.IsPortNumberValid();
+            var isValidPortNumber = viewModel.PortNumber.HasValue && ProxyUriExtensions.IsPortNumberValid(viewModel.PortNumber.Value);
 
             if (!isValidIpAddress || !isValidPortNumber)
             {

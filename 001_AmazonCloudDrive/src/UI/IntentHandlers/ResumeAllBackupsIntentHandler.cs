@@ -33,10 +33,9 @@ namespace Amazon.CloudDrive.UI.IntentHandlers
         {
             // Unpausing must come first, or the listing below would still see every schedule as
             // paused.
-            _schedulesManager.UpdateSchedulesPauseState(isPaused: false);
-            // Auto backups are excluded, so only user-defined schedules get a scan here; an empty
-            // list queues nothing.
-            var schedules = _schedulesManager.ListSchedules(isAutoBackup: false, isPaused: false);
+            _schedulesManager.UpdateSchedulesPauseState(pause: false);
+            // Every schedule left unpaused gets a scan; an empty list queues nothing.
+            var schedules = _schedulesManager.ListSchedules(isPaused: false);
             foreach (var schedule in schedules)
             {
                 // ForceScan makes the scan run even if one was recently done, so files changed

@@ -46,7 +46,7 @@ namespace Amazon.CloudDrive.UI.IntentHandlers
                 return;
 
             // The record is unpaused before the scan request so the scan sees it as active.
-            _schedulesManager.UpdateSchedulePauseState(scheduleRecord, isPaused: false);
+            _schedulesManager.UpdateSchedulePauseState(scheduleRecord, pause: false);
             // ForceScan follows the record's IsPaused after the update; if the update left it
             // paused, the scan is not forced.
             _backupScannerService.RequestScan(

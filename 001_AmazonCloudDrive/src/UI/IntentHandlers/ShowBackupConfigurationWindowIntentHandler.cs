@@ -66,7 +66,7 @@ namespace Amazon.CloudDrive.UI.IntentHandlers
                     // means the user cancelled, and then no window is shown.
                     var folders = _driveWindowService.ShowModalDialog(
                             ds => ds.ShowFolderSelectionDialog(
-                                selectFolderDialogTitle:Strings.clouddrive_desktop_statuswindow_scheduleconfiguration_select_local_path_dialog_title,
+                                title: Strings.clouddrive_desktop_statuswindow_scheduleconfiguration_select_local_path_dialog_title,
                                 initialPath: backupConfigurationParams?.InitialPath));
 
                     if (folders != null)
@@ -96,7 +96,7 @@ namespace Amazon.CloudDrive.UI.IntentHandlers
                         }
                         // Counted only once the folder has passed the check, so cancelled or
                         // rejected picks are not counted.
-                        App.AddBusinessMetric(BusinessMetrics.NumOfAddClick, metricProperties: "backup");
+                        App.AddBusinessMetric(BusinessMetrics.NumOfAddClick, eventTag: "backup");
 
                         backupConfigurationParams.BackupItem = new ScheduledBackupItem(invalidFolder);
                         backupConfigurationParams.DefaultContentFilter = _customerSettings.ContentFilter;

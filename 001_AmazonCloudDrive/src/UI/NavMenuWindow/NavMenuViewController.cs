@@ -1,6 +1,6 @@
 using System;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Resources.Strings;
+using static Amazon.CloudDrive.Resources.Strings;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.UI.Controls.WindowControls;
 using Amazon.CloudDrive.UI.Helpers;

@@ -6,16 +6,6 @@ using JetBrains.Annotations;
 namespace Amazon.CloudDrive.UI.NavigationMenu
 {
     /// <summary>
-    /// Badge shown on a navigation menu item; None means no badge.
-    /// </summary>
-    public enum BadgeState
-    {
-        None,
-        Error,
-        OutOfSpace
-    }
-
-    /// <summary>
     /// One entry in the side navigation menu, holding its label, icon, the command that opens its
     /// tab, and observable selection, collapse and badge state.
     /// </summary>

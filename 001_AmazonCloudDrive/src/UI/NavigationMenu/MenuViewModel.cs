@@ -12,7 +12,7 @@ using Amazon.CloudDrive.UI.DriveWindow;
 using Amazon.CloudDrive.UI.Intents;
 using JetBrains.Annotations;
 using ReactiveUI;
-using Resources = Amazon.CloudDrive.Resources.Strings;
+using Str = Amazon.CloudDrive.Resources.Strings;
 
 namespace Amazon.CloudDrive.UI.NavigationMenu
 {
@@ -52,18 +52,18 @@ namespace Amazon.CloudDrive.UI.NavigationMenu
 
             // Each tab command only publishes an intent; the selection changes later, when
             // SelectedScreen is set from outside.
-            HomeItem = new MenuItemViewModel(Resources.clouddrive_desktop_navigationMenu_home,
+            HomeItem = new MenuItemViewModel(Str.clouddrive_desktop_navigationMenu_home,
                 ImageType.NavMenuItemHome, ChangeScreenCommand(Screen.Home, eventService));
 
-            BackupItem = new MenuItemViewModel(Resources.clouddrive_desktop_navigationMenu_backup,
+            BackupItem = new MenuItemViewModel(Str.clouddrive_desktop_navigationMenu_backup,
                 ImageType.NavMenuItemBackup, ChangeScreenCommand(Screen.Backup, eventService));
 
-            DownloadItem = new MenuItemViewModel(Resources.clouddrive_desktop_navigationMenu_download,
+            DownloadItem = new MenuItemViewModel(Str.clouddrive_desktop_navigationMenu_download,
                 ImageType.NavMenuItemDownload, ChangeScreenCommand(Screen.Restore, eventService));
 
             // Settings opens the preferences window rather than a tab, so it is left out of
             // SelectableMenuItems and never marked selected.
-            SettingsItem = new MenuItemViewModel(Resources.clouddrive_desktop_navigationMenu_setttings,
+            SettingsItem = new MenuItemViewModel(Str.clouddrive_desktop_navigationMenu_setttings,
                 ImageType.NavMenuItemSettings, ShowSettingsCommand(eventService));
 
             // Only items in this list take part in selection; the sync item joins it while sync
@@ -225,7 +225,7 @@ namespace Amazon.CloudDrive.UI.NavigationMenu
         {
             if (enableSync)
             {
-                SyncItem = new MenuItemViewModel(Resources.clouddrive_desktop_navigationMenu_sync,
+                SyncItem = new MenuItemViewModel(Str.clouddrive_desktop_navigationMenu_sync,
                     ImageType.NavMenuItemSync, ChangeScreenCommand(Screen.Sync, _eventService));
                 // A new item must take on the current collapse state, since earlier toggles only
                 // reached the items present then.

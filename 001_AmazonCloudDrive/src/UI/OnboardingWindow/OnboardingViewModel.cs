@@ -98,7 +98,7 @@ namespace Amazon.CloudDrive.UI.OnboardingWindow
 
         private void ToggleSyncMode(bool enabled)
         {
-            AppMode = enabled ? AppMode | AppMode.Synced : AppMode & ~AppMode.Synced;
+            AppMode = enabled ? AppMode | AppMode.Sync : AppMode & ~AppMode.Sync;
         }
 
         private void Next(object parameter)

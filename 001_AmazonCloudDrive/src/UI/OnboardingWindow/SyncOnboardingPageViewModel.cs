@@ -68,7 +68,7 @@ namespace Amazon.CloudDrive.UI.OnboardingWindow
             // yet, which on a first run just means the home-path default stays.
             try
             {
-                _chosenFolderPath = _syncFolder.Path.GetParentPath();
+                _chosenFolderPath = PathEx.GetParentPath(_syncFolder.Path);
             }
             catch (CustomerSettingNotProvidedException)
             {
@@ -133,7 +133,7 @@ namespace Amazon.CloudDrive.UI.OnboardingWindow
             {
                 App.AddBusinessMetric(BusinessMetrics.OnboardingSyncEnableDefaultChanged);
             }
-            App.AddBusinessMetric(BusinessMetrics.OnboardingToNextClick, properties2: "sync");
+            App.AddBusinessMetric(BusinessMetrics.OnboardingToNextClick, pageName: "sync");
             
             // With sync turned off, nothing is created or persisted and the page still advances.
             if (!IsSyncEnabled)

@@ -20,5 +20,19 @@ namespace Amazon.CloudDrive
         public static void RequireArgumentNotNull(string name, object value) => ArgumentNotNull(value, name);
 
         public static void NotNull(string name, object value) => ArgumentNotNull(value, name);
+
+        /// <summary>
+        /// Chainable form: Guard.NotNull(a, nameof(a)).NotNull(b, nameof(b)).
+        /// </summary>
+        public static Checked NotNull(object value, string name)
+        {
+            ArgumentNotNull(value, name);
+            return default(Checked);
+        }
+
+        public struct Checked
+        {
+            public Checked NotNull(object value, string name) => Guard.NotNull(value, name);
+        }
     }
 }

@@ -20,7 +20,7 @@ namespace Amazon.CloudDrive.UI.Webviews
 
         public override void DidFinishNavigation(WKWebView webView, WKNavigation navigation)
         {
-            NullGuard.NotNull(webView, nameof(webView))
+            Guard.NotNull(webView, nameof(webView))
                      .NotNull(navigation, nameof(navigation));
             
             FinishNavigation?.Invoke(webView, navigation);

@@ -108,7 +108,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
             Guard.ArgumentNotNull(paths, nameof(paths));
 
             // Enumeration is started and not awaited, so failures are not seen by this method.
-            Task.Run(() => _enumerationService.EnumerateOneTimeBackupUploadPaths(paths, destinationNodeId, forceFolder: false));
+            Task.Run(() => _enumerationService.EnumerateOneTimeBackupUploadPaths(paths, destinationNodeId));
             // The metric reports "Root" when no destination is given or the destination is the
             // root node, and "Other" in every other case.
             App.AddBusinessMetric(BusinessMetrics.UploadDestinationSelect, 1, destinationNodeId == null || destinationNodeId == _cloudDriveDatabase.RootNode.NodeId ? "Root" : "Other");

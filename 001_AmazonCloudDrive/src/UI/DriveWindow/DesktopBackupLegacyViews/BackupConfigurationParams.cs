@@ -92,7 +92,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews
                 CanChangeDestination = true,
                 BackupConfigurationMode = item.ScheduleRecord != null
                     ? BackupConfigurationMode.Edit
-                    : BackupConfigurationMode.Add,
+                    : BackupConfigurationMode.Create,
                 DefaultContentFilter = ContentFilter.Everything,
                 DefaultBackupItemInterval = new BackupItemInterval { Option = IntervalOption.Immediate },
                 DefaultAvoidDuplicates = false

@@ -44,7 +44,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DragDrop
 
 			// The separator line is created but never added as a subview, so no constraint may
 			// reference it.
-			var chooseFolderOption = new StaticDragDropOptionView(_viewModel.ChooseFolderOption, Resources.Images.Assets[Resources.ImageType.DragDropChooseFolder], Resources.Images.Assets[Resources.ImageType.DragDropChooseFolderActive], Amazon.CloudDrive.Resources.Strings.clouddrive_desktop_dragdrop_choosefolder, "");
+			var chooseFolderOption = new StaticDragDropOptionView(_viewModel.ChooseFolderOption, Images.Assets[ImageType.DragDropChooseFolder], Images.Assets[ImageType.DragDropChooseFolderActive], Amazon.CloudDrive.Resources.Strings.clouddrive_desktop_dragdrop_choosefolder, "");
 			var separatorLine = new NSView { TranslatesAutoresizingMaskIntoConstraints = false };
 			separatorLine.SetBackgroundColor(UIExtensions.OverlayTextColor);
 

@@ -246,7 +246,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DriveMainView
 
                 // The feedback view slides up by one footer height while its bottom is attached to
                 // the footer's top.
-                feedbackView.Layer.AddAnimation(Layer.Frame.Y.SlideY(Layer.Frame.Y + _footerView.Frame.Height, 0.5), "moveUp");
+                feedbackView.Layer.AddAnimation(UIExtensions.SlideY(Layer.Frame.Y, Layer.Frame.Y + _footerView.Frame.Height, 0.5), "moveUp");
                 AddConstraint(NSLayoutConstraint.Create(feedbackView, NSLayoutAttribute.Bottom, NSLayoutRelation.Equal, _footerView, NSLayoutAttribute.Top, 1.0f, 10.0f));
             });
         }
@@ -470,7 +470,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DriveMainView
 
                 // The slide starts one footer height plus 10 points from the view's origin, which
                 // matches where the bottom constraint below places the toast.
-                _toastView.Layer.AddAnimation(Layer.Frame.Y.SlideY((Layer.Frame.Y + _footerView.Frame.Height) + 10, 0.5), "moveUp");
+                _toastView.Layer.AddAnimation(UIExtensions.SlideY(Layer.Frame.Y, (Layer.Frame.Y + _footerView.Frame.Height) + 10, 0.5), "moveUp");
                 AddConstraint(NSLayoutConstraint.Create(_toastView, NSLayoutAttribute.Bottom, NSLayoutRelation.Equal, _footerView, NSLayoutAttribute.Top, 1.0f, -10.0f));
             }, () => { CloseToastView(5); });
         }
@@ -534,7 +534,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DriveMainView
                 WantsLayer = true;
                 _toastView.WantsLayer = true;
 
-                _toastView.Layer.AddAnimation(_toastView.Layer.Frame.Y.SlideY(Layer.Frame.Y - _toastView.Layer.Frame.Height, 0.5), "moveDown");
+                _toastView.Layer.AddAnimation(UIExtensions.SlideY(_toastView.Layer.Frame.Y, Layer.Frame.Y - _toastView.Layer.Frame.Height, 0.5), "moveDown");
                 _toastView.Layer.AddAnimation(UIExtensions.FadeOut(0.2f), "fadeOut");
                 _toastView.AlphaValue = 0;
             }, DisposeToastView);
@@ -586,7 +586,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DriveMainView
             // count of pasteboard items.
             App.AddHealthMetricWithPivot(HealthMetrics.DragDrop.PathsCount, _viewModel.ActiveTab, pasteboard.PasteboardItems.Length);
 
-            App.AddBusinessMetric(Diagnostics.BusinessMetrics.DesktopAppMainScreenDragAndDrop, pasteboard.PasteboardItems.Length, tabName: _viewModel.ActiveTab.ToString());
+            App.AddBusinessMetric(Diagnostics.BusinessMetrics.DragStarted, pasteboard.PasteboardItems.Length, pageName: _viewModel.ActiveTab.ToString());
 
             return result;
         }

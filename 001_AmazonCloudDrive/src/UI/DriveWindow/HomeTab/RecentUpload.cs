@@ -132,7 +132,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.HomeTab
         private async Task TryDownloadThumbnail(string thumbnailPath)
         {
             await _thumbnailService
-                .GetThumbnail(NodeId, targetViewBox: ThumbnailViewBox, saveImageToPath: thumbnailPath)
+                .GetThumbnail(NodeId, null, viewBox: ThumbnailViewBox, thumbnailPath: thumbnailPath)
                 .ConfigureAwait(false);
             if (_thumbnailService.IsThumbnailValid(thumbnailPath))
             {

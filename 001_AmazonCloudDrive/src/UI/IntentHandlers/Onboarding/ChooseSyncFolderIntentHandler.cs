@@ -24,7 +24,7 @@ namespace Amazon.CloudDrive.UI.IntentHandlers.Onboarding
         protected override void Execute([AllowNull]ChooseSyncFolderIntent value)
         {
             App.AddHealthMetric(HealthMetrics.Onboarding.FolderSelectionOpened);
-            App.AddBusinessMetric(BusinessMetrics.SyncFolderSelection, metricType: "ChooseFolder");
+            App.AddBusinessMetric(BusinessMetrics.SyncFolderSelection, eventTag: "ChooseFolder");
             
             // Metrics are recorded before this call, so they count openings even if choosing
             // fails.

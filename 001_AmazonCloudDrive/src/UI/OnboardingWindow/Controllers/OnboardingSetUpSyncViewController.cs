@@ -124,7 +124,7 @@ namespace Amazon.CloudDrive.UI.OnboardingWindow.Controllers
             // The menu shows the parent of the sync path, not the path itself; the full path
             // appears only in the tooltip. For example, "/Users/x/Amazon Drive" shows as "x" with
             // that folder's icon.
-            var parentPath = path.GetParentPath();
+            var parentPath = PathEx.GetParentPath(path);
             _syncFolderLocationItem.Title = System.IO.Path.GetFileName(parentPath);
             _syncFolderLocationItem.Image = NSWorkspace.SharedWorkspace.IconForFile(parentPath);
             // Shrinks the workspace icon to fit in a menu row.

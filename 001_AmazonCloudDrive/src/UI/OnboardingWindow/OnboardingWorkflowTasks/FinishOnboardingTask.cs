@@ -49,7 +49,7 @@ namespace Amazon.CloudDrive.UI.OnboardingWindow.OnboardingWorkflowTasks
         /// </summary>
         protected override Task<bool> InternalRun(StartupContext args)
         {
-            App.AddBusinessMetric(BusinessMetrics.OnboardingScreenClick, properties1: OnboardingMetricsEventTag.Done.ToString());
+            App.AddBusinessMetric(BusinessMetrics.OnboardingScreenClick, eventTag: OnboardingMetricsEventTag.Done.ToString());
             _onboardingViewModel.OnboardingState = OnboardingState.Completed;
             _onboardingViewModel.SaveSettings();
             _onboardingWindowService.Close();

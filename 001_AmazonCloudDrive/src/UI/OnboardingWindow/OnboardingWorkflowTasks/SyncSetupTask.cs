@@ -38,13 +38,13 @@ namespace Amazon.CloudDrive.UI.OnboardingWindow.OnboardingWorkflowTasks
             if (!success)
             {
                 timer.Stop();
-                App.AddBusinessMetric(BusinessMetrics.OnboardingAbandoned, properties2:"sync");
-                App.AddBusinessMetric(BusinessMetrics.OnboardingSyncDwellTime, timer.ElapsedMilliseconds, properties2:"sync");
+                App.AddBusinessMetric(BusinessMetrics.OnboardingAbandoned, pageName: "sync");
+                App.AddBusinessMetric(BusinessMetrics.OnboardingSyncDwellTime, timer.ElapsedMilliseconds, pageName: "sync");
                 OnboardingExtensions.Exit();
                 return false;
             }
             timer.Stop();
-            App.AddBusinessMetric(BusinessMetrics.OnboardingSyncDwellTime, timer.ElapsedMilliseconds, properties2:"sync");
+            App.AddBusinessMetric(BusinessMetrics.OnboardingSyncDwellTime, timer.ElapsedMilliseconds, pageName: "sync");
             return true;
         }
 

@@ -34,7 +34,7 @@ namespace Amazon.CloudDrive.UI.OnboardingWindow.OnboardingWorkflowTasks
         protected override Task InternalRun(StartupContext args)
         {
             bool updated = false;
-            var oldShortcutPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "Amazon Backup.lnk");
+            var oldShortcutPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop), "Amazon Backup.lnk");
             // Only an existing "Amazon Backup.lnk" is rewritten, so a shortcut the user deleted is
             // not brought back.
             if (_onboardingViewModel.AppMode.HasFlag(AppMode.Backup) && _fileSystem.Exists(oldShortcutPath))
@@ -52,7 +52,7 @@ namespace Amazon.CloudDrive.UI.OnboardingWindow.OnboardingWorkflowTasks
                 updated = true;
             }
 
-            var syncShortcutPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "Amazon Drive.lnk");
+            var syncShortcutPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop), "Amazon Drive.lnk");
             if (_onboardingViewModel.AppMode.HasFlag(AppMode.Sync) && _fileSystem.Exists(syncShortcutPath))
             {
                 _logger.Information($"Updating desktop shortcut for {syncShortcutPath}");

@@ -9,7 +9,6 @@ using ReactiveUI;
 using Amazon.CloudDrive.Helpers;
 using static Amazon.CloudDrive.Helpers.UIExtensions;
 using Amazon.CloudDrive.Services.Photos.Model;
-using static Amazon.CloudDrive.Services.Photos.PhotoHelpers;
 using Serilog;
 
 namespace Amazon.CloudDrive.UI.DriveWindow.DriveMainView.ThisDay

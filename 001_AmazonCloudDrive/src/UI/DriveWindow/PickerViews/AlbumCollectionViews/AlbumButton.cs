@@ -8,7 +8,7 @@ using Amazon.CloudDrive.Services.Photos;
 using Amazon.CloudDrive.UI.Controls.Buttons;
 using Foundation;
 
-using Logger = Amazon.CloudDrive.UI.App;
+using Logger = Amazon.CloudDrive.App;
 
 namespace Amazon.CloudDrive.UI.DriveWindow.PickerViews.AlbumCollectionViews
 {

@@ -41,7 +41,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home
         {
             TranslatesAutoresizingMaskIntoConstraints = false;
             Identifier = "HomeTabView";
-            SetBackgroundColor(UIExtensions.WindowChromeColor);
+            this.SetBackgroundColor(UIExtensions.WindowChromeColor);
             // Starts in the loading state, so State is ShowingLoadingView right after
             // construction.
             AddLoadingView();

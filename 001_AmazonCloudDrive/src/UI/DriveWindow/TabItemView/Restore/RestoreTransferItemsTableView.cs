@@ -35,13 +35,23 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Restore
 
         private TransferItemsViewModel _transferItemsViewModel;
         /// <summary>
-        /// Used in TableViewClicked and built by CreateTransferStatusFilterMenu, but this file
-        /// never assigns it. PopUpMenu needs it set before a header click reaches that branch.
+        /// Used in TableViewClicked; built by CreateTransferStatusFilterMenu in the constructor.
         /// </summary>
         private readonly NSMenu _transferStatusFilterMenu;
         private RestoreTransferItemsTableViewDelegate _delegate;
 
         #endregion
+
+        /// <summary>
+        /// Shows the view model's items; the columns Name, Size and Status take 650 points.
+        /// </summary>
+        public RestoreTransferItemsTableView([NotNull] TransferItemsViewModel transferItemsViewModel)
+            : base(new CGRect(0, 0, 650, 430))
+        {
+            _transferItemsViewModel = transferItemsViewModel ?? throw new ArgumentNullException(nameof(transferItemsViewModel));
+            _transferStatusFilterMenu = CreateTransferStatusFilterMenu();
+            LoadTable(transferItemsViewModel.TransferItems);
+        }
 
         #region NSTableView Overrides
 
@@ -192,7 +202,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Restore
                     {
                         var v = cellView as IconWithLabelTableCell ?? new IconWithLabelTableCell(20f) { Identifier = NameColumnIdentifier };
                         v.StringValue = item.FriendlyName;
-                        v.Icon = item.GetIconForItem();
+                        v.Icon = UIExtensions.GetIconForItem(item);
                         v.TextColor = UIExtensions.NormalFontColor;
                         v.ToolTip = item.FullPath;
                         return v;

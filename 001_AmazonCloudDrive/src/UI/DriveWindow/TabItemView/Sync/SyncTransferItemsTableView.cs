@@ -35,6 +35,16 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Sync
 
         #region Constructor
 
+        /// <summary>
+        /// Shows the sync items; the four columns take 770 points.
+        /// </summary>
+        public SyncTransferItemsTableView(RangeObservableCollection<TransferItem> transferItems, SyncStatusTabViewModel viewModel)
+            : base(new CGRect(0, 0, 770, 430))
+        {
+            _viewModel = viewModel ?? throw new ArgumentNullException(nameof(viewModel));
+            LoadTable(transferItems);
+        }
+
         protected override void InitializeTableView()
         {
             base.InitializeTableView();
@@ -155,7 +165,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Sync
                             };
                         iconCell.StringValue = item.FriendlyName;
                         iconCell.ToolTip = item.FullPath;
-                        iconCell.Icon = item.GetIconForItem();
+                        iconCell.Icon = UIExtensions.GetIconForItem(item);
                         iconCell.TextColor = UIExtensions.NormalFontColor;
 
                         return iconCell;

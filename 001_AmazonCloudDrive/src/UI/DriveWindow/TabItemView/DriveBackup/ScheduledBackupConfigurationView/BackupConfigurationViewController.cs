@@ -465,7 +465,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.ScheduledBack
             // Every subscription created here is added to _scope and disposed together in Dispose.
             _scope = new CompositeDisposable();
             _cancelButton.AsObservable()
-                         .PublishIntent(() => new ConfigureBackupActionIntent(_backupConfigurationViewModel, CloseAction.Close))
+                         .PublishIntent(() => new ConfigureBackupActionIntent { BackupConfigurationViewModel = _backupConfigurationViewModel, CloseActionType = CloseAction.Close })
                          .WithScope(_scope);
             _saveButton.AsObservable()
                         .Do(_ =>
@@ -480,7 +480,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.ScheduledBack
                             // the time shown and the time saved the same.
                             _backupConfigurationViewModel.BackupItem.Interval.Time = date.ToLocalTime();
                         })
-                        .PublishIntent(() => new ConfigureBackupActionIntent(_backupConfigurationViewModel, CloseAction.ApplyAndClose))
+                        .PublishIntent(() => new ConfigureBackupActionIntent { BackupConfigurationViewModel = _backupConfigurationViewModel, CloseActionType = CloseAction.ApplyAndClose })
                         .WithScope(_scope);
 
             // The local folder dialog and the warning check run asynchronously through

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.UI.DriveWindow.DriveMainView;
 using AppKit;

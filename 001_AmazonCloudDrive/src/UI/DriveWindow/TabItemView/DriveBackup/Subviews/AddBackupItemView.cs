@@ -65,7 +65,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews
             this._textView.SetContentCompressionResistancePriority(1f, NSLayoutConstraintOrientation.Horizontal);
 
             this._containerView = new NSStackView { TranslatesAutoresizingMaskIntoConstraints = false, Identifier = nameof(this._containerView), Orientation = NSUserInterfaceLayoutOrientation.Horizontal, Spacing = 7 };
-            this._containerView.SetViews(new[] { this._iconView, this._textView }, NSStackViewGravity.Center);
+            this._containerView.SetViews(new NSView[] { this._iconView, this._textView }, NSStackViewGravity.Center);
 
             this.AddSubview(this._containerView);
 

@@ -35,7 +35,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews
         {
             TranslatesAutoresizingMaskIntoConstraints = false;
             WantsLayer = true;
-            SetBackgroundColor(Amazon.CloudDrive.Helpers.UIExtensions.WindowChromeColor);
+            this.SetBackgroundColor(Amazon.CloudDrive.Helpers.UIExtensions.WindowChromeColor);
 
             _loadingContentText = new NSTextField
             {

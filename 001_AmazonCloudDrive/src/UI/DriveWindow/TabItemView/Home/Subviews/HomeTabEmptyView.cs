@@ -1,6 +1,7 @@
 using System;
 using AppKit;
 using Amazon.CloudDrive.UI.Controls;
+using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Helpers;
 using CoreGraphics;
 using Amazon.CloudDrive.Resources;
@@ -39,7 +40,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews
         {
             TranslatesAutoresizingMaskIntoConstraints = false;
             Identifier = "HomeTabEmptyView";
-            SetBackgroundColor(UIExtensions.WindowChromeColor);
+            this.SetBackgroundColor(UIExtensions.WindowChromeColor);
 
             // A screen view metric is recorded every time this view is built, and the controller
             // rebuilds it on each switch to the empty state or refresh.

@@ -59,7 +59,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews
             // bottom values so it fits this outline.
             CornerRadius = LayoutParams.FromLTRB(16);
             BackgroundColor = UIExtensions.WindowChromeLightColor;
-            StrokeWidth = (nfloat) 0.5;
+            StrokeWidth = 0.5f;
             // The shadow is kept in a field so Dispose can release it. The outer view does not own
             // it through the Shadow property alone.
             Shadow = _shadow = new NSShadow

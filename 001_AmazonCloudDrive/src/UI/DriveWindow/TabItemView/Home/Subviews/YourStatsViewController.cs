@@ -43,10 +43,10 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews
                 {
                     switch (state)
                     {
-                        // Initializing and Started show the same progress view. Any state not
+                        // Unknown and InProgress show the same progress view. Any state not
                         // listed here leaves the panel as it is.
-                        case ColdBootState.Initializing:
-                        case ColdBootState.Started:
+                        case ColdBootState.Unknown:
+                        case ColdBootState.InProgress:
                             View.AddColdBootingView();
                             WireLoadingView(coldBootStatus);
                             break;

@@ -256,7 +256,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.Deta
                         }
 
                         nameColumnCell.StringValue = item.FriendlyName;
-                        nameColumnCell.Icon = item.GetIconForItem();
+                        nameColumnCell.Icon = UIExtensions.GetIconForItem(item);
                         nameColumnCell.TextColor = UIExtensions.LightFontColor;
 
                         return nameColumnCell;
