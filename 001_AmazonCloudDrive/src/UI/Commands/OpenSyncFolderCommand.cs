@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Helpers;
+using Amazon.CloudDrive.Infrastructure;
 using Autofac;
 using JetBrains.Annotations;
 using Serilog;
@@ -39,9 +40,9 @@ namespace Amazon.CloudDrive.UI.Commands
                 // The path gets a trailing slash before it is handed to the process launcher.
                 var path = folder.Path.NormalizePathWithTrailingSlash();
                 App.AddBusinessMetric(BusinessMetrics.SyncMenuClick, 1, "OpenSyncFolder");
-                Process.Start(path);
+                Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
             }
-            catch (CustomerSettingsNotProvidedException)
+            catch (CustomerSettingNotProvidedException)
             {
             }
             catch (Win32Exception exception)
@@ -49,12 +50,5 @@ namespace Amazon.CloudDrive.UI.Commands
                 App.Logger.Error(exception, "Failed to launch sync folder.");
             }
         }
-    }
-
-    /// <summary>
-    /// Thrown when customer settings are missing; opening the folder then quietly does nothing.
-    /// </summary>
-    public class CustomerSettingsNotProvidedException : Exception
-    {
     }
 }

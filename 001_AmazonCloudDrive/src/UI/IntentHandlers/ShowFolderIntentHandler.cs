@@ -34,7 +34,7 @@ namespace Amazon.CloudDrive.UI.IntentHandlers
             // since the intent was raised.
             if (!string.IsNullOrEmpty(path) && Directory.Exists(path))
             {
-                Process.Start(path);
+                Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
             }
         }
     }
