@@ -168,14 +168,20 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews
 
         private void OnBackupEvent(IBackupEvent backupEvent)
         {
-            if (LoadSuspended || IsLoading || backupEvent is BackupRequerySuggested)
+            if (LoadSuspended)
             {
                 _reloadWhenResumed = true;
-                if (!LoadSuspended && !IsLoading)
-                {
-                    LoadSchedule(_schedule);
-                }
+                return;
+            }
 
+            if (IsLoading)
+            {
+                return;
+            }
+
+            if (backupEvent is BackupRequerySuggested)
+            {
+                LoadSchedule(_schedule);
                 return;
             }
 

@@ -57,7 +57,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow.SyncTab
             // changes update single items and progress events feed the items in progress.
             _scope = new CompositeDisposable(
                 this.ObservableForPropertyValue(x => x.SelectedFilter).ToUnit()
-                    .Merge(this.ObservableForPropertyValue(x => x.SyncItemsLoadSuspended).Where(suspended => !suspended).ToUnit())
+                    .Merge(this.ObservableForPropertyValue(x => x.SyncItemsLoadSuspended).ToUnit())
+                    .Where(_ => !SyncItemsLoadSuspended)
                     .ObserveOn(schedulers.TaskpoolScheduler)
                     .Subscribe(_ => UpdateDatabase()),
                 transferEvents.OfType<SyncStatusEvent>()
