@@ -22,5 +22,28 @@ namespace Amazon.CloudDrive
         ILocalization Localization { get; }
 
         IDomainProvider DomainProvider { get; }
+
+        /// <summary>
+        /// Full description of the operating system and its version.
+        /// </summary>
+        string OS { get; }
+
+        /// <summary>
+        /// Platform name, as used in update and settings file names and metrics.
+        /// </summary>
+        string OSModel { get; }
+
+        System.Version OSVersion { get; }
+
+        System.Version DotNetVersion { get; }
+
+        /// <summary>
+        /// Name and version of the .NET runtime, for reports.
+        /// </summary>
+        string DotNet { get; }
+
+        string OSUserName { get; }
+
+        string MachineName { get; }
     }
 }
