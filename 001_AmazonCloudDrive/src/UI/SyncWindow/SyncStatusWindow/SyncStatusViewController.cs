@@ -326,7 +326,7 @@ namespace Amazon.CloudDrive.UI.SyncWindow.SyncStatusWindow
                     // the enum. This depends on the localized names being unique among the
                     // filters.
                     _viewModel.SyncItemsViewModel.SelectedFilter =
-                        _filterSelection.TitleOfSelectedItem.LocalizedNameToEnum();
+                        TransferItemFilterExtensions.LocalizedNameToEnum(_filterSelection.TitleOfSelectedItem);
                 })
                 .WithScope(_subscriptions);
 

@@ -319,7 +319,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Restore
 
             // The filter comes from parsing the localized title, not from a stored value, so
             // titles must be unique per filter.
-            _transferItemsViewModel.SelectedFilter = clickedMenuItem.Title.LocalizedNameToEnum();
+            _transferItemsViewModel.SelectedFilter = TransferItemFilterExtensions.LocalizedNameToEnum(clickedMenuItem.Title);
         }
 
         #endregion
