@@ -5,7 +5,6 @@ using System.Reactive.Linq;
 using System.Windows.Input;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.LocalStorage;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.UI.Commands;
@@ -161,7 +160,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow
         private void FilesDroppedHandler(FilesDroppedEvent dropEvent)
         {
             App.AddHealthMetricWithPivot(HealthMetrics.DragDrop.PathsCount, ActiveTab, dropEvent.Count);
-            const BusinessMetrics metric = BusinessMetrics.BUSINESS_FILESDROPPEDINAPPTRANSMISSIONHEALTH;
+            const BusinessMetrics metric = BusinessMetrics.DragDrop;
             var tag = ActiveTab.ToString();
             App.AddBusinessMetric(metric, dropEvent.Count, dropEvent.OptionTag, tag);
         }

@@ -11,7 +11,6 @@ using Amazon.CloudDrive.Services.AutoFixError;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.MultipartUpload;
-using Amazon.CloudDrive.Services.SystemCalls;
 using Amazon.CloudDrive.UI.BackupErrorWindow;
 using Amazon.CloudDrive.UI.Controls.WindowControls;
 using Amazon.CloudDrive.UI.DriveWindow.DriveBackupTab;
@@ -51,7 +50,7 @@ namespace Amazon.CloudDrive.UI.ErrorWindow
                                   LateBound<IPartCoordinator> partCoordinator)
             : base(dialogService,eventService)
         {
-            NullGuard.NotNull(schedulesManager, nameof(schedulesManager))
+            Guard.NotNull(schedulesManager, nameof(schedulesManager))
                      .NotNull(db, nameof(db))
                      .NotNull(events, nameof(events))
                      .NotNull(performanceEvents, nameof(performanceEvents))

@@ -7,14 +7,11 @@ using AppKit;
 using Foundation;
 using ReactiveUI;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Infrastructure.Controls;
-using Amazon.CloudDrive.Infrastructure.Navigation;
 using Amazon.CloudDrive.Infrastructure.State.Transfer;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.UI.DriveWindow.DesktopBackup;
 using Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews;
 using Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.DetailsView;
-using Amazon.CloudDrive.UI.Dropbox;
 using Amazon.CloudDrive.UI.Helpers;
 
 namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup
@@ -61,7 +58,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup
 					// The order of checks sets precedence: the empty state wins over a selection,
 					// and the blank pane shows only when neither applies.
 					if (backupScreenViewModel.GlobalBackupTransferState.AggregatedBackupTransferState ==
-					    AggregatedBackupTransferState.EmptyState)
+					    AggregatedBackupTransferState.NoBackups)
 					{
 						_backupScreen.ShowEmptyStateView(backupScreenViewModel.EmptyBackupStateViewModel);
 						return;

@@ -8,7 +8,6 @@ using ReactiveUI;
 using Foundation;
 using System.Reactive;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.UI.Windows.DriveWindow.HomeTab;
 using Serilog.Events;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews;
@@ -42,7 +41,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home
         {
             TranslatesAutoresizingMaskIntoConstraints = false;
             Identifier = "HomeTabView";
-            SetBackgroundColor(UIExtensions.WindowChromeColor);
+            this.SetBackgroundColor(UIExtensions.WindowChromeColor);
             // Starts in the loading state, so State is ShowingLoadingView right after
             // construction.
             AddLoadingView();

@@ -1,11 +1,11 @@
 using System;
+using System.Threading.Tasks;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.UI.DriveWindow.DriveMainView;
 using AppKit;
 using Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews;
 using Foundation;
 using ReactiveUI;
-using Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.DriveBackupViewModel;
 using Amazon.CloudDrive.Helpers;
 
 namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.ScheduledBackupConfigurationView

@@ -2,7 +2,6 @@ using System;
 using AppKit;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Logging;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.Events;
@@ -257,7 +256,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.Deta
                         }
 
                         nameColumnCell.StringValue = item.FriendlyName;
-                        nameColumnCell.Icon = item.GetIconForItem();
+                        nameColumnCell.Icon = UIExtensions.GetIconForItem(item);
                         nameColumnCell.TextColor = UIExtensions.LightFontColor;
 
                         return nameColumnCell;
