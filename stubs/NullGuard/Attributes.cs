@@ -20,19 +20,19 @@ namespace NullGuard
         NotEmpty = 32,
     }
 
-    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Method)]
+    [AttributeUsage(AttributeTargets.All)]
     public sealed class AllowNullAttribute : Attribute { }
 
-    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Method)]
+    [AttributeUsage(AttributeTargets.All)]
     public sealed class NotNullAttribute : Attribute { }
 
-    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Method)]
+    [AttributeUsage(AttributeTargets.All)]
     public sealed class ValidateNotNullAttribute : Attribute { }
 
-    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Method)]
+    [AttributeUsage(AttributeTargets.All)]
     public sealed class AssertNotNullAttribute : Attribute { }
 
-    [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Class | AttributeTargets.Struct)]
+    [AttributeUsage(AttributeTargets.All)]
     public sealed class NullGuardAttribute : Attribute
     {
         public NullGuardAttribute(ValidationFlags flags) { Flags = flags; }

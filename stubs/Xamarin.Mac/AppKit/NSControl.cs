@@ -378,6 +378,7 @@ namespace AppKit
         public virtual NSProgressIndicatorStyle Style { get; set; }
         public virtual bool IsDisplayedWhenStopped { get; set; } = true;
         public virtual bool UsesThreadedAnimation { get; set; }
+        public virtual bool Bezeled { get; set; } = true;
         public virtual double DoubleValue { get; set; }
         public virtual double MinValue { get; set; }
         public virtual double MaxValue { get; set; } = 100;
