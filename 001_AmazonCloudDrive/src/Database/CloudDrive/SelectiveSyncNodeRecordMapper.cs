@@ -1,4 +1,3 @@
-using Amazon.CloudDrive.Infrastructure.Enums;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FilesSync;
 using JetBrains.Annotations;

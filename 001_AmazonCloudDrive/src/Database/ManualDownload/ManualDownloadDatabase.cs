@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
 using Amazon.CloudDrive.Database;
-using Amazon.CloudDrive.Dev.TransferEvents;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure.State.Transfer.Stats;
 using Amazon.CloudDrive.Services;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Amazon.CloudDrive.Core;
 using JetBrains.Annotations;
 using SQLite;
 using System.IO;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Helpers.Cryptography;
 using Amazon.CloudDrive.Services.FileSystem.Model;
 using JetBrains.Annotations;
 using Newtonsoft.Json;

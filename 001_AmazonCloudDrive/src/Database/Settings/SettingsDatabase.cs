@@ -6,7 +6,7 @@ using JetBrains.Annotations;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Amazon.CloudDrive.Helpers;
-using static System.FileMode;
+using static System.IO.FileMode;
 
 namespace Amazon.CloudDrive.Database.Settings
 {

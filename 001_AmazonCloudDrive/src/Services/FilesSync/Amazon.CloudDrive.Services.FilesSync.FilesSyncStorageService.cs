@@ -3,19 +3,15 @@ using System.IO;
 using System.Net.Http;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Properties;
 using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.FileSystem.Model;
 using Amazon.CloudDrive.Services.FilesSync.Model;
-using Amazon.FusionBOB.Shared.Platforms;
 using Newtonsoft.Json;
 using NullGuard;
 using Serilog;
-using ContentProperties = Amazon.CloudDrive.Services.FileSystem.Model.ContentProperties;
-using DeleteFileNodeChanges = Amazon.CloudDrive.Services.CloudDrive.Model.DeleteFileNodeChanges;
 using Formatting = Newtonsoft.Json.Formatting;
 
 namespace Amazon.CloudDrive.Services.FilesSync

@@ -7,9 +7,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading;
 using System.Timers;
-using Amazon.CloudDrive.DataModel.Nodes;
 using Amazon.CloudDrive.Database;
-using Amazon.CloudDrive.Database.EntityFramework;
 using Amazon.CloudDrive.Infrastructure.Stats;
 using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.FilesSync.Events;
@@ -17,7 +15,6 @@ using Amazon.CloudDrive.Services.FilesSync.Model;
 using Autofac;
 using Timer = System.Timers.Timer;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
-using Amazon.CloudDrive.Logging;
 using Serilog;
 
 #pragma warning disable 4014

@@ -1,12 +1,9 @@
 using Amazon.CloudDrive.Database;
-using Amazon.CloudDrive.Database.EntityFramework;
-using Amazon.CloudDrive.Logging;
 using Amazon.CloudDrive.Services.FilesSync.Model;
 using Amazon.CloudDrive.Services.FilesSync.Operations;
 using Autofac;
 using JetBrains.Annotations;
 using Serilog;
-using SqlUpdateCallback = Amazon.CloudDrive.Database.EntityFramework.SqlUpdateCallback;
 
 namespace Amazon.CloudDrive.Services.FilesSync
 {

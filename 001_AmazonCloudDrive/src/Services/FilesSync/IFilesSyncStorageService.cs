@@ -3,13 +3,8 @@ using System.Threading;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
-using Amazon.CloudDrive.DataModel.Nodes;
-using Amazon.CloudDrive.DataModel.Nodes.MetadataRequest;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Infrastructure.CheckContentHash;
-using Amazon.CloudDrive.Infrastructure.Requests.Common;
-using Amazon.CloudDrive.Infrastructure.Responses;
 using Amazon.CloudDrive.Infrastructure.Stats;
 using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
@@ -17,10 +12,7 @@ using Amazon.CloudDrive.Services.FileSystem.Model;
 using Amazon.CloudDrive.Services.FilesSync.Model;
 using Newtonsoft.Json;
 using Node = Amazon.CloudDrive.Services.CloudDrive.Model.Node;
-using CloudDriveProto = Amazon.CloudDrive.Services.CloudDrive.Proto.Analytics;
-using CloudDriveProtoError = Amazon.CloudDrive.Services.CloudDrive.Proto.Analytics.ErrorProto;
 using Serilog;
-using Amazon.CloudDrive.Logging;
 
 namespace Amazon.CloudDrive.Services.FilesSync
 {

@@ -11,8 +11,6 @@ using Amazon.CloudDrive.Services.FileSystem;
 using Amazon.CloudDrive.Services.FileSystem.Model;
 using Amazon.CloudDrive.Services.FilesSync.Events;
 using Amazon.CloudDrive.Services.FilesSync.Model;
-using Amazon.CloudDrive.Logging;
-using Amazon.CloudDrive.Services.Multilocation;
 using Serilog;
 
 namespace Amazon.CloudDrive.Services.FilesSync

@@ -4,11 +4,7 @@ using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using JetBrains.Annotations;
 using Amazon.CloudDrive.Services.FilesSync.Model;
-using Amazon.CloudDrive.Services.FilesSync.Monads;
-using Amazon.CloudDrive.Services.Database;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Services.Analytics.Model;
-using Amazon.CloudDrive.Services.Analytics.Metrics;
 
 namespace Amazon.CloudDrive.Services.FilesSync
 {

@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure;
-using Amazon.CloudDrive.Internal.CloudSystem;
 using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.Events;

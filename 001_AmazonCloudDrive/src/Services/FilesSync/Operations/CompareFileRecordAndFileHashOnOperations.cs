@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Amazon.CloudDrive.Services.FilesSync.Helpers;
 using Amazon.CloudDrive.Services.FilesSync.Model;
 using JetBrains.Annotations;
 

@@ -10,7 +10,6 @@ using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FilesSync.Model;
 using Amazon.CloudDrive.Services.FileSystem;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Logging;
 
 namespace Amazon.CloudDrive.Services.FilesSync.Operations
 {

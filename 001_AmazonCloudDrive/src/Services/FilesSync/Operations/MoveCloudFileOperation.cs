@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Serilog;
 using Amazon.CloudDrive.Database;
-using Amazon.CloudDrive.Logging;
 
 namespace Amazon.CloudDrive.Services.FilesSync.Operations
 {

@@ -4,8 +4,6 @@ using System.Threading.Tasks;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.FileSystem;
-using Amazon.CloudDrive.Services.FilesSync.Cache;
-using Amazon.CloudDrive.Services.FilesSync.Helpers;
 using Amazon.CloudDrive.Services.FilesSync.Model;
 using JetBrains.Annotations;
 using Serilog;

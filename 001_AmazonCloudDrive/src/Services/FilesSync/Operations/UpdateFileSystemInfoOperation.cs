@@ -3,8 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.FileSystem;
-using Amazon.CloudDrive.Services.FilesSync.Cache;
-using Amazon.CloudDrive.Services.FilesSync.Helpers;
 using Amazon.CloudDrive.Services.FilesSync.Model;
 using JetBrains.Annotations;
 using Serilog;

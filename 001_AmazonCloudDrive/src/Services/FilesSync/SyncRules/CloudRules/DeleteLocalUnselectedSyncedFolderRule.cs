@@ -5,7 +5,6 @@ using System.Reactive.Subjects;
 using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Reactive;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FilesSync.Model;
 using Amazon.CloudDrive.Services.FilesSync.Operations;

@@ -5,7 +5,6 @@ using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FilesSync.Metrics;
 using Amazon.CloudDrive.Services.FilesSync.Model;
 using Amazon.CloudDrive.Services.FilesSync.Operations;
-using Amazon.CloudDrive.Services.FilesSync.Utils;
 
 namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Amazon.CloudDrive.Contracts.Services.CloudDrive.Metrics;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.CloudDrive;
@@ -9,7 +8,6 @@ using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FilesSync.Metrics;
 using Amazon.CloudDrive.Services.FilesSync.Model;
 using Amazon.CloudDrive.Services.FilesSync.Operations;
-using Amazon.CloudDrive.Services.FilesSync.Utils;
 
 namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Amazon.CloudDrive.Common;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FilesSync.Model;
 using Amazon.CloudDrive.Services.FilesSync.Operations;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FilesSync.Model;
-using Amazon.CloudDrive.Services.FilesSync.Rules.Operations.Local;
 using JetBrains.Annotations;
 
 namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.LocalRules

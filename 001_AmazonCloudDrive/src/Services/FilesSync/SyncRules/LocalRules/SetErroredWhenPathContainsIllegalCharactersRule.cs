@@ -8,7 +8,6 @@ using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FileSystem;
 using Amazon.CloudDrive.Services.FilesSync.Model;
 using Amazon.CloudDrive.Services.FilesSync.Operations;
-using Amazon.CloudDrive.Services.SelectiveSync;
 using JetBrains.Annotations;
 using Serilog;
 

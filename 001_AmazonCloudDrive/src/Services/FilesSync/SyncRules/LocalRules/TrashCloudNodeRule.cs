@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Amazon.CloudDrive.CloudDrive;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FileSystem;
 using Amazon.CloudDrive.Services.FilesSync.Model;

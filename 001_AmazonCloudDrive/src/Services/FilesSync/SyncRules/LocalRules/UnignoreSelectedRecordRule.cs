@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FilesSync.Model;
 using Amazon.CloudDrive.Services.FilesSync.Operations;
-using Amazon.CloudDrive.Services.SelectiveSync;
 using JetBrains.Annotations;
 
 namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.LocalRules

@@ -6,7 +6,6 @@ using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FilesSync.Model;
 using Amazon.CloudDrive.Services.FilesSync.Operations;
 using Amazon.CloudDrive.Services.FilesSync.SyncRules.OperationConflictRule;
-using Amazon.CloudDrive.Services.ServiceInterfaces.FilesSync;
 using JetBrains.Annotations;
 using NullGuard;
 

@@ -4,7 +4,6 @@ using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FileSystem;
 using Amazon.CloudDrive.Services.FilesSync.Model;
 using Amazon.CloudDrive.Services.FilesSync.Operations;
-using Amazon.CloudDrive.Services.ServiceInterfaces.FilesSync;
 using JetBrains.Annotations;
 using NullGuard;
 using Serilog;
