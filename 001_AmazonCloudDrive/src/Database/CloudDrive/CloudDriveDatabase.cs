@@ -142,7 +142,7 @@ where node_id in ({nodeIds})";
             return Read(conn => conn.ExecuteScalar<int>(cmdQuery, cmdParameters.ToArray())) > 0;
         }
 
-        public List<Node> GetChildNodes(string nodeId, string kind = null, [CanBeNull] string status = NodeStatus.AVAILABLE, int? skip = null, int? take = null)
+        public List<Node> GetChildNodes(string nodeId, string kind = null, [CanBeNull] string status = NodeStatus.Available, int? skip = null, int? take = null)
         {
             var cmdQuery = new StringBuilder(@"select n.* from node_parents np
                 inner join nodes n on np.node_id = n.id
@@ -189,7 +189,7 @@ where node_id in ({nodeIds})";
             return result;
         }
 
-        public int GetDirectChildNodeCount(string nodeId, string kind = null, string status = NodeStatus.AVAILABLE)
+        public int GetDirectChildNodeCount(string nodeId, string kind = null, string status = NodeStatus.Available)
         {
             var cmdQuery = new StringBuilder(@"select count(*) from node_parents np
                 inner join nodes n on np.node_id = n.id
@@ -222,7 +222,7 @@ where node_id in ({nodeIds})";
         /// <param name="skip"></param>
         /// <param name="take"></param>
         /// <returns></returns>
-        public List<Node> ListNodes(string kind = null, [CanBeNull] string status = NodeStatus.AVAILABLE, int? skip = null, int? take = null)
+        public List<Node> ListNodes(string kind = null, [CanBeNull] string status = NodeStatus.Available, int? skip = null, int? take = null)
         {
             var result = Read(conn =>
                 {
@@ -312,7 +312,7 @@ where node_id in ({nodeIds})";
                 name,
                 nodeKind,
                 parentNodeId,
-                NodeStatus.AVAILABLE
+                NodeStatus.Available
             };
 
             var result = Read(conn => { return conn.Query<Node>(cmdQuery, queryParams.ToArray()); });
@@ -328,14 +328,14 @@ where node_id in ({nodeIds})";
         
         public bool NodeExistsWithMd5(string md5)
         {
-            return Read(conn => { return conn.ExecuteScalar<int>($"select count(*) from nodes where content_md5 = ? and status = ?", md5, NodeStatus.AVAILABLE) > 0; });
+            return Read(conn => { return conn.ExecuteScalar<int>($"select count(*) from nodes where content_md5 = ? and status = ?", md5, NodeStatus.Available) > 0; });
         }
 
         [return: AllowNull]
         [CanBeNull]
         public Node GetNodeByMd5(string md5)
         {
-            return Read(conn => { return conn.Query<Node>("select * from nodes where content_md5 = ? and status = ?", md5, NodeStatus.AVAILABLE).FirstOrDefault(); });
+            return Read(conn => { return conn.Query<Node>("select * from nodes where content_md5 = ? and status = ?", md5, NodeStatus.Available).FirstOrDefault(); });
         }
 
         public Node RootNode
@@ -412,13 +412,13 @@ where node_id in ({nodeIds})";
         /// <summary> List child folders of node (by node id) </summary>
         public IEnumerable<Node> GetChildFolders(string nodeId)
         {
-            return GetChildNodes(nodeId, NodeKind.FOLDER);
+            return GetChildNodes(nodeId, NodeKind.Folder);
         }
 
         /// <summary> List child files of node (by node id) </summary>
         public IEnumerable<Node> GetChildFiles(string nodeId)
         {
-            return GetChildNodes(nodeId, NodeKind.FILE);
+            return GetChildNodes(nodeId, NodeKind.File);
         }
 
         public IEnumerable<NodeCoverRecord> GetCovers(string albumNodeId)
@@ -653,7 +653,7 @@ where node_id in ({nodeIds})";
                  {
                      var kind = (string)change["kind"];
 
-                     if (NodeKind.ASSET == kind)
+                     if (NodeKind.Asset == kind)
                      {
                          if (null == change["assetProperties"]?["assetType"])
                          {
@@ -661,7 +661,7 @@ where node_id in ({nodeIds})";
                          }
 
                          var assetType = (string)change["assetProperties"]["assetType"];
-                         if (assetType != AssetType.LIVE_VIDEO)
+                         if (assetType != NodeAssetType.LiveVideo)
                          {
                              // Only care about supporting Live Video stuff for now
                              return false;
@@ -678,8 +678,8 @@ where node_id in ({nodeIds})";
                      {
                          switch (status)
                          {
-                             case NodeStatus.TRASH:
-                             case NodeStatus.PURGED:
+                             case NodeStatus.Trash:
+                             case NodeStatus.Purged:
                                  return false;
                          }
                      }

@@ -10,6 +10,7 @@ namespace Amazon.CloudDrive.Database.CloudDrive
 	using System.Diagnostics.CodeAnalysis;
 	using System.Linq;
 	using System.Reflection;
+	using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 	/// <summary>
 	/// Maps rows of the "nodes" table onto Node objects for sqlite-net. The columns come from a

@@ -281,7 +281,7 @@ namespace Amazon.CloudDrive.Database.ManualDownload
             {
                 query = "update downloads set status = ?, status_changed = ?, error_code = ?, retries = retries + 1 where path = ? and node_id = ? and status < ?";
             }
-            if (errorCode != TransferError.Success)
+            if (errorCode != TransferError.None)
             {
                 global::Amazon.CloudDrive.App.AddHealthMetric("DownloadError", new Dictionary<string, long>
                 {
@@ -291,7 +291,7 @@ namespace Amazon.CloudDrive.Database.ManualDownload
                     }
                 }, null, LogEventLevel.Information);
             }
-            if (status != TransferStatus.Inactive)
+            if (status != TransferStatus.None)
             {
                 global::Amazon.CloudDrive.App.AddHealthMetric("DownloadStatus", new Dictionary<string, long>
                 {

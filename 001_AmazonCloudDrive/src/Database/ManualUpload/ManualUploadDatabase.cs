@@ -1398,7 +1398,7 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
         /// Clears all completed uploads.
         /// </summary>
         /// <returns></returns>
-        public int ClearCompleted(string scheduleId = ScheduleExtensions.DefaultScheduleId)
+        public int ClearCompleted(string scheduleId = Constants.ManualUploadDefaultScheduleId)
         {
             if (scheduleId == null)
             {
@@ -1445,7 +1445,7 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
         /// </summary>
         /// <returns></returns>
         /// <exception cref="ArgumentNullException">scheduleId</exception>
-        public int RetryErroredRecords(out DateTimeOffset? statusChangeDate, string scheduleId = ScheduleExtensions.DefaultScheduleId)
+        public int RetryErroredRecords(out DateTimeOffset? statusChangeDate, string scheduleId = Constants.ManualUploadDefaultScheduleId)
         {
             if (scheduleId == null)
             {
@@ -1470,7 +1470,7 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
 
                 // The manual upload schedule has no backup rows, so the backup table is updated
                 // only for real schedules.
-                if (scheduleId != ScheduleExtensions.DefaultScheduleId)
+                if (scheduleId != Constants.ManualUploadDefaultScheduleId)
                 {
                     var numBackupRetried = conn.Execute(@"update backup set status = ?, status_changed = ?, error_code = 0 where status = ? and schedule_id = ?", TransferStatus.Waiting, changed, TransferStatus.Errored, scheduleId);
                     if (numBackupRetried > 0)
@@ -1684,7 +1684,7 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
             // manual upload schedule is cancelled.
             var numCancelled = Write(conn => conn.Execute("update uploads set status = ?, status_changed = ? where status < ?"
                 + " and status <> ? and schedule_id = ?",
-                TransferStatus.Canceled, DateTimeOffset.Now, FinalizedTransferStatusStartValue, TransferStatus.MultipartUploadCompleting, ScheduleExtensions.DefaultScheduleId));
+                TransferStatus.Canceled, DateTimeOffset.Now, FinalizedTransferStatusStartValue, TransferStatus.MultipartUploadCompleting, Constants.ManualUploadDefaultScheduleId));
 
             _eventService.Publish(new UploadDatabaseCancelPendingEvent(this));
             return numCancelled;
@@ -1731,7 +1731,7 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
             }
 
             // update all non-processing, un-finalized records for schedule except the manual upload virtual schedule
-            var queryArguments = new List<object> {DateTimeOffset.Now, reason, FinalizedTransferStatusStartValue, TransferStatus.Processing, ScheduleExtensions.DefaultScheduleId };
+            var queryArguments = new List<object> {DateTimeOffset.Now, reason, FinalizedTransferStatusStartValue, TransferStatus.Processing, Constants.ManualUploadDefaultScheduleId };
             var (migratedQuery, migratedQueryParams) = SchedulePredicate(@"update uploads
                                     set
                                         status_changed = ?,
@@ -1743,7 +1743,7 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
             var updateResult = Write(conn => conn.Execute(migratedQuery, migratedQueryParams));
 
             // move processing records for schedule back to waiting, except the manual upload virtual schedule
-            queryArguments = new List<object> { TransferStatus.Waiting, DateTimeOffset.Now, reason, TransferStatus.Processing, ScheduleExtensions.DefaultScheduleId };
+            queryArguments = new List<object> { TransferStatus.Waiting, DateTimeOffset.Now, reason, TransferStatus.Processing, Constants.ManualUploadDefaultScheduleId };
             var (waitingQuery, queryParams) = SchedulePredicate(@"update uploads
                                     set
                                         status = ?,
@@ -1813,7 +1813,7 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
                 // rows are removed.
                 var validIdSet = string.Join(",", allScheduleRecords.Select(x => $"\"{x.ScheduleId?.Replace("\"", "\"\"")}\""));
                 var deleteNotManualUpploadQuery = "delete from uploads where schedule_id != ? and schedule_id not in (" + validIdSet + ")";
-                result += conn.Execute(deleteNotManualUpploadQuery, ScheduleExtensions.DefaultScheduleId);
+                result += conn.Execute(deleteNotManualUpploadQuery, Constants.ManualUploadDefaultScheduleId);
                 var deleteBackupQuery = "delete from backup where schedule_id not in (" + validIdSet + ")";
                 result += conn.Execute(deleteBackupQuery);
 
@@ -1961,7 +1961,7 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
             TransferStatus? transferStatus = default,
             TransferError? transferError = default, int? count = default(int?),
             bool filterRetries = false, bool includeRetriableErrors = false, bool filterScheduleId = false,
-            string scheduleId = ScheduleExtensions.DefaultScheduleId, UploadSuspendedReason? suspendedReason = default,
+            string scheduleId = Constants.ManualUploadDefaultScheduleId, UploadSuspendedReason? suspendedReason = default,
             FileSizeFilter? fileSizeFilter = default, OrderByClause? orderByClause = default, bool excludeDeferredUploads = false, bool excludeSkipped = false, TargetType? targetType = default, ContentType? contentType = default)
         {
             if (scheduleId == null)
@@ -2009,7 +2009,7 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
                 {
                     // Also includes waiting rows that carry an error code other than the
                     // non-retriable ones listed.
-                    querybuilder.Append($" or (status = {(int) TransferStatus.Waiting} and error_code not in ({(int) TransferError.None}, {(int) TransferError.DiskFullOrLocalQuotaExceeded}, {(int) TransferError.FileNoLongerExists}))");
+                    querybuilder.Append($" or (status = {(int) TransferStatus.Waiting} and error_code not in ({(int) TransferError.None}, {(int) TransferError.OutOfStorage}, {(int) TransferError.FileNotFound}))");
                 }
 
                 querybuilder.Append(")");
@@ -2121,12 +2121,12 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
             (int)TransferStatus.Processing,
             (int)TransferStatus.Completing,
             (int)TransferStatus.Retrying,
-            (int)TransferStatus.Lifted,
+            (int)TransferStatus.MultipartUploadCompleting,
             "InProgressCount",
             (int)TransferStatus.Processing,
             (int)TransferStatus.Completing,
             (int)TransferStatus.Retrying,
-            (int)TransferStatus.Lifted,
+            (int)TransferStatus.MultipartUploadCompleting,
             "InProgressBytes",
             (int)TransferStatus.Waiting,
             (int)UploadSuspendedReason.SchedulePaused,
@@ -2163,7 +2163,7 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
             return values;
         }) ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.Collections.Generic.IEnumerable`1<Amazon.CloudDrive.Infrastructure.State.Transfer.Stats.BackupTransferStatsValue> Amazon.CloudDrive.Database.ManualUpload.ManualUploadDatabase::GetGlobalStats()' is null.");
 
-        public int GetRemainingFilesAndFoldersCount(bool filterScheduleId = false, string scheduleId = ScheduleExtensions.DefaultScheduleId, DateTimeOffset cutOffDate = default(DateTimeOffset))
+        public int GetRemainingFilesAndFoldersCount(bool filterScheduleId = false, string scheduleId = Constants.ManualUploadDefaultScheduleId, DateTimeOffset cutOffDate = default(DateTimeOffset))
         {
             if (scheduleId == null)
             {
@@ -2175,7 +2175,7 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
             return count;
         }
 
-        private int GetRemainingFilesAndFoldersCount(SQLiteConnection conn, bool filterScheduleId = false, string scheduleId = ScheduleExtensions.DefaultScheduleId, DateTimeOffset cutOffDate = default(DateTimeOffset), UploadSuspendedReason suspendedReason = UploadSuspendedReason.None)
+        private int GetRemainingFilesAndFoldersCount(SQLiteConnection conn, bool filterScheduleId = false, string scheduleId = Constants.ManualUploadDefaultScheduleId, DateTimeOffset cutOffDate = default(DateTimeOffset), UploadSuspendedReason suspendedReason = UploadSuspendedReason.None)
         {
             var queryString = new StringBuilder("select count(*) from uploads where status < ? and suspended_reason = ?");
             var queryParams = new List<object> { FinalizedTransferStatusStartValue, suspendedReason };
@@ -2196,7 +2196,7 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
             return count;
         }
 
-        public TransferRemainingStats GetTransferRemainingStats(bool filterScheduleId = false, string scheduleId = ScheduleExtensions.DefaultScheduleId, DateTimeOffset cutOffDate = default(DateTimeOffset), UploadSuspendedReason? suspendedReason = null)
+        public TransferRemainingStats GetTransferRemainingStats(bool filterScheduleId = false, string scheduleId = Constants.ManualUploadDefaultScheduleId, DateTimeOffset cutOffDate = default(DateTimeOffset), UploadSuspendedReason? suspendedReason = null)
         {
             if (scheduleId == null)
             {
@@ -2206,7 +2206,7 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
             return Read(conn => GetTransferRemainingStats(conn, filterScheduleId, scheduleId, cutOffDate, suspendedReason)) ?? throw new InvalidOperationException("[NullGuard] Return value of method 'Amazon.CloudDrive.Database.TransferRemainingStats Amazon.CloudDrive.Database.ManualUpload.ManualUploadDatabase::GetTransferRemainingStats(System.Boolean,System.String,System.DateTimeOffset,System.Nullable`1<Amazon.CloudDrive.Database.UploadSuspendedReason>)' is null.");
         }
 
-        private TransferRemainingStats GetTransferRemainingStats(SQLiteConnection conn, bool filterScheduleId = false, string scheduleId = ScheduleExtensions.DefaultScheduleId, DateTimeOffset cutOffDate = default(DateTimeOffset), UploadSuspendedReason? suspendedReason = null, bool excludeDeferredUploads = false, bool excludeSkipped = true)
+        private TransferRemainingStats GetTransferRemainingStats(SQLiteConnection conn, bool filterScheduleId = false, string scheduleId = Constants.ManualUploadDefaultScheduleId, DateTimeOffset cutOffDate = default(DateTimeOffset), UploadSuspendedReason? suspendedReason = null, bool excludeDeferredUploads = false, bool excludeSkipped = true)
         {
             // total() returns 0.0 when no rows match, where sum() would return null, so the bytes
             // column always has a value.
@@ -2293,9 +2293,9 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
         /// Returns large manual uploads that already have a node and upload id and sit below
         /// Lifted, i.e. ones that can resume multipart.
         /// </summary>
-        public IEnumerable<UploadRecord> GetManualMultipartUploads() => GetAll(filterScheduleId: true, fileSizeFilter: FileSizeFilter.LargeFile).Where(record => record.NodeId != null && record.UploadId != null && record.Status < TransferStatus.Lifted) ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.Collections.Generic.IEnumerable`1<Amazon.CloudDrive.Database.ManualUpload.UploadRecord> Amazon.CloudDrive.Database.ManualUpload.ManualUploadDatabase::GetManualMultipartUploads()' is null.");
+        public IEnumerable<UploadRecord> GetManualMultipartUploads() => GetAll(filterScheduleId: true, fileSizeFilter: FileSizeFilter.LargeFile).Where(record => record.NodeId != null && record.UploadId != null && record.Status < TransferStatus.MultipartUploadCompleting) ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.Collections.Generic.IEnumerable`1<Amazon.CloudDrive.Database.ManualUpload.UploadRecord> Amazon.CloudDrive.Database.ManualUpload.ManualUploadDatabase::GetManualMultipartUploads()' is null.");
 
-        public IEnumerable<UploadRecord> GetScheduledMultipartUploads([NotNull] string scheduleId) => GetAll(filterScheduleId: true, fileSizeFilter: FileSizeFilter.LargeFile, scheduleId: scheduleId).Where(record => record.NodeId != null && record.UploadId != null && record.Status < TransferStatus.Lifted) ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.Collections.Generic.IEnumerable`1<Amazon.CloudDrive.Database.ManualUpload.UploadRecord> Amazon.CloudDrive.Database.ManualUpload.ManualUploadDatabase::GetScheduledMultipartUploads(System.String)' is null.");
+        public IEnumerable<UploadRecord> GetScheduledMultipartUploads([NotNull] string scheduleId) => GetAll(filterScheduleId: true, fileSizeFilter: FileSizeFilter.LargeFile, scheduleId: scheduleId).Where(record => record.NodeId != null && record.UploadId != null && record.Status < TransferStatus.MultipartUploadCompleting) ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.Collections.Generic.IEnumerable`1<Amazon.CloudDrive.Database.ManualUpload.UploadRecord> Amazon.CloudDrive.Database.ManualUpload.ManualUploadDatabase::GetScheduledMultipartUploads(System.String)' is null.");
         
 
         /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services;
-using HealthUwp;
 
 namespace Amazon.CloudDrive.Database.ManualUpload
 {
@@ -270,9 +269,7 @@ namespace Amazon.CloudDrive.Database.ManualUpload
                 value = Pivots.FileSize.Large;
             }
 
-            return value
-                ?? throw new InvalidOperationException(
-                    "[NullGuard] Return value of method 'System.Enum Amazon.CloudDrive.Database.ManualUpload.UploadRecordExtensions::GetPivotNameByFileSize(Amazon.CloudDrive.Database.ManualUpload.UploadRecord,System.Int64,System.Int64)' is null." );
+            return value;
         }
     }
 }

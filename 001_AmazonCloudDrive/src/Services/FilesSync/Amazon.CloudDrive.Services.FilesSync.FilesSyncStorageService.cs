@@ -310,7 +310,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
             };
             // The node returned by the service is saved locally before it is returned to the
             // caller, so the local store reflects the new name.
-            Node response = await _service.PatchNode(node.NodeId, changes).ReturnOrThrowExceptionOnFailure().ConfigureAwait(false);
+            Node response = (Node)await _service.PatchNode(node.NodeId, changes).ReturnOrThrowExceptionOnFailure().ConfigureAwait(false);
             if (response != null)
             {
                 _cloudDriveDatabase.SaveNode(response);
@@ -341,7 +341,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
 
             // The service takes the node id first, then the source parent and the target parent.
             // Note that this order differs from the order of this method's parameters.
-            Node response = await _service.MoveNode(nodeId, fromNodeId, toNodeId, cloudDriveConflictResolution).ReturnOrThrowExceptionOnFailure().ConfigureAwait(false);
+            Node response = (Node)await _service.MoveNode(nodeId, fromNodeId, toNodeId, cloudDriveConflictResolution).ReturnOrThrowExceptionOnFailure().ConfigureAwait(false);
             if (response != null)
             {
                 _cloudDriveDatabase.SaveNode(response);
@@ -361,7 +361,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
             }
 
             // The result is stored locally, so the cached node reflects the trashed state.
-            Node response = await _service.TrashNode(node.NodeId, true).ReturnOrThrowExceptionOnFailure().ConfigureAwait(false);
+            Node response = (Node)await _service.TrashNode(node.NodeId, true).ReturnOrThrowExceptionOnFailure().ConfigureAwait(false);
             if (response != null)
             {
                 _cloudDriveDatabase.SaveNode(response);

@@ -349,6 +349,12 @@ namespace Amazon.CloudDrive.Services.FilesSync
 
     public class FileScanRequest
     {
+        public FileScanRequest(string path)
+        {
+            Path = path;
+            Timestamp = DateTimeOffset.Now;
+        }
+
         public DateTimeOffset Timestamp { get; }
         public TimeSpan StartDelay { get; set; }
 

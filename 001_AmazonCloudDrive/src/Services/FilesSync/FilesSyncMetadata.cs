@@ -145,7 +145,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
                 // whose target type is None is reported as empty.
                 if (string.IsNullOrEmpty(metadata.FileId))
                 {
-                    if (localFileSystemObject.TargetType == TargetType.None)
+                    if (localFileSystemObject.TargetType == TargetType.Unknown)
                     {
                         return FilesSyncRecordMetadata.Empty;
                     }

@@ -173,7 +173,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
          // selected here, so any match is an excluded descendant, which makes the node Mixed.
          var isChildSelected = ExcludedFolders.Where(x => x.Path.StartsWith(path, StringComparison.OrdinalIgnoreCase)).Any();
 
-         return isChildSelected ? NodeSelectionState.Mixed : NodeSelectionState.Selected;
+         return isChildSelected ? NodeSelectionState.Selected | NodeSelectionState.ChildNotSelected : NodeSelectionState.Selected;
       }
 
       public async Task<bool> UpdateNode(Node node, bool selected, ExcludedFolderReason? reason = null)
@@ -223,7 +223,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
                   Name = node.Name,
                   Path = path,
                   NodeId = node.NodeId,
-                  Reason = reason ?? (node.ProtectedFolder ? ExcludedFolderReason.Permissions : ExcludedFolderReason.UserSelection)
+                  Reason = reason ?? (node.ProtectedFolder ? ExcludedFolderReason.ProtectedFolder : ExcludedFolderReason.None)
                };
 
                result = _filesSyncDatabase.SaveRecord(record) && result;

@@ -572,14 +572,14 @@ namespace Amazon.CloudDrive.Services.FilesSync
             {
                 if (overrideNextRequest || now > nextRequest)
                 {
-                    var all = _db.GetAll(lastSyncTime: now,
-                        filterSyncStatus: status,
+                    var all = _db.GetAll(retriableBefore: now,
+                        filter: status,
                         targetType: null,
                         transferType: type,
                         count: Count,
                         orderBy: orderBy,
-                        isRootBackupItem: false,
-                        excludeSyncedParent: onlyChildrenOfSynced);
+                        includeRoot: false,
+                        onlyChildrenOfSynced: onlyChildrenOfSynced);
 
                     foreach (var record in all)
                     {

@@ -27,7 +27,7 @@ using SQLite;
 namespace Amazon.CloudDrive.Services.FilesSync
 {
     [RunContext(Mode = AppMode.Sync, Frequency = RunFrequency.Always)]
-    public class SyncReconciliationWorker : RunLoopWorker, ICloudDriveScannerService, IDisposable, IFolderScannerService
+    public partial class SyncReconciliationWorker : RunLoopWorker, ICloudDriveScannerService, IDisposable, IFolderScannerService
     {
         private readonly IAppSettings _appSettings;
         /// <summary>

@@ -10,6 +10,7 @@ using JetBrains.Annotations;
 using Serilog;
 using Serilog.Events;
 using Splat;
+using ILogger = Serilog.ILogger;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Helpers;
@@ -207,7 +208,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
 
                 // With a strict conflict against a running operation the op is dropped for now;
                 // the next pass rediscovers it.
-                if (cur?.IsInConflictWithRunningOperation(op, strict: true) ?? false)
+                if (cur?.IsInConflictWithRunningOperation(op, cancelAndRescanOnConflict: true) ?? false)
                 {
                     // Trigger not needed, we'll sync again once the current ops are done.
                     return;

@@ -10,6 +10,13 @@ namespace Amazon.CloudDrive.Services.FilesSync.Model
     {
         private bool _scanSubFolders;
 
+        public FolderScanRequest(string path)
+        {
+            Path = path;
+            Timestamp = DateTimeOffset.Now;
+            ScanChildren = true;
+        }
+
         #region Properties
 
         public ScanType Type => ScanType.FolderScan;

@@ -97,7 +97,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
                 }
             }
 
-            operationStatus = completed ? OperationStatus.Completed : OperationStatus.CompletedWithErrors;
+            operationStatus = completed ? OperationStatus.Completed : OperationStatus.CompletedWithProblems;
             return completed;
         }
     }

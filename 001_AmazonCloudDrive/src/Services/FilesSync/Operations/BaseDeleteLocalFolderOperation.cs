@@ -90,7 +90,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
         public override bool Complete(bool isResolved, out OperationStatus operationStatus)
         {
             // delete records recursively flagged TransferAction.Delete
-            var res = FilesSyncDatabase.DeleteFile(FileRecord, updateParentNodeModifiedDate: true);
+            var res = FilesSyncDatabase.DeleteFile(FileRecord);
             // Each cloud parent is rescanned so the cloud view picks up the removed child.
             // CloudNode may be null when no cloud node was attached.
             if (res && CloudNode != null)
@@ -103,7 +103,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
 
             // A failed database delete still completes the operation, as FailedAndCompleted, so it
             // is not retried.
-            operationStatus = res ? OperationStatus.Completed : OperationStatus.FailedAndCompleted;
+            operationStatus = res ? OperationStatus.Completed : OperationStatus.CompletedWithProblems;
             return res;
         }
 

@@ -32,7 +32,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
 
         public override bool Persist()
         {
-            bool success = FilesSyncDatabase.DeleteFile(FileRecord, needsChangeBuffer: true, forceDelete: this.ForceDelete);
+            bool success = FilesSyncDatabase.DeleteFile(FileRecord, forceDelete: this.ForceDelete);
 
             return success;
         }
@@ -42,8 +42,8 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
         /// </summary>
         public override bool Complete(bool isResolved, out OperationStatus operationStatus)
         {
-            bool hasDeletedFile = FilesSyncDatabase.DeleteFile(FileRecord, needsChangeBuffer: true, forceDelete: ForceDelete);
-            operationStatus = hasDeletedFile ? OperationStatus.Success : OperationStatus.Errored;
+            bool hasDeletedFile = FilesSyncDatabase.DeleteFile(FileRecord, forceDelete: ForceDelete);
+            operationStatus = hasDeletedFile ? OperationStatus.Completed : OperationStatus.FailedForUnknownReason;
 
             return hasDeletedFile;
         }

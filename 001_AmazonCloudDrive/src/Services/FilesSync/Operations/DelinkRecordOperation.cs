@@ -39,7 +39,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
             // The cloud node is passed only when the conflict is resolved.
             bool success = FilesSyncDatabase.SaveFile(FileRecord, isResolved ? CloudNode : null);
             // A failed save gives Delayed, not Errored, so the unlink can be tried again.
-            operationStatus = success ? OperationStatus.Success : OperationStatus.Delayed;
+            operationStatus = success ? OperationStatus.Completed : OperationStatus.Suspended;
 
             return success;
         }

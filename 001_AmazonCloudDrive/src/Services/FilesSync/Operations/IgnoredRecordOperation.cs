@@ -92,7 +92,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
                 FileRecord, SyncStatus.Ignored, DateTimeOffset.Now,
                 TransferError.None, RetryReason.None);
 
-            operationStatus = updated ? OperationStatus.Completed : OperationStatus.FailedAndCompleted;
+            operationStatus = updated ? OperationStatus.Completed : OperationStatus.CompletedWithProblems;
             return updated;
         }
 

@@ -415,13 +415,13 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
         public virtual bool Complete(bool isResolved, out OperationStatus operationStatus)
         {
             FileRecord.LastSynced = DateTimeOffset.Now;
-            FileRecord.Status = isResolved ? SyncStatus.Completed : SyncStatus.Waiting;
+            FileRecord.Status = isResolved ? SyncStatus.Synced : SyncStatus.Waiting;
             FileRecord.StatusChanged = DateTimeOffset.Now;
 
             // The cloud node is passed only when resolved, so an unresolved outcome does not bind
             // the record to the node.
             var success = FilesSyncDatabase.SaveFile(FileRecord, isResolved ? CloudNode : null);
-            operationStatus = success ? OperationStatus.OperationSuccessful : OperationStatus.OperationFailedPersistResult;
+            operationStatus = success ? OperationStatus.Completed : OperationStatus.FailedForUnknownReason;
             return success;
         }
 

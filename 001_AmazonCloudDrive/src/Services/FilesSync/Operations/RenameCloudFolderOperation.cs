@@ -84,7 +84,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
                 // its new name and path are recorded.
                 if (!await _selectiveSyncService.IsNodeSelected(CloudNode).ConfigureAwait(false))
                 {
-                    await _selectiveSyncService.UpdateNode(CloudNode).ConfigureAwait(false);
+                    await _selectiveSyncService.UpdateNode(CloudNode, false).ConfigureAwait(false);
                 }
 
                 return true;

@@ -94,22 +94,23 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
             // queue scans to detect file changes if changes have occurred since the last run
             if (FileRecord.TargetType != TargetType.Folder)
             {
-                var scanRequest = _fileScannerService.RequestScan(FileRecord.LocalParentPath);
+                var scanRequest = new FileScanRequest(FileRecord.LocalParentPath);
                 scanRequest.StartDelay = ScanStartDelayInSeconds;   // Only wait small amount of time before scanning
-                scanRequest.IsReset = true;
+                _fileScannerService.RequestScan(scanRequest);
             }
             else
             {
-                var folderScanRequest = _folderScannerService.RequestScan(FileRecord.LocalPath);
+                var folderScanRequest = new FolderScanRequest(FileRecord.LocalPath);
                 folderScanRequest.ScanSubFolders = true;
                 folderScanRequest.FindChanges = true;
                 folderScanRequest.StartDelay = ScanStartDelayInSeconds;   // Only wait small amount of time before scanning
+                _folderScannerService.RequestScan(folderScanRequest);
             }
 
             // ContinueWith runs even when the delay is cancelled, so the forced cloud scan is
             // requested anyway. It runs about 5 seconds after the local scans are queued.
             await Task.Delay(ScanStartDelayInSeconds, cancellationToken)
-                      .ContinueWith(task => _cloudScannerService.RequestScan(force: true, update: true))
+                      .ContinueWith(task => _cloudScannerService.RequestScan(getChangesFirst: true, checkForNewFolders: true))
                       .ConfigureAwait(continueOnCapturedContext: false);
 
             return true;

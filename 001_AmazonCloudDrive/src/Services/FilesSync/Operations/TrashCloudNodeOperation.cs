@@ -5,7 +5,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
     using System.Threading;
     using System.Threading.Tasks;
     using Database;
-    using Diagnostics;
+    using Amazon.CloudDrive.Diagnostics;
     using CloudDrive;
     using CloudDrive.Model;
     using Events;
@@ -100,7 +100,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
         {
             var completed = _filesSyncDatabase.DeleteFile(FileRecord, true);
 
-            operationStatus = completed ? OperationStatus.Completed : OperationStatus.CompletedWithErrors;
+            operationStatus = completed ? OperationStatus.Completed : OperationStatus.CompletedWithProblems;
             return completed;
         }
     }

@@ -135,7 +135,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
             // Client properties are set from the file before the update, and the existing
             // CloudNode is the update target.
             SetCloudClientProperties(fileInfo);
-            return _storageService.UpdateFile(FileRecord, hashStream, CloudNode, cancellationToken, syncClientBehavior: false);
+            return _storageService.UpdateFile(FileRecord, hashStream, CloudNode, cancellationToken);
         }
     }
 }

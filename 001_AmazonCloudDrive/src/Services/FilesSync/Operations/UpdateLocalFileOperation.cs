@@ -69,7 +69,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
         {
             // updateCloudNodeFile tells the shared download path that this replaces an existing
             // local file.
-            return DownloadFile(cancellationToken, updateCloudNodeFile: true);
+            return DownloadFile(cancellationToken, replace: true);
         }
     }
 }

@@ -136,7 +136,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
         {
             // RenameExisting resolves a name clash in the cloud by renaming the file already
             // there, not by overwriting it.
-            return _storageService.UploadFile(FileRecord, hashStream, cancellationToken, CloudDriveConflictResolution.RenameExisting, syncClientBehavior: false);
+            return _storageService.UploadFile(FileRecord, hashStream, cancellationToken, CloudDriveConflictResolution.RenameExisting);
         }
     }
 }

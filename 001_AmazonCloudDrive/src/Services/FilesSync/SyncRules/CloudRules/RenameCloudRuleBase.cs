@@ -1,5 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
+using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FilesSync.Metrics;

@@ -41,7 +41,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.LocalRules
             var localFso = _fileSystem.GetPath(fileRecord.LocalPath);
             // A path the file system reports as unknown for any reason is skipped rather than
             // treated as changed.
-            if (localFso == null || localFso.UnknownReason != LocalFileSystemObject.UnknownObjectReason.None) return Task.FromResult(false);
+            if (localFso == null || localFso.UnknownReason != TargetTypeUnknownReason.None) return Task.FromResult(false);
 
             // Dates are compared only to whole seconds, so sub-second differences in stored and
             // on-disk times do not count as a change.
