@@ -8,15 +8,13 @@ using System.Threading;
 using System.Threading.Tasks;
 using Amazon.Auth.Map;
 using Amazon.CloudDrive.Database;
-using Amazon.CloudDrive.Extensions;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Services.CloudDrive.Events;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
-using Amazon.CloudDrive.Services.CloudDrive.Responses;
 using Amazon.CloudDrive.Workers;
 using Autofac;
 using Newtonsoft.Json.Linq;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using Serilog.Events;
 
 namespace Amazon.CloudDrive.Services.CloudDrive.Workers
