@@ -274,7 +274,7 @@ where node_id in ({nodeIds})";
             foreach (var directory in pathArray)
             {
                 if (current != null)
-                    current = GetChildFolders(current.NodeId).Where(x => x.Name.GetLocalName() == directory).FirstOrDefault();
+                    current = GetChildFolders(current.NodeId).Where(x => PathEx.GetLocalName(x.Name) == directory).FirstOrDefault();
 
                 result.Add(directory, current);
             }

@@ -162,7 +162,7 @@ namespace Amazon.CloudDrive.Database.ManualUpload {
 			// schedule folder itself gives an empty string.
 			RelativePath = GetRelativePath(record, schedulePath);
 			// Derived from the relative path, so it has to be set after RelativePath.
-			RelativeParentPath = RelativePath.GetParentPath();
+			RelativeParentPath = PathEx.GetParentPath(RelativePath);
 			ModifiedDate = record.ModifiedDate;
 			Status = record.Status;
 			Size = record.Size;

@@ -130,8 +130,8 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.LocalRules
                 return false;
             }
 
-            string cloudName = cloudNode.Name.GetCloudName();
-            string localName = cloudName.GetLocalName();
+            string cloudName = PathEx.GetCloudName(cloudNode.Name);
+            string localName = PathEx.GetLocalName(cloudName);
             // True when converting the cloud name to a local name changes it, meaning the name
             // holds characters the local disk cannot use.
             bool isDifferent = localName != cloudName;
