@@ -39,7 +39,9 @@ namespace Amazon.CloudDrive.Database
     [System.ComponentModel.Description("clouddrive_desktop_statuswindow_scheduleconfiguration_missingexternaldrive_errormessage")]
     ExternalDriveMissing,
     [System.ComponentModel.Description("clouddrive_desktop_statuswindow_scheduleconfiguration_nameconflict")]
-    NameConflict
+    NameConflict,
+    [System.ComponentModel.Description("clouddrive_desktop_photolibrary_grantpermissions")]
+    NeedsPhotoLibraryPermissions
   }
 
   /// <summary>
