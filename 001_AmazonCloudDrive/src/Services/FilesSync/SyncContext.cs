@@ -10,7 +10,6 @@ using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure.State.Transfer;
 using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
-using Amazon.CloudDrive.Services.FilesSync.Actions;
 using Amazon.CloudDrive.Services.FilesSync.Model;
 using Amazon.CloudDrive.Services.FilesSync.Operations;
 using Amazon.CloudDrive.Services.FilesSync.SyncResolver;
@@ -573,14 +572,14 @@ namespace Amazon.CloudDrive.Services.FilesSync
             {
                 if (overrideNextRequest || now > nextRequest)
                 {
-                    var all = _db.GetAll(lastSyncTime: now,
-                        filterSyncStatus: status,
+                    var all = _db.GetAll(retriableBefore: now,
+                        filter: status,
                         targetType: null,
                         transferType: type,
                         count: Count,
                         orderBy: orderBy,
-                        isRootBackupItem: false,
-                        excludeSyncedParent: onlyChildrenOfSynced);
+                        includeRoot: false,
+                        onlyChildrenOfSynced: onlyChildrenOfSynced);
 
                     foreach (var record in all)
                     {

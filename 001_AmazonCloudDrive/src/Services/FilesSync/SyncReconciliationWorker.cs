@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure;
-using Amazon.CloudDrive.Internal.CloudSystem;
 using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.Events;
@@ -28,7 +27,7 @@ using SQLite;
 namespace Amazon.CloudDrive.Services.FilesSync
 {
     [RunContext(Mode = AppMode.Sync, Frequency = RunFrequency.Always)]
-    public class SyncReconciliationWorker : RunLoopWorker, ICloudDriveScannerService, IDisposable, IFolderScannerService
+    public partial class SyncReconciliationWorker : RunLoopWorker, ICloudDriveScannerService, IDisposable, IFolderScannerService
     {
         private readonly IAppSettings _appSettings;
         /// <summary>

@@ -8,7 +8,6 @@ using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FileSystem;
 using Amazon.CloudDrive.Services.FilesSync.Model;
 using Amazon.CloudDrive.Services.FilesSync.Operations;
-using Amazon.CloudDrive.Services.SelectiveSync;
 using JetBrains.Annotations;
 using Serilog;
 
@@ -131,8 +130,8 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.LocalRules
                 return false;
             }
 
-            string cloudName = cloudNode.Name.GetCloudName();
-            string localName = cloudName.GetLocalName();
+            string cloudName = PathEx.GetCloudName(cloudNode.Name);
+            string localName = PathEx.GetLocalName(cloudName);
             // True when converting the cloud name to a local name changes it, meaning the name
             // holds characters the local disk cannot use.
             bool isDifferent = localName != cloudName;
