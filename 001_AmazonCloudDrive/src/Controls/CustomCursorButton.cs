@@ -2,7 +2,7 @@ using System;
 
 using AppKit;
 using Amazon.CloudDrive.Helpers;
-using ContentsView;
+using NullGuard;
 
 using Foundation;
 

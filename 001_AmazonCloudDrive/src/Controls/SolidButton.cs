@@ -2,7 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 
 using AppKit;
-using ContentsView;
+using NullGuard;
 
 using CoreGraphics;
 

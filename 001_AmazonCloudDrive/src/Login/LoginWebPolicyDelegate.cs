@@ -6,10 +6,6 @@ using WebKit;
 using Foundation;
 using AppKit;
 
-using CloudDrive.Core.Service.Api;
-using Amazon.CloudDrive.Core.Infrastructure.ApiResult;
-using Amazon.CloudDrive.Core.Services.Login;
-
 using Amazon.CloudDrive.Helpers;
 
 using Amazon.Auth.Map;

@@ -7,16 +7,12 @@ using WebKit;
 using Foundation;
 using AppKit;
 using CoreGraphics;
-using CloudDrive.Core.Service.Api;
-using Amazon.CloudDrive.Core.Infrastructure.ApiResult;
-using Amazon.CloudDrive.Core.Services.Login;
 
 using Amazon.CloudDrive.Helpers;
 using CoreAnimation;
 
 using Amazon.Auth.Map;
 using Autofac;
-using Amazon.AmazonDrive.CDSync.Maestro;
 using Newtonsoft.Json.Linq;
 using Amazon.Auth.Map.Services.Panda;
 using Splat;
@@ -55,6 +51,27 @@ namespace Amazon.CloudDrive.Login
         #endregion
 
         private bool _lastWebViewRequestWasASuccess;
+
+        #region Constructors
+        /// <summary>
+        /// Builds the window at once; the sign-in page loads on the first network availability
+        /// callback, since no request has succeeded yet.
+        /// </summary>
+        public LoginWindowController(IAuthPortalUrl authPortalUrl, INetworkDetector networkDetector,
+            IFraudMetadata fraudMetadata, IMAPMetadata mapMetadata, IAppShutdown appShutdown)
+            : base(new NSWindow())
+        {
+            _authPortalUrl = authPortalUrl ?? throw new ArgumentNullException(nameof(authPortalUrl));
+            _networkDetector = networkDetector ?? throw new ArgumentNullException(nameof(networkDetector));
+            _fraudMetadata = fraudMetadata ?? throw new ArgumentNullException(nameof(fraudMetadata));
+            _mapMetadata = mapMetadata ?? throw new ArgumentNullException(nameof(mapMetadata));
+            _appShutdown = appShutdown ?? throw new ArgumentNullException(nameof(appShutdown));
+
+            _urlForAuthCode = _authPortalUrl.GetUrlForAuthCode();
+            _loginWebPolicyDelegate = new LoginWebPolicyDelegate(_urlForAuthCode);
+            InitLoginViews();
+        }
+        #endregion
 
         #region Login Views
         /// <summary>
@@ -248,8 +265,8 @@ namespace Amazon.CloudDrive.Login
             _webView.FailedLoadWithError += (object sender, WebFrameErrorEventArgs e) =>
                                                             {
                                                                 App.Logger.Fatal(new NSErrorException(e.Error), "Failed to load auth portal");
-                                                                App.AddHealthMetric(HealthMetrics.Fatal.LoginPageLoad, 1, severity: LogEventLevel.Information);
-                                                                App.AddBusinessMetric(BusinessMetrics.LoginScreenLoadFailed, 1, severity: LogEventLevel.Information);
+                                                                App.AddHealthMetric(HealthMetrics.Fatal.LoginPageLoad, 1, level: LogEventLevel.Information);
+                                                                App.AddBusinessMetric(BusinessMetrics.LoginScreenLoadFailed, 1, level: LogEventLevel.Information);
 
                                                                 _lastWebViewRequestWasASuccess = false;
                                                             };

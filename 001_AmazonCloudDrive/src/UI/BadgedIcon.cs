@@ -42,7 +42,7 @@ namespace Amazon.CloudDrive.UI
 
             // The cloud is white in dark mode and dark gray otherwise so it contrasts with the
             // menu bar or window behind it.
-            NSColor backgroundColor = Helpers.UIExtensions.IsDarkMode()
+            NSColor backgroundColor = Amazon.CloudDrive.Helpers.UIExtensions.IsDarkMode()
                 ? NSColor.White
                 : NSColor.FromRgba(0.2f, 0.2f, 0.2f, 1.0f);
             

@@ -1,4 +1,5 @@
 using System.Collections;
+using NullGuard;
 
 namespace Amazon.CloudDrive.UI
 {

@@ -4,7 +4,6 @@ using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.Events.Models;
-using Amazon.CloudDrive.Services.TransferQueue;
 
 namespace Amazon.CloudDrive.UI
 {

@@ -1,4 +1,5 @@
 using Amazon.CloudDrive.Resources;
+using NullGuard;
 
 using JetBrains.Annotations;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
-using ContentsView;
+using NullGuard;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.Events;
 using CoreFoundation;

@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
-using ContentsView;
+using NullGuard;
 using Amazon.CloudDrive.Diagnostics;
-using Amazon.CloudDrive.UI.ViewModels;
 using Serilog.Events;
 
 namespace Amazon.CloudDrive.UI

@@ -4,12 +4,12 @@ using System.Threading.Tasks;
 
 using AppKit;
 
-using ContentsView;
+using NullGuard;
 
 using Foundation;
 
 using JetBrains.Annotations;
-using Amazon.CloudDrive.UI.ViewModels;
+using Amazon.CloudDrive.Diagnostics;
 
 namespace Amazon.CloudDrive.UI
 {

@@ -2,8 +2,6 @@ using System;
 using System.Threading;
 using System.Timers;
 using AppKit;
-using Gamma.Controls;
-using LoginKit;
 using ReactiveUI;
 using Foundation;
 using CoreText;
@@ -12,24 +10,17 @@ using ObjCRuntime;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Notifications;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Infrastructure.Stats;
-using static Amazon.CloudDrive.Services.MenuBar.Constant;
 using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.FilesSync.Events;
 using Amazon.CloudDrive.Services.FilesSync.Operations;
 using Amazon.CloudDrive.Services.FilesSync;
-using Amazon.CloudDrive.Services.Lifecycle;
-using Amazon.CloudDrive.Services.MacSpecific;
 using System.Reactive.Subjects;
 using Serilog;
 using Timer = System.Timers.Timer;
 using JetBrains.Annotations;
-using Amazon.CloudDrive.Logging;
 using Amazon.CloudDrive.Services.Authentication;
-using Amazon.CloudDrive.Services.BackupAndSync;
-using Amazon.CloudDrive.Services.BackupAndSync.Model;
 
 namespace Amazon.CloudDrive.Services.MenuBar
 {

@@ -1,5 +1,4 @@
 using System;
-using Amazon.CloudDrive.Core.Annotations;
 using AppKit;
 using Foundation;
 using Amazon.CloudDrive.Infrastructure;

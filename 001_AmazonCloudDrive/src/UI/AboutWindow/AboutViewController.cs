@@ -52,12 +52,12 @@ namespace Amazon.CloudDrive.UI.AboutWindow
 
             View.PrivacyNoticeLink
                 .Subscribe(_ =>
-                    UIExtensions.CreateCommand<LaunchCloudDriveLinkCommand>().Execute(Helpers.CloudDriveLink.PrivacyNotice))
+                    UIExtensions.CreateCommand<LaunchCloudDriveLinkCommand>().Execute(CloudDriveLink.PrivacyNotice))
                 .WithScope(_scope);
 
             View.ThirdPartyLicenesLink
                 .Subscribe(_ =>
-                    UIExtensions.CreateCommand<LaunchCloudDriveLinkCommand>().Execute(Helpers.CloudDriveLink.ThirdPartyLicenses))
+                    UIExtensions.CreateCommand<LaunchCloudDriveLinkCommand>().Execute(CloudDriveLink.ThirdPartyLicenses))
                 .WithScope(_scope);
 
             // The async lambda becomes an async void handler, so an exception thrown by the upload

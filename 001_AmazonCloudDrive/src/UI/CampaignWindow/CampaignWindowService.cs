@@ -6,7 +6,6 @@ using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.UI.CampaignWindow;
 using JetBrains.Annotations;
 using Amazon.CloudDrive.Diagnostics;
-using Amazon.CloudDrive.Logging;
 using Amazon.CloudDrive.Diagnostics.Metrics;
 using Splat;
 using System.IO;
@@ -41,6 +40,11 @@ namespace Amazon.CloudDrive.UI.CampaignWindow
 		}
 
 		protected override string EventTag => "Campaign";
+
+		/// <summary>
+		/// Show without a url only brings an open campaign window forward.
+		/// </summary>
+		protected override void InternalShow() => WindowController?.Window?.MakeKeyAndOrderFront(null);
 
 		public Task<bool> ShowAsync(string url)
 		{
@@ -85,7 +89,7 @@ namespace Amazon.CloudDrive.UI.CampaignWindow
 							Title = Resources.Strings.clouddrive_desktop_title,
 							ContentView = ViewController.View,
 							StyleMask = NSWindowStyle.Titled | NSWindowStyle.Closable,
-							BackgroundColor = Helpers.UIExtensions.WindowBackgroundColor
+							BackgroundColor = Amazon.CloudDrive.Helpers.UIExtensions.WindowBackgroundColor
 						}
 					};
 

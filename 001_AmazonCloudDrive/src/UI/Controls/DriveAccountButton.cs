@@ -1,8 +1,7 @@
 using System;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
-using Amazon.CloudDrive.Constants;
-using Amazon.CloudDrive.Extensions;
+using static Amazon.CloudDrive.Constants;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.MenuBar;
 using Amazon.CloudDrive.UI.DriveWindow;

@@ -38,7 +38,7 @@ namespace Amazon.CloudDrive.UI.Controls
         {
             // Set before WantsLayer; the helper behaviour with and without a layer is not shown
             // here.
-            SetBackgroundColor(UIExtensions.ErrorBannerColor);
+            this.SetBackgroundColor(UIExtensions.ErrorBannerColor);
 
             TranslatesAutoresizingMaskIntoConstraints = false;
             WantsLayer = true;

@@ -9,7 +9,6 @@ using Amazon.CloudDrive.Resources;
 using Foundation;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.UI.Intents;
-using Amazon.Clouddrive.CommonLibrary.Helpers;
 using ReactiveUI;
 
 namespace Amazon.CloudDrive.UI.Controls

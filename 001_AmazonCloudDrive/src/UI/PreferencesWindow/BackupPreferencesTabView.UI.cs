@@ -58,7 +58,7 @@ namespace Amazon.CloudDrive.UI.PreferencesWindow
                 Bezeled = false,
                 StringValue = Strings.clouddrive_desktop_preferences_backup_reset_title,
                 Font = NSFont.BoldSystemFontOfSize(13.0f),
-                TextColor = Helpers.UIExtensions.NormalFontColor,
+                TextColor = UIExtensions.NormalFontColor,
                 Alignment = NSTextAlignment.Left
             };
 

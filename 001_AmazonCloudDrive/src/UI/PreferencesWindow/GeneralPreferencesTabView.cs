@@ -142,7 +142,7 @@ namespace Amazon.CloudDrive.UI.PreferencesWindow
                 Bezeled = false,
                 StringValue = Strings.clouddrive_desktop_preferences_signed_in_title,
                 Font = NSFont.BoldSystemFontOfSize(13.0f),
-                TextColor = Helpers.UIExtensions.NormalFontColor,
+                TextColor = UIExtensions.NormalFontColor,
                 Alignment = NSTextAlignment.Left
             };
             
@@ -155,7 +155,7 @@ namespace Amazon.CloudDrive.UI.PreferencesWindow
                 Bezeled = false,
                 StringValue = string.Empty,
                 Font = NSFont.SystemFontOfSize(13.0f),
-                TextColor = Helpers.UIExtensions.NormalNonTitleTextColor,
+                TextColor = UIExtensions.NormalNonTitleTextColor,
                 Alignment = NSTextAlignment.Left                
             };
 
@@ -174,7 +174,7 @@ namespace Amazon.CloudDrive.UI.PreferencesWindow
                 Bezeled = false,
                 StringValue = string.Empty,
                 Font = NSFont.SystemFontOfSize(13.0f),
-                TextColor = Helpers.UIExtensions.NormalNonTitleTextColor,                
+                TextColor = UIExtensions.NormalNonTitleTextColor,                
                 Alignment = NSTextAlignment.Left                
             };
 
@@ -230,7 +230,7 @@ namespace Amazon.CloudDrive.UI.PreferencesWindow
                 Bezeled = false,
                 StringValue = Strings.clouddrive_desktop_preferences_system_settings,
                 Font = NSFont.BoldSystemFontOfSize(13.0f),
-                TextColor = Helpers.UIExtensions.NormalFontColor,
+                TextColor = UIExtensions.NormalFontColor,
                 Alignment = NSTextAlignment.Left
             };
 
@@ -242,7 +242,7 @@ namespace Amazon.CloudDrive.UI.PreferencesWindow
                 AttributedTitle =
                     new NSMutableAttributedString(Strings.clouddrive_desktop_preferences_auto_start_application)
                         .AddAttributes(new NSStringAttributes().Font(NSFont.SystemFontOfSize(13.0f))
-                            .ForegroundColor(Helpers.UIExtensions.NormalNonTitleTextColor))
+                            .ForegroundColor(UIExtensions.NormalNonTitleTextColor))
             };
             // Switch turns the button into a checkbox. The State read and written by the
             // properties below is On or Off.
@@ -254,7 +254,7 @@ namespace Amazon.CloudDrive.UI.PreferencesWindow
                 AttributedTitle =
                     new NSMutableAttributedString(Strings.clouddrive_desktop_preferences_includehiddenfiles)
                         .AddAttributes(new NSStringAttributes().Font(NSFont.SystemFontOfSize(13.0f))
-                            .ForegroundColor(Helpers.UIExtensions.NormalNonTitleTextColor))
+                            .ForegroundColor(UIExtensions.NormalNonTitleTextColor))
             };
 
 
@@ -267,7 +267,7 @@ namespace Amazon.CloudDrive.UI.PreferencesWindow
                 Bezeled = false,
                 StringValue = Strings.clouddrive_desktop_preferences_uploadhiddenfiles_tooltip,
                 Font = NSFont.SystemFontOfSize(11),
-                TextColor = Helpers.UIExtensions.NormalNonTitleTextColor,
+                TextColor = UIExtensions.NormalNonTitleTextColor,
                 Alignment = NSTextAlignment.Left
             };
             _includeHiddenFilesCheck.SetButtonType(NSButtonType.Switch);
@@ -282,7 +282,7 @@ namespace Amazon.CloudDrive.UI.PreferencesWindow
                 AttributedTitle =
                     new NSMutableAttributedString(Strings.clouddrive_desktop_preferences_backup_enable_autoconnect)
                         .AddAttributes(new NSStringAttributes().Font(NSFont.SystemFontOfSize(13.0f))
-                            .ForegroundColor(Helpers.UIExtensions.NormalNonTitleTextColor))
+                            .ForegroundColor(UIExtensions.NormalNonTitleTextColor))
             };
             _enableAutoConnectCheck.SetButtonType(NSButtonType.Switch);
 
@@ -295,7 +295,7 @@ namespace Amazon.CloudDrive.UI.PreferencesWindow
                 Bezeled = false,
                 StringValue = Strings.clouddrive_desktop_preferences_autoconnect_tooltip,
                 Font = NSFont.SystemFontOfSize(11),
-                TextColor = Helpers.UIExtensions.NormalNonTitleTextColor,
+                TextColor = UIExtensions.NormalNonTitleTextColor,
                 Alignment = NSTextAlignment.Left
             };
             // Like the hidden-files subtext, this label is later fixed at 550 x 32pt by
@@ -309,7 +309,7 @@ namespace Amazon.CloudDrive.UI.PreferencesWindow
                 AttributedTitle = new NSMutableAttributedString(Strings.clouddrive_desktop_preferences_enablenotificationbadges)
                     .AddAttributes(new NSStringAttributes()
                         .Font(NSFont.SystemFontOfSize(13.0f))
-                        .ForegroundColor(Helpers.UIExtensions.NormalNonTitleTextColor))
+                        .ForegroundColor(UIExtensions.NormalNonTitleTextColor))
             };
             _enableNotificationBadgingCheck.SetButtonType(NSButtonType.Switch);
 
@@ -319,7 +319,7 @@ namespace Amazon.CloudDrive.UI.PreferencesWindow
             var nonTitleTextColor = new NSStringAttributes()
                 .Font(NSFont.SystemFontOfSize(13.0f))
                 .ParagraphStyle(new NSMutableParagraphStyle {LineBreakMode = NSLineBreakMode.TruncatingMiddle})
-                .ForegroundColor(Helpers.UIExtensions.NormalNonTitleTextColor);
+                .ForegroundColor(UIExtensions.NormalNonTitleTextColor);
 
             _filterOutPotientialDuplicatesFromApplePhotosLibraryCheck = new CloudDriveButton
             {
@@ -340,7 +340,7 @@ namespace Amazon.CloudDrive.UI.PreferencesWindow
                 Bezeled = false,
                 StringValue = Strings.clouddrive_desktop_preferences_filter_potentialduplicates_description,
                 Font = NSFont.SystemFontOfSize(11),
-                TextColor = Helpers.UIExtensions.NormalNonTitleTextColor,
+                TextColor = UIExtensions.NormalNonTitleTextColor,
                 Alignment = NSTextAlignment.Left
             };
             // This subtext gets a fixed 550pt width but no height constraint. Its height comes

@@ -59,7 +59,7 @@ namespace Amazon.CloudDrive.UI.PreferencesWindow
                         Title = Strings.clouddrive_desktop_preferences_window_title,
                         ContentView = ViewController.View,
                         StyleMask = NSWindowStyle.Closable | NSWindowStyle.Titled,
-                        BackgroundColor = Helpers.UIExtensions.WindowBackgroundColor
+                        BackgroundColor = Amazon.CloudDrive.Helpers.UIExtensions.WindowBackgroundColor
                     }
                 };
 

@@ -108,7 +108,7 @@ namespace Amazon.CloudDrive.UI.StatusPopup
             _statusPopupContentView.SetViews(new NSView[] {statsTableContainer, _notificationsHeaderView, _notificationsView}, NSStackViewGravity.Top);
             _statusPopupContentView.SetBackgroundColor(UIExtensions.WindowBackgroundColor);
 
-            _footerView = new Controls.QuotaUsageView(_statusPopupViewModel.AccountInfo, usePadding: true);
+            _footerView = new Controls.QuotaUsageView(_statusPopupViewModel.AccountInfo, minified: true);
 
             ((NSStackView)View).SetViews(
                 new NSView[] { _headerView, _statusPopupContentView, _footerView },
@@ -116,7 +116,7 @@ namespace Amazon.CloudDrive.UI.StatusPopup
 
             // Added only after the table is in the container; constraints between views without a
             // common ancestor cannot be installed.
-            statsTableContainer.AddConstraints(_statsTableView.FillingView(statsTableContainer, padding: 0.0f));
+            statsTableContainer.AddConstraints(_statsTableView.FillingView(statsTableContainer, constant: 0.0f));
 
             // Fixed layout: 400 wide, with a 50-point header and a 65-point footer; the content
             // stack fills the space between them and ends at the bottom of the notifications view.

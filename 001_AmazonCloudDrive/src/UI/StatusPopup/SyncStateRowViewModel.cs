@@ -53,11 +53,10 @@ namespace Amazon.CloudDrive.UI.StatusPopup
             if (ActionType != CallToAction.RetryErrored) return;
             EventService.Publish(new RetryFailedSyncItemsIntent());
             App.AddHealthMetricWithPivot(
-                metric: HealthMetrics.CallToAction.RetryErrored,
-                pivot: Pivots.TransferMode.Sync,
-                count: 1,
-                dimensions: null,
-                logEventLevel: LogEventLevel.Information);
+                counterName: HealthMetrics.CallToAction.RetryErrored,
+                pivotName: Pivots.TransferMode.Sync,
+                counterValue: 1,
+                level: LogEventLevel.Information);
         }
 
         /// <summary>

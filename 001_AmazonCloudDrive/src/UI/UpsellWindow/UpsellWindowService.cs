@@ -135,8 +135,8 @@ namespace Amazon.CloudDrive.UI.UpsellWindow
             {
                 App.AddBusinessMetric(
                     BusinessMetrics.WindowOpened,
-                    metricName: EventTag,
-                    attribution: param.ToString()
+                    eventTag: EventTag,
+                    pageName: param.ToString()
                 );
             }
         }

@@ -4,7 +4,6 @@ using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.Authentication;
-using Amazon.CloudDrive.UI.Services;
 using JetBrains.Annotations;
 using NullGuard;
 using System;

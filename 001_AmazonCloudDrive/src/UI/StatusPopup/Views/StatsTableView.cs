@@ -7,6 +7,7 @@ using NullGuard;
 using ReactiveUI;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.UI.Helpers;
+using Amazon.CloudDrive.UI.StatusPopup.Widgets;
 using Amazon.CloudDrive.UI.Utilities;
 
 namespace Amazon.CloudDrive.UI.StatusPopup.Views

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Interop;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services.MenuBar;
 using Amazon.CloudDrive.UI.Controls;

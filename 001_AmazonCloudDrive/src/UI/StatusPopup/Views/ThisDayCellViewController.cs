@@ -12,7 +12,6 @@ using Amazon.CloudDrive.Services.Photos;
 using Amazon.CloudDrive.Services.PopupNotificationCenter.ThisDay;
 using Amazon.CloudDrive.UI.Commands;
 using Amazon.CloudDrive.UI.DriveWindow;
-using Amazon.CloudDrive.UI.DriveWindow.Screens;
 using Amazon.CloudDrive.UI.Intents;
 using AppKit;
 using CoreGraphics;

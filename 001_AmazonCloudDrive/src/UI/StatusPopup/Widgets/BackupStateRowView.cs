@@ -5,6 +5,7 @@ using Foundation;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure.State.Transfer;
 using Amazon.CloudDrive.Resources;
+using Amazon.CloudDrive.UI.StatusPopup.Views;
 using System.Reactive;
 using Amazon.CloudDrive.UI;
 
@@ -39,13 +40,11 @@ namespace Amazon.CloudDrive.UI.StatusPopup.Widgets
                 CleanUp();
                 StatsView = new StatusPopupCell {Icon = _noBackupsIcon};
                 StatsView.RefreshView(
-                    message: Strings.clouddrive_desktop_statuspopup_nobackups,
-                    detailsAction: null,
-                    summaryText: null,
-                    actionText: Strings.clouddrive_desktop_onboarding_startbackup,
-                    actionHandler: () => vm.ActionCommand.Execute(),
-                    fileBrowserAction: null,
-                    uploadBrowserAction: null);
+                    statusText: Strings.clouddrive_desktop_statuspopup_nobackups,
+                    statusAction: null,
+                    statusDetailText: null,
+                    ctaText: Strings.clouddrive_desktop_onboarding_startbackup,
+                    cta: () => vm.ActionCommand.Execute(null));
                 InvalidateView();
                 return;
             }
@@ -76,7 +75,7 @@ namespace Amazon.CloudDrive.UI.StatusPopup.Widgets
                 DetailsColor = actionTextColor
             };
             // The row text opens the tab, and the action text, when present, runs ActionCommand.
-            StatsView.RefreshView(statusText, () => vm.OpenTabCommand.Execute(), vm.GlobalState.ToStatusPopupSummary(), actionText, () => vm.ActionCommand.Execute());
+            StatsView.RefreshView(statusText, () => vm.OpenTabCommand.Execute(null), vm.GlobalState.ToStatusPopupSummary(), actionText, () => vm.ActionCommand.Execute(null));
             InvalidateView();
         }
     }

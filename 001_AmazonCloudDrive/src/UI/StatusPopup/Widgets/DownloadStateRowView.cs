@@ -5,6 +5,7 @@ using Foundation;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure.State.Transfer;
 using Amazon.CloudDrive.Resources;
+using Amazon.CloudDrive.UI.StatusPopup.Views;
 
 namespace Amazon.CloudDrive.UI.StatusPopup.Widgets
 {

@@ -5,6 +5,7 @@ using Foundation;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure.State.Transfer;
 using Amazon.CloudDrive.Resources;
+using Amazon.CloudDrive.UI.StatusPopup.Views;
 
 namespace Amazon.CloudDrive.UI.StatusPopup.Widgets
 {
@@ -54,7 +55,7 @@ namespace Amazon.CloudDrive.UI.StatusPopup.Widgets
                 Icon = icon,
                 DetailsColor = actionTextColor
             };
-            StatsView.RefreshView(statusText, () => vm.OpenTabCommand.Execute(), vm.GlobalState.ToStatusPopupSummary(), actionText, () => vm.ActionCommand.Execute());
+            StatsView.RefreshView(statusText, () => vm.OpenTabCommand.Execute(null), vm.GlobalState.ToStatusPopupSummary(), actionText, () => vm.ActionCommand.Execute(null));
             InvalidateView();
         }
     }

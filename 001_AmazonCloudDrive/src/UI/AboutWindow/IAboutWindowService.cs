@@ -1,0 +1,6 @@
+namespace Amazon.CloudDrive.UI.AboutWindow
+{
+    public interface IAboutWindowService : IWindowService
+    {
+    }
+}

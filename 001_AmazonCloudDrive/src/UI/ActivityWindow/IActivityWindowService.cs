@@ -1,0 +1,6 @@
+namespace Amazon.CloudDrive.UI.ActivityWindow
+{
+    public interface IActivityWindowService : IWindowService
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews
+{
+    public interface IBackupConfigurationWindowService : IAsyncWindowService<BackupConfigurationParams>
+    {
+    }
+}

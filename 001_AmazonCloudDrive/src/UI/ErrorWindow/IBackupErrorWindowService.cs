@@ -1,0 +1,6 @@
+namespace Amazon.CloudDrive.UI.BackupErrorWindow
+{
+    public interface IBackupErrorWindowService : IAsyncWindowService<string>
+    {
+    }
+}

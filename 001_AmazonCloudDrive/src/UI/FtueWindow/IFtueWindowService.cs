@@ -1,0 +1,6 @@
+namespace Amazon.CloudDrive.UI.FtueWindow
+{
+    public interface IFtueWindowService : IAsyncWindowService<FtueWindowSource>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Amazon.CloudDrive.UI.PreferencesWindow
+{
+    public interface IPreferencesWindowService : IWindowService
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Amazon.CloudDrive.UI.ReleaseNotesWindow
+{
+    public interface IReleaseNotesWindowService : IWindowService
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Amazon.CloudDrive.UI.UpsellWindow
+{
+    public interface IUpsellWindowService : IAsyncWindowService<UpsellType>
+    {
+    }
+}
