@@ -212,7 +212,7 @@ namespace Amazon.CloudDrive.UI.Helpers
             {
                 // Localize is applied to the stored resource key, so the maps hold keys rather
                 // than display text.
-                return (LongErrorStringMap[error].Localize()) ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.String Amazon.CloudDrive.UI.Helpers.TransferEnumExtensions::GetLongString(Amazon.CloudDrive.Database.TransferError)' is null.");
+                return (Strings.Localize(LongErrorStringMap[error])) ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.String Amazon.CloudDrive.UI.Helpers.TransferEnumExtensions::GetLongString(Amazon.CloudDrive.Database.TransferError)' is null.");
             }
             catch (KeyNotFoundException e)
             {
@@ -250,7 +250,7 @@ namespace Amazon.CloudDrive.UI.Helpers
         {
             try
             {
-                return (ShortErrorStringMap[error].Localize()) ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.String Amazon.CloudDrive.UI.Helpers.TransferEnumExtensions::GetShortString(Amazon.CloudDrive.Database.TransferError)' is null.");
+                return (Strings.Localize(ShortErrorStringMap[error])) ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.String Amazon.CloudDrive.UI.Helpers.TransferEnumExtensions::GetShortString(Amazon.CloudDrive.Database.TransferError)' is null.");
             }
             catch (KeyNotFoundException e)
             {
@@ -354,7 +354,7 @@ namespace Amazon.CloudDrive.UI.Helpers
         {
             try
             {
-                return (UploadStatusStringMap[status].Localize()) ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.String Amazon.CloudDrive.UI.Helpers.TransferEnumExtensions::GetUploadString(Amazon.CloudDrive.Database.TransferStatus)' is null.");
+                return (Strings.Localize(UploadStatusStringMap[status])) ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.String Amazon.CloudDrive.UI.Helpers.TransferEnumExtensions::GetUploadString(Amazon.CloudDrive.Database.TransferStatus)' is null.");
             }
             catch (KeyNotFoundException e)
             {
@@ -369,7 +369,7 @@ namespace Amazon.CloudDrive.UI.Helpers
         {
             try
             {
-                return (DownloadStatusStringMap[status].Localize()) ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.String Amazon.CloudDrive.UI.Helpers.TransferEnumExtensions::GetDownloadString(Amazon.CloudDrive.Database.TransferStatus)' is null.");
+                return (Strings.Localize(DownloadStatusStringMap[status])) ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.String Amazon.CloudDrive.UI.Helpers.TransferEnumExtensions::GetDownloadString(Amazon.CloudDrive.Database.TransferStatus)' is null.");
             }
             catch (KeyNotFoundException e)
             {
@@ -385,7 +385,7 @@ namespace Amazon.CloudDrive.UI.Helpers
         {
             try
             {
-                return (SyncStatusStringMap[status].Localize()) ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.String Amazon.CloudDrive.UI.Helpers.TransferEnumExtensions::GetSyncString(Amazon.CloudDrive.Database.TransferStatus)' is null.");
+                return (Strings.Localize(SyncStatusStringMap[status])) ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.String Amazon.CloudDrive.UI.Helpers.TransferEnumExtensions::GetSyncString(Amazon.CloudDrive.Database.TransferStatus)' is null.");
             }
             catch (KeyNotFoundException e)
             {

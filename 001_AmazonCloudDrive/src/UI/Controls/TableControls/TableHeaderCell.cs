@@ -55,7 +55,7 @@ namespace Amazon.CloudDrive.UI.Controls.TableControls
             var titleRect = TitleRectForBounds(cellFrame);
             // Insets the title by TextMargin on the left and the right.
             titleRect = titleRect.Inset(TextMargin, 0);
-            AttributedStringValue = (Title ?? string.Empty).FromString(FontSize, TextColor);
+            AttributedStringValue = UIExtensions.FromString(Title ?? string.Empty, FontSize, TextColor);
 
             if (Icon != null)
             {
