@@ -7,6 +7,7 @@ using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Resources;
 using Serilog;
+using Environment = System.Environment;
 
 namespace Amazon.CloudDrive.UI
 {
