@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using Serilog;
 using SQLite;
 
 namespace Amazon.CloudDrive.Database
@@ -70,7 +71,7 @@ namespace Amazon.CloudDrive.Database
                     break;
                 }
 
-                App.Logger.Information("{0} migrated from version {1} to {2}", GetType().Name, from, version);
+                Log.Information("{0} migrated from version {1} to {2}", GetType().Name, from, version);
             }
 
             EnsureSchemaMatchesAfterMigration(_connection);
@@ -130,7 +131,7 @@ namespace Amazon.CloudDrive.Database
                         throw new DatabaseRetryFailedException($"{GetType().Name}.{operation} failed after {attempt + 1} attempts", ex);
                     }
 
-                    App.Logger.Warning(ex, "{0}.{1} hit a busy database, retrying", GetType().Name, operation);
+                    Log.Warning(ex, "{0}.{1} hit a busy database, retrying", GetType().Name, operation);
                     Thread.Sleep(100 * (attempt + 1));
                 }
             }
@@ -177,7 +178,7 @@ namespace Amazon.CloudDrive.Database
             }
             catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is ArgumentException || ex is OverflowException)
             {
-                App.Logger.Error(ex, "Setting {0} holds {1}, which is not a {2}", key, record.Value, typeof(T).Name);
+                Log.Error(ex, "Setting {0} holds {1}, which is not a {2}", key, record.Value, typeof(T).Name);
                 return defaultValue;
             }
         }
