@@ -283,6 +283,18 @@ namespace Amazon.CloudDrive
         int MaxCrashLogsToForceUploadOnStartup { get; }
         bool EnableMqttTraceListener { get; }
         string NotificationsEndpoint { get; }
+        string CloudDriveDiscoveryUrl { get; }
+        string SignInPageUrlFormat { get; }
+        string TokenServiceUrl { get; }
+        string SettingsCdnUrl { get; }
+        string KillSwitchUrl { get; }
+        string DownloadsUrl { get; }
+        string UpdatesUrl { get; }
+        string InstallerUrl { get; }
+        string DetLogsUrl { get; }
+        string DeviceMetricsUrl { get; }
+        string CrashReportsUrl { get; }
+        string ReleaseNotesUrl { get; }
         int DelighterPollingIntervalInMinutes { get; }
         int DelighterNotificationForceDisplayCount { get; }
         int ThisDayNotificationWelcomeTextFadeTimeInSeconds { get; }

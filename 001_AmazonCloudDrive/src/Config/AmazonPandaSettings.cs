@@ -15,10 +15,10 @@ namespace Amazon.CloudDrive.Config
         }
 
         /// <summary>
-        /// The base URL is fixed. The retry and timeout values are read from app settings on every
-        /// access and are not cached.
+        /// The base URL, retry and timeout values are read from app settings on every access and
+        /// are not cached.
         /// </summary>
-        public string BaseUrl => "https://api.amazon.com";
+        public string BaseUrl => _appSettings.TokenServiceUrl;
         public int PandaServiceMaxBackOffInSeconds => _appSettings.PandaServiceMaxBackOffInSeconds;
         public double PandaServiceBackOffFactor => _appSettings.PandaServiceBackOffFactor;
         public int PandaServiceRetries => _appSettings.PandaServiceRetries;

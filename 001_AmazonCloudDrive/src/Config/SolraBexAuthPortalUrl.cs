@@ -7,7 +7,7 @@ namespace Amazon.CloudDrive.Config
     internal class SolraBexAuthPortalUrl : AuthPortalUrl
     {
         public SolraBexAuthPortalUrl(ILocalization localization, IDomainProvider domainProvider,
-            IClientIdProvider clientIdProvider) : base(localization, domainProvider, clientIdProvider)
+            IClientIdProvider clientIdProvider, IAppSettings appSettings) : base(localization, domainProvider, clientIdProvider)
         {
             // CloudDriveRegion and AmazonRegion must not be null, because ToLower would throw.
             // "gb" is rewritten to "uk", so "GB" yields "amzn_photos_desktop_uk".
@@ -19,7 +19,7 @@ namespace Amazon.CloudDrive.Config
                 pageRegion = "uk";
             Params.Add("openid.assoc_handle", $"amzn_photos_desktop_{assocHandleRegion}");
             Params.Add("pageId", $"amzn_photos_desktop_{pageRegion}");
-            BaseUrl = $"https://www.{domainProvider.GetDomain()}/ap/signin?";
+            BaseUrl = string.Format(appSettings.SignInPageUrlFormat, domainProvider.GetDomain());
         }
     }
 }

@@ -10,8 +10,8 @@ namespace Amazon.CloudDrive.Diagnostics
     /// </summary>
     public class BusinessMetricUploader : DetUploader
     {
-        public BusinessMetricUploader(HttpClient httpClient, IAppInfo appInfo, INetworkDetector detector)
-            : base(httpClient, appInfo, detector, ContentTypeUserLogs, "business")
+        public BusinessMetricUploader(HttpClient httpClient, IAppInfo appInfo, INetworkDetector detector, IAppSettings appSettings)
+            : base(httpClient, appInfo, detector, appSettings, ContentTypeUserLogs, "business")
         {
             if (httpClient == null) throw new ArgumentNullException(nameof(httpClient));
             if (appInfo == null) throw new ArgumentNullException(nameof(appInfo));

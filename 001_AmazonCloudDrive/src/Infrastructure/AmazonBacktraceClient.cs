@@ -17,7 +17,6 @@ namespace Amazon.CloudDrive.Infrastructure
     /// </summary>
     public class AmazonBacktraceClient
     {
-        private const string BacktraceEndPointUrl = @"https://crashreports.example:8443";
         private const string BacktraceToken = @"YOUR_BACKTRACE_TOKEN";
 
         private const string CrashTypeKey = @"crashType";
@@ -30,11 +29,6 @@ namespace Amazon.CloudDrive.Infrastructure
         private readonly IAppSettings _appSettings;
         private readonly ILogger _logger;
 
-        /// <summary>
-        /// Credentials are built once per process from constants and shared by every client
-        /// instance.
-        /// </summary>
-        private static readonly BacktraceCredentials BacktraceCredentials = new BacktraceCredentials(BacktraceEndPointUrl, BacktraceToken);
         private BacktraceClient _backtraceClient;
 
         public AmazonBacktraceClient([NotNull] Mutable<ICustomerInfo> getCustomerInfo, [NotNull] IAppInfo appInfo, [NotNull] IAppSettings appSettings, [NotNull] ILogger logger)
@@ -86,7 +80,7 @@ namespace Amazon.CloudDrive.Infrastructure
                 };
 
                 var database = new BacktraceDatabase(databaseSettings);
-                var backtraceConfiguration = new BacktraceClientConfiguration(BacktraceCredentials);
+                var backtraceConfiguration = new BacktraceClientConfiguration(new BacktraceCredentials(_appSettings.CrashReportsUrl, BacktraceToken));
 
                 // No minidumps are attached; reports carry only the exception and the attributes
                 // below.

@@ -717,6 +717,42 @@ namespace Amazon.CloudDrive.Infrastructure
         public string NotificationsEndpoint => _db.AutoGet("https://notifications.example/v1/desktop/notifications");
 
         [UsedImplicitly]
+        public string CloudDriveDiscoveryUrl => _db.AutoGet("https://drive.amazonaws.com");
+
+        [UsedImplicitly]
+        public string SignInPageUrlFormat => _db.AutoGet("https://www.{0}/ap/signin?");
+
+        [UsedImplicitly]
+        public string TokenServiceUrl => _db.AutoGet("https://api.amazon.com");
+
+        [UsedImplicitly]
+        public string SettingsCdnUrl => _db.AutoGet("https://settings-cdn.example");
+
+        [UsedImplicitly]
+        public string KillSwitchUrl => _db.AutoGet("https://killswitch.example");
+
+        [UsedImplicitly]
+        public string DownloadsUrl => _db.AutoGet("https://downloads.example");
+
+        [UsedImplicitly]
+        public string UpdatesUrl => _db.AutoGet("https://updates.example");
+
+        [UsedImplicitly]
+        public string InstallerUrl => _db.AutoGet("https://installer.example");
+
+        [UsedImplicitly]
+        public string DetLogsUrl => _db.AutoGet("https://det-logs.example");
+
+        [UsedImplicitly]
+        public string DeviceMetricsUrl => _db.AutoGet("https://device-metrics.example");
+
+        [UsedImplicitly]
+        public string CrashReportsUrl => _db.AutoGet("https://crashreports.example:8443");
+
+        [UsedImplicitly]
+        public string ReleaseNotesUrl => _db.AutoGet("https://releasenotes.example");
+
+        [UsedImplicitly]
         public int DelighterPollingIntervalInMinutes => _db.AutoGet(30);
 
         [UsedImplicitly]

@@ -29,7 +29,7 @@ namespace Amazon.CloudDrive.Infrastructure
             _arguments = GetArguments(deployment);
         }
 
-        public string StubInstallerUrl => @"https://installer.example/mac/PhotosInstallerApp.zip";
+        public string StubInstallerUrl => $"{_appSettings.InstallerUrl}/mac/PhotosInstallerApp.zip";
         public string Arguments => _arguments;
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace Amazon.CloudDrive.Infrastructure
 		private const string DialUpValueKey = "DialUpValue";
 		private const string NotifyUpdateForSyncKey = "NotifyUpdateForSync";
 		private const string StubUpdaterUrlKey = "CloudDriveMac";
-		private const string DefaultStubUpdaterUrl = "https://downloads.example/mac/DesktopInstallerApp.zip";
+		private string DefaultStubUpdaterUrl => $"{_appSettings.DownloadsUrl}/mac/DesktopInstallerApp.zip";
 
 		private const int DialUpValueAllCustomersEligible = 100;
 

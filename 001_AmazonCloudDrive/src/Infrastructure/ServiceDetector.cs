@@ -21,7 +21,7 @@ namespace Amazon.CloudDrive.Infrastructure
 	/// </summary>
 	public class ServiceDetector : ReactiveLiteObject, IServiceDetector, IObservable<ServiceAvailabilityEventArgs>
 	{
-		private const string ServiceUnavailableUrl = "https://downloads.example/kill/service.unavailable";
+		private string ServiceUnavailableUrl => $"{_appSettings.DownloadsUrl}/kill/service.unavailable";
 		private bool _isAvailable;
 		private KillMessageSettings _avaialabilityMessage;
 		private readonly Subject<ServiceAvailabilityEventArgs> _serviceAvailabilitySubject;
@@ -30,6 +30,7 @@ namespace Amazon.CloudDrive.Infrastructure
 		private readonly ILocalization _localization;
 		private readonly HttpClient _httpClient;
 		private readonly INetworkDetector _networkDetector;
+		private readonly IAppSettings _appSettings;
 
 		public static KillMessageSettings DefaultServiceUnavailableSettings =>
 			new KillMessageSettings
@@ -38,7 +39,7 @@ namespace Amazon.CloudDrive.Infrastructure
 				Information = Resources.Strings.clouddrive_desktop_serviceunavailable_info
 			};
 
-		public ServiceDetector(ILogger logger, IAppInfo appInfo, ILocalization localization, HttpClient httpClient, INetworkDetector networkDetector)
+		public ServiceDetector(ILogger logger, IAppInfo appInfo, ILocalization localization, HttpClient httpClient, INetworkDetector networkDetector, IAppSettings appSettings)
 		{
 			if (logger == null)
 			{
@@ -65,11 +66,17 @@ namespace Amazon.CloudDrive.Infrastructure
 				throw new ArgumentNullException(nameof(networkDetector));
 			}
 
+			if (appSettings == null)
+			{
+				throw new ArgumentNullException(nameof(appSettings));
+			}
+
 			_logger = logger;
 			_appInfo = appInfo;
 			_localization = localization;
 			_httpClient = httpClient;
 			_networkDetector = networkDetector;
+			_appSettings = appSettings;
 			_isAvailable = false;
 			_serviceAvailabilitySubject = new Subject<ServiceAvailabilityEventArgs>();
 		}

@@ -19,7 +19,7 @@ namespace Amazon.CloudDrive.Infrastructure
 		private readonly IDisposable _subscription;
 		private IDisposable _settingsSubscription;
 		private const string ProxyUriScheme = "http";
-		private const string ReachabilityCheckUrl = "https://downloads.example/is_the_internet_accessible";
+		private readonly IAppSettings _appSettings;
 		private ICustomerSettings _customerSettings;
 
 		/// <summary>
@@ -27,7 +27,8 @@ namespace Amazon.CloudDrive.Infrastructure
 		/// </summary>
 		/// <param name="customerSettings">The customer settings.</param>
 		/// <param name="events">The events.</param>
-		public WebProxyService(Mutable<ICustomerSettings> customerSettings, IObservable<ICloudDriveEvent> events)
+		/// <param name="appSettings">The app settings (reachability check host).</param>
+		public WebProxyService(Mutable<ICustomerSettings> customerSettings, IObservable<ICloudDriveEvent> events, IAppSettings appSettings)
 		{
 			if (customerSettings == null)
 			{
@@ -39,7 +40,13 @@ namespace Amazon.CloudDrive.Infrastructure
 				throw new ArgumentNullException(nameof(events));
 			}
 
+			if (appSettings == null)
+			{
+				throw new ArgumentNullException(nameof(appSettings));
+			}
+
 			_getCustomerSettings = customerSettings;
+			_appSettings = appSettings;
 			// Customer settings are loaded only once the CustomerSettingsAvailableEvent arrives;
 			// until then GetWebProxy returns the system proxy.
 			_subscription = events.OfType<CustomerSettingsAvailableEvent>()
@@ -81,7 +88,7 @@ namespace Amazon.CloudDrive.Infrastructure
 			// Subscribers reconfigure their handlers on this signal, then a forced reachability
 			// check tests the network under the new proxy.
 			_webProxySettingsChanged.OnNext(this);
-			App.EventService.Publish(new ForceNetworkCheckEvent(new Uri(ReachabilityCheckUrl)));
+			App.EventService.Publish(new ForceNetworkCheckEvent(new Uri($"{_appSettings.DownloadsUrl}/is_the_internet_accessible")));
 		}
 
 		private void InitializeCustomerSettings()

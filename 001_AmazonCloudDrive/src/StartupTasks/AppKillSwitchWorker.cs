@@ -161,19 +161,19 @@ namespace Amazon.CloudDrive.StartupTasks
         
         public Task CheckKillAll()
         {
-            var appVersionUrl = "https://killswitch.example/kill/all.kill";
+            var appVersionUrl = $"{_appSettings.KillSwitchUrl}/kill/all.kill";
             return MakeHttpRequest(appVersionUrl, ProcessKillSettings);
         }
 
         public Task CheckKillThisVersion()
         {
-            var appVersionUrl = GetAppVersionUrl("https://killswitch.example/kill/{0}.kill");
+            var appVersionUrl = GetAppVersionUrl($"{_appSettings.KillSwitchUrl}/kill/{{0}}.kill");
             return MakeHttpRequest(appVersionUrl, ProcessKillSettings);
         }
 
         public Task CheckKillThisDeviceOnly()
         {
-            var appVersionUrl = GetAppVersionAndDeviceSerialNumber("https://killswitch.example/kill/{0}.kill");
+            var appVersionUrl = GetAppVersionAndDeviceSerialNumber($"{_appSettings.KillSwitchUrl}/kill/{{0}}.kill");
             return MakeHttpRequest(appVersionUrl, ProcessKillSettings);
         }
     }

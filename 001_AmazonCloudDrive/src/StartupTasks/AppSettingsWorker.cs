@@ -196,33 +196,33 @@ namespace Amazon.CloudDrive.StartupTasks
 
         public Task<JObject> RefreshAppAllSettings()
         {
-            var url = "https://settings-cdn.example/config/all.config";
+            var url = $"{_appSettings.SettingsCdnUrl}/config/all.config";
             return MakeHttpRequest(url);
         }
 
 
         public Task<JObject> RefreshOSModelAndOSVersionSettings()
         {
-            var url = GetOSModelAndOSVersionUrl("https://settings-cdn.example/config/{0}.config");
+            var url = GetOSModelAndOSVersionUrl($"{_appSettings.SettingsCdnUrl}/config/{{0}}.config");
             return MakeHttpRequest(url);
         }
 
         public Task<JObject> RefreshOSModelSettings()
         {
-            var url = GetOSModelUrl("https://settings-cdn.example/config/{0}.config");
+            var url = GetOSModelUrl($"{_appSettings.SettingsCdnUrl}/config/{{0}}.config");
             return MakeHttpRequest(url);
         }
 
 
         public Task<JObject> RefreshAppVersionAndDeviceSerialNumberSettings()
         {
-            var url = GetAppVersionAndDeviceSerialNumber("https://settings-cdn.example/config/{0}.config");
+            var url = GetAppVersionAndDeviceSerialNumber($"{_appSettings.SettingsCdnUrl}/config/{{0}}.config");
             return MakeHttpRequest(url);
         }
 
         public Task<JObject> RefreshAppVersionSettings()
         {
-            var url = GetAppVersionUrl("https://settings-cdn.example/config/{0}.config");
+            var url = GetAppVersionUrl($"{_appSettings.SettingsCdnUrl}/config/{{0}}.config");
             return MakeHttpRequest(url);
         }
         /// <summary>

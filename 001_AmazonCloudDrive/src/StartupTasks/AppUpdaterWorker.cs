@@ -15,7 +15,7 @@ namespace Amazon.CloudDrive.StartupTasks
 {
     public class AppUpdaterWorker : BaseSettingsWorker, IWorker
     {
-        private const string AppUpdateSettingsUrl = "https://updates.example/update/{0}.update";
+        private string AppUpdateSettingsUrl => $"{_appSettings.UpdatesUrl}/update/{{0}}.update";
 
         /// <summary>
         /// Pivot values that identify this worker in crash and restart health metrics.

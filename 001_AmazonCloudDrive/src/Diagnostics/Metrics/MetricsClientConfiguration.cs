@@ -20,5 +20,6 @@ namespace Amazon.CloudDrive.Diagnostics.Metrics
         public int MaxMetricBatchOpenTimeInMinutes => _appSettings.MaxMetricBatchOpenTimeInMinutes;
         public int MinMetricBatchUploadIntervalInSeconds => _appSettings.MinMetricBatchUploadIntervalInSeconds;
         public int MaxMetricBatchExpirationTimeInDays => _appSettings.MaxMetricBatchExpirationTimeInDays;
+        public string MetricBatchEndPoint => $"{_appSettings.DeviceMetricsUrl}/metricsBatch";
     }
 }

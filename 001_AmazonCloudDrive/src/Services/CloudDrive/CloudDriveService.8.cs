@@ -24,7 +24,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 		/// </summary>
 		public async Task<AmazonHttpResponse<GetEndpointsResponse>> GetEndpoints()
 		{
-			var url = "https://drive.amazonaws.com/drive/v1/account/endpoint";
+			var url = $"{_appSettings.CloudDriveDiscoveryUrl}/drive/v1/account/endpoint";
 
 			var request = CreateRequest(HttpMethod.Get, url);
 			var response = await Client.SendAsync(request).ConfigureAwait(false);

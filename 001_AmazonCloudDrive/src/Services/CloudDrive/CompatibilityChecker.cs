@@ -15,13 +15,15 @@ namespace Amazon.CloudDrive.Services.CloudDrive
         private readonly HttpClient _client;
         private readonly IEnvironment _env;
         private readonly ILogger _logger;
+        private readonly IAppSettings _appSettings;
 
         public CompatibilityChecker(
-            HttpClient client, IEnvironment env, ILogger logger)
+            HttpClient client, IEnvironment env, ILogger logger, IAppSettings appSettings)
         {
             _client = client;
             _env = env;
             _logger = logger;
+            _appSettings = appSettings;
         }
 
         public async Task<IncompatibilityReason> CheckCompatibility()
@@ -29,7 +31,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             try
             {
                 var response = await _client
-                    .GetAsync("https://updates.example/update/min-supported.update").ConfigureAwait(false);
+                    .GetAsync($"{_appSettings.UpdatesUrl}/update/min-supported.update").ConfigureAwait(false);
 
                 // A non-success status is not a reason to block the app; it counts as compatible.
                 if (!response.IsSuccessStatusCode)

@@ -189,7 +189,7 @@ namespace Amazon.CloudDrive.Services.Settings
         /// </summary>
         private Task<JObject> RefreshCampaignSettings()
         {
-            const string feedbackCampaignUrl = @"https://settings-cdn.example/config/feedback-campaign.config";
+            var feedbackCampaignUrl = $"{_appSettings.SettingsCdnUrl}/config/feedback-campaign.config";
             // A non-success status or an invalid body produces null instead of throwing.
             return MakeHttpRequest(feedbackCampaignUrl, response => ConvertResponseToJson(response, feedbackCampaignUrl), null);
         }

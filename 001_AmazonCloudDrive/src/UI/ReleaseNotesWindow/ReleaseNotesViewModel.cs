@@ -15,7 +15,8 @@ namespace Amazon.CloudDrive.UI.ReleaseNotesWindow
         public ReleaseNotesViewModel([NotNull] Mutable<ICustomerSettings> customerSettings,
                                      [NotNull] IAppInfo appInfo,
                                      [NotNull] ILocalization localization,
-                                     [NotNull] ILogger logger)
+                                     [NotNull] ILogger logger,
+                                     [NotNull] IAppSettings appSettings)
         {
             if (customerSettings == null)
             {
@@ -45,7 +46,7 @@ namespace Amazon.CloudDrive.UI.ReleaseNotesWindow
 
             // The language code and app version are fixed once at construction. Later culture
             // changes do not affect the URL.
-            ReleaseNotesUri = new Uri($"https://releasenotes.example/mac/releasenotes/release_notes_{GetLocalLanguage()}.html?currentAppVersion={appInfo.AssemblyVersion}");
+            ReleaseNotesUri = new Uri($"{appSettings.ReleaseNotesUrl}/mac/releasenotes/release_notes_{GetLocalLanguage()}.html?currentAppVersion={appInfo.AssemblyVersion}");
         }
 
         public Uri ReleaseNotesUri { get; }

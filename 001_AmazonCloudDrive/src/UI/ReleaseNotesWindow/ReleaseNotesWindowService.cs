@@ -17,6 +17,7 @@ namespace Amazon.CloudDrive.UI.ReleaseNotesWindow
         private readonly ILocalization _localization;
         private readonly ILogger _logger;
         private readonly Mutable<ICustomerSettings> _customerSettings;
+        private readonly IAppSettings _appSettings;
 
         #endregion
 
@@ -24,7 +25,7 @@ namespace Amazon.CloudDrive.UI.ReleaseNotesWindow
 
         public ReleaseNotesWindowService([NotNull] Mutable<ICustomerSettings> customerSettings,
             [NotNull] IAppInfo appInfo, [NotNull] ILocalization localization, [NotNull] IDialogService dialogService,
-            [NotNull] IEventService eventService, [NotNull] ILogger logger) : base(dialogService, eventService)
+            [NotNull] IEventService eventService, [NotNull] ILogger logger, [NotNull] IAppSettings appSettings) : base(dialogService, eventService)
         {
             if (customerSettings == null)
             {
@@ -60,6 +61,7 @@ namespace Amazon.CloudDrive.UI.ReleaseNotesWindow
             _appInfo = appInfo;
             _localization = localization;
             _logger = logger;
+            _appSettings = appSettings;
         }
 
         #endregion
@@ -72,7 +74,7 @@ namespace Amazon.CloudDrive.UI.ReleaseNotesWindow
             // showing the window again reuses the open one.
             if (WindowController == null && ViewController == null && ViewModel == null)
             {
-                ViewModel = new ReleaseNotesViewModel(_customerSettings, _appInfo, _localization, _logger);
+                ViewModel = new ReleaseNotesViewModel(_customerSettings, _appInfo, _localization, _logger, _appSettings);
                 ViewController = new ReleaseNotesViewController(ViewModel, EventService);
                 WindowController = new NSWindowController
                 {

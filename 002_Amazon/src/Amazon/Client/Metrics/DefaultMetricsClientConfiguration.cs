@@ -11,5 +11,6 @@ namespace Amazon.Client.Metrics {
         public int MaxMetricBatchOpenTimeInMinutes => 30;
         public int MinMetricBatchUploadIntervalInSeconds => 3600;
         public int MaxMetricBatchExpirationTimeInDays => 7;
+        public string MetricBatchEndPoint => Constants.DMSMetricBatchEndPoint;
     }
 }

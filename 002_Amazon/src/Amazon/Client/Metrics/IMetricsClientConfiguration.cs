@@ -40,5 +40,10 @@ namespace Amazon.Client.Metrics
         /// logic is run. Measured in days.
         /// </summary>
         int MaxMetricBatchExpirationTimeInDays { get; }
+
+        /// <summary>
+        /// URL the metric batches are posted to.
+        /// </summary>
+        string MetricBatchEndPoint { get; }
     }
 }

@@ -75,7 +75,7 @@ namespace Amazon.Client.Metrics {
                 feedbackProvider);
 
             // The HttpClient is created here and held by the uploader for the service's lifetime.
-            MetricBatchUploader metricBatchUploader = new(new HttpClient(), fileSystem, deviceInfoManager, feedbackProvider);
+            MetricBatchUploader metricBatchUploader = new(new HttpClient(), fileSystem, deviceInfoManager, feedbackProvider, metricsClientConfiguration);
 
             TickTockTimer timer = new();
             // No minimum level is set, so Serilog's Information default applies. Events fired

@@ -7,7 +7,6 @@ using Amazon.Auth.Map;
 using Amazon.CloudDrive;
 using IAppInfo = Amazon.CloudDrive.IAppInfo;
 using Amazon.CloudDrive.Diagnostics;
-using IAppInfo = Amazon.CloudDrive.IAppInfo;
 using JetBrains.Annotations;
 
 
@@ -20,7 +19,7 @@ namespace Amazon.Diagnostics.Spectator.Shared
     public abstract class DetUploader : ILogUploader
     {
         /// <summary>The BaseAddress which overrides the one provided from the server</summary>
-        public const string BaseAddress = @"https://det-logs.example/DeviceEventProxy/DETLogServlet";
+        public string BaseAddress => $"{_appSettings.DetLogsUrl}/DeviceEventProxy/DETLogServlet";
 
         public const char UnixNewLine = '\n';
 
@@ -32,6 +31,7 @@ namespace Amazon.Diagnostics.Spectator.Shared
         private readonly IAppInfo _appInfo;
         private readonly HttpClient _httpClient;
         private readonly INetworkDetector _detector;
+        private readonly IAppSettings _appSettings;
 
         /// <summary>Content-Type header for this uploader's upload request.</summary>
         private readonly String _contentType;
@@ -43,12 +43,14 @@ namespace Amazon.Diagnostics.Spectator.Shared
             HttpClient httpClient,
             IAppInfo appInfo,
             INetworkDetector detector,
+            IAppSettings appSettings,
             string contentType,
             string uploadTag = "")
         {
             _httpClient = httpClient;
             _appInfo = appInfo;
             _detector = detector;
+            _appSettings = appSettings;
             _contentType = contentType;
             _uploadTag = uploadTag;
         }

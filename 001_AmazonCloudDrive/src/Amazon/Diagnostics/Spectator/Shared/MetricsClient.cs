@@ -16,7 +16,7 @@ namespace Amazon.Diagnostics.Spectator.Shared
     {
         private readonly IAppSettings _appSettings;
         public CrashReportUploader(HttpClient httpClient, IAppInfo appInfo,
-            INetworkDetector detector, IAppSettings appSettings) : base(httpClient, appInfo, detector,
+            INetworkDetector detector, IAppSettings appSettings) : base(httpClient, appInfo, detector, appSettings,
             "CrashReport", "crash")
         {
             // These checks run only after the base constructor has already received the arguments.
@@ -58,8 +58,8 @@ namespace Amazon.Diagnostics.Spectator.Shared
     [ExcludeFromCodeCoverage]
     public class KindleLogFormat10Uploader : DetUploader
     {
-        public KindleLogFormat10Uploader(HttpClient httpClient, IAppInfo appInfo, INetworkDetector detector)
-            : base(httpClient, appInfo, detector, "KindleLogFormat-1.0", "metrics")
+        public KindleLogFormat10Uploader(HttpClient httpClient, IAppInfo appInfo, INetworkDetector detector, IAppSettings appSettings)
+            : base(httpClient, appInfo, detector, appSettings, "KindleLogFormat-1.0", "metrics")
         {
             if (httpClient == null) throw new ArgumentNullException(nameof(httpClient));
             if (appInfo == null) throw new ArgumentNullException(nameof(appInfo));
@@ -95,8 +95,8 @@ namespace Amazon.Diagnostics.Spectator.Shared
     [ExcludeFromCodeCoverage]
     public class LogUploader : DetUploader
     {
-        public LogUploader(HttpClient httpClient, IAppInfo appInfo, INetworkDetector detector)
-            : base(httpClient, appInfo, detector, "Logs", "log")
+        public LogUploader(HttpClient httpClient, IAppInfo appInfo, INetworkDetector detector, IAppSettings appSettings)
+            : base(httpClient, appInfo, detector, appSettings, "Logs", "log")
         {
             if (httpClient == null) throw new ArgumentNullException(nameof(httpClient));
             if (appInfo == null) throw new ArgumentNullException(nameof(appInfo));
@@ -111,8 +111,8 @@ namespace Amazon.Diagnostics.Spectator.Shared
         /// <summary>
         /// Passes the same "Logs" argument as LogUploader. Only the "report" argument differs.
         /// </summary>
-        public XrayReportUploader(HttpClient httpClient, IAppInfo appInfo, INetworkDetector detector)
-            : base(httpClient, appInfo, detector, "Logs",
+        public XrayReportUploader(HttpClient httpClient, IAppInfo appInfo, INetworkDetector detector, IAppSettings appSettings)
+            : base(httpClient, appInfo, detector, appSettings, "Logs",
                 "report")
         {
             if (httpClient == null) throw new ArgumentNullException(nameof(httpClient));

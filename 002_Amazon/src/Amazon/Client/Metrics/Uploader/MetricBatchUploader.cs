@@ -21,18 +21,21 @@ namespace Amazon.Client.Metrics.Uploader
         private readonly IFileSystem _fileSystem;
         private readonly DeviceInfoManager _deviceInfoManager;
         private readonly IFeedbackProvider _feedbackProvider;
+        private readonly IMetricsClientConfiguration _configuration;
 
         private const string StaticCredentialHeader = "x-credential-token";
         private const string ContentTypeValue = "application/json";
 
         private readonly Dictionary<string, string> _metaDataDictionary;
 
-        public MetricBatchUploader(HttpClient httpClient, IFileSystem fileSystem, DeviceInfoManager deviceInfoManager, IFeedbackProvider feedbackProvider)
+        public MetricBatchUploader(HttpClient httpClient, IFileSystem fileSystem, DeviceInfoManager deviceInfoManager, IFeedbackProvider feedbackProvider,
+            IMetricsClientConfiguration configuration)
         {
             _httpClient = httpClient;
             _fileSystem = fileSystem;
             _deviceInfoManager = deviceInfoManager;
             _feedbackProvider = feedbackProvider;
+            _configuration = configuration;
 
             // Built once per uploader, so later changes to these device values are not picked up
             // by this instance.
@@ -115,7 +118,7 @@ namespace Amazon.Client.Metrics.Uploader
 
                 var request = new HttpRequestMessage(
                     HttpMethod.Post,
-                    new Uri(Constants.DMSMetricBatchEndPoint));
+                    new Uri(_configuration.MetricBatchEndPoint));
 
                 // Copies the bytes out, so the request content outlives the disposed memory
                 // stream.
