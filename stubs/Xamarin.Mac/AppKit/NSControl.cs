@@ -244,6 +244,7 @@ namespace AppKit
         public NSTextField(NSCoder coder) : base(coder) { }
 
         internal override NSCell CreateCell() => new NSTextFieldCell();
+        public virtual string PlaceholderString { get; set; }
 
         public virtual bool Editable { get; set; } = true;
         public virtual bool Selectable { get; set; } = true;
