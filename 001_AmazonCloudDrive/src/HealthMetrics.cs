@@ -265,6 +265,13 @@ namespace Amazon.CloudDrive
          UnknownCompletingStatusReceived
       }
 
+      public enum Failure
+      {
+         CloudUploadExceptionCreateFileResponseException,
+         CloudUploadExceptionOverwriteFileResponseException,
+         CloudUploadExceptionUploadFileResponseException
+      }
+
       public enum HomeTab
       {
          Click,

@@ -68,6 +68,8 @@ namespace Amazon.CloudDrive
         int CloudDriveServiceUploadTimeoutInSeconds { get; }
         int CloudDriveServiceUploadMinTransferBytesPerSecond { get; }
         int MaxConsecutiveSlowUploadEvents { get; }
+        int CloudDriveServiceUploadMaxRetries { get; }
+        System.TimeSpan MonitorTransferMetricsBuffer { get; }
         int SendCrashLogsTimeInSeconds { get; }
         int CloudDriveNetworkTimeoutInSeconds { get; }
         int FolderScannerRescanIntervalInSeconds { get; }

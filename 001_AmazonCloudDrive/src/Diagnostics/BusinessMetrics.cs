@@ -200,5 +200,7 @@ namespace Amazon.CloudDrive.Diagnostics
     MultipartUploadsMediumCompletedTime = 185,
     MultipartUploadsLargeCompletingTime = 186,
     MultipartUploadsLargeCompletedTime = 187,
+    MultipartUploadsSuccesfulCount = 188,
+    MultipartUploads5GBSuccesfulCount = 189,
   }
 }

@@ -33,6 +33,20 @@ namespace Amazon.CloudDrive.Helpers
         }
 
         /// <summary>
+        /// Cancels the given source when canceled, and raises <see cref="Timedout"/> when reads stall for timeoutInSeconds or stay slow.
+        /// </summary>
+        public CancellableStream( Stream innerStream, CancellationTokenSource cancellationTokenSource, int timeoutInSeconds )
+            : this( innerStream, cancellationTokenSource )
+        {
+            _timeout = this.SlidingReadTimeout( TimeSpan.FromSeconds( timeoutInSeconds ), onTimeout: ( s, reason ) => Timedout?.Invoke( s, reason ) );
+        }
+
+        /// <summary>
+        /// Fires when reads time out or the transfer is too slow.
+        /// </summary>
+        public event EventHandler<ObservableStreamTimeoutReason> Timedout;
+
+        /// <summary>
         /// Fires when stream is canceled.
         /// </summary>
         public IObservable<Unit> OnCancel => _onCancel;
@@ -51,6 +65,7 @@ namespace Amazon.CloudDrive.Helpers
             // The base stream is disposed first; after that, the disposed flag makes further
             // operations throw OperationCanceledException.
             base.Dispose( disposing );
+            _timeout?.Dispose();
             lock ( _disposeLock )
             {
                 // Dispose may run more than once, but the token source is disposed only once.
@@ -317,6 +332,8 @@ namespace Amazon.CloudDrive.Helpers
         /// True if disposed.
         /// </summary>
         private bool _disposed;
+
+        private readonly IDisposable _timeout;
 
         /// <summary>
         /// Lock for checking disposed.

@@ -50,11 +50,40 @@ namespace Amazon.CloudDrive.Helpers
 			_hashOnlyOnce = hashOnlyOnce;
 		}
 
-		public byte[] Crc32Hash { get; private set; }
+		/// <summary>
+		/// A write-only sink: what is written is hashed and dropped; the hashes are finished when first read.
+		/// </summary>
+		public HashStream() : this(Stream.Null, false)
+		{
+			_sink = true;
+		}
 
-		public byte[] Md5Hash { get; private set; }
+		private readonly bool _sink;
+		private byte[] _crc32Hash;
+		private byte[] _md5Hash;
 
-		protected bool StreamHashed => Crc32Hash != null && Md5Hash != null;
+		public byte[] Crc32Hash { get { EndSink(); return _crc32Hash; } private set { _crc32Hash = value; } }
+
+		public byte[] Md5Hash { get { EndSink(); return _md5Hash; } private set { _md5Hash = value; } }
+
+		protected bool StreamHashed => _crc32Hash != null && _md5Hash != null;
+
+		private void EndSink()
+		{
+			if (!_sink || _md5 == null)
+			{
+				return;
+			}
+
+			_md5.TransformFinalBlock(Array.Empty<byte>(), 0, 0);
+			_crc32.TransformFinalBlock(Array.Empty<byte>(), 0, 0);
+			_md5Hash = _md5.Hash;
+			_crc32Hash = _crc32.Hash;
+			_md5.Dispose();
+			_crc32.Dispose();
+			_md5 = null;
+			_crc32 = null;
+		}
 
 		protected bool NeedToHashStream => !StreamHashed || !_hashOnlyOnce;
 
@@ -224,7 +253,7 @@ namespace Amazon.CloudDrive.Helpers
 		/// <param name="bytesRead">The number of bytes processed by the last operation.</param>
 		private void TryEnd(int bytesRead)
 		{
-			if (_endOfFileReached)
+			if (_endOfFileReached || _sink)
 			{
 				return;
 			}

@@ -26,6 +26,12 @@ namespace Amazon.CloudDrive.Helpers
 			_pathName = pathName;
 		}
 
+		/// <summary>The completed event of this stream's transfer.</summary>
+		public IObservable<TCompletedEvent> CompletedObservable => this.TransferCompleted<TCompletedEvent>(_pathName);
+
+		/// <summary>The speed events of this stream's transfer.</summary>
+		public IObservable<TSpeedEvent> SpeedObservable => this.TransferSpeed<TSpeedEvent>(pathName: _pathName);
+
 		void TryStart()
 		{
 			if(_started)

@@ -211,6 +211,15 @@ namespace Amazon.CloudDrive.Infrastructure
         public int MaxConsecutiveSlowUploadEvents => _db.AutoGet(5);
 
         [UsedImplicitly]
+        public int CloudDriveServiceUploadMaxRetries => _db.AutoGet(3);
+
+        /// <summary>
+        /// Period over which download speed events are gathered before they are published together.
+        /// </summary>
+        [UsedImplicitly]
+        public TimeSpan MonitorTransferMetricsBuffer => _db.AutoGet(TimeSpan.FromSeconds(1));
+
+        [UsedImplicitly]
         public int CloudDriveServiceDownloadNetworkBuffer => _db.AutoGet(Convert.ToInt32((long)4.Kibibytes()));
 
         [UsedImplicitly]

@@ -379,7 +379,7 @@ namespace Amazon.CloudDrive.Infrastructure
                     return false;
                 }
 
-                path = path.GetParentPath();
+                path = PathEx.GetParentPath(path);
             }
             return true;
         }

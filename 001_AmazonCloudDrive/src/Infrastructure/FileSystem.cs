@@ -124,6 +124,9 @@ namespace Amazon.CloudDrive.Infrastructure
             return stream;
         }
 
+        public Stream OpenFileStream(string path, FileAccess access, FileMode mode, FileShare share, int bufferSize) =>
+            new FileStream(path, mode, access, share, bufferSize);
+
         public int Count(string path, SearchOption option = SearchOption.AllDirectories, bool files = true, bool folders = true, bool excludeHidden = true)
         {
             // The directory key is prefetched only when the caller filters by kind. With both
@@ -485,7 +488,7 @@ namespace Amazon.CloudDrive.Infrastructure
                 var pathIsFolder = pathAttributes.HasFlag(FileAttributes.Directory);
                 // For a file, its parent folder is opened instead. If there is no parent, an empty
                 // path is passed.
-                path = pathIsFolder ? path : path.GetParentPath() ?? string.Empty;
+                path = pathIsFolder ? path : PathEx.GetParentPath(path) ?? string.Empty;
                 NSWorkspace.SharedWorkspace.OpenFile(path);
             }
             catch (Exception ex)

@@ -22,6 +22,11 @@ namespace Amazon.CloudDrive.Services
                 ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.Collections.Generic.IEnumerable`1<Amazon.CloudDrive.Services.ChangeIndicator> Amazon.CloudDrive.Services.ChangeIndicatorExtensions::SetFlagsToList(Amazon.CloudDrive.Services.ChangeIndicator)' is null.");
         }
 
+        public static bool IsChangeIndicatorNone(this ChangeIndicator change)
+        {
+            return change == ChangeIndicator.None;
+        }
+
         /// <summary>
         /// Read once from the enum and evaluated lazily on each call.
         /// </summary>

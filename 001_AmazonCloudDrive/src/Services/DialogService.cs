@@ -10,11 +10,12 @@ using AppKit;
 using Foundation;
 using ObjCRuntime;
 using Splat;
-using Environment = App.Environment;
 using IAppShutdown = Amazon.CloudDrive.IAppShutdown;
 
 namespace Amazon.CloudDrive.Services
 {
+    using static Amazon.CloudDrive.App;
+
     /// <summary>
     /// Shows native open panels and alerts. Methods that build UI marshal onto the main thread,
     /// except the file and file-and-folder pickers, which call RunModal on the caller's thread.

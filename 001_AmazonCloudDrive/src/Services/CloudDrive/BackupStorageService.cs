@@ -188,8 +188,8 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                     // Status is fixed before the upload so the ignored-exception handlers can
                     // override it. Every other exception propagates with no result.
                     var status = record.IsMultipartUpload(_appSettings.MultipartUploadMinSizeInBytes)
-                        ? TransferStatus.MultipartUploading
-                        : TransferStatus.Uploading;
+                        ? TransferStatus.MultipartUploadCompleting
+                        : TransferStatus.Completed;
                     try
                     {
                         node = await UploadFile(record, hashStream, cancellationToken, allowOverwrite, enforceContentVersion, previousContentVersion).ConfigureAwait(false);
@@ -197,11 +197,11 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                     catch (FileIgnoredException exception)
                     {
                         // A file ignored while a resumable upload is completing still counts as
-                        // Uploading, because the exception carries the node.
+                        // Completed, because the exception carries the node.
                         node = exception.Node;
                         status = record.RetryReason == RetryReason.ResumableCompleting
-                            ? TransferStatus.Uploading
-                            : TransferStatus.IgnoredNotWritable;
+                            ? TransferStatus.Completed
+                            : TransferStatus.Ignored;
                     }
                     catch (FileIgnoredForPotientialDuplicationException)
                     {

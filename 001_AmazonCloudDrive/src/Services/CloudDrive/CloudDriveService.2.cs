@@ -232,7 +232,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                     ex.Data.Add(DiagnosticsReport.CloudDriveClientSideId, localId);
                     cancellationToken.TrackSentry(Result.UploadRequestFailed, ex, props);
                     App.AddHealthMetric(HealthMetrics.Failure.CloudUploadExceptionCreateFileResponseException,
-                        1, response.StatusCode, nameof(CreateFile));
+                        1, $"{response.StatusCode} {nameof(CreateFile)}");
                 }
                 
                 return cloudNode;
@@ -290,7 +290,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                             response.StatusCode.ToString(), response.AmazonRequestId, response.Error);
                         cancellationToken.TrackSentry(Result.UploadRequestFailed, ex, props);
                         App.AddHealthMetric(HealthMetrics.Failure.CloudUploadExceptionUploadFileResponseException, 1,
-                            response.ErrorType, method, request.Method, request.RequestUri);
+                            $"{response.ErrorType} {method} {request.Method} {request.RequestUri}");
                     }
                     else
                     {
@@ -362,7 +362,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                             response.StatusCode.ToString(), response.AmazonRequestId, response.Error);
                         cancellationToken.TrackSentry(Result.UploadRequestFailed, ex, props);
                         App.AddHealthMetric(HealthMetrics.Failure.CloudUploadExceptionUploadFileResponseException, 1,
-                            response.ErrorType, method, request.Method, request.RequestUri);
+                            $"{response.ErrorType} {method} {request.Method} {request.RequestUri}");
                     }
                     else
                     {
@@ -430,7 +430,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                     {
                         var ex = new CloudUploadException(ExceptionType.UploadRequestFailed, response.StatusCode.ToString(), response.AmazonRequestId, response.Error);;
                         cancellationToken.TrackSentry(Result.UploadRequestFailed, ex, props);
-                        App.AddHealthMetric(HealthMetrics.Failure.CloudUploadExceptionOverwriteFileResponseException, 1, response.ErrorType, method, request.Method, request.RequestUri);
+                        App.AddHealthMetric(HealthMetrics.Failure.CloudUploadExceptionOverwriteFileResponseException, 1, $"{response.ErrorType} {method} {request.Method} {request.RequestUri}");
                     }
                     else
                     {

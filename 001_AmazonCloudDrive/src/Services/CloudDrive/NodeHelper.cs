@@ -5,6 +5,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
     using CloudDrive.Model;
     using FilesSync.Model;
     using JetBrains.Annotations;
+    using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
     public static class NodeHelper
     {

@@ -197,7 +197,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                     // separate pivot, so that slow estimates do not skew the normal timing
                     // numbers.
                     bool outlier = folderStats.QueryRunTimeInMilliseconds > outlierBoundary;
-                    App.AddHealthMetricWithPivot(HealthMetrics.DownloadPicker.FolderStatsQueryTime, outlier ? Pivots.DownloadPicker.GreaterThanBoundary : Pivots.DownloadPicker.LessThanBoundary, folderStats.QueryRunTimeInMilliseconds);
+                    App.AddHealthMetricWithPivot(HealthMetrics.DownloadPicker.FolderStatsQueryTime, outlier ? Pivots.DownloadPicker.Timeout : Pivots.DownloadPicker.Success, folderStats.QueryRunTimeInMilliseconds);
                 }
 
                 // These either get updated via the cache or the old values are kept, none will ever be null.
@@ -650,7 +650,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                 }
                 while (!string.IsNullOrWhiteSpace(nextToken));
             
-                App.AddHealthMetric(HealthMetrics.Nodes.ListChildren, new Dictionary<string, long>
+                App.AddHealthMetric(nameof(HealthMetrics.CloudDriveService.ListChildren), new Dictionary<string, long>
                 {
                     {ForceLoadFromNetwork.ToString(), 1}
                 });
@@ -701,7 +701,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 
                 children = listChildrenResponse.Data.Count;
                 App.AddHealthMetric(
-                    HealthMetrics.Nodes.ListChildren,
+                    nameof(HealthMetrics.CloudDriveService.ListChildren),
                     new Dictionary<string, long>
                     {
                         {ForceLoadFromNetwork.ToString(), 1}

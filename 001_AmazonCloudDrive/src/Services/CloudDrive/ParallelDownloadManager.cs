@@ -217,7 +217,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                             .Subscribe(OnCompletedReceived),
                         downloadStream.SpeedObservable
                             .Buffer(_appSettings.MonitorTransferMetricsBuffer)
-                            .ObserveOn(App.ThreadPoolThreadScheduler)
+                            .ObserveOn(ReactiveUI.RxApp.TaskpoolScheduler)
                             .Subscribe(OnSpeedReceived)
                     );
 
@@ -238,9 +238,9 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 
                             // This subscription is not added to the composite disposable; it ends
                             // when the part stream completes or is disposed.
-                            limitedPartStream.SpeedObservable
+                            limitedPartStream.TransferSpeed<TSpeedEvent>()
                                 .Buffer(_appSettings.MonitorTransferMetricsBuffer)
-                                .ObserveOn(App.ThreadPoolThreadScheduler)
+                                .ObserveOn(ReactiveUI.RxApp.TaskpoolScheduler)
                                 .Subscribe(OnSpeedReceived);
 
                             LimitedDownloadPartRequest request =

@@ -28,4 +28,14 @@ namespace Amazon.CloudDrive.Services.CloudDrive
         {
         }
     }
+
+    /// <summary>
+    /// A pending node is still completing on the service; the upload is to be retried later.
+    /// </summary>
+    public class PendingNodeRetryLaterException : Exception
+    {
+        public PendingNodeRetryLaterException(string message = null) : base(message)
+        {
+        }
+    }
 }

@@ -12,6 +12,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
     using System.Threading;
     using System.Threading.Tasks;
     using NullGuard;
+    using AllowNullAttribute = NullGuard.AllowNullAttribute;
 
     /// <summary>
     /// Every member of the class has the same shape: reject null required arguments, then hand a

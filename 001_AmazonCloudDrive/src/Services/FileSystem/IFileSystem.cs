@@ -67,6 +67,8 @@ namespace Amazon.CloudDrive.Services.FileSystem
         /// <returns></returns>
         Stream DownloadStream(string path, long? length = null);
 
+        Stream OpenFileStream(string path, FileAccess access, FileMode mode, FileShare share, int bufferSize);
+
         /// <summary>
         /// Iterates through the path and provides the counts of folders and files.
         /// </summary>

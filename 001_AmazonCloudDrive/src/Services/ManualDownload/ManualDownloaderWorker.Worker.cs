@@ -26,7 +26,7 @@ using Serilog.Events;
 
 namespace Amazon.CloudDrive.Services.ManualDownload
 {
-    public class ManualDownloaderWorker : RunLoopWorker, IManualDownloadService, IDisposable
+    public class ManualDownloaderWorker : RunLoopWorker, IPausableWorker, IManualDownloadService, IDisposable
     {
         readonly ManualDownloadCommand _command;
         readonly ICustomerSettings _customerSettings;

@@ -53,6 +53,39 @@ namespace Amazon.CloudDrive.Services.MultipartUpload
         private ConcurrentDictionary<string, int> _retriesCountMap;
         private ConcurrentDictionary<string, DateTimeOffset> _checkStartTimeMap;
 
+        public CheckProgressWorker(
+            IAppSettings appSettings,
+            TickTockTimer timer,
+            ILogger logger,
+            IManualUploadDatabase manualUploadDatabase,
+            ICheckProgressService checkProgressService,
+            IClock clock,
+            ICloudDriveDatabase cloudDriveDatabase,
+            ISchedulers schedulers,
+            IMultipartDatabase multipartDatabase,
+            INodeService nodeService,
+            IObservable<ITransferEvent> transferEventService)
+            : base(appSettings, timer, logger)
+        {
+            _manualUploadDatabase = manualUploadDatabase;
+            _checkProgressService = checkProgressService;
+            _clock = clock;
+            _cloudDriveDatabase = cloudDriveDatabase;
+            _schedulers = schedulers;
+            _multipartDatabase = multipartDatabase;
+            _nodeService = nodeService;
+            _scope = new CompositeDisposable();
+            _pollingEvent = new AutoResetEvent(false);
+            _backoffStrategy = new ExponentialBackoffStrategy(
+                () => appSettings.CheckProgressMinRetriesBeforeBackoff,
+                () => appSettings.CheckProgressBackoffFactor,
+                () => TimeSpan.FromMilliseconds(appSettings.CheckProgressMinBackOffMilliseconds),
+                () => TimeSpan.FromMilliseconds(appSettings.CheckProgressMaxBackOffMilliseconds));
+            _retriesCountMap = new ConcurrentDictionary<string, int>();
+            _checkStartTimeMap = new ConcurrentDictionary<string, DateTimeOffset>();
+            WireEvents(transferEventService);
+        }
+
         private void WireEvents(IObservable<ITransferEvent> transferEventService)
         {
             // Sampling at two seconds turns a burst of completing events into at most one wake-up
@@ -218,7 +251,7 @@ namespace Amazon.CloudDrive.Services.MultipartUpload
                     transferStatus = TransferStatus.Errored;
                     // A failure reason that is missing or does not parse falls back to
                     // MultipartUploadUnknown.
-                    if (failureReason == null || !failureReason.TryParseErrorType(out transferError))
+                    if (failureReason == null || !ExceptionExtensions.TryParseErrorType(failureReason, out transferError))
                     {
                         Logger.Warning($"Unknown completion error {failureReason}");
                         transferError = TransferError.MultipartUploadUnknown;
@@ -291,8 +324,8 @@ namespace Amazon.CloudDrive.Services.MultipartUpload
             if (uploadStatus != MultipartUploadStatus.Succeeded)
             {
                 App.AddHealthMetric(HealthMetrics.MultipartUploads.CompletingFailed, 1,
-                    $"{completingRecord.Path.ObfuscatePath()}");
-                App.AddBusinessMetric(BusinessMetrics.MultipartUploadsFailed, 1, dataType: contentType);
+                    $"{PathEx.ObfuscatePath(completingRecord.Path)}");
+                App.AddBusinessMetric(BusinessMetrics.MultipartUploadsFailed, 1, eventTag: contentType);
                 return;
             }
 
@@ -307,7 +340,7 @@ namespace Amazon.CloudDrive.Services.MultipartUpload
             // The pivot thresholds are 52428800 bytes (50 MiB) and 5368709120 bytes (5 GiB).
             var pivot = completingRecord.GetPivotNameByFileSize(52428800L, 5368709120L);
             App.AddHealthMetric(completingRecord.GetTransferHealthMetricName(), multipartMetrics,
-                $"{completingRecord.Path.ObfuscatePath()}", LogEventLevel.Information, new Enum[] { pivot });
+                $"{PathEx.ObfuscatePath(completingRecord.Path)}", LogEventLevel.Information, new Enum[] { pivot });
             var multipartUploadType = completingRecord.GetTransferHealthMetricName();
             // A size of exactly 5368709120 bytes (5 GiB) still counts toward the non-5GB metrics,
             // because the test is <=.
@@ -315,13 +348,13 @@ namespace Amazon.CloudDrive.Services.MultipartUpload
                 ? BusinessMetrics.MultipartUploadsSuccesfulCount
                 : BusinessMetrics.MultipartUploads5GBSuccesfulCount;
             var multipartBusinessMetricsTime = completingRecord.Size <= 5368709120L
-                ? BusinessMetrics.MultipartUploadsSuccesfulTimeInMs
-                : BusinessMetrics.MultipartUploads5GBSuccesfulTimeInMs;
-            App.AddHealthMetric(HealthMetrics.MultipartUploads.Completed, 1, completingRecord.Path.ObfuscatePath());
-            App.AddBusinessMetric(multipartBusinessMetrics, 1, dataType: contentType, subMetricName: multipartUploadType);
+                ? BusinessMetrics.MultipartUploadsMediumCompletedTime
+                : BusinessMetrics.MultipartUploadsLargeCompletedTime;
+            App.AddHealthMetric(HealthMetrics.MultipartUploads.Completed, 1, PathEx.ObfuscatePath(completingRecord.Path));
+            App.AddBusinessMetric(multipartBusinessMetrics, 1, eventTag: contentType, pageName: multipartUploadType);
             App.AddBusinessMetric(multipartBusinessMetricsTime, timeInMilliseconds,
-                dataType: contentType, subMetricName: multipartUploadType);
-            App.AddBusinessMetric(BusinessMetrics.MultipartUploadsCompleted, 1, dataType: contentType);
+                eventTag: contentType, pageName: multipartUploadType);
+            App.AddBusinessMetric(BusinessMetrics.MultipartUploadsCompleted, 1, eventTag: contentType);
         }
 
         /// <summary>

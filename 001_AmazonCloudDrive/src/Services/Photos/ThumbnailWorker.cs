@@ -495,7 +495,7 @@ namespace Amazon.CloudDrive.Services.Photos
             _timerSubscription = _timer.TickEvery(
                 () => TimeSpan.FromDays(_appSettings.DeleteThumbnailsInDays),
                 dto => Task.Run(() => DeleteExpiredThumbnails(Constants.ThumbnailPath, _appSettings.DeleteThumbnailsInDays)).ObserveFaults(),
-                timeAtStart: null
+                lastRefreshed: null
             );
 
             // Start timer for periodical This Day thumbnail deletion
@@ -504,7 +504,7 @@ namespace Amazon.CloudDrive.Services.Photos
             _thisDayTimerSubscription = _timer.TickEvery(
                 () => TimeSpan.FromDays(_appSettings.DeleteThumbnailsInDays),
                 dto => Task.Run(() => DeleteExpiredThumbnails(Constants.ThisDayThumbnailPath, _appSettings.DeleteThisDayThumbnailsInDays)).ObserveFaults(),
-                timeAtStart: null
+                lastRefreshed: null
             );
 
             return Task.FromResult(true) ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.Threading.Tasks.Task`1<System.Boolean> Amazon.CloudDrive.Services.Photos.ThumbnailWorker::Start()' is null.");

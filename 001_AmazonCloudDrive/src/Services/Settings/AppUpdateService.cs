@@ -72,7 +72,7 @@ namespace Amazon.CloudDrive.Services.Settings
             // Strict less-than: a device whose value equals the threshold is not eligible.
             var eligibilityResult = dialUpStart < settings.DialUpValue;
 
-            var result = eligibilityResult ? HealthMetrics.Updater.EligibilityCheckSucceeded : HealthMetrics.Updater.EligibilityCheckFailed;
+            var result = eligibilityResult ? HealthMetrics.Updater.CustomerEligible : HealthMetrics.Updater.CustomerIneligible;
             // Both outcomes are recorded, pivoted by where the settings came from.
             App.AddHealthMetricWithPivot(result, settings.Source);
             return eligibilityResult;

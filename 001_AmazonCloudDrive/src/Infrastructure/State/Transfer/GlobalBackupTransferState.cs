@@ -407,7 +407,7 @@ namespace Amazon.CloudDrive.Infrastructure.State.Transfer
 					return null;
 				}
 
-				scheduledBackupTransferState = new ScheduledBackupTransferState(id, record.LocalPath.ObfuscatePath(),
+				scheduledBackupTransferState = new ScheduledBackupTransferState(id, PathEx.ObfuscatePath(record.LocalPath),
 					record.IsPaused, record.ErrorCode);
 				// The Create change is published inside the lock, so subscribers run while the
 				// lock is held and must not block on it.

@@ -5,6 +5,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive.Model
     using System;
     using System.Diagnostics.CodeAnalysis;
     using JetBrains.Annotations;
+    using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
     using UI.AlbumPicker;
 
     #endregion

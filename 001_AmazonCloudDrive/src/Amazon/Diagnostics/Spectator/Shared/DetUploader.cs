@@ -7,7 +7,6 @@ using Amazon.Auth.Map;
 using Amazon.CloudDrive;
 using IAppInfo = Amazon.CloudDrive.IAppInfo;
 using Amazon.CloudDrive.Diagnostics;
-using IAppInfo = Amazon.CloudDrive.IAppInfo;
 using JetBrains.Annotations;
 
 
