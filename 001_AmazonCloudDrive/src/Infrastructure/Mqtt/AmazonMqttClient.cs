@@ -49,6 +49,22 @@ namespace Amazon.CloudDrive.Infrastructure.Mqtt
         private Subject<byte[]> _messageSubject;
         private Subject<bool> _connectionLostSubject;
 
+        /// <summary>
+        /// Resolved through a Func&lt;Uri, IMqttClient&gt; factory; the broker address comes from the register response.
+        /// </summary>
+        public AmazonMqttClient(Uri uri, ILogger logger, IAppSettings appSettings, INetworkDetector network, ILocalization localization)
+        {
+            _logger = logger;
+            _appSettings = appSettings;
+            _network = network;
+            _localization = localization;
+            _requests = new Dictionary<ushort, TaskCompletionSource<bool>>();
+            _requestsLock = new object();
+            _messageSubject = new Subject<byte[]>();
+            _connectionLostSubject = new Subject<bool>();
+            _client = new MqttClient(new WebSocketMqttNetworkChannel(uri.ToString(), logger));
+        }
+
         private static void WriteTrace([CanBeNull] string format, [CanBeNull] params object[] args)
         {
             // A null format or args is skipped because string.Format would throw on it.

@@ -20,6 +20,15 @@ namespace Amazon.CloudDrive.Services.MultipartUpload
         private readonly IBackoffStrategy _fixedDelayBackoffStrategy;
         private readonly int _maxRetries;
 
+        public RetriableMultipartUploadService(MultipartUploadService multipartUploadService, IAppSettings appSettings, ILogger logger, Amazon.Auth.Map.INetworkDetector network, IAppStatus appStatus)
+            : base(appSettings, logger, network, appStatus)
+        {
+            _multipartUploadService = multipartUploadService;
+            _logger = logger;
+            _fixedDelayBackoffStrategy = new FixedDelayBackoffStrategy(() => TimeSpan.FromMilliseconds(appSettings.MultipartUploadRetryFixedDelayInMilliseconds));
+            _maxRetries = appSettings.MultipartUploadMaxRetries;
+        }
+
         /// <summary>
         ///     Calls Drive Multipart Upload API to initiate a new multipart file upload
         /// </summary>
