@@ -102,7 +102,7 @@ namespace Amazon.CloudDrive.UI
             var enabledSchedules = _schedulesManager.ListSchedules();
             // Every schedule returned is checked, regardless of its state; an empty list means no
             // overlap.
-            return enabledSchedules.Any(x => localPath.IsOverlappingFolder(x.LocalPath));
+            return enabledSchedules.Any(x => PathEx.IsOverlappingFolder(localPath, x.LocalPath));
         }
 
         private bool IsRestrictedFolder(string localPath)
