@@ -159,7 +159,8 @@ namespace AppKit
 
         public virtual NSObject Identifier { get; set; }
         public virtual string Label { get; set; } = string.Empty;
-        public virtual NSView View { get; set; }
+        NSView view;
+        public virtual NSView View { get => view ??= new NSView(); set => view = value; }
         public virtual NSViewController ViewController { get; set; }
     }
 

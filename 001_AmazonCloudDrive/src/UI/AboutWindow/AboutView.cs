@@ -1,3 +1,4 @@
+using Amazon.CloudDrive.Extensions;
 using System;
 using System.Linq;
 using AppKit;

@@ -94,6 +94,11 @@ namespace Amazon.CloudDrive.UI.Controls
             Initialize();
         }
 
+        public BaseDriveButton(NSCoder coder) : base(coder)
+        {
+            Initialize();
+        }
+
         private void Initialize()
         {
             TranslatesAutoresizingMaskIntoConstraints = false;

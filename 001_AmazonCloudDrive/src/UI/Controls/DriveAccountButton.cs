@@ -36,6 +36,12 @@ namespace Amazon.CloudDrive.UI.Controls
                                             });
 
 
+        public DriveAccountButton(DriveWindowViewModel viewModel)
+        {
+            _viewModel = viewModel;
+            Initialize();
+        }
+
         public float OuterPadding { get; set; }
         public float ContentPadding { get; set; }
         public float FontSize { get; set; }

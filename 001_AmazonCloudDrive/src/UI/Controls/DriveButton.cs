@@ -188,6 +188,10 @@ namespace Amazon.CloudDrive.UI.Controls {
 			TranslatesAutoresizingMaskIntoConstraints = false;
 		}
 
+		public DriveButton(NSCoder coder) : base(coder) {
+			TranslatesAutoresizingMaskIntoConstraints = false;
+		}
+
 		public DriveButton(IntPtr handle) : base(handle) {
 			TranslatesAutoresizingMaskIntoConstraints = false;
 		}
