@@ -1,0 +1,77 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Http;
+using System.Runtime.CompilerServices;
+using Xunit;
+
+// The app keeps process-wide state (App, Constants built from $HOME): tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SolraBex.Tests
+{
+    /// <summary>
+    /// Runs before any test: a fresh $HOME (Constants reads it once) and the native stand-in for the
+    /// macOS libraries the app calls.
+    /// </summary>
+    internal static class TestEnvironment
+    {
+        public static readonly string Home = Path.Combine(Path.GetTempPath(), "solrabex-tests-" + Guid.NewGuid().ToString("N"));
+
+        [ModuleInitializer]
+        internal static void Init()
+        {
+            Directory.CreateDirectory(Home);
+            Environment.SetEnvironmentVariable("HOME", Home);
+            ObjCRuntime.NativeStandIn.Install(typeof(Amazon.CloudDrive.App).Assembly);
+        }
+
+        /// <summary>The folder of the repository's built projects (same configuration as the tests).</summary>
+        public static string Built(string project, string file)
+        {
+            var config = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
+            var root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
+            return Path.Combine(root, project, "bin", config, "net10.0", file);
+        }
+    }
+
+    /// <summary>The stand-in server (stubs/Server) on a free 127.0.0.1 port with its own data folder.</summary>
+    public sealed class StandInServer : IDisposable
+    {
+        readonly Process _process;
+
+        public StandInServer()
+        {
+            Data = Path.Combine(Path.GetTempPath(), "solrabex-server-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Data);
+            _process = Process.Start(new ProcessStartInfo("dotnet")
+            {
+                ArgumentList = { TestEnvironment.Built("stubs/Server", "Server.dll"), "--port", "0", "--data", Data },
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            });
+            _process.ErrorDataReceived += (_, __) => { };
+            _process.BeginErrorReadLine();
+            string line;
+            while (!(line = _process.StandardOutput.ReadLine() ?? throw new InvalidOperationException("server did not start")).StartsWith("listening "))
+            {
+            }
+
+            Url = line.Substring("listening ".Length).Trim();
+        }
+
+        public string Url { get; }
+
+        public string Data { get; }
+
+        /// <summary>Publishes a push message to every subscribed client.</summary>
+        public void Push(string json) =>
+            new HttpClient().PostAsync(Url + "/_test/push", new StringContent(json)).Result.EnsureSuccessStatusCode();
+
+        public void Dispose()
+        {
+            try { _process.Kill(true); } catch (InvalidOperationException) { }
+            _process.Dispose();
+        }
+    }
+}
