@@ -34,7 +34,7 @@ namespace Amazon.CloudDrive.UI.ErrorWindow
         private readonly IObservable<ITransferEvent> _transferEvents;
         private readonly ISchedulers _schedulers;
         private readonly IBindingOperations _bindingOperations;
-        private readonly IAutoFixErrorService _autoFixErrorService;
+        private readonly LateBound<IAutoFixErrorService> _autoFixErrorService;
         private readonly IEventService _eventService;
         private readonly LateBound<IManualUploadDatabase> _db;
         private readonly LateBound<ISchedulesManager> _schedulesManager;
@@ -46,7 +46,7 @@ namespace Amazon.CloudDrive.UI.ErrorWindow
                                   IObservable<ICloudDriveEvent> events, IObservable<IPerformanceEvent> performanceEvents,
                                   IObservable<ITransferEvent> transferEvents, ISchedulers schedulers,
                                   IBindingOperations bindingOperations, IEventService eventService,
-                                  IAutoFixErrorService autoFixErrorService, IDialogService dialogService,
+                                  LateBound<IAutoFixErrorService> autoFixErrorService, IDialogService dialogService,
                                   LateBound<IPartCoordinator> partCoordinator)
             : base(dialogService,eventService)
         {
@@ -92,7 +92,7 @@ namespace Amazon.CloudDrive.UI.ErrorWindow
                                                               _bindingOperations,
                                                               _eventService,
                                                               _schedulesManager.Invoke(),
-                                                              _autoFixErrorService,
+                                                              _autoFixErrorService.Invoke(),
                                                               _partCoordinator.Invoke(),
                                                               windowId);
                 var viewController = new ErrorViewController(viewModel);
