@@ -219,7 +219,7 @@ namespace Amazon.CloudDrive
 		/// Paths are computed once during type initialisation from the user's home folder; changing
 		/// the home folder later does not move them.
 		/// </summary>
-		public static readonly string UserDirectoryPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+		public static readonly string UserDirectoryPath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
 		/// <summary>
 		/// Uses the same folder name as AppNameForLocalStorage; keep the two in step.
 		/// </summary>
