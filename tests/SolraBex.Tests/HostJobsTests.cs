@@ -1,0 +1,251 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.IO.Compression;
+using Amazon.CloudDrive;
+using Amazon.CloudDrive.Infrastructure.State.Workers;
+using Amazon.CloudDrive.Services.Events.Models;
+using INetworkDetector = Amazon.Auth.Map.INetworkDetector;
+using Amazon.CloudDrive.StartupTasks;
+using AppKit;
+using Foundation;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace SolraBex.Tests
+{
+    /// <summary>Jobs against the outside hosts (crash/log/metric uploads, settings, kill switch, updates, availability).</summary>
+    public class HostJobsTests : IDisposable
+    {
+        static readonly object Gate = new object();
+        static StandInServer server;
+        static readonly string Settings = Path.Combine(Constants.LocalStoragePath, "app-settings.json");
+
+        public HostJobsTests()
+        {
+            lock (Gate)
+            {
+                server ??= new StandInServer();
+                var hosts = new JObject { ["EnableBacktrace"] = false };
+                foreach (var key in new[] { "TokenServiceUrl", "SettingsCdnUrl", "KillSwitchUrl", "DownloadsUrl", "UpdatesUrl", "InstallerUrl", "DetLogsUrl", "DeviceMetricsUrl" })
+                {
+                    hosts[key] = server.Url;
+                }
+                Directory.CreateDirectory(Constants.LocalStoragePath);
+                File.WriteAllText(Settings, hosts.ToString());
+                Serve("config/all.config", hosts.ToString());
+                if (App.DependencyLocator == null)
+                {
+                    App.Init(StartupContext.Parse(new[] { "--source-testing" }));
+                }
+                Until(() => App.Settings.KillSwitchUrl == server.Url && App.Settings.TokenServiceUrl == server.Url);
+                Get<NetworkAvailabilityTask>().Run(StartupContext.Parse(new string[0])).Wait();
+            }
+        }
+
+        public void Dispose()
+        {
+            foreach (var dir in new[] { "kill", "update", "config" })
+            {
+                var path = Path.Combine(server.Data, "files", dir);
+                if (Directory.Exists(path))
+                {
+                    Directory.Delete(path, true);
+                }
+            }
+        }
+
+        static void Serve(string path, string body)
+        {
+            var file = Path.Combine(server.Data, "files", path);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, body);
+        }
+
+        static string[] Uploads(string kind) =>
+            Directory.Exists(Path.Combine(server.Data, "uploads"))
+                ? Directory.GetFiles(Path.Combine(server.Data, "uploads"), "*-" + kind + ".body").OrderBy(f => f).ToArray()
+                : new string[0];
+
+        static void Until(Func<bool> done, int seconds = 10)
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!done())
+            {
+                Assert.True(DateTime.UtcNow < end, "timed out");
+                Thread.Sleep(50);
+            }
+        }
+
+        static T Get<T>() => (T)Locator.Current.GetService(typeof(T));
+
+        sealed class QuitRecorder : NSApplicationDelegate
+        {
+            public int Terminated;
+            public override void WillTerminate(NSNotification notification) => Terminated++;
+        }
+
+        // Job 13: a served .kill file shows the warning and quits (the real AppShutdown; the terminate request
+        // reaches a recording application delegate instead of ending the test process).
+        [Fact]
+        public void KillSwitchShowsTheWarningAndQuits()
+        {
+            Serve("kill/all.kill", "{\"Default\":{\"Message\":\"stop\",\"Information\":\"now\",\"Link\":\"https://example.com/why\"}}");
+            var shown = new System.Collections.Generic.List<string>();
+            NSAlert.Answer = a => { shown.Add(a.MessageText); return (nint)(long)NSAlertButtonReturn.First; };
+            var app = NSApplication.SharedApplication;
+            var recorder = new QuitRecorder();
+            var before = app.Delegate;
+            app.Delegate = recorder;
+            try
+            {
+                Assert.True(Get<IWorkersStateMachine>().AddAndStart<AppKillSwitchWorker>().Result);
+                var worker = Get<AppKillSwitchWorker>();
+                worker.Stop().Wait();
+                Until(() => recorder.Terminated == 1);
+                Assert.Equal(new[] { "stop" }, shown);
+            }
+            finally
+            {
+                app.Delegate = before;
+                NSAlert.Answer = null;
+                App.ShuttingDown = false;
+            }
+        }
+
+        // Job 12: the five settings files merge (most specific wins) into app-settings.json, which AppSettings reloads.
+        [Fact]
+        public void RemoteSettingsMergeMostSpecificLastAndReload()
+        {
+            var info = Get<IAppInfo>();
+            var all = JObject.Parse(File.ReadAllText(Settings));
+            all["SessionPingTimeInSeconds"] = 5;
+            all["KillMessageShowTimeInSeconds"] = 7;
+            Serve("config/all.config", all.ToString());
+            Serve($"config/{info.Version}-{info.DeviceSerialId}.config", "{\"SessionPingTimeInSeconds\":9}");
+            var worker = Get<AppSettingsWorker>();
+            worker.RefreshAppSettings().Wait();
+            Until(() => App.Settings.SessionPingTimeInSeconds == 9);
+            Assert.Equal(7, App.Settings.KillMessageShowTimeInSeconds);
+        }
+
+        // Job 9: a native crash report is converted, uploaded to DET by the startup task and deleted on success.
+        [Fact]
+        public void NativeCrashReportIsConvertedUploadedAndDeleted()
+        {
+            Directory.CreateDirectory(Constants.NativeCrashLogsPath);
+            var name = ((NSString)NSBundle.MainBundle.ObjectForInfoDictionary("CFBundleDisplayName")).ToString();
+            var native = Path.Combine(Constants.NativeCrashLogsPath, name + "_2026-01-01.crash");
+            File.WriteAllText(native, "Date/Time: 2026-01-01 10:20:30.123 +01:00\nException Type: EXC_BAD_ACCESS\nException Codes: KERN_INVALID_ADDRESS at 0x10\nThread 0 Crashed\n");
+            var before = Uploads("det").Length;
+            App.PrepareNativeCrashLogsForUpload();
+            Assert.False(File.Exists(native));
+            var converted = Path.Combine(Get<IAppInfo>().CrashLogsPath, Path.GetFileName(native));
+            Assert.True(File.Exists(converted));
+            Get<CrashUploaderTask>().Run(StartupContext.Parse(new string[0])).Wait();
+            Until(() => !File.Exists(converted));
+            var body = File.ReadAllText(Uploads("det").Skip(before).Single(f => File.ReadAllText(f).Contains("EXC_BAD_ACCESS")));
+            Assert.StartsWith("MFBS/1.0 1\n", body);
+            Assert.Contains("CrashType: Native_Foreground", body);
+            Assert.Contains("\"X-Content-Type\": \"CrashReport\"", File.ReadAllText(Path.ChangeExtension(Uploads("det").Skip(before).First(), ".json")));
+        }
+    
+        // Jobs 13/15: service.unavailable above this device's dial-up value pauses all workers; gone again, they resume.
+        [Fact]
+        public void ServiceUnavailableSwitchPausesAndResumesTheWorkers()
+        {
+            var workers = Get<IWorkersStateMachine>();
+            var detector = Get<IServiceDetector>();
+            Serve("kill/service.unavailable", "{\"Default\":{\"DialUpValue\":100}}");
+            Get<ServiceAvailabilityTask>().Run(StartupContext.Parse(new string[0])).Wait();
+            Assert.False(detector.IsAvailable);
+            Until(() => workers.GlobalState == AggregatedWorkerState.Paused);
+            File.Delete(Path.Combine(server.Data, "files/kill/service.unavailable"));
+            Assert.True(detector.CheckAvailability().Result);
+            Until(() => workers.GlobalState == AggregatedWorkerState.Running);
+        }
+
+        // Job 15: losing the network pauses the workers, getting it back resumes them.
+        [Fact]
+        public void NetworkLossPausesAndReturnResumesTheWorkers()
+        {
+            var workers = Get<IWorkersStateMachine>();
+            var network = Get<INetworkDetector>();
+            var settings = JObject.Parse(File.ReadAllText(Settings));
+            try
+            {
+                settings["TokenServiceUrl"] = "http://127.0.0.1:9";
+                File.WriteAllText(Settings, settings.ToString());
+                Until(() => App.Settings.TokenServiceUrl == "http://127.0.0.1:9");
+                Assert.False(network.CheckAvailabilityAsync(true).Result);
+                Until(() => workers.GlobalState == AggregatedWorkerState.Paused);
+            }
+            finally
+            {
+                settings["TokenServiceUrl"] = server.Url;
+                File.WriteAllText(Settings, settings.ToString());
+                Until(() => App.Settings.TokenServiceUrl == server.Url);
+            }
+            Assert.True(network.CheckAvailabilityAsync(true).Result);
+            Until(() => workers.GlobalState == AggregatedWorkerState.Running);
+        }
+
+        // Job 14: a compatible update is downloaded and its installer started, then the app quits; an incompatible
+        // system is only told (no install).
+        [Theory]
+        [InlineData("1.0", true)]
+        [InlineData("999.0", false)]
+        public void UpdateInstallsOnlyWhenCompatible(string minimumOs, bool installs)
+        {
+            var info = Get<IAppInfo>();
+            var env = Get<IEnvironment>();
+            var marker = Path.Combine(server.Data, "installer-ran");
+            File.Delete(marker);
+            Serve("update/min-supported.update", "{\"CloudDriveMac\":\"" + minimumOs + "\"}");
+            Serve($"update/{info.Version}-{env.OSModel}-{env.OSVersion.ToString(2)}.update", "{\"Default\":{\"UpdateExists\":true}}");
+            var zip = Path.Combine(server.Data, "files/mac/DesktopInstallerApp.zip");
+            Directory.CreateDirectory(Path.GetDirectoryName(zip));
+            using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+            {
+                var entry = archive.CreateEntry("installer");
+                entry.ExternalAttributes = Convert.ToInt32("100755", 8) << 16;
+                using (var w = new StreamWriter(entry.Open()))
+                {
+                    w.Write("#!/bin/sh\necho \"$@\" > '" + marker + "'\n");
+                }
+            }
+            IncompatibleUpdateAvailableEvent told = null;
+            var app = NSApplication.SharedApplication;
+            var recorder = new QuitRecorder();
+            var before = app.Delegate;
+            app.Delegate = recorder;
+            try
+            {
+                using (App.EventService.Subscribe(e => told = e as IncompatibleUpdateAvailableEvent ?? told))
+                {
+                    Get<AppUpdaterWorker>().CheckForUpdate().Wait();
+                }
+                if (installs)
+                {
+                    Until(() => File.Exists(marker) && recorder.Terminated == 1);
+                    Assert.Contains("--quiet", File.ReadAllText(marker));
+                    Assert.Null(told);
+                }
+                else
+                {
+                    Assert.Equal(Amazon.CloudDrive.Services.CloudDrive.IncompatibilityReason.OS, told?.Reason);
+                    Thread.Sleep(200);
+                    Assert.False(File.Exists(marker));
+                    Assert.Equal(0, recorder.Terminated);
+                }
+            }
+            finally
+            {
+                app.Delegate = before;
+                App.ShuttingDown = false;
+                File.Delete(zip);
+            }
+        }
+    }
+}
