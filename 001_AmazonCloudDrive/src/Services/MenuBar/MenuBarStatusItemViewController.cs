@@ -107,7 +107,7 @@ namespace Amazon.CloudDrive.Services.MenuBar
 
             _statusBarItem = NSStatusBar.SystemStatusBar.CreateStatusItem(NSStatusItemLength.Square);
 
-            UpdateIcon(appStatus.GetNotificationMessage().Icon);
+            UpdateAppStatus(appStatus);
             _statusBarItem.Menu = _menuController.AppMenu;
 
             _statusPopupWindowService = Locator.Current.GetService<StatusPopupWindowService>();
