@@ -153,7 +153,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
         /// </summary>
         /// <param name="startToken"></param>
         /// <param name="limit"></param>
-        public async Task<AmazonHttpResponse<NodeIdListResponse>> GetReupdateList(string startToken, int limit)
+        public async Task<AmazonHttpResponse<NodeIdListResponse>> GetReupdateList([NullGuard.AllowNull] string startToken, int limit)
         {
             // RequestMade is counted before any await, so every call is counted even if the URL
             // lookup or send throws; in that case neither success nor failure is recorded.
