@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using Foundation;
@@ -45,6 +46,10 @@ namespace AppKit
         public static void Main(string[] args)
         {
             NSApplication app = SharedApplication;
+            // Another process asking the app to quit (osascript, logout) sends the 'quit' Apple event;
+            // here SIGTERM or SIGINT (Ctrl-C) is that request.
+            using var term = PosixSignalRegistration.Create(PosixSignal.SIGTERM, QuitEvent);
+            using var interrupt = PosixSignalRegistration.Create(PosixSignal.SIGINT, QuitEvent);
             MainLoop.Enter();
             try
             {
@@ -56,6 +61,13 @@ namespace AppKit
             {
                 MainLoop.Leave();
             }
+        }
+
+        static void QuitEvent(PosixSignalContext context)
+        {
+            context.Cancel = true;
+            ThreadPool.QueueUserWorkItem(_ => NSAppleEventManager.SharedAppleEventManager.DeliverEvent(
+                NSAppleEventDescriptor.AppleEventWithEventClass(AEEventClass.Core, AEEventID.QuitApplication, null, 0, 0)));
         }
 
         // Asks the delegate; on Now the main loop stops (without a running loop WillTerminate is called here).
