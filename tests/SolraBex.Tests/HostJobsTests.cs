@@ -3,7 +3,12 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.IO.Compression;
+using System.Collections.Generic;
 using Amazon.CloudDrive;
+using Amazon.CloudDrive.Database.Metrics;
+using Amazon.CloudDrive.Diagnostics;
+using Amazon.CloudDrive.Services.Events;
+using Amazon.CloudDrive.UI.Commands;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.Services.Events.Models;
 using INetworkDetector = Amazon.Auth.Map.INetworkDetector;
@@ -61,6 +66,34 @@ namespace SolraBex.Tests
             var file = Path.Combine(server.Data, "files", path);
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             File.WriteAllText(file, body);
+        }
+
+        // Merges the values into app-settings.json and waits until AppSettings has reloaded them.
+        static void Set(params (string Key, int Value)[] values)
+        {
+            var json = JObject.Parse(File.ReadAllText(Settings));
+            foreach (var v in values)
+            {
+                json[v.Key] = v.Value;
+            }
+            File.WriteAllText(Settings, json.ToString());
+            Until(() => values.All(v => (int)typeof(IAppSettings).GetProperty(v.Key).GetValue(App.Settings) == v.Value));
+        }
+
+        static bool Uploaded(string kind, string tag, string text) =>
+            Uploads(kind).Any(f => Read(f).Contains(text) && (tag == null || Read(Path.ChangeExtension(f, ".json")).Contains("\"X-Upload-Tag\": \"" + tag + "\"")));
+
+        // The server may still be writing the file.
+        static string Read(string path)
+        {
+            try
+            {
+                return File.ReadAllText(path);
+            }
+            catch (IOException)
+            {
+                return "";
+            }
         }
 
         static string[] Uploads(string kind) =>
@@ -150,7 +183,7 @@ namespace SolraBex.Tests
             Assert.Contains("CrashType: Native_Foreground", body);
             Assert.Contains("\"X-Content-Type\": \"CrashReport\"", File.ReadAllText(Path.ChangeExtension(Uploads("det").Skip(before).First(), ".json")));
         }
-    
+
         // Jobs 13/15: service.unavailable above this device's dial-up value pauses all workers; gone again, they resume.
         [Fact]
         public void ServiceUnavailableSwitchPausesAndResumesTheWorkers()
@@ -225,19 +258,18 @@ namespace SolraBex.Tests
                 using (App.EventService.Subscribe(e => told = e as IncompatibleUpdateAvailableEvent ?? told))
                 {
                     Get<AppUpdaterWorker>().CheckForUpdate().Wait();
-                }
-                if (installs)
-                {
-                    Until(() => File.Exists(marker) && recorder.Terminated == 1);
-                    Assert.Contains("--quiet", File.ReadAllText(marker));
-                    Assert.Null(told);
-                }
-                else
-                {
-                    Assert.Equal(Amazon.CloudDrive.Services.CloudDrive.IncompatibilityReason.OS, told?.Reason);
-                    Thread.Sleep(200);
-                    Assert.False(File.Exists(marker));
-                    Assert.Equal(0, recorder.Terminated);
+                    if (installs)
+                    {
+                        Until(() => File.Exists(marker) && Read(marker).Contains("--quiet") && recorder.Terminated == 1);
+                        Assert.Null(told);
+                    }
+                    else
+                    {
+                        Until(() => told != null);
+                        Assert.Equal(Amazon.CloudDrive.Services.CloudDrive.IncompatibilityReason.OS, told.Reason);
+                        Assert.False(File.Exists(marker));
+                        Assert.Equal(0, recorder.Terminated);
+                    }
                 }
             }
             finally
@@ -246,6 +278,49 @@ namespace SolraBex.Tests
                 App.ShuttingDown = false;
                 File.Delete(zip);
             }
+        }
+
+        // Job 10: health and business metrics go to the metrics database (testing mode), to the health and business
+        // logs uploaded to DET, and through 002's metric batches to the device-metrics host.
+        [Fact]
+        public void MetricsAreRecordedAndUploaded()
+        {
+            Set(("SendPmetLogsTimeInSeconds", 1), ("SendBusinessMetricsTimeInSeconds", 1), ("MinMetricBatchUploadIntervalInSeconds", 1));
+            var probe = "Probe" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            for (var i = 0; i < App.Settings.MaxMetricEntriesPerBatch; i++)
+            {
+                App.AddHealthMetric(probe, new Dictionary<string, long> { { "Count", 1 } });
+            }
+            App.AddBusinessMetric(BusinessMetrics.AppLaunched, eventTag: probe);
+            var db = Get<IMetricsDatabase>();
+            Assert.Contains(db.GetAllHealthMetrics(), m => m.Metric == probe && m.Counter == "Count" && m.Value == 1);
+            Assert.Contains(db.GetAllBusinessMetrics(), m => m.EventTag == probe);
+            Until(() => Uploaded("det", "metrics", probe) && Uploaded("det", "business", probe) && Uploaded("metrics", null, probe), 20);
+        }
+
+        // Job 11: "Send logs" asks for the diagnostic report and uploads the rolled app log (the report itself needs
+        // a signed-in customer's settings).
+        [Fact]
+        public void SendLogsUploadsTheRolledLog()
+        {
+            var probe = "Probe" + Guid.NewGuid().ToString("N");
+            App.Logger.Information(probe);
+            var asked = false;
+            using (App.EventService.Subscribe(e => asked |= e is Amazon.CloudDrive.Services.PushNotifications.Events.GetReportNotificationEvent))
+            {
+                Get<SendLogsCommand>().ExecuteAsync().Wait();
+                Until(() => asked && Uploaded("det", "log", probe));
+            }
+        }
+
+        // Job 16: the session ping task reports a Session ping on its timer.
+        [Fact]
+        public void SessionPingIsReportedOnItsTimer()
+        {
+            Set(("SessionPingTimeInSeconds", 1));
+            var start = DateTimeOffset.Now;
+            Get<SessionPingTask>().Run(StartupContext.Parse(new string[0])).Wait();
+            Until(() => Get<IMetricsDatabase>().GetAllHealthMetrics().Any(m => m.Metric == "Session" && m.Counter == "Ping" && m.Timestamp >= start));
         }
     }
 }
