@@ -25,7 +25,7 @@ namespace Amazon.CloudDrive.Services
         /// <summary>
         /// RunModal's return value is compared with this for the single-button warning.
         /// </summary>
-        private const int AlertDefaultResponse = 0; //System control id only works for 10.12 and later for Mac OS
+        private const int AlertDefaultResponse = (int)NSAlertButtonReturn.First; //System control id only works for 10.12 and later for Mac OS
 
         private const string CrashReportUrl = "https://issues.example/secure/CreateIssue.jspa?pid=13400&issuetype=1&customfield_12311=12702";
 
