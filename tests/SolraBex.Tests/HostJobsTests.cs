@@ -119,31 +119,53 @@ namespace SolraBex.Tests
             public override void WillTerminate(NSNotification notification) => Terminated++;
         }
 
-        // Job 13: a served .kill file shows the warning and quits (the real AppShutdown; the terminate request
-        // reaches a recording application delegate instead of ending the test process).
-        [Fact]
-        public void KillSwitchShowsTheWarningAndQuits()
+        // Runs the action with a recording application delegate: the real AppShutdown's terminate request reaches
+        // it instead of ending the test process. Returns how many times the app was terminated.
+        static int Terminations(Action action)
         {
-            Serve("kill/all.kill", "{\"Default\":{\"Message\":\"stop\",\"Information\":\"now\",\"Link\":\"https://example.com/why\"}}");
-            var shown = new System.Collections.Generic.List<string>();
-            NSAlert.Answer = a => { shown.Add(a.MessageText); return (nint)(long)NSAlertButtonReturn.First; };
             var app = NSApplication.SharedApplication;
             var recorder = new QuitRecorder();
             var before = app.Delegate;
             app.Delegate = recorder;
             try
             {
-                Assert.True(Get<IWorkersStateMachine>().AddAndStart<AppKillSwitchWorker>().Result);
-                var worker = Get<AppKillSwitchWorker>();
-                worker.Stop().Wait();
-                Until(() => recorder.Terminated == 1);
-                Assert.Equal(new[] { "stop" }, shown);
+                action();
+                Thread.Sleep(200);
+                return recorder.Terminated;
             }
             finally
             {
                 app.Delegate = before;
-                NSAlert.Answer = null;
                 App.ShuttingDown = false;
+            }
+        }
+
+        // Job 13: any served .kill file (all, this version, this version and device; whatever its body) shows the
+        // warning, opens the link when confirmed and quits.
+        [Theory]
+        [InlineData("all", "{\"Default\":{\"Message\":\"stop\",\"Link\":\"https://example.com/why\"}}", "stop", true)]
+        [InlineData("{0}", "", null, false)]
+        [InlineData("{0}-{1}", "not json", null, false)]
+        public void KillSwitchShowsTheWarningAndQuits(string name, string body, string message, bool link)
+        {
+            var info = Get<IAppInfo>();
+            Serve($"kill/{string.Format(name, info.Version, info.DeviceSerialId)}.kill", body);
+            var shown = new List<string>();
+            var opened = NSWorkspace.SharedWorkspace.Opened.Count;
+            NSAlert.Answer = a => { shown.Add(a.MessageText); return (nint)(long)NSAlertButtonReturn.First; };
+            try
+            {
+                Assert.Equal(1, Terminations(() =>
+                {
+                    Assert.True(Get<IWorkersStateMachine>().AddAndStart<AppKillSwitchWorker>().Result);
+                    Get<AppKillSwitchWorker>().Stop().Wait();
+                }));
+                Assert.Equal(new[] { message ?? AppKillSwitchWorker.DefaultKillSettings.Message }, shown);
+                Assert.Equal(link, NSWorkspace.SharedWorkspace.Opened.Skip(opened).Contains("open:https://example.com/why"));
+            }
+            finally
+            {
+                NSAlert.Answer = null;
             }
         }
 
@@ -184,17 +206,24 @@ namespace SolraBex.Tests
             Assert.Contains("\"X-Content-Type\": \"CrashReport\"", File.ReadAllText(Path.ChangeExtension(Uploads("det").Skip(before).First(), ".json")));
         }
 
-        // Jobs 13/15: service.unavailable above this device's dial-up value pauses all workers; gone again, they resume.
-        [Fact]
-        public void ServiceUnavailableSwitchPausesAndResumesTheWorkers()
+        // Jobs 13/15: service.unavailable above this device's dial-up value (or unreadable) pauses all workers;
+        // none served, or a value no device is below, keeps them running.
+        [Theory]
+        [InlineData("{\"Default\":{\"DialUpValue\":100}}", false)]
+        [InlineData("{\"Default\":{\"DialUpValue\":0}}", true)]
+        [InlineData(null, true)]
+        public void ServiceUnavailableSwitchPausesTheWorkers(string body, bool available)
         {
             var workers = Get<IWorkersStateMachine>();
             var detector = Get<IServiceDetector>();
-            Serve("kill/service.unavailable", "{\"Default\":{\"DialUpValue\":100}}");
+            if (body != null)
+            {
+                Serve("kill/service.unavailable", body);
+            }
             Get<ServiceAvailabilityTask>().Run(StartupContext.Parse(new string[0])).Wait();
-            Assert.False(detector.IsAvailable);
-            Until(() => workers.GlobalState == AggregatedWorkerState.Paused);
-            File.Delete(Path.Combine(server.Data, "files/kill/service.unavailable"));
+            Assert.Equal(available, detector.IsAvailable);
+            Until(() => workers.GlobalState == (available ? AggregatedWorkerState.Running : AggregatedWorkerState.Paused));
+            Dispose();
             Assert.True(detector.CheckAvailability().Result);
             Until(() => workers.GlobalState == AggregatedWorkerState.Running);
         }
@@ -225,20 +254,22 @@ namespace SolraBex.Tests
         }
 
         // Job 14: a compatible update is downloaded and its installer started, then the app quits; an incompatible
-        // system is only told (no install).
+        // system is only told (no install); a device outside the dial-up gets neither.
         [Theory]
-        [InlineData("1.0", true)]
-        [InlineData("999.0", false)]
-        public void UpdateInstallsOnlyWhenCompatible(string minimumOs, bool installs)
+        [InlineData("1.0", 100, "install")]
+        [InlineData("999.0", 100, "told")]
+        [InlineData("1.0", 0, "nothing")]
+        public void UpdateInstallsOnlyWhenCompatibleAndEligible(string minimumOs, int dialUp, string expected)
         {
             var info = Get<IAppInfo>();
             var env = Get<IEnvironment>();
             var marker = Path.Combine(server.Data, "installer-ran");
             File.Delete(marker);
             Serve("update/min-supported.update", "{\"CloudDriveMac\":\"" + minimumOs + "\"}");
-            Serve($"update/{info.Version}-{env.OSModel}-{env.OSVersion.ToString(2)}.update", "{\"Default\":{\"UpdateExists\":true}}");
+            Serve($"update/{info.Version}-{env.OSModel}-{env.OSVersion.ToString(2)}.update", "{\"Default\":{\"UpdateExists\":true,\"DialUpValue\":" + dialUp + "}}");
             var zip = Path.Combine(server.Data, "files/mac/DesktopInstallerApp.zip");
             Directory.CreateDirectory(Path.GetDirectoryName(zip));
+            File.Delete(zip);
             using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
             {
                 var entry = archive.CreateEntry("installer");
@@ -249,35 +280,18 @@ namespace SolraBex.Tests
                 }
             }
             IncompatibleUpdateAvailableEvent told = null;
-            var app = NSApplication.SharedApplication;
-            var recorder = new QuitRecorder();
-            var before = app.Delegate;
-            app.Delegate = recorder;
-            try
+            var quits = Terminations(() =>
             {
                 using (App.EventService.Subscribe(e => told = e as IncompatibleUpdateAvailableEvent ?? told))
                 {
                     Get<AppUpdaterWorker>().CheckForUpdate().Wait();
-                    if (installs)
-                    {
-                        Until(() => File.Exists(marker) && Read(marker).Contains("--quiet") && recorder.Terminated == 1);
-                        Assert.Null(told);
-                    }
-                    else
-                    {
-                        Until(() => told != null);
-                        Assert.Equal(Amazon.CloudDrive.Services.CloudDrive.IncompatibilityReason.OS, told.Reason);
-                        Assert.False(File.Exists(marker));
-                        Assert.Equal(0, recorder.Terminated);
-                    }
+                    Until(() => expected != "install" || Read(marker).Contains("--quiet"));
+                    Until(() => expected != "told" || told != null);
                 }
-            }
-            finally
-            {
-                app.Delegate = before;
-                App.ShuttingDown = false;
-                File.Delete(zip);
-            }
+            });
+            Assert.Equal(expected == "install" ? 1 : 0, quits);
+            Assert.Equal(expected == "install", File.Exists(marker));
+            Assert.Equal(expected == "told" ? Amazon.CloudDrive.Services.CloudDrive.IncompatibilityReason.OS : (object)null, told?.Reason);
         }
 
         // Job 10: health and business metrics go to the metrics database (testing mode), to the health and business
