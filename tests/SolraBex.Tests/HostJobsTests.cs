@@ -185,25 +185,37 @@ namespace SolraBex.Tests
             Assert.Equal(7, App.Settings.KillMessageShowTimeInSeconds);
         }
 
-        // Job 9: a native crash report is converted, uploaded to DET by the startup task and deleted on success.
-        [Fact]
-        public void NativeCrashReportIsConvertedUploadedAndDeleted()
+        // Job 9: a native crash report of the app or its installer is converted, uploaded to DET by the startup task
+        // and deleted on success; other programs' reports are left alone.
+        [Theory]
+        [InlineData("app", true, "Native_Foreground")]
+        [InlineData("app", false, "Native")]
+        [InlineData("installer", false, "Installer")]
+        [InlineData("other", true, null)]
+        public void NativeCrashReportIsConvertedUploadedAndDeleted(string owner, bool thread0, string crashType)
         {
             Directory.CreateDirectory(Constants.NativeCrashLogsPath);
-            var name = ((NSString)NSBundle.MainBundle.ObjectForInfoDictionary("CFBundleDisplayName")).ToString();
-            var native = Path.Combine(Constants.NativeCrashLogsPath, name + "_2026-01-01.crash");
-            File.WriteAllText(native, "Date/Time: 2026-01-01 10:20:30.123 +01:00\nException Type: EXC_BAD_ACCESS\nException Codes: KERN_INVALID_ADDRESS at 0x10\nThread 0 Crashed\n");
-            var before = Uploads("det").Length;
+            var prefix = owner == "app" ? ((NSString)NSBundle.MainBundle.ObjectForInfoDictionary("CFBundleDisplayName")).ToString()
+                : owner == "installer" ? Constants.InstallerNativeCrashFilePrefix : "Other";
+            var probe = "EXC_" + Guid.NewGuid().ToString("N");
+            var native = Path.Combine(Constants.NativeCrashLogsPath, prefix + "_" + probe + ".crash");
+            File.WriteAllText(native, "Date/Time: 2026-01-01 10:20:30.123 +01:00\nException Type: " + probe + "\nException Codes: KERN_INVALID_ADDRESS at 0x10\n" + (thread0 ? "Thread 0 Crashed\n" : ""));
             App.PrepareNativeCrashLogsForUpload();
-            Assert.False(File.Exists(native));
             var converted = Path.Combine(Get<IAppInfo>().CrashLogsPath, Path.GetFileName(native));
-            Assert.True(File.Exists(converted));
+            Assert.Equal(crashType == null, File.Exists(native));
+            Assert.Equal(crashType != null, File.Exists(converted));
             Get<CrashUploaderTask>().Run(StartupContext.Parse(new string[0])).Wait();
-            Until(() => !File.Exists(converted));
-            var body = File.ReadAllText(Uploads("det").Skip(before).Single(f => File.ReadAllText(f).Contains("EXC_BAD_ACCESS")));
+            if (crashType == null)
+            {
+                File.Delete(native);
+                Assert.False(Uploaded("det", "crash", probe));
+                return;
+            }
+            Until(() => !File.Exists(converted) && Uploaded("det", "crash", probe));
+            var body = Uploads("det").Select(Read).Single(b => b.Contains(probe));
             Assert.StartsWith("MFBS/1.0 1\n", body);
-            Assert.Contains("CrashType: Native_Foreground", body);
-            Assert.Contains("\"X-Content-Type\": \"CrashReport\"", File.ReadAllText(Path.ChangeExtension(Uploads("det").Skip(before).First(), ".json")));
+            Assert.Contains("CrashType: " + crashType + "\n", body);
+            Assert.Contains("CrashTimeUtc: 1767259230123\n", body);
         }
 
         // Jobs 13/15: service.unavailable above this device's dial-up value (or unreadable) pauses all workers;
@@ -226,6 +238,18 @@ namespace SolraBex.Tests
             Dispose();
             Assert.True(detector.CheckAvailability().Result);
             Until(() => workers.GlobalState == AggregatedWorkerState.Running);
+        }
+
+        // Job 12: with no remote settings file served, the current settings stay.
+        [Fact]
+        public void SettingsStayWhenNoRemoteFileIsServed()
+        {
+            Dispose();
+            Set(("SessionPingTimeInSeconds", 11));
+            Get<AppSettingsWorker>().RefreshAppSettings().Wait();
+            Thread.Sleep(300);
+            Assert.Equal(11, App.Settings.SessionPingTimeInSeconds);
+            Assert.Equal(server.Url, App.Settings.KillSwitchUrl);
         }
 
         // Job 15: losing the network pauses the workers, getting it back resumes them.
