@@ -182,15 +182,16 @@ namespace Amazon.CloudDrive.StartupTasks
         public virtual void SaveAppSettings([NotNull] JObject settings)
         {
             var settingsPath = Path.Combine(_appInfo.LocalStoragePath, "app-settings.json");
-            // FileMode.Create truncates any existing file, and FileShare.None blocks readers while
-            // it is being written.
-            using (FileStream s = File.Open(settingsPath, FileMode.Create, FileAccess.Write, FileShare.None))
+            // Written beside it and moved over it, so the settings watcher sees the whole file once
+            // (a reload while it was still being written failed, and no later change came).
+            using (FileStream s = File.Open(settingsPath + ".new", FileMode.Create, FileAccess.Write, FileShare.None))
             using (StreamWriter sw = new StreamWriter(s, Encoding.UTF8))
             using (JsonTextWriter writer = new JsonTextWriter(sw))
             {
                 writer.Formatting = Formatting.Indented;
                 settings.WriteTo(writer);
             }
+            File.Move(settingsPath + ".new", settingsPath, true);
             _logger.Information("updated {settingsName}\n{settings}", "app-settings.json", settings);
         }
 
