@@ -21,30 +21,31 @@ using Xunit;
 namespace SolraBex.Tests
 {
     /// <summary>Jobs against the outside hosts (crash/log/metric uploads, settings, kill switch, updates, availability).</summary>
-    public class HostJobsTests : IDisposable
+    public class HostJobsTests : IClassFixture<StandInServer>, IDisposable
     {
-        static readonly object Gate = new object();
         static StandInServer server;
+        static bool networkChecked;
         static readonly string Settings = Path.Combine(Constants.LocalStoragePath, "app-settings.json");
 
-        public HostJobsTests()
+        public HostJobsTests(StandInServer fixture)
         {
-            lock (Gate)
+            server = fixture;
+            var hosts = new JObject { ["EnableBacktrace"] = false };
+            foreach (var key in new[] { "TokenServiceUrl", "SettingsCdnUrl", "KillSwitchUrl", "DownloadsUrl", "UpdatesUrl", "InstallerUrl", "DetLogsUrl", "DeviceMetricsUrl" })
             {
-                server ??= new StandInServer();
-                var hosts = new JObject { ["EnableBacktrace"] = false };
-                foreach (var key in new[] { "TokenServiceUrl", "SettingsCdnUrl", "KillSwitchUrl", "DownloadsUrl", "UpdatesUrl", "InstallerUrl", "DetLogsUrl", "DeviceMetricsUrl" })
-                {
-                    hosts[key] = server.Url;
-                }
-                Directory.CreateDirectory(Constants.LocalStoragePath);
-                File.WriteAllText(Settings, hosts.ToString());
-                Serve("config/all.config", hosts.ToString());
-                if (App.DependencyLocator == null)
-                {
-                    App.Init(StartupContext.Parse(new[] { "--source-testing" }));
-                }
-                Until(() => App.Settings.KillSwitchUrl == server.Url && App.Settings.TokenServiceUrl == server.Url);
+                hosts[key] = server.Url;
+            }
+            Directory.CreateDirectory(Constants.LocalStoragePath);
+            Write(Settings, hosts.ToString());
+            Serve("config/all.config", hosts.ToString());
+            if (App.DependencyLocator == null)
+            {
+                App.Init(StartupContext.Parse(new[] { "--source-testing" }));
+            }
+            Until(() => App.Settings.KillSwitchUrl == server.Url && App.Settings.TokenServiceUrl == server.Url);
+            if (!networkChecked)
+            {
+                networkChecked = true;
                 Get<NetworkAvailabilityTask>().Run(StartupContext.Parse(new string[0])).Wait();
             }
         }
@@ -59,6 +60,13 @@ namespace SolraBex.Tests
                     Directory.Delete(path, true);
                 }
             }
+        }
+
+        // Moved into place whole, as the app writes it, so the settings watcher never reads it half written.
+        static void Write(string path, string text)
+        {
+            File.WriteAllText(path + ".new", text);
+            File.Move(path + ".new", path, true);
         }
 
         static void Serve(string path, string body)
@@ -76,7 +84,7 @@ namespace SolraBex.Tests
             {
                 json[v.Key] = v.Value;
             }
-            File.WriteAllText(Settings, json.ToString());
+            Write(Settings, json.ToString());
             Until(() => values.All(v => (int)typeof(IAppSettings).GetProperty(v.Key).GetValue(App.Settings) == v.Value));
         }
 
@@ -262,7 +270,7 @@ namespace SolraBex.Tests
             try
             {
                 settings["TokenServiceUrl"] = "http://127.0.0.1:9";
-                File.WriteAllText(Settings, settings.ToString());
+                Write(Settings, settings.ToString());
                 Until(() => App.Settings.TokenServiceUrl == "http://127.0.0.1:9");
                 Assert.False(network.CheckAvailabilityAsync(true).Result);
                 Until(() => workers.GlobalState == AggregatedWorkerState.Paused);
@@ -270,7 +278,7 @@ namespace SolraBex.Tests
             finally
             {
                 settings["TokenServiceUrl"] = server.Url;
-                File.WriteAllText(Settings, settings.ToString());
+                Write(Settings, settings.ToString());
                 Until(() => App.Settings.TokenServiceUrl == server.Url);
             }
             Assert.True(network.CheckAvailabilityAsync(true).Result);
