@@ -1,18 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Threading;
-using System.IO.Compression;
-using System.Collections.Generic;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Database.Metrics;
 using Amazon.CloudDrive.Diagnostics;
-using Amazon.CloudDrive.Services.Events;
-using Amazon.CloudDrive.UI.Commands;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.Services.Events.Models;
-using INetworkDetector = Amazon.Auth.Map.INetworkDetector;
 using Amazon.CloudDrive.StartupTasks;
+using Amazon.CloudDrive.UI.Commands;
+using INetworkDetector = Amazon.Auth.Map.INetworkDetector;
 using AppKit;
 using Foundation;
 using Newtonsoft.Json.Linq;
@@ -226,11 +225,12 @@ namespace SolraBex.Tests
             Assert.Contains("CrashTimeUtc: 1767259230123\n", body);
         }
 
-        // Jobs 13/15: service.unavailable above this device's dial-up value (or unreadable) pauses all workers;
-        // none served, or a value no device is below, keeps them running.
+        // Jobs 13/15: service.unavailable above this device's dial-up value pauses all workers; none served, a value
+        // no device is below, or an unreadable file keeps them running.
         [Theory]
         [InlineData("{\"Default\":{\"DialUpValue\":100}}", false)]
         [InlineData("{\"Default\":{\"DialUpValue\":0}}", true)]
+        [InlineData("not json", true)]
         [InlineData(null, true)]
         public void ServiceUnavailableSwitchPausesTheWorkers(string body, bool available)
         {
