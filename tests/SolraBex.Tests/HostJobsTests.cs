@@ -1,13 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Threading;
-using System.IO.Compression;
 using Amazon.CloudDrive;
+using Amazon.CloudDrive.Database.Metrics;
+using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.Services.Events.Models;
-using INetworkDetector = Amazon.Auth.Map.INetworkDetector;
 using Amazon.CloudDrive.StartupTasks;
+using Amazon.CloudDrive.UI.Commands;
+using INetworkDetector = Amazon.Auth.Map.INetworkDetector;
 using AppKit;
 using Foundation;
 using Newtonsoft.Json.Linq;
@@ -16,30 +20,31 @@ using Xunit;
 namespace SolraBex.Tests
 {
     /// <summary>Jobs against the outside hosts (crash/log/metric uploads, settings, kill switch, updates, availability).</summary>
-    public class HostJobsTests : IDisposable
+    public class HostJobsTests : IClassFixture<StandInServer>, IDisposable
     {
-        static readonly object Gate = new object();
         static StandInServer server;
+        static bool networkChecked;
         static readonly string Settings = Path.Combine(Constants.LocalStoragePath, "app-settings.json");
 
-        public HostJobsTests()
+        public HostJobsTests(StandInServer fixture)
         {
-            lock (Gate)
+            server = fixture;
+            var hosts = new JObject { ["EnableBacktrace"] = false };
+            foreach (var key in new[] { "TokenServiceUrl", "SettingsCdnUrl", "KillSwitchUrl", "DownloadsUrl", "UpdatesUrl", "InstallerUrl", "DetLogsUrl", "DeviceMetricsUrl" })
             {
-                server ??= new StandInServer();
-                var hosts = new JObject { ["EnableBacktrace"] = false };
-                foreach (var key in new[] { "TokenServiceUrl", "SettingsCdnUrl", "KillSwitchUrl", "DownloadsUrl", "UpdatesUrl", "InstallerUrl", "DetLogsUrl", "DeviceMetricsUrl" })
-                {
-                    hosts[key] = server.Url;
-                }
-                Directory.CreateDirectory(Constants.LocalStoragePath);
-                File.WriteAllText(Settings, hosts.ToString());
-                Serve("config/all.config", hosts.ToString());
-                if (App.DependencyLocator == null)
-                {
-                    App.Init(StartupContext.Parse(new[] { "--source-testing" }));
-                }
-                Until(() => App.Settings.KillSwitchUrl == server.Url && App.Settings.TokenServiceUrl == server.Url);
+                hosts[key] = server.Url;
+            }
+            Directory.CreateDirectory(Constants.LocalStoragePath);
+            Write(Settings, hosts.ToString());
+            Serve("config/all.config", hosts.ToString());
+            if (App.DependencyLocator == null)
+            {
+                App.Init(StartupContext.Parse(new[] { "--source-testing" }));
+            }
+            Until(() => App.Settings.KillSwitchUrl == server.Url && App.Settings.TokenServiceUrl == server.Url);
+            if (!networkChecked)
+            {
+                networkChecked = true;
                 Get<NetworkAvailabilityTask>().Run(StartupContext.Parse(new string[0])).Wait();
             }
         }
@@ -56,11 +61,46 @@ namespace SolraBex.Tests
             }
         }
 
+        // Moved into place whole, as the app writes it, so the settings watcher never reads it half written.
+        static void Write(string path, string text)
+        {
+            File.WriteAllText(path + ".new", text);
+            File.Move(path + ".new", path, true);
+        }
+
         static void Serve(string path, string body)
         {
             var file = Path.Combine(server.Data, "files", path);
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             File.WriteAllText(file, body);
+        }
+
+        // Merges the values into app-settings.json and waits until AppSettings has reloaded them.
+        static void Set(params (string Key, int Value)[] values)
+        {
+            var json = JObject.Parse(File.ReadAllText(Settings));
+            foreach (var v in values)
+            {
+                json[v.Key] = v.Value;
+            }
+            Write(Settings, json.ToString());
+            Until(() => values.All(v => (int)typeof(IAppSettings).GetProperty(v.Key).GetValue(App.Settings) == v.Value));
+        }
+
+        static bool Uploaded(string kind, string tag, string text) =>
+            Uploads(kind).Any(f => Read(f).Contains(text) && (tag == null || Read(Path.ChangeExtension(f, ".json")).Contains("\"X-Upload-Tag\": \"" + tag + "\"")));
+
+        // The server may still be writing the file.
+        static string Read(string path)
+        {
+            try
+            {
+                return File.ReadAllText(path);
+            }
+            catch (IOException)
+            {
+                return "";
+            }
         }
 
         static string[] Uploads(string kind) =>
@@ -86,31 +126,53 @@ namespace SolraBex.Tests
             public override void WillTerminate(NSNotification notification) => Terminated++;
         }
 
-        // Job 13: a served .kill file shows the warning and quits (the real AppShutdown; the terminate request
-        // reaches a recording application delegate instead of ending the test process).
-        [Fact]
-        public void KillSwitchShowsTheWarningAndQuits()
+        // Runs the action with a recording application delegate: the real AppShutdown's terminate request reaches
+        // it instead of ending the test process. Returns how many times the app was terminated.
+        static int Terminations(Action action)
         {
-            Serve("kill/all.kill", "{\"Default\":{\"Message\":\"stop\",\"Information\":\"now\",\"Link\":\"https://example.com/why\"}}");
-            var shown = new System.Collections.Generic.List<string>();
-            NSAlert.Answer = a => { shown.Add(a.MessageText); return (nint)(long)NSAlertButtonReturn.First; };
             var app = NSApplication.SharedApplication;
             var recorder = new QuitRecorder();
             var before = app.Delegate;
             app.Delegate = recorder;
             try
             {
-                Assert.True(Get<IWorkersStateMachine>().AddAndStart<AppKillSwitchWorker>().Result);
-                var worker = Get<AppKillSwitchWorker>();
-                worker.Stop().Wait();
-                Until(() => recorder.Terminated == 1);
-                Assert.Equal(new[] { "stop" }, shown);
+                action();
+                Thread.Sleep(200);
+                return recorder.Terminated;
             }
             finally
             {
                 app.Delegate = before;
-                NSAlert.Answer = null;
                 App.ShuttingDown = false;
+            }
+        }
+
+        // Job 13: any served .kill file (all, this version, this version and device; whatever its body) shows the
+        // warning, opens the link when confirmed and quits.
+        [Theory]
+        [InlineData("all", "{\"Default\":{\"Message\":\"stop\",\"Link\":\"https://example.com/why\"}}", "stop", true)]
+        [InlineData("{0}", "", null, false)]
+        [InlineData("{0}-{1}", "not json", null, false)]
+        public void KillSwitchShowsTheWarningAndQuits(string name, string body, string message, bool link)
+        {
+            var info = Get<IAppInfo>();
+            Serve($"kill/{string.Format(name, info.Version, info.DeviceSerialId)}.kill", body);
+            var shown = new List<string>();
+            var opened = NSWorkspace.SharedWorkspace.Opened.Count;
+            NSAlert.Answer = a => { shown.Add(a.MessageText); return (nint)(long)NSAlertButtonReturn.First; };
+            try
+            {
+                Assert.Equal(1, Terminations(() =>
+                {
+                    Assert.True(Get<IWorkersStateMachine>().AddAndStart<AppKillSwitchWorker>().Result);
+                    Get<AppKillSwitchWorker>().Stop().Wait();
+                }));
+                Assert.Equal(new[] { message ?? AppKillSwitchWorker.DefaultKillSettings.Message }, shown);
+                Assert.Equal(link, NSWorkspace.SharedWorkspace.Opened.Skip(opened).Contains("open:https://example.com/why"));
+            }
+            finally
+            {
+                NSAlert.Answer = null;
             }
         }
 
@@ -130,40 +192,72 @@ namespace SolraBex.Tests
             Assert.Equal(7, App.Settings.KillMessageShowTimeInSeconds);
         }
 
-        // Job 9: a native crash report is converted, uploaded to DET by the startup task and deleted on success.
-        [Fact]
-        public void NativeCrashReportIsConvertedUploadedAndDeleted()
+        // Job 9: a native crash report of the app or its installer is converted, uploaded to DET by the startup task
+        // and deleted on success; other programs' reports are left alone.
+        [Theory]
+        [InlineData("app", true, "Native_Foreground")]
+        [InlineData("app", false, "Native")]
+        [InlineData("installer", false, "Installer")]
+        [InlineData("other", true, null)]
+        public void NativeCrashReportIsConvertedUploadedAndDeleted(string owner, bool thread0, string crashType)
         {
             Directory.CreateDirectory(Constants.NativeCrashLogsPath);
-            var name = ((NSString)NSBundle.MainBundle.ObjectForInfoDictionary("CFBundleDisplayName")).ToString();
-            var native = Path.Combine(Constants.NativeCrashLogsPath, name + "_2026-01-01.crash");
-            File.WriteAllText(native, "Date/Time: 2026-01-01 10:20:30.123 +01:00\nException Type: EXC_BAD_ACCESS\nException Codes: KERN_INVALID_ADDRESS at 0x10\nThread 0 Crashed\n");
-            var before = Uploads("det").Length;
+            var prefix = owner == "app" ? ((NSString)NSBundle.MainBundle.ObjectForInfoDictionary("CFBundleDisplayName")).ToString()
+                : owner == "installer" ? Constants.InstallerNativeCrashFilePrefix : "Other";
+            var probe = "EXC_" + Guid.NewGuid().ToString("N");
+            var native = Path.Combine(Constants.NativeCrashLogsPath, prefix + "_" + probe + ".crash");
+            File.WriteAllText(native, "Date/Time: 2026-01-01 10:20:30.123 +01:00\nException Type: " + probe + "\nException Codes: KERN_INVALID_ADDRESS at 0x10\n" + (thread0 ? "Thread 0 Crashed\n" : ""));
             App.PrepareNativeCrashLogsForUpload();
-            Assert.False(File.Exists(native));
             var converted = Path.Combine(Get<IAppInfo>().CrashLogsPath, Path.GetFileName(native));
-            Assert.True(File.Exists(converted));
+            Assert.Equal(crashType == null, File.Exists(native));
+            Assert.Equal(crashType != null, File.Exists(converted));
             Get<CrashUploaderTask>().Run(StartupContext.Parse(new string[0])).Wait();
-            Until(() => !File.Exists(converted));
-            var body = File.ReadAllText(Uploads("det").Skip(before).Single(f => File.ReadAllText(f).Contains("EXC_BAD_ACCESS")));
+            if (crashType == null)
+            {
+                File.Delete(native);
+                Assert.False(Uploaded("det", "crash", probe));
+                return;
+            }
+            Until(() => !File.Exists(converted) && Uploaded("det", "crash", probe));
+            var body = Uploads("det").Select(Read).Single(b => b.Contains(probe));
             Assert.StartsWith("MFBS/1.0 1\n", body);
-            Assert.Contains("CrashType: Native_Foreground", body);
-            Assert.Contains("\"X-Content-Type\": \"CrashReport\"", File.ReadAllText(Path.ChangeExtension(Uploads("det").Skip(before).First(), ".json")));
+            Assert.Contains("CrashType: " + crashType + "\n", body);
+            Assert.Contains("CrashTimeUtc: 1767259230123\n", body);
         }
-    
-        // Jobs 13/15: service.unavailable above this device's dial-up value pauses all workers; gone again, they resume.
-        [Fact]
-        public void ServiceUnavailableSwitchPausesAndResumesTheWorkers()
+
+        // Jobs 13/15: service.unavailable above this device's dial-up value pauses all workers; none served, a value
+        // no device is below, or an unreadable file keeps them running.
+        [Theory]
+        [InlineData("{\"Default\":{\"DialUpValue\":100}}", false)]
+        [InlineData("{\"Default\":{\"DialUpValue\":0}}", true)]
+        [InlineData("not json", true)]
+        [InlineData(null, true)]
+        public void ServiceUnavailableSwitchPausesTheWorkers(string body, bool available)
         {
             var workers = Get<IWorkersStateMachine>();
             var detector = Get<IServiceDetector>();
-            Serve("kill/service.unavailable", "{\"Default\":{\"DialUpValue\":100}}");
+            if (body != null)
+            {
+                Serve("kill/service.unavailable", body);
+            }
             Get<ServiceAvailabilityTask>().Run(StartupContext.Parse(new string[0])).Wait();
-            Assert.False(detector.IsAvailable);
-            Until(() => workers.GlobalState == AggregatedWorkerState.Paused);
-            File.Delete(Path.Combine(server.Data, "files/kill/service.unavailable"));
+            Assert.Equal(available, detector.IsAvailable);
+            Until(() => workers.GlobalState == (available ? AggregatedWorkerState.Running : AggregatedWorkerState.Paused));
+            Dispose();
             Assert.True(detector.CheckAvailability().Result);
             Until(() => workers.GlobalState == AggregatedWorkerState.Running);
+        }
+
+        // Job 12: with no remote settings file served, the current settings stay.
+        [Fact]
+        public void SettingsStayWhenNoRemoteFileIsServed()
+        {
+            Dispose();
+            Set(("SessionPingTimeInSeconds", 11));
+            Get<AppSettingsWorker>().RefreshAppSettings().Wait();
+            Thread.Sleep(300);
+            Assert.Equal(11, App.Settings.SessionPingTimeInSeconds);
+            Assert.Equal(server.Url, App.Settings.KillSwitchUrl);
         }
 
         // Job 15: losing the network pauses the workers, getting it back resumes them.
@@ -176,7 +270,7 @@ namespace SolraBex.Tests
             try
             {
                 settings["TokenServiceUrl"] = "http://127.0.0.1:9";
-                File.WriteAllText(Settings, settings.ToString());
+                Write(Settings, settings.ToString());
                 Until(() => App.Settings.TokenServiceUrl == "http://127.0.0.1:9");
                 Assert.False(network.CheckAvailabilityAsync(true).Result);
                 Until(() => workers.GlobalState == AggregatedWorkerState.Paused);
@@ -184,7 +278,7 @@ namespace SolraBex.Tests
             finally
             {
                 settings["TokenServiceUrl"] = server.Url;
-                File.WriteAllText(Settings, settings.ToString());
+                Write(Settings, settings.ToString());
                 Until(() => App.Settings.TokenServiceUrl == server.Url);
             }
             Assert.True(network.CheckAvailabilityAsync(true).Result);
@@ -192,20 +286,22 @@ namespace SolraBex.Tests
         }
 
         // Job 14: a compatible update is downloaded and its installer started, then the app quits; an incompatible
-        // system is only told (no install).
+        // system is only told (no install); a device outside the dial-up gets neither.
         [Theory]
-        [InlineData("1.0", true)]
-        [InlineData("999.0", false)]
-        public void UpdateInstallsOnlyWhenCompatible(string minimumOs, bool installs)
+        [InlineData("1.0", 100, "install")]
+        [InlineData("999.0", 100, "told")]
+        [InlineData("1.0", 0, "nothing")]
+        public void UpdateInstallsOnlyWhenCompatibleAndEligible(string minimumOs, int dialUp, string expected)
         {
             var info = Get<IAppInfo>();
             var env = Get<IEnvironment>();
             var marker = Path.Combine(server.Data, "installer-ran");
             File.Delete(marker);
             Serve("update/min-supported.update", "{\"CloudDriveMac\":\"" + minimumOs + "\"}");
-            Serve($"update/{info.Version}-{env.OSModel}-{env.OSVersion.ToString(2)}.update", "{\"Default\":{\"UpdateExists\":true}}");
+            Serve($"update/{info.Version}-{env.OSModel}-{env.OSVersion.ToString(2)}.update", "{\"Default\":{\"UpdateExists\":true,\"DialUpValue\":" + dialUp + "}}");
             var zip = Path.Combine(server.Data, "files/mac/DesktopInstallerApp.zip");
             Directory.CreateDirectory(Path.GetDirectoryName(zip));
+            File.Delete(zip);
             using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
             {
                 var entry = archive.CreateEntry("installer");
@@ -216,36 +312,61 @@ namespace SolraBex.Tests
                 }
             }
             IncompatibleUpdateAvailableEvent told = null;
-            var app = NSApplication.SharedApplication;
-            var recorder = new QuitRecorder();
-            var before = app.Delegate;
-            app.Delegate = recorder;
-            try
+            var quits = Terminations(() =>
             {
                 using (App.EventService.Subscribe(e => told = e as IncompatibleUpdateAvailableEvent ?? told))
                 {
                     Get<AppUpdaterWorker>().CheckForUpdate().Wait();
+                    Until(() => expected != "install" || Read(marker).Contains("--quiet"));
+                    Until(() => expected != "told" || told != null);
                 }
-                if (installs)
-                {
-                    Until(() => File.Exists(marker) && recorder.Terminated == 1);
-                    Assert.Contains("--quiet", File.ReadAllText(marker));
-                    Assert.Null(told);
-                }
-                else
-                {
-                    Assert.Equal(Amazon.CloudDrive.Services.CloudDrive.IncompatibilityReason.OS, told?.Reason);
-                    Thread.Sleep(200);
-                    Assert.False(File.Exists(marker));
-                    Assert.Equal(0, recorder.Terminated);
-                }
-            }
-            finally
+            });
+            Assert.Equal(expected == "install" ? 1 : 0, quits);
+            Assert.Equal(expected == "install", File.Exists(marker));
+            Assert.Equal(expected == "told" ? Amazon.CloudDrive.Services.CloudDrive.IncompatibilityReason.OS : (object)null, told?.Reason);
+        }
+
+        // Job 10: health and business metrics go to the metrics database (testing mode), to the health and business
+        // logs uploaded to DET, and through 002's metric batches to the device-metrics host.
+        [Fact]
+        public void MetricsAreRecordedAndUploaded()
+        {
+            Set(("SendPmetLogsTimeInSeconds", 1), ("SendBusinessMetricsTimeInSeconds", 1), ("MinMetricBatchUploadIntervalInSeconds", 1));
+            var probe = "Probe" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            for (var i = 0; i < App.Settings.MaxMetricEntriesPerBatch; i++)
             {
-                app.Delegate = before;
-                App.ShuttingDown = false;
-                File.Delete(zip);
+                App.AddHealthMetric(probe, new Dictionary<string, long> { { "Count", 1 } });
             }
+            App.AddBusinessMetric(BusinessMetrics.AppLaunched, eventTag: probe);
+            var db = Get<IMetricsDatabase>();
+            Assert.Contains(db.GetAllHealthMetrics(), m => m.Metric == probe && m.Counter == "Count" && m.Value == 1);
+            Assert.Contains(db.GetAllBusinessMetrics(), m => m.EventTag == probe);
+            Until(() => Uploaded("det", "metrics", probe) && Uploaded("det", "business", probe) && Uploaded("metrics", null, probe), 20);
+        }
+
+        // Job 11: "Send logs" asks for the diagnostic report and uploads the rolled app log (the report itself needs
+        // a signed-in customer's settings).
+        [Fact]
+        public void SendLogsUploadsTheRolledLog()
+        {
+            var probe = "Probe" + Guid.NewGuid().ToString("N");
+            App.Logger.Information(probe);
+            var asked = false;
+            using (App.EventService.Subscribe(e => asked |= e is Amazon.CloudDrive.Services.PushNotifications.Events.GetReportNotificationEvent))
+            {
+                Get<SendLogsCommand>().ExecuteAsync().Wait();
+                Until(() => asked && Uploaded("det", "log", probe));
+            }
+        }
+
+        // Job 16: the session ping task reports a Session ping on its timer.
+        [Fact]
+        public void SessionPingIsReportedOnItsTimer()
+        {
+            Set(("SessionPingTimeInSeconds", 1));
+            var start = DateTimeOffset.Now;
+            Get<SessionPingTask>().Run(StartupContext.Parse(new string[0])).Wait();
+            Until(() => Get<IMetricsDatabase>().GetAllHealthMetrics().Any(m => m.Metric == "Session" && m.Counter == "Ping" && m.Timestamp >= start));
         }
     }
 }
