@@ -278,7 +278,7 @@ namespace Amazon.CloudDrive.Helpers
 						using (var csDecrypt = new CryptoStream(msDecrypt, decryptor, CryptoStreamMode.Read))
 						{
 							var resultBytes = new byte[textBytes.Length];
-							csDecrypt.Read(resultBytes, 0, textBytes.Length);
+							csDecrypt.ReadAtLeast(resultBytes, textBytes.Length, false);
 
 							return resultBytes;
 						}
