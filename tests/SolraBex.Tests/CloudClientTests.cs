@@ -8,6 +8,8 @@ using System.Threading.Tasks;
 using Amazon.Auth.Map;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Config;
+using Amazon.CloudDrive.Helpers;
+using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Login;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive;
@@ -80,12 +82,120 @@ namespace SolraBex.Tests
             }
         }
 
+        string TokenFile => Path.Combine(Constants.LocalStoragePath, "refresh-token");
+
+        async Task SignedIn()
+        {
+            if (!File.Exists(TokenFile))
+            {
+                await SignIn(_f.C);
+            }
+        }
+
+        sealed class Restarts : IAppRestart
+        {
+            public readonly System.Collections.Concurrent.ConcurrentQueue<string> Args = new();
+            public void Restart() => Restart(Array.Empty<string>());
+            public void Restart(params string[] additionalArgs) => Args.Enqueue(string.Join(" ", additionalArgs));
+        }
+
+        static void Until(Func<bool> condition)
+        {
+            for (var i = 0; i < 100 && !condition(); i++)
+            {
+                System.Threading.Thread.Sleep(50);
+            }
+
+            Assert.True(condition());
+        }
+
+        [Fact]
+        public async Task LoadsTheProfileDiscoversTheEndpointsAndRegistersTheDevice()
+        {
+            await SignedIn();
+            var c = _f.C;
+            var startup = StartupContext.Parse(Array.Empty<string>());
+            await c.Resolve<CustomerAutofacRegistrationTask>().Run(startup);
+            var customer = c.Resolve<ICustomerInfo>();
+            Assert.True(File.Exists(Path.Combine(Constants.LocalStoragePath, customer.CustomerId + "-settings.json")));
+            await c.Resolve<CustomerEndpointsReachabilityTestTask>().Run(startup);
+            await c.Resolve<CustomerDeviceRegistrationTask>().Run(startup);
+            Assert.False(string.IsNullOrEmpty(c.Resolve<Mutable<ICustomerSettings>>().Invoke().DeviceSourceId));
+        }
+
+        [Fact]
+        public async Task DeletingTheRefreshTokenRestartsTheApp()
+        {
+            await SignedIn();
+            var c = _f.C;
+            var restarts = new Restarts();
+            var worker = new AccessTokenWorker(c.Resolve<IAuthService>(), c.Resolve<IAppSettings>(), c.Resolve<Serilog.ILogger>(), restarts,
+                c.Resolve<Amazon.CloudDrive.IAppInfo>(), c.Resolve<TickTockTimer>());
+            await worker.Start();
+            try
+            {
+                File.Delete(TokenFile);
+                Until(() => restarts.Args.Count == 1);
+            }
+            finally
+            {
+                await worker.Stop();
+            }
+        }
+
+        [Fact]
+        public async Task AStoredRefreshTokenSignsInSilentlyAndARefusedOneIsDeletedWithARestart()
+        {
+            await SignedIn();
+            var c = _f.C;
+            var restarts = new Restarts();
+            AuthService Fresh()
+            {
+                var tokens = new EncryptedFileTokenProvider(c.Resolve<Amazon.CloudDrive.IAppInfo>(), c.Resolve<Amazon.Auth.Map.ILogger>());
+                return new AuthService(tokens, c.Resolve<Amazon.Auth.Map.Services.Panda.IPandaSettings>(), c.Resolve<IClientIdProvider>(), new NoWindow(),
+                    new AppRestartInvalidRefreshTokenHandler(tokens, restarts, c.Resolve<IAppStartup>()), c.Resolve<Amazon.Auth.Map.ILogger>());
+            }
+
+            var token = await Fresh().GetAccessTokenAsync();
+            Assert.True(token.HasValue);
+            // An expired access token is renewed before the call goes out.
+            c.Resolve<ITokenProvider>().SetAccessToken(new AmazonAccessToken("at.expired", DateTimeOffset.Now.AddSeconds(-1)));
+            Assert.True((await c.Resolve<ICloudDriveService>().GetQuota()).IsSuccessStatusCode);
+
+            new EncryptedFileTokenProvider(c.Resolve<Amazon.CloudDrive.IAppInfo>(), c.Resolve<Amazon.Auth.Map.ILogger>()).SetRefreshToken(new AmazonRefreshToken("rt.unknown"));
+            await Fresh().RenewAccessTokenAsync();
+            Assert.False(File.Exists(TokenFile));
+            Assert.Single(restarts.Args);
+        }
+
+        sealed class NoWindow : IAuthPortalWindow
+        {
+            public Task<AuthPortalResult> ShowAuthPortal() => throw new InvalidOperationException("the sign-in page was shown");
+        }
+
+        [Fact]
+        public async Task SignOutForgetsTheTokenAtTheServerAndRestartsWithSignout()
+        {
+            await SignedIn();
+            var c = _f.C;
+            var tokens = c.Resolve<ITokenProvider>();
+            var refresh = tokens.GetRefreshToken().Value;
+            var restarts = new Restarts();
+            await new CustomerSignOut(c.Resolve<IAuthService>(), restarts, c.Resolve<IAppStartup>()).SignOut();
+            Assert.False(File.Exists(TokenFile));
+            Assert.Equal("--signout", Assert.Single(restarts.Args));
+            var answer = await new System.Net.Http.HttpClient().PostAsync(_f.Server.Url + "/auth/token", new System.Net.Http.FormUrlEncodedContent(
+                new System.Collections.Generic.Dictionary<string, string> { ["grant_type"] = "refresh_token", ["refresh_token"] = refresh }));
+            Assert.Equal(System.Net.HttpStatusCode.BadRequest, answer.StatusCode);
+        }
+
         [Fact]
         public async Task SignsInWithACodeThenUploadsListsSeesTheChangeAndDownloadsTheFile()
         {
             var c = _f.C;
+            File.Delete(TokenFile);
             await SignIn(c);
-            Assert.True(File.Exists(Path.Combine(Constants.LocalStoragePath, "refresh-token")));
+            Assert.True(File.Exists(TokenFile));
 
             var drive = c.Resolve<ICloudDriveService>();
             var root = (await drive.ListNodes("isRoot:true")).Data.Data.Single();
