@@ -233,7 +233,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive.Workers
             }
             else
             {
-                accountInfo.AccountHyperLinkText = $"{Strings.clouddrive_desktop_youraccount_yourstoragetitle}: {new FileSize(response.Data.quota, "0.##")}";
+                accountInfo.AccountHyperLinkText = $"{Strings.clouddrive_desktop_youraccount_yourstoragetitle}: {new FileSize(response.Data.quota, "0.##").ToString()}";
             }
 
             // The two checks form a latch: QuotaAvailable is published only on a transition from
