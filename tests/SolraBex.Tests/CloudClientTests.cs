@@ -14,6 +14,9 @@ using Amazon.CloudDrive.Login;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
+using Amazon.CloudDrive.Services.CloudDrive.Workers;
+using Amazon.CloudDrive.Services.Events;
+using System.Reactive.Threading.Tasks;
 using Amazon.CloudDrive.StartupTasks;
 using Autofac;
 using Xunit;
@@ -29,7 +32,7 @@ namespace SolraBex.Tests
         {
             Directory.CreateDirectory(Constants.LocalStoragePath);
             File.WriteAllText(Path.Combine(Constants.LocalStoragePath, "app-settings.json"), $"{{\"CloudDriveDiscoveryUrl\":\"{Server.Url}\","
-                + $"\"SignInPageUrlFormat\":\"{Server.Url}/ap/signin?\",\"TokenServiceUrl\":\"{Server.Url}\",\"DownloadsUrl\":\"{Server.Url}\"}}");
+                + $"\"SignInPageUrlFormat\":\"{Server.Url}/ap/signin?\",\"TokenServiceUrl\":\"{Server.Url}\",\"DownloadsUrl\":\"{Server.Url}\",\"NearQuotaValueInPercent\":0}}");
             File.Delete(Path.Combine(Constants.LocalStoragePath, "refresh-token"));
             var field = typeof(App).GetField("_container", BindingFlags.NonPublic | BindingFlags.Static);
             try
@@ -45,6 +48,9 @@ namespace SolraBex.Tests
                 {
                     builder.RegisterModule((Autofac.Core.IModule)Activator.CreateInstance(m));
                 }
+
+                // The MacUiModule registrations the account refresh needs, as that module makes them.
+                builder.RegisterType<Amazon.CloudDrive.UI.StatusPopup.StatusPopupWindowService>().As<Amazon.CloudDrive.UI.StatusPopup.IStatusPopupWindowService>().AsSelf().SingleInstance();
 
                 field.SetValue(null, builder.Build());
                 typeof(App).GetProperty(nameof(App.DependencyLocator)).SetValue(null, new AutofacDependencyResolver((IContainer)field.GetValue(null)));
@@ -116,11 +122,33 @@ namespace SolraBex.Tests
             var c = _f.C;
             var startup = StartupContext.Parse(Array.Empty<string>());
             await c.Resolve<CustomerAutofacRegistrationTask>().Run(startup);
-            var customer = c.Resolve<ICustomerInfo>();
-            Assert.True(File.Exists(Path.Combine(Constants.LocalStoragePath, customer.CustomerId + "-settings.json")));
             await c.Resolve<CustomerEndpointsReachabilityTestTask>().Run(startup);
             await c.Resolve<CustomerDeviceRegistrationTask>().Run(startup);
             Assert.False(string.IsNullOrEmpty(c.Resolve<Mutable<ICustomerSettings>>().Invoke().DeviceSourceId));
+            Assert.True(File.Exists(Path.Combine(Constants.LocalStoragePath, c.Resolve<ICustomerInfo>().CustomerId + "-settings.json")));
+        }
+
+        async Task Registered()
+        {
+            await SignedIn();
+            if (_f.C.ResolveOptional<ICustomerSettings>() == null)
+            {
+                await _f.C.Resolve<CustomerAutofacRegistrationTask>().Run(StartupContext.Parse(Array.Empty<string>()));
+            }
+        }
+
+        [Fact]
+        public async Task RefreshingTheAccountReadsTheQuotaAndWarnsNearIt()
+        {
+            await Registered();
+            var c = _f.C;
+            var near = c.Resolve<IObservable<ICloudDriveEvent>>().OfType<NearQuotaEvent>().FirstAsync().ToTask();
+            var worker = c.Resolve<CloudDriveAccountRefreshWorker>();
+            Exception fault = null;
+            worker.UnhandledException = e => fault = e;
+            Assert.True(await worker.UpdateAccountInfo(), fault?.ToString());
+            Assert.Equal(5L << 30, c.Resolve<IAccountInfo>().Quota);
+            await near.WaitAsync(TimeSpan.FromSeconds(5));
         }
 
         [Fact]
