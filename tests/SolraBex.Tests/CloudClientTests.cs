@@ -49,8 +49,9 @@ namespace SolraBex.Tests
                     builder.RegisterModule((Autofac.Core.IModule)Activator.CreateInstance(m));
                 }
 
-                // The MacUiModule registrations the account refresh needs, as that module makes them.
+                // The MacUiModule registrations these jobs need, as that module makes them.
                 builder.RegisterType<Amazon.CloudDrive.UI.StatusPopup.StatusPopupWindowService>().As<Amazon.CloudDrive.UI.StatusPopup.IStatusPopupWindowService>().AsSelf().SingleInstance();
+                builder.RegisterType<Amazon.CloudDrive.UI.UpsellWindow.UpsellWindowService>().As<Amazon.CloudDrive.UI.UpsellWindow.IUpsellWindowService>().SingleInstance().AsSelf();
 
                 field.SetValue(null, builder.Build());
                 typeof(App).GetProperty(nameof(App.DependencyLocator)).SetValue(null, new AutofacDependencyResolver((IContainer)field.GetValue(null)));
@@ -149,6 +150,17 @@ namespace SolraBex.Tests
             Assert.True(await worker.UpdateAccountInfo(), fault?.ToString());
             Assert.Equal(5L << 30, c.Resolve<IAccountInfo>().Quota);
             await near.WaitAsync(TimeSpan.FromSeconds(5));
+        }
+
+        [Fact]
+        public async Task YourPlanOpensTheManageStoragePageWhileTheUpsellWindowIsOff()
+        {
+            await Registered();
+            var c = _f.C;
+            new Amazon.CloudDrive.UI.IntentHandlers.ShowYourPlanIntentHandler(c.Resolve<Amazon.CloudDrive.UI.Commands.LaunchCloudDriveLinkCommand>(),
+                c.Resolve<Amazon.CloudDrive.UI.UpsellWindow.IUpsellWindowService>(), c.Resolve<Amazon.CloudDrive.Services.Upsell.IUpsellAvailabilityService>())
+                .OnNext(new Amazon.CloudDrive.UI.DriveWindow.HomeTab.ShowYourPlanIntent());
+            Until(() => AppKit.NSWorkspace.SharedWorkspace.Opened.Any(u => u.EndsWith("/photos/storage") || u.Contains("/photos/storage?")));
         }
 
         [Fact]
