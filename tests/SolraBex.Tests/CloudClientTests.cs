@@ -73,20 +73,12 @@ namespace SolraBex.Tests
 
         public CloudClientTests(CloudClientFixture f) => _f = f;
 
-        // The login window of the app loads the sign-in page; the page redirects with a code.
+        // The app's sign-in step: its login window loads the sign-in page, which redirects with a code.
         static async Task SignIn(IContainer c)
         {
-            var auth = c.Resolve<IAuthService>();
-            using (auth.ShowingAuthPortal.Subscribe(async e =>
-            {
-                var window = c.Resolve<LoginWindowController>();
-                window.ShowWindow(null);
-                e.SetHandled(await window.LoginCompletion());
-            }))
-            {
-                var token = await auth.RenewAccessTokenAsync();
-                Assert.True(token.HasValue);
-            }
+            var startup = StartupContext.Parse(Array.Empty<string>());
+            await c.Resolve<LoginTask>().Run(startup).WaitAsync(TimeSpan.FromSeconds(20));
+            Assert.True(startup.CustomerWasShownLoginWindow);
         }
 
         string TokenFile => Path.Combine(Constants.LocalStoragePath, "refresh-token");
@@ -164,16 +156,19 @@ namespace SolraBex.Tests
         }
 
         [Fact]
-        public async Task DeletingTheRefreshTokenRestartsTheApp()
+        public async Task TheTokenWorkerRenewsAnExpiredTokenAndRestartsWhenTheRefreshTokenIsDeleted()
         {
             await SignedIn();
             var c = _f.C;
             var restarts = new Restarts();
             var worker = new AccessTokenWorker(c.Resolve<IAuthService>(), c.Resolve<IAppSettings>(), c.Resolve<Serilog.ILogger>(), restarts,
                 c.Resolve<Amazon.CloudDrive.IAppInfo>(), c.Resolve<TickTockTimer>());
+            var tokens = c.Resolve<ITokenProvider>();
+            tokens.SetAccessToken(new AmazonAccessToken("at.expired", DateTimeOffset.Now.AddSeconds(-1)));
             await worker.Start();
             try
             {
+                Assert.False(tokens.GetAccessToken().IsExpired);
                 File.Delete(TokenFile);
                 Until(() => restarts.Args.Count == 1);
             }
