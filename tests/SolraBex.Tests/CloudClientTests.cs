@@ -10,7 +10,6 @@ using Amazon.CloudDrive;
 using Amazon.CloudDrive.Config;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure;
-using Amazon.CloudDrive.Login;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
@@ -208,15 +207,42 @@ namespace SolraBex.Tests
             public Task<AuthPortalResult> ShowAuthPortal() => throw new InvalidOperationException("the sign-in page was shown");
         }
 
-        [Fact]
-        public async Task SignOutForgetsTheTokenAtTheServerAndRestartsWithSignout()
+        // Preferences "Sign out" (null), or the marketplace worker with the app setting DeprecatedMarketplaceIds.
+        [Theory]
+        [InlineData(null)]
+        [InlineData("current")]
+        [InlineData("A1OTHERMARKET")]
+        public async Task SignOutForgetsTheTokenAtTheServerAndRestartsWithSignout(string deprecated)
         {
             await SignedIn();
             var c = _f.C;
-            var tokens = c.Resolve<ITokenProvider>();
-            var refresh = tokens.GetRefreshToken().Value;
+            var refresh = c.Resolve<ITokenProvider>().GetRefreshToken().Value;
             var restarts = new Restarts();
-            await new CustomerSignOut(c.Resolve<IAuthService>(), restarts, c.Resolve<IAppStartup>()).SignOut();
+            var signOut = new CustomerSignOut(c.Resolve<IAuthService>(), restarts, c.Resolve<IAppStartup>());
+            if (deprecated == null)
+            {
+                await signOut.SignOut();
+            }
+            else
+            {
+                var marketplace = deprecated == "current" ? c.Resolve<Amazon.CloudDrive.IDomainProvider>().GetMarketplaceId() : deprecated;
+                var file = Path.Combine(TestEnvironment.Home, "deprecated-settings.json");
+                File.WriteAllText(file, "{\"DeprecatedMarketplaceIds\":[\"" + marketplace + "\"]}");
+                var settings = new AppSettings(new Amazon.CloudDrive.Database.Settings.SettingsDatabase(file));
+                var worker = new Amazon.CloudDrive.Workers.LogoutUnsupportedMarketplacesWorker(c.Resolve<TickTockTimer>(), c.Resolve<Serilog.ILogger>(), settings,
+                    c.Resolve<Amazon.CloudDrive.IDomainProvider>(), signOut);
+                await worker.Start();
+                await worker.Stop();
+                if (deprecated != "current")
+                {
+                    Assert.True(File.Exists(TokenFile));
+                    Assert.Empty(restarts.Args);
+                    return;
+                }
+
+                Until(() => restarts.Args.Count == 1);
+            }
+
             Assert.False(File.Exists(TokenFile));
             Assert.Equal("--signout", Assert.Single(restarts.Args));
             var answer = await new System.Net.Http.HttpClient().PostAsync(_f.Server.Url + "/auth/token", new System.Net.Http.FormUrlEncodedContent(
