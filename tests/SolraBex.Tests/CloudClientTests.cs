@@ -8,10 +8,14 @@ using System.Threading.Tasks;
 using Amazon.Auth.Map;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Config;
-using Amazon.CloudDrive.Login;
+using Amazon.CloudDrive.Helpers;
+using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
+using Amazon.CloudDrive.Services.CloudDrive.Workers;
+using Amazon.CloudDrive.Services.Events;
+using System.Reactive.Threading.Tasks;
 using Amazon.CloudDrive.StartupTasks;
 using Autofac;
 using Xunit;
@@ -27,7 +31,7 @@ namespace SolraBex.Tests
         {
             Directory.CreateDirectory(Constants.LocalStoragePath);
             File.WriteAllText(Path.Combine(Constants.LocalStoragePath, "app-settings.json"), $"{{\"CloudDriveDiscoveryUrl\":\"{Server.Url}\","
-                + $"\"SignInPageUrlFormat\":\"{Server.Url}/ap/signin?\",\"TokenServiceUrl\":\"{Server.Url}\",\"DownloadsUrl\":\"{Server.Url}\"}}");
+                + $"\"SignInPageUrlFormat\":\"{Server.Url}/ap/signin?\",\"TokenServiceUrl\":\"{Server.Url}\",\"DownloadsUrl\":\"{Server.Url}\",\"NearQuotaValueInPercent\":0}}");
             File.Delete(Path.Combine(Constants.LocalStoragePath, "refresh-token"));
             var field = typeof(App).GetField("_container", BindingFlags.NonPublic | BindingFlags.Static);
             try
@@ -43,6 +47,10 @@ namespace SolraBex.Tests
                 {
                     builder.RegisterModule((Autofac.Core.IModule)Activator.CreateInstance(m));
                 }
+
+                // The MacUiModule registrations these jobs need, as that module makes them.
+                builder.RegisterType<Amazon.CloudDrive.UI.StatusPopup.StatusPopupWindowService>().As<Amazon.CloudDrive.UI.StatusPopup.IStatusPopupWindowService>().AsSelf().SingleInstance();
+                builder.RegisterType<Amazon.CloudDrive.UI.UpsellWindow.UpsellWindowService>().As<Amazon.CloudDrive.UI.UpsellWindow.IUpsellWindowService>().SingleInstance().AsSelf();
 
                 field.SetValue(null, builder.Build());
                 typeof(App).GetProperty(nameof(App.DependencyLocator)).SetValue(null, new AutofacDependencyResolver((IContainer)field.GetValue(null)));
@@ -64,28 +72,191 @@ namespace SolraBex.Tests
 
         public CloudClientTests(CloudClientFixture f) => _f = f;
 
-        // The login window of the app loads the sign-in page; the page redirects with a code.
+        // The app's sign-in step: its login window loads the sign-in page, which redirects with a code.
         static async Task SignIn(IContainer c)
         {
-            var auth = c.Resolve<IAuthService>();
-            using (auth.ShowingAuthPortal.Subscribe(async e =>
+            var startup = StartupContext.Parse(Array.Empty<string>());
+            await c.Resolve<LoginTask>().Run(startup).WaitAsync(TimeSpan.FromSeconds(20));
+            Assert.True(startup.CustomerWasShownLoginWindow);
+        }
+
+        string TokenFile => Path.Combine(Constants.LocalStoragePath, "refresh-token");
+
+        async Task SignedIn()
+        {
+            if (!File.Exists(TokenFile))
             {
-                var window = c.Resolve<LoginWindowController>();
-                window.ShowWindow(null);
-                e.SetHandled(await window.LoginCompletion());
-            }))
-            {
-                var token = await auth.RenewAccessTokenAsync();
-                Assert.True(token.HasValue);
+                await SignIn(_f.C);
             }
+        }
+
+        sealed class Restarts : IAppRestart
+        {
+            public readonly System.Collections.Concurrent.ConcurrentQueue<string> Args = new();
+            public void Restart() => Restart(Array.Empty<string>());
+            public void Restart(params string[] additionalArgs) => Args.Enqueue(string.Join(" ", additionalArgs));
+        }
+
+        static void Until(Func<bool> condition)
+        {
+            for (var i = 0; i < 100 && !condition(); i++)
+            {
+                System.Threading.Thread.Sleep(50);
+            }
+
+            Assert.True(condition());
+        }
+
+        [Fact]
+        public async Task LoadsTheProfileDiscoversTheEndpointsAndRegistersTheDevice()
+        {
+            await SignedIn();
+            var c = _f.C;
+            var startup = StartupContext.Parse(Array.Empty<string>());
+            await c.Resolve<CustomerAutofacRegistrationTask>().Run(startup);
+            await c.Resolve<CustomerEndpointsReachabilityTestTask>().Run(startup);
+            await c.Resolve<CustomerDeviceRegistrationTask>().Run(startup);
+            Assert.False(string.IsNullOrEmpty(c.Resolve<Mutable<ICustomerSettings>>().Invoke().DeviceSourceId));
+            Assert.True(File.Exists(Path.Combine(Constants.LocalStoragePath, c.Resolve<ICustomerInfo>().CustomerId + "-settings.json")));
+        }
+
+        async Task Registered()
+        {
+            await SignedIn();
+            if (_f.C.ResolveOptional<ICustomerSettings>() == null)
+            {
+                await _f.C.Resolve<CustomerAutofacRegistrationTask>().Run(StartupContext.Parse(Array.Empty<string>()));
+            }
+        }
+
+        [Fact]
+        public async Task RefreshingTheAccountReadsTheQuotaAndWarnsNearIt()
+        {
+            await Registered();
+            var c = _f.C;
+            var near = c.Resolve<IObservable<ICloudDriveEvent>>().OfType<NearQuotaEvent>().FirstAsync().ToTask();
+            var worker = c.Resolve<CloudDriveAccountRefreshWorker>();
+            Exception fault = null;
+            worker.UnhandledException = e => fault = e;
+            Assert.True(await worker.UpdateAccountInfo(), fault?.ToString());
+            Assert.Equal(5L << 30, c.Resolve<IAccountInfo>().Quota);
+            await near.WaitAsync(TimeSpan.FromSeconds(5));
+        }
+
+        [Fact]
+        public async Task YourPlanOpensTheManageStoragePageWhileTheUpsellWindowIsOff()
+        {
+            await Registered();
+            var c = _f.C;
+            new Amazon.CloudDrive.UI.IntentHandlers.ShowYourPlanIntentHandler(c.Resolve<Amazon.CloudDrive.UI.Commands.LaunchCloudDriveLinkCommand>(),
+                c.Resolve<Amazon.CloudDrive.UI.UpsellWindow.IUpsellWindowService>(), c.Resolve<Amazon.CloudDrive.Services.Upsell.IUpsellAvailabilityService>())
+                .OnNext(new Amazon.CloudDrive.UI.DriveWindow.HomeTab.ShowYourPlanIntent());
+            Until(() => AppKit.NSWorkspace.SharedWorkspace.Opened.Any(u => u.EndsWith("/photos/storage") || u.Contains("/photos/storage?")));
+        }
+
+        [Fact]
+        public async Task TheTokenWorkerRenewsAnExpiredTokenAndRestartsWhenTheRefreshTokenIsDeleted()
+        {
+            await SignedIn();
+            var c = _f.C;
+            var restarts = new Restarts();
+            var worker = new AccessTokenWorker(c.Resolve<IAuthService>(), c.Resolve<IAppSettings>(), c.Resolve<Serilog.ILogger>(), restarts,
+                c.Resolve<Amazon.CloudDrive.IAppInfo>(), c.Resolve<TickTockTimer>());
+            var tokens = c.Resolve<ITokenProvider>();
+            tokens.SetAccessToken(new AmazonAccessToken("at.expired", DateTimeOffset.Now.AddSeconds(-1)));
+            await worker.Start();
+            try
+            {
+                Assert.False(tokens.GetAccessToken().IsExpired);
+                File.Delete(TokenFile);
+                Until(() => restarts.Args.Count == 1);
+            }
+            finally
+            {
+                await worker.Stop();
+            }
+        }
+
+        [Fact]
+        public async Task AStoredRefreshTokenSignsInSilentlyAndARefusedOneIsDeletedWithARestart()
+        {
+            await SignedIn();
+            var c = _f.C;
+            var restarts = new Restarts();
+            AuthService Fresh()
+            {
+                var tokens = new EncryptedFileTokenProvider(c.Resolve<Amazon.CloudDrive.IAppInfo>(), c.Resolve<Amazon.Auth.Map.ILogger>());
+                return new AuthService(tokens, c.Resolve<Amazon.Auth.Map.Services.Panda.IPandaSettings>(), c.Resolve<IClientIdProvider>(), new NoWindow(),
+                    new AppRestartInvalidRefreshTokenHandler(tokens, restarts, c.Resolve<IAppStartup>()), c.Resolve<Amazon.Auth.Map.ILogger>());
+            }
+
+            var token = await Fresh().GetAccessTokenAsync();
+            Assert.True(token.HasValue);
+            // An expired access token is renewed before the call goes out.
+            c.Resolve<ITokenProvider>().SetAccessToken(new AmazonAccessToken("at.expired", DateTimeOffset.Now.AddSeconds(-1)));
+            Assert.True((await c.Resolve<ICloudDriveService>().GetQuota()).IsSuccessStatusCode);
+
+            new EncryptedFileTokenProvider(c.Resolve<Amazon.CloudDrive.IAppInfo>(), c.Resolve<Amazon.Auth.Map.ILogger>()).SetRefreshToken(new AmazonRefreshToken("rt.unknown"));
+            await Fresh().RenewAccessTokenAsync();
+            Assert.False(File.Exists(TokenFile));
+            Assert.Single(restarts.Args);
+        }
+
+        sealed class NoWindow : IAuthPortalWindow
+        {
+            public Task<AuthPortalResult> ShowAuthPortal() => throw new InvalidOperationException("the sign-in page was shown");
+        }
+
+        // Preferences "Sign out" (null), or the marketplace worker with the app setting DeprecatedMarketplaceIds.
+        [Theory]
+        [InlineData(null)]
+        [InlineData("current")]
+        [InlineData("A1OTHERMARKET")]
+        public async Task SignOutForgetsTheTokenAtTheServerAndRestartsWithSignout(string deprecated)
+        {
+            await SignedIn();
+            var c = _f.C;
+            var refresh = c.Resolve<ITokenProvider>().GetRefreshToken().Value;
+            var restarts = new Restarts();
+            var signOut = new CustomerSignOut(c.Resolve<IAuthService>(), restarts, c.Resolve<IAppStartup>());
+            if (deprecated == null)
+            {
+                await signOut.SignOut();
+            }
+            else
+            {
+                var marketplace = deprecated == "current" ? c.Resolve<Amazon.CloudDrive.IDomainProvider>().GetMarketplaceId() : deprecated;
+                var file = Path.Combine(TestEnvironment.Home, "deprecated-settings.json");
+                File.WriteAllText(file, "{\"DeprecatedMarketplaceIds\":[\"" + marketplace + "\"]}");
+                var settings = new AppSettings(new Amazon.CloudDrive.Database.Settings.SettingsDatabase(file));
+                var worker = new Amazon.CloudDrive.Workers.LogoutUnsupportedMarketplacesWorker(c.Resolve<TickTockTimer>(), c.Resolve<Serilog.ILogger>(), settings,
+                    c.Resolve<Amazon.CloudDrive.IDomainProvider>(), signOut);
+                await worker.Start();
+                await worker.Stop();
+                if (deprecated != "current")
+                {
+                    Assert.True(File.Exists(TokenFile));
+                    Assert.Empty(restarts.Args);
+                    return;
+                }
+
+                Until(() => restarts.Args.Count == 1);
+            }
+
+            Assert.False(File.Exists(TokenFile));
+            Assert.Equal("--signout", Assert.Single(restarts.Args));
+            var answer = await new System.Net.Http.HttpClient().PostAsync(_f.Server.Url + "/auth/token", new System.Net.Http.FormUrlEncodedContent(
+                new System.Collections.Generic.Dictionary<string, string> { ["grant_type"] = "refresh_token", ["refresh_token"] = refresh }));
+            Assert.Equal(System.Net.HttpStatusCode.BadRequest, answer.StatusCode);
         }
 
         [Fact]
         public async Task SignsInWithACodeThenUploadsListsSeesTheChangeAndDownloadsTheFile()
         {
             var c = _f.C;
+            File.Delete(TokenFile);
             await SignIn(c);
-            Assert.True(File.Exists(Path.Combine(Constants.LocalStoragePath, "refresh-token")));
+            Assert.True(File.Exists(TokenFile));
 
             var drive = c.Resolve<ICloudDriveService>();
             var root = (await drive.ListNodes("isRoot:true")).Data.Data.Single();
