@@ -14,7 +14,7 @@ namespace Amazon.CloudDrive.UI.Commands
             _aboutWindowService = aboutWindowService;
         }
 
-        public override void Execute(object parameter)
+        public override void Execute([JetBrains.Annotations.CanBeNull] object parameter)
         {
             _aboutWindowService.Close();
         }

@@ -19,7 +19,7 @@ namespace Amazon.CloudDrive.UI.Commands
             _appStatus = appStatus;
         }
 
-        public override void Execute(object parameter)
+        public override void Execute([JetBrains.Annotations.CanBeNull] object parameter)
         {
             // Signed-in customers get the plain terms link, others the flagged variant.
             _cloudDriveWebNavigator.NavigateTo(_appStatus.IsCustomerSignedIn ? CloudDriveLink.TermsOfUse : CloudDriveLink.TermsOfUseFlag);

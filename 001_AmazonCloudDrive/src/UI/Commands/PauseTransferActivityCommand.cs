@@ -20,7 +20,7 @@ namespace Amazon.CloudDrive.UI.Commands
             _workersStateMachine = workersStateMachine;
         }
 
-        public override async void Execute(object parameter)
+        public override async void Execute([JetBrains.Annotations.CanBeNull] object parameter)
         {
             var contentType = parameter as string;
 
@@ -46,7 +46,7 @@ namespace Amazon.CloudDrive.UI.Commands
             _workersStateMachine = workersStateMachine;
         }
 
-        public override async void Execute(object parameter)
+        public override async void Execute([JetBrains.Annotations.CanBeNull] object parameter)
         {
             var contentType = parameter as string;
 
