@@ -18,12 +18,12 @@ namespace Amazon.CloudDrive
 
         protected void RaisePropertyChanged([CallerMemberName] string propertyName = null)
         {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            IReactiveObjectExtensions.RaisePropertyChanged(this, propertyName);
         }
 
         protected void RaisePropertyChanging([CallerMemberName] string propertyName = null)
         {
-            PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
+            IReactiveObjectExtensions.RaisePropertyChanging(this, propertyName);
         }
 
         protected TRet RaiseAndSetIfChanged<TRet>(ref TRet backingField, TRet newValue, [CallerMemberName] string propertyName = null)
