@@ -14,7 +14,18 @@ using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.MenuBar;
 using Amazon.CloudDrive.UI.AboutWindow;
 using Amazon.CloudDrive.UI.StatusPopup;
+using Amazon.CloudDrive.UI.StatusPopup.Views;
+using Amazon.CloudDrive.UI.DriveWindow.DriveMainView;
+using System.IO;
+using Amazon.CloudDrive.Services.Events.Models;
+using Amazon.CloudDrive.Services.Feedback;
+using Amazon.CloudDrive.UI.DriveWindow;
+using Amazon.CloudDrive.UI.Feedback;
+using Amazon.CloudDrive.UI.ReleaseNotesWindow;
 using AppKit;
+using Foundation;
+using Newtonsoft.Json.Linq;
+using WebKit;
 using Xunit;
 
 namespace SolraBex.Tests
@@ -27,7 +38,7 @@ namespace SolraBex.Tests
             using var events = Wire();
             App.EventService.Publish(new ShowPreferencesIntent());
             var window = (PreferencesWindowService)Locator.Current.GetService<IPreferencesWindowService>();
-            Shown(Strings.clouddrive_desktop_preferences_window_title);
+            Shown<PreferencesView>();
             var vm = window.PreferencesViewModel;
             var settings = Locator.Current.GetService<ICustomerSettings>();
             var limit = settings.UploadTransferKiloBytesPerSecond == 250 ? 251 : 250;
@@ -49,7 +60,7 @@ namespace SolraBex.Tests
             var about = Locator.Current.GetService<IAboutWindowService>();
             NSMenu.ChooseOnPopUp = m => m.Items.Single(i => i.Title == Strings.clouddrive_desktop_contextmenu_support_about);
             button.PerformClick(null);
-            Shown(Strings.clouddrive_desktop_title);
+            Shown<AboutView>();
             about.Close();
             Until(() => !about.IsOpen);
 
@@ -57,7 +68,7 @@ namespace SolraBex.Tests
             button.PerformClick(null);
             var popup = Locator.Current.GetService<StatusPopupWindowService>();
             Until(() => popup.IsOpen);
-            Assert.Contains(NSApplication.SharedApplication.Windows, w => w.IsVisible && w.ContentView is NSStackView);
+            Shown<StatusPopupHeaderView>();
             popup.Close();
         }
 
@@ -76,11 +87,116 @@ namespace SolraBex.Tests
             Item(Strings.clouddrive_desktop_contextmenu_preferences).PerformClick();
             var about = Locator.Current.GetService<IAboutWindowService>();
             var preferences = Locator.Current.GetService<IPreferencesWindowService>();
-            Shown(Strings.clouddrive_desktop_title);
-            Shown(Strings.clouddrive_desktop_preferences_window_title);
+            Shown<AboutView>();
+            Shown<PreferencesView>();
             Item(Strings.clouddrive_desktop_menu_closewindow).PerformClick();
             Until(() => !about.IsOpen && !preferences.IsOpen);
         }
+
+        [Fact]
+        public void HomeButtonOpensTheDriveWindowWhereTheFeedbackCampaignPromptsAndRecordsTheRating()
+        {
+            using var events = Wire();
+            var culture = System.Globalization.CultureInfo.DefaultThreadCurrentUICulture;
+            System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = new System.Globalization.CultureInfo("en-US");
+            var campaign = Guid.NewGuid().ToString("N");
+            File.WriteAllText(Path.Combine(App.Info.LocalStoragePath, "feedback-campaign.config"), new JObject
+            {
+                ["IntervalBetweenFeedbackCampaignInDays"] = 0,
+                ["Campaigns"] = new JObject
+                {
+                    ["OverflowMenuClick__HelpCenter"] = new JObject
+                    {
+                        ["Id"] = campaign, ["Name"] = "ui-test", ["Title"] = "How are we doing?", ["MaxRepeatCount"] = 1, ["DialUpValue"] = uint.MaxValue,
+                        ["StartDate"] = DateTimeOffset.Now.AddDays(-1), ["EndDate"] = DateTimeOffset.Now.AddDays(1),
+                    },
+                },
+            }.ToString());
+            Until(() => Locator.Current.GetService<IFeedbackCampaignSettings>().Campaigns.ContainsKey("OverflowMenuClick__HelpCenter"));
+
+            Locator.Current.GetService<IAppIconService>().Initialize();
+            Locator.Current.GetService<IAppIconService>().ShowStatusWindow();
+            var popup = Shown<StatusPopupHeaderView>();
+            Views(popup.ContentView).OfType<NSButton>().First(b => b.ToolTip == Strings.clouddrive_desktop_statuswindow_hometabtitle).PerformClick(null);
+            var drive = Shown<DriveMainView>();
+            Locator.Current.GetService<StatusPopupWindowService>().Close();
+
+            var menu = Locator.Current.GetService<MenuBarController>();
+            menu.Initialize();
+            NSApplication.SharedApplication.MainMenu.Items[0].Submenu.Items.Single(i => i.Title == Strings.clouddrive_desktop_contextmenu_support_help).PerformClick();
+            var prompt = Until(() => Views(drive.ContentView).OfType<FeedbackView>().FirstOrDefault());
+            Views(prompt).OfType<NSButton>().First(b => b.Tag == 4).PerformClick(null);
+            var send = Views(prompt).OfType<NSButton>().First(b => b.Title == Strings.clouddrive_desktop_contextmenu_support_sendfeedback);
+            Until(() => send.Enabled);
+            send.PerformClick(null);
+            var interactions = Locator.Current.GetService<IFeedbackCampaignInteractions>();
+            Until(() => interactions.LatestInteraction.TryGetValue(campaign, out var stats) && stats.TimesShown == 1);
+            Locator.Current.GetService<IDriveWindowService>().Close();
+            System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = culture;
+        }
+
+        [Fact]
+        public void AboutWindowShowsTheVersionAndOpensItsLinks()
+        {
+            using var events = Wire();
+            Locator.Current.GetService<IAboutWindowService>().Show();
+            var about = Shown<AboutView>();
+            Assert.Contains(Views(about.ContentView).OfType<NSTextField>(), f => f.StringValue.Contains(App.Info.Version));
+            foreach (var link in new[] { Strings.clouddrive_desktop_aboutwindow_termsofuse, Strings.clouddrive_desktop_aboutwindow_privacynotice, Strings.clouddrive_desktop_aboutwindow_thirdpartylicenses })
+            {
+                var opened = NSWorkspace.SharedWorkspace.Opened.Count;
+                Views(about.ContentView).OfType<NSButton>().First(b => b.Title == link).PerformClick(null);
+                Until(() => NSWorkspace.SharedWorkspace.Opened.Count > opened);
+                Assert.StartsWith("open:http", NSWorkspace.SharedWorkspace.Opened.Last());
+            }
+            Views(about.ContentView).OfType<NSButton>().First(b => b.Title == Strings.clouddrive_desktop_about_close).PerformClick(null);
+            Until(() => !about.IsVisible);
+        }
+
+        [Fact]
+        public void ReleaseNotesShowOnceAtAUserStartAndRecordTheVersion()
+        {
+            using var events = Wire();
+            using var server = new StandInServer();
+            var notes = Path.Combine(server.Data, "files", "mac", "releasenotes", "release_notes_en.html");
+            Directory.CreateDirectory(Path.GetDirectoryName(notes));
+            File.WriteAllText(notes, "<html>notes</html>");
+            var file = Path.Combine(Constants.LocalStoragePath, "app-settings.json");
+            var before = File.Exists(file) ? File.ReadAllText(file) : null;
+            var hosts = before == null ? new JObject() : JObject.Parse(before);
+            hosts["TokenServiceUrl"] = hosts["ReleaseNotesUrl"] = server.Url;
+            File.WriteAllText(file, hosts.ToString());
+            Until(() => App.Settings.ReleaseNotesUrl == server.Url);
+            Assert.True(Locator.Current.GetService<Amazon.Auth.Map.INetworkDetector>().CheckAvailabilityAsync(true).Result);
+            var settings = Locator.Current.GetService<ICustomerSettings>();
+            settings.ReleaseNotesVersion = 10;
+            var task = Locator.Current.GetService<ShowReleaseNotesWindowTask>();
+            var start = StartupContext.Parse(new string[0]);
+            Assert.True(task.ShouldRun(start).Result);
+            task.Run(start).Wait();
+            var window = Shown<ReleaseNotesView>();
+            var page = Until(() => Views(window.ContentView).OfType<WebView>().Single().MainFrame.Request?.Url.AbsoluteString);
+            Assert.StartsWith(server.Url + "/mac/releasenotes/release_notes_en.html?currentAppVersion=", page);
+            Assert.Equal(11, settings.ReleaseNotesVersion);
+            Assert.False(task.ShouldRun(start).Result);
+            Locator.Current.GetService<IReleaseNotesWindowService>().Close();
+            if (before == null) File.Delete(file); else File.WriteAllText(file, before);
+        }
+
+        [Fact]
+        public void MediaImportToastOpensTheDriveWindowFromItsActionButton()
+        {
+            using var events = Wire();
+            App.EventService.Publish(new MediaImportStartEvent());
+            var toast = Until(() => NSUserNotificationCenter.DefaultUserNotificationCenter.DeliveredNotifications.LastOrDefault(n => n.Title == Strings.clouddrive_desktop_notification_mediaimport_title));
+            Assert.Equal(Strings.clouddrive_desktop_notification_mediaimport_button, toast.ActionButtonTitle);
+            NSUserNotificationCenter.DefaultUserNotificationCenter.Activate(toast);
+            Shown<DriveMainView>();
+            Locator.Current.GetService<IDriveWindowService>().Close();
+        }
+
+        static System.Collections.Generic.IEnumerable<NSView> Views(NSView view) =>
+            new[] { view }.Concat(view.Subviews.SelectMany(Views));
 
         static IDisposable Wire()
         {
@@ -97,14 +213,14 @@ namespace SolraBex.Tests
             return new Stop(() => worker.Stop().Wait());
         }
 
-        static NSWindow Shown(string title) =>
-            Until(() => NSApplication.SharedApplication.Windows.FirstOrDefault(w => w.IsVisible && w.Title == title));
+        static NSWindow Shown<T>() where T : NSView =>
+            Until(() => NSApplication.SharedApplication.Windows.LastOrDefault(w => w.IsVisible && w.ContentView != null && Views(w.ContentView).OfType<T>().Any()));
 
         static T Until<T>(Func<T> value, int ms = 5000)
         {
             var clock = Stopwatch.StartNew();
             T v;
-            while ((v = value()) == null || v.Equals(false))
+            while ((v = value()) == null || v is false)
             {
                 Assert.True(clock.ElapsedMilliseconds < ms, "timed out");
                 Thread.Sleep(20);
@@ -120,3 +236,4 @@ namespace SolraBex.Tests
         }
     }
 }
+
