@@ -9,6 +9,7 @@ using Amazon.CloudDrive.UI.Intents;
 using Amazon.CloudDrive.UI.PreferencesWindow;
 using System.Linq;
 using Amazon.CloudDrive.Infrastructure;
+using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.MenuBar;
@@ -49,6 +50,44 @@ namespace SolraBex.Tests
             Until(() => !window.IsOpen);
         }
 
+        [Theory]
+        [InlineData(0, 1)]
+        [InlineData(200000, 99999)]
+        public void PreferencesClampTheUploadLimitToTheSupportedRange(int typed, int saved)
+        {
+            using var events = Wire();
+            App.EventService.Publish(new ShowPreferencesIntent());
+            Shown<PreferencesView>();
+            var vm = ((PreferencesWindowService)Locator.Current.GetService<IPreferencesWindowService>()).PreferencesViewModel;
+            vm.UploadThrottlingEnabled = true;
+            vm.UploadTransferKilobytesPerSecond = typed;
+            Assert.Equal(saved, vm.UploadTransferKilobytesPerSecond);
+            App.EventService.Publish(new PreferencesActionIntent(CloseAction.Apply | CloseAction.Close, vm));
+            Until(() => Locator.Current.GetService<ICustomerSettings>().UploadTransferKiloBytesPerSecond == saved);
+        }
+
+        [Fact]
+        public void PreferencesWarnAndKeepTheProxyWhenAManualProxyIsInvalid()
+        {
+            using var events = Wire();
+            var settings = Locator.Current.GetService<ICustomerSettings>();
+            settings.ProxySettingsType = ProxySettingsType.NoProxy;
+            App.EventService.Publish(new ShowPreferencesIntent());
+            Shown<PreferencesView>();
+            var window = (PreferencesWindowService)Locator.Current.GetService<IPreferencesWindowService>();
+            var vm = window.PreferencesViewModel;
+            string warned = null;
+            NSAlert.Answer = a => { warned = a.MessageText; return (nint)(long)NSAlertButtonReturn.First; };
+            vm.ProxySettingsType = ProxySettingsType.Manual;
+            vm.IpAddress = "not a host!";
+            vm.PortNumber = 8080;
+            App.EventService.Publish(new PreferencesActionIntent(CloseAction.Apply | CloseAction.Close, vm));
+            Until(() => !window.IsOpen);
+            NSAlert.Answer = null;
+            Assert.Equal(Strings.clouddrive_desktop_preferences_proxy_warning_title, warned);
+            Assert.Equal(ProxySettingsType.NoProxy, settings.ProxySettingsType);
+        }
+
         [Fact]
         public void MenuBarIconShowsThePreloadedMenuThenTheStatusPopup()
         {
@@ -68,7 +107,12 @@ namespace SolraBex.Tests
             button.PerformClick(null);
             var popup = Locator.Current.GetService<StatusPopupWindowService>();
             Until(() => popup.IsOpen);
-            Shown<StatusPopupHeaderView>();
+            var header = Shown<StatusPopupHeaderView>();
+            var machine = Locator.Current.GetService<IWorkersStateMachine>();
+            NSMenu.ChooseOnPopUp = m => m.Items[0];
+            Views(header.ContentView).OfType<NSButton>().First(b => b.ToolTip == Strings.clouddrive_desktop_preferences_account_title).PerformClick(null);
+            Until(() => machine.GlobalState == AggregatedWorkerState.Paused);
+            NSMenu.ChooseOnPopUp = null;
             popup.Close();
         }
 
