@@ -129,12 +129,15 @@ namespace SolraBex.Tests
             Until(() => NSWorkspace.SharedWorkspace.Opened.Count > opened);
             Item(Strings.clouddrive_desktop_contextmenu_support_about).PerformClick();
             Item(Strings.clouddrive_desktop_contextmenu_preferences).PerformClick();
+            Item(Strings.clouddrive_desktop_contextmenu_releasenotes).PerformClick();
             var about = Locator.Current.GetService<IAboutWindowService>();
             var preferences = Locator.Current.GetService<IPreferencesWindowService>();
+            var notes = Locator.Current.GetService<IReleaseNotesWindowService>();
             Shown<AboutView>();
             Shown<PreferencesView>();
+            Shown<ReleaseNotesView>();
             Item(Strings.clouddrive_desktop_menu_closewindow).PerformClick();
-            Until(() => !about.IsOpen && !preferences.IsOpen);
+            Until(() => !about.IsOpen && !preferences.IsOpen && !notes.IsOpen);
         }
 
         [Fact]
