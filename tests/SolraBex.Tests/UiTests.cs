@@ -251,6 +251,11 @@ namespace SolraBex.Tests
             {
                 App.Init(StartupContext.Parse(new[] { "--source-testing" }));
             }
+            if (Locator.Current.GetService<Amazon.CloudDrive.Diagnostics.Sinks.IAmazonLogs>() == null)
+            {
+                App.BootstrapDirectories();
+                App.BootstrapLogger();
+            }
             if (Locator.Current.GetService<ICustomerSettings>() == null)
             {
                 new PandaGetUserProfileResponse { user_id = "A1UITEST", name = "Ui Tester", email = "ui@example.com" }.RegisterCustomerAndCustomerSettingsWithAutoFac();
