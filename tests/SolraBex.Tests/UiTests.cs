@@ -47,7 +47,7 @@ namespace SolraBex.Tests
             vm.UploadTransferKilobytesPerSecond = limit;
             App.EventService.Publish(new PreferencesActionIntent(CloseAction.Apply | CloseAction.Close, vm));
             Until(() => settings.UploadTransferKiloBytesPerSecond == limit);
-            Until(() => !window.IsOpen);
+            Gone<PreferencesView>();
         }
 
         [Theory]
@@ -64,6 +64,7 @@ namespace SolraBex.Tests
             Assert.Equal(saved, vm.UploadTransferKilobytesPerSecond);
             App.EventService.Publish(new PreferencesActionIntent(CloseAction.Apply | CloseAction.Close, vm));
             Until(() => Locator.Current.GetService<ICustomerSettings>().UploadTransferKiloBytesPerSecond == saved);
+            Gone<PreferencesView>();
         }
 
         [Fact]
@@ -82,7 +83,7 @@ namespace SolraBex.Tests
             vm.IpAddress = "not a host!";
             vm.PortNumber = 8080;
             App.EventService.Publish(new PreferencesActionIntent(CloseAction.Apply | CloseAction.Close, vm));
-            Until(() => !window.IsOpen);
+            Gone<PreferencesView>();
             NSAlert.Answer = null;
             Assert.Equal(Strings.clouddrive_desktop_preferences_proxy_warning_title, warned);
             Assert.Equal(ProxySettingsType.NoProxy, settings.ProxySettingsType);
@@ -138,6 +139,7 @@ namespace SolraBex.Tests
             Shown<ReleaseNotesView>();
             Item(Strings.clouddrive_desktop_menu_closewindow).PerformClick();
             Until(() => !about.IsOpen && !preferences.IsOpen && !notes.IsOpen);
+            Gone<PreferencesView>();
         }
 
         [Fact]
@@ -267,6 +269,14 @@ namespace SolraBex.Tests
 
         static NSWindow Shown<T>() where T : NSView =>
             Until(() => NSApplication.SharedApplication.Windows.LastOrDefault(w => w.IsVisible && w.ContentView != null && Views(w.ContentView).OfType<T>().Any()));
+
+        // Waits until the window has closed and no show or close is pending for it.
+        static void Gone<T>() where T : NSView
+        {
+            Until(() => !NSApplication.SharedApplication.Windows.Any(w => w.IsVisible && w.ContentView != null && Views(w.ContentView).OfType<T>().Any()));
+            NSApplication.SharedApplication.InvokeOnMainThread(() => { });
+            NSApplication.SharedApplication.InvokeOnMainThread(() => { });
+        }
 
         static T Until<T>(Func<T> value, int ms = 5000)
         {
