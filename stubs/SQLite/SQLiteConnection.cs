@@ -38,6 +38,9 @@ namespace SQLite
                 _db = null;
                 throw error;
             }
+
+            // The app's SQL writes some string literals in double quotes, which the system SQLite it ran on accepts.
+            raw.sqlite3_db_config(_db, 1013 /* SQLITE_DBCONFIG_DQS_DML */, 1, out _);
         }
 
         public string DatabasePath { get; }

@@ -437,7 +437,7 @@ where node_id in ({nodeIds})";
                 var query = @"select * from nodes 
 	                                  left join node_covers 
 	                                  on node_covers.node_id = nodes.id 
-                                   where nodes.kind = 'VISUAL_COLLECTION'
+                                   where nodes.kind = ""VISUAL_COLLECTION""
                                    and node_covers.node_id is null";
 
                 return d.Query<Node>(query);
