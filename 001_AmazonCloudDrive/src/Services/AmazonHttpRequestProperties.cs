@@ -39,7 +39,7 @@ namespace Amazon.CloudDrive.Services
         /// <summary>
         /// Copies these values, then the extra ones (which win), onto the request.
         /// </summary>
-        public void AddProperties(IDictionary<string, object> extra, HttpRequestMessage request)
+        public void AddProperties([JetBrains.Annotations.CanBeNull] IDictionary<string, object> extra, HttpRequestMessage request)
         {
             foreach (var pair in this)
             {
