@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 namespace Amazon.CloudDrive.Services.FilesSync
 {
     /// <summary>What the sync engine stores on a local item: its node id, record uuid and file identity.</summary>
+    [NullGuard.NullGuard(NullGuard.ValidationFlags.None)]
     public class FilesSyncRecordMetadata
     {
         public static readonly FilesSyncRecordMetadata Empty = new FilesSyncRecordMetadata(null, null, null);

@@ -150,7 +150,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Model
         string IFileSystemObject.Name => LocalName;
         string IFileSystemObject.GetCloudPath() => DisplayPath ?? LocalPath;
 
-        public override bool Equals(object obj)
+        public override bool Equals([JetBrains.Annotations.CanBeNull] object obj)
         {
             return obj is FilesSyncRecord other && (ReferenceEquals(this, other) || Columns.All(p => Equals(p.GetValue(this), p.GetValue(other))));
         }
@@ -160,12 +160,12 @@ namespace Amazon.CloudDrive.Services.FilesSync.Model
             return Id.GetHashCode();
         }
 
-        public static bool operator ==(FilesSyncRecord a, FilesSyncRecord b)
+        public static bool operator ==([JetBrains.Annotations.CanBeNull] FilesSyncRecord a, [JetBrains.Annotations.CanBeNull] FilesSyncRecord b)
         {
             return a?.Equals(b) ?? ReferenceEquals(b, null);
         }
 
-        public static bool operator !=(FilesSyncRecord a, FilesSyncRecord b)
+        public static bool operator !=([JetBrains.Annotations.CanBeNull] FilesSyncRecord a, [JetBrains.Annotations.CanBeNull] FilesSyncRecord b)
         {
             return !(a == b);
         }
