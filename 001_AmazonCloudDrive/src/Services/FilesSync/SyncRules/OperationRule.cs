@@ -21,7 +21,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules
 
         public abstract Task<bool> IsMatch(Node cloudNode, Node lastSyncNode, FilesSyncRecord fileSyncRecord, SyncEvent syncEvent, CancellationToken cancellationToken);
 
-        public virtual Operation GetOperation(Node cloudNode, Node lastSyncNode, FilesSyncRecord fileSyncRecord)
+        public virtual Operation GetOperation([JetBrains.Annotations.CanBeNull] Node cloudNode, [JetBrains.Annotations.CanBeNull] Node lastSyncNode, [JetBrains.Annotations.CanBeNull] FilesSyncRecord fileSyncRecord)
         {
             var operation = _op?.Invoke();
             if (operation != null)
