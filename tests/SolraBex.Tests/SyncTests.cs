@@ -1,0 +1,182 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Reactive.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using Amazon.Auth.Map;
+using Amazon.CloudDrive;
+using Amazon.CloudDrive.Database;
+using Amazon.CloudDrive.Services;
+using Amazon.CloudDrive.Services.CloudDrive;
+using Amazon.CloudDrive.Services.Events;
+using Amazon.CloudDrive.Services.Events.EventHandlers;
+using Amazon.CloudDrive.StartupTasks;
+using Amazon.CloudDrive.Services.CloudDrive.Model;
+using Amazon.CloudDrive.Services.FilesSync;
+using Amazon.CloudDrive.Workers;
+using Amazon.CloudDrive.Infrastructure;
+using System.Collections.Generic;
+using Amazon.CloudDrive.Services.PushNotifications;
+using Amazon.CloudDrive.Services.PushNotifications.Events;
+using Autofac;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace SolraBex.Tests
+{
+    /// <summary>Sync, the changes feed and push notifications (jobs 30-36) against the stand-in server.</summary>
+    public class SyncTests : IClassFixture<SyncTests.SignedInServer>
+    {
+        readonly StandInServer _server;
+
+        public SyncTests(SignedInServer server)
+        {
+            _server = server.Server;
+        }
+
+        public sealed class SignedInServer : IDisposable
+        {
+            public StandInServer Server { get; } = SignedIn();
+
+            public void Dispose() => Server.Dispose();
+        }
+
+        static T Get<T>() => (T)App.DependencyLocator.GetService(typeof(T));
+
+        [Fact]
+        public void APushedGetChangesReachesTheGetChangesHandler()
+        {
+            var events = App.EventService.OfType<GetChangesNotificationEvent>().Replay();
+            using (events.Connect())
+            using (var push = Get<IPushNotificationService>())
+            {
+                Assert.True(push.Connect().Result);
+                Assert.True(push.IsConnected);
+                _server.Push("{\"type\":\"GetChanges\",\"WindowSeconds\":7}");
+                var received = events.Timeout(TimeSpan.FromSeconds(10)).FirstAsync().Wait();
+                Assert.Equal(TimeSpan.FromSeconds(7), received.ChangeWindow);
+            }
+        }
+
+        [Fact]
+        public void ANewCloudFolderReachesTheCloudDatabaseThroughPushAndTheChangesFeed()
+        {
+            var db = Get<ICloudDriveDatabase>();
+            var handler = Get<IEnumerable<ICloudDriveEventHandler>>().OfType<GetChangesNotificationEventHandler>().Single();
+            handler.Subscribe(App.EventService);
+            using (Disposable(handler.Unsubscribe))
+            using (var push = Get<IPushNotificationService>())
+            {
+                Assert.True(push.Connect().Result);
+                var folder = Get<ICloudDriveService>().CreateFolder(new CloudDriveFolderMetadata { Name = "from-the-cloud", Parents = new List<string> { db.RootNode.NodeId } }).Result;
+                Assert.True(folder.IsSuccessStatusCode);
+                Assert.True(Poll(() => db.GetNodeByNodeId(folder.Data.NodeId) != null));
+            }
+        }
+
+        [Fact]
+        public void TheSyncWorkersTurnANewLocalFileIntoAnUploadAndANewCloudFileIntoADownload()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "solrabex-sync-" + Guid.NewGuid().ToString("N"));
+            Assert.True(Get<IAppSyncFolder>().Create(folder).Result);
+            Get<ICustomerSettings>().AppMode |= AppMode.Sync;
+            Run(typeof(EnsureRootNodeIsInCloudAndSyncDatabasesTask));
+            var errors = new List<Exception>();
+            var workers = new IWorker[] { Get<SyncWorker>(), Get<SyncWatcherWorker>(), Get<SyncReconciliationWorker>() };
+            foreach (var worker in workers)
+            {
+                worker.UnhandledException = errors.Add;
+                Assert.True(worker.Start().Result);
+            }
+            try
+            {
+                var db = Get<IFilesSyncDatabase>();
+                var local = Path.Combine(folder, "made-here.txt");
+                File.WriteAllText(local, "local bytes");
+                Assert.True(Poll(() => db.GetFileByLocalPath(local)?.TransferType.HasFlag(SyncTransferType.Upload) == true), "upload");
+
+                var bytes = Encoding.UTF8.GetBytes("cloud bytes");
+                var metadata = new CloudDriveFileMetadata { Name = "made-there.txt", Md5 = Convert.ToHexString(MD5.HashData(bytes)).ToLowerInvariant(), Parents = new List<string> { Get<ICloudDriveDatabase>().RootNode.NodeId } };
+                var cloud = Get<ICloudDriveService>().CreateFile<UploadResponseNode>(metadata, new MemoryStream(bytes)).Result;
+                Assert.True(cloud.IsSuccessStatusCode);
+                Get<ICloudDriveChangesService>().GetLatestChanges().Wait();
+                Assert.True(Poll(() => db.GetFileByNodeId(cloud.Data.NodeId)?.TransferType.HasFlag(SyncTransferType.Download) == true), "download");
+                Assert.Empty(errors);
+            }
+            finally
+            {
+                foreach (var worker in workers.Reverse())
+                {
+                    worker.Stop().Wait();
+                }
+                Get<ICustomerSettings>().AppMode &= ~AppMode.Sync;
+            }
+        }
+
+        static void Run(Type task) => ((IStartupTask)App.DependencyLocator.GetService(task)).Run(StartupContext.Parse(new[] { "--enable=sync" })).Wait();
+
+        static IDisposable Disposable(Action a) => System.Reactive.Disposables.Disposable.Create(a);
+
+        static bool Poll(Func<bool> condition, int seconds = 15)
+        {
+            var until = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > until)
+                {
+                    return false;
+                }
+                Thread.Sleep(100);
+            }
+            return true;
+        }
+
+        // The app's container, its settings pointing every host at a stand-in server, and a customer
+        // signed in there (the refresh token stored the way the app stores it).
+        static StandInServer SignedIn()
+        {
+            var server = new StandInServer();
+            var settings = Path.Combine(Constants.LocalStoragePath, "app-settings.json");
+            Directory.CreateDirectory(Constants.LocalStoragePath);
+            var hosts = new JObject { ["NotificationsEndpoint"] = server.Url + "/v1/desktop/notifications", ["EnableBacktrace"] = false };
+            foreach (var key in new[] { "CloudDriveDiscoveryUrl", "TokenServiceUrl", "SettingsCdnUrl", "KillSwitchUrl", "DownloadsUrl", "UpdatesUrl", "InstallerUrl", "DetLogsUrl", "DeviceMetricsUrl", "CrashReportsUrl" })
+            {
+                hosts[key] = server.Url;
+            }
+            hosts["SignInPageUrlFormat"] = server.Url + "/ap/signin?";
+            File.WriteAllText(settings, hosts.ToString());
+            if (App.DependencyLocator == null)
+            {
+                App.BootstrapDependencyInjection();
+                App.BootstrapDirectories();
+                App.BootstrapLogger();
+                App.BootstrapMetricsService();
+            }
+            for (var i = 0; i < 100 && App.Settings.TokenServiceUrl != server.Url; i++)
+            {
+                Thread.Sleep(50);
+            }
+
+            var verifier = Convert.ToBase64String(RandomNumberGenerator.GetBytes(32)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+            var challenge = Convert.ToBase64String(SHA256.HashData(Encoding.ASCII.GetBytes(verifier))).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+            var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+            var landing = http.GetAsync($"{server.Url}/ap/signin?code_challenge={challenge}&code_challenge_method=S256").Result.Headers.Location.ToString();
+            var code = landing.Substring(landing.IndexOf("authorization_code=", StringComparison.Ordinal) + "authorization_code=".Length);
+            var token = JObject.Parse(http.PostAsync(server.Url + "/auth/token", new FormUrlEncodedContent(new[]
+            {
+                KeyValuePair("grant_type", "authorization_code"), KeyValuePair("code", Uri.UnescapeDataString(code)), KeyValuePair("code_verifier", verifier)
+            })).Result.Content.ReadAsStringAsync().Result);
+            Get<ITokenProvider>().SetRefreshToken(new AmazonRefreshToken((string)token["refresh_token"]));
+            foreach (var task in new[] { typeof(CustomerAutofacRegistrationTask), typeof(InitializeDatabasesTask), typeof(ColdBootFoldersTask) })
+            {
+                Run(task);
+            }
+            return server;
+        }
+
+        static System.Collections.Generic.KeyValuePair<string, string> KeyValuePair(string k, string v) => new System.Collections.Generic.KeyValuePair<string, string>(k, v);
+    }
+}
