@@ -136,9 +136,9 @@ namespace Amazon.CloudDrive.Infrastructure.Mqtt
             }
 
             _webSocket.Open();
-            // Blocks with no timeout until the socket either opens or closes. Without this signal
-            // the open could hang forever.
-            _webSocketStateChanged.WaitOne();
+            // Waits until the socket either opens or closes; an open that never answers counts as
+            // failed after the timeout (and is retried by the client).
+            _webSocketStateChanged.WaitOne(OpenTimeout);
 
             if (_webSocket.State != WebSocketState.Open)
             {
@@ -166,6 +166,7 @@ namespace Amazon.CloudDrive.Infrastructure.Mqtt
 
         public bool DataAvailable => _receiveBuffer.Length > 0;
 
+        private static readonly TimeSpan OpenTimeout = TimeSpan.FromSeconds(30);
         private readonly ILogger _logger;
         private readonly WebSocket _webSocket;
         private readonly ReadWriteStream _receiveBuffer;
