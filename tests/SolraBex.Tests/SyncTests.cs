@@ -18,6 +18,11 @@ using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FilesSync;
 using Amazon.CloudDrive.Workers;
 using Amazon.CloudDrive.Infrastructure;
+using Amazon.CloudDrive.Services.FileSystem.Model;
+using Amazon.CloudDrive.Services.FilesSync.Model;
+using Amazon.CloudDrive.UI;
+using Amazon.CloudDrive.UI.IntentHandlers;
+using Amazon.CloudDrive.UI.Intents;
 using System.Collections.Generic;
 using Amazon.CloudDrive.Services.PushNotifications;
 using Amazon.CloudDrive.Services.PushNotifications.Events;
@@ -49,15 +54,15 @@ namespace SolraBex.Tests
         [Fact]
         public void APushedGetChangesReachesTheGetChangesHandler()
         {
-            var events = App.EventService.OfType<GetChangesNotificationEvent>().Replay();
+            // The server also tells of its own changes (window from the settings): only the pushed one counts.
+            var events = App.EventService.OfType<GetChangesNotificationEvent>().Where(e => e.ChangeWindow == TimeSpan.FromSeconds(7)).Replay();
             using (events.Connect())
             using (var push = Get<IPushNotificationService>())
             {
                 Assert.True(push.Connect().Result);
                 Assert.True(push.IsConnected);
                 _server.Push("{\"type\":\"GetChanges\",\"WindowSeconds\":7}");
-                var received = events.Timeout(TimeSpan.FromSeconds(10)).FirstAsync().Wait();
-                Assert.Equal(TimeSpan.FromSeconds(7), received.ChangeWindow);
+                Assert.NotNull(events.Timeout(TimeSpan.FromSeconds(10)).FirstAsync().Wait());
             }
         }
 
@@ -65,9 +70,7 @@ namespace SolraBex.Tests
         public void ANewCloudFolderReachesTheCloudDatabaseThroughPushAndTheChangesFeed()
         {
             var db = Get<ICloudDriveDatabase>();
-            var handler = Get<IEnumerable<ICloudDriveEventHandler>>().OfType<GetChangesNotificationEventHandler>().Single();
-            handler.Subscribe(App.EventService);
-            using (Disposable(handler.Unsubscribe))
+            using (Handling<GetChangesNotificationEventHandler>())
             using (var push = Get<IPushNotificationService>())
             {
                 Assert.True(push.Connect().Result);
@@ -80,10 +83,7 @@ namespace SolraBex.Tests
         [Fact]
         public void TheSyncWorkersTurnANewLocalFileIntoAnUploadAndANewCloudFileIntoADownload()
         {
-            var folder = Path.Combine(Path.GetTempPath(), "solrabex-sync-" + Guid.NewGuid().ToString("N"));
-            Assert.True(Get<IAppSyncFolder>().Create(folder).Result);
-            Get<ICustomerSettings>().AppMode |= AppMode.Sync;
-            Run(typeof(EnsureRootNodeIsInCloudAndSyncDatabasesTask));
+            var folder = SyncFolder();
             var errors = new List<Exception>();
             var workers = new IWorker[] { Get<SyncWorker>(), Get<SyncWatcherWorker>(), Get<SyncReconciliationWorker>() };
             foreach (var worker in workers)
@@ -102,8 +102,8 @@ namespace SolraBex.Tests
                 var metadata = new CloudDriveFileMetadata { Name = "made-there.txt", Md5 = Convert.ToHexString(MD5.HashData(bytes)).ToLowerInvariant(), Parents = new List<string> { Get<ICloudDriveDatabase>().RootNode.NodeId } };
                 var cloud = Get<ICloudDriveService>().CreateFile<UploadResponseNode>(metadata, new MemoryStream(bytes)).Result;
                 Assert.True(cloud.IsSuccessStatusCode);
-                Get<ICloudDriveChangesService>().GetLatestChanges().Wait();
-                Assert.True(Poll(() => db.GetFileByNodeId(cloud.Data.NodeId)?.TransferType.HasFlag(SyncTransferType.Download) == true), "download");
+                Assert.True(Poll(() => Get<ICloudDriveChangesService>().GetLatestChanges().Result
+                    && db.GetFileByNodeId(cloud.Data.NodeId)?.TransferType.HasFlag(SyncTransferType.Download) == true), "download");
                 Assert.Empty(errors);
             }
             finally
@@ -114,6 +114,48 @@ namespace SolraBex.Tests
                 }
                 Get<ICustomerSettings>().AppMode &= ~AppMode.Sync;
             }
+        }
+
+        [Fact]
+        public void RetryingFailedSyncItemsPutsErroredItemsBackToWaiting()
+        {
+            var path = Path.Combine(SyncFolder(), "failed.txt");
+            File.WriteAllText(path, "failed bytes");
+            var db = Get<IFilesSyncDatabase>();
+            Assert.True(db.SaveFile(new FilesSyncRecord(new FileInfo(path).CreateFileSystemObject()) { Status = SyncStatus.Errored, TransferType = SyncTransferType.Upload }));
+            using (Handling<RetryFailedSyncItemsIntentHandler>())
+            {
+                App.EventService.Publish(new RetryFailedSyncItemsIntent());
+                Assert.True(Poll(() => db.GetFileByLocalPath(path).Status == SyncStatus.Waiting));
+            }
+        }
+
+        [Fact]
+        public void SyncIsTurnedOffWhenTheSyncFolderChanged()
+        {
+            SyncFolder();
+            using (Handling<DisableSyncIntentHandler>())
+            {
+                App.EventService.Publish(new DisableSyncIntent(ToggleSyncSource.FromSyncFolderChangeEvent));
+                Assert.True(Poll(() => !Get<ICustomerSettings>().AppMode.HasFlag(AppMode.Sync)));
+            }
+        }
+
+        // A sync folder set up as onboarding sets it, with sync mode on.
+        static string SyncFolder()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "solrabex-sync-" + Guid.NewGuid().ToString("N"));
+            Assert.True(Get<IAppSyncFolder>().Create(folder).Result);
+            Get<ICustomerSettings>().AppMode |= AppMode.Sync;
+            Run(typeof(EnsureRootNodeIsInCloudAndSyncDatabasesTask));
+            return folder;
+        }
+
+        static IDisposable Handling<T>() where T : ICloudDriveEventHandler
+        {
+            var handler = Get<IEnumerable<ICloudDriveEventHandler>>().OfType<T>().Single();
+            handler.Subscribe(App.EventService);
+            return Disposable(handler.Unsubscribe);
         }
 
         static void Run(Type task) => ((IStartupTask)App.DependencyLocator.GetService(task)).Run(StartupContext.Parse(new[] { "--enable=sync" })).Wait();
