@@ -1,0 +1,315 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Amazon.CloudDrive;
+using Amazon.CloudDrive.Database.Metrics;
+using Amazon.CloudDrive.Diagnostics;
+using Amazon.CloudDrive.Infrastructure;
+using Amazon.CloudDrive.StartupTasks;
+using AppKit;
+using Foundation;
+using Serilog.Events;
+using Xunit;
+using App = Amazon.CloudDrive.App;
+using Crash = Amazon.CloudDrive.HealthMetrics.Crash;
+
+namespace SolraBex.Tests
+{
+    /// <summary>Jobs 5-8 (URL, quit, sleep/wake, crashes) and the argument rules the start rests on.</summary>
+    public class LifecycleTests
+    {
+        static bool _powerObserved;
+
+        /// <summary>The app as its start builds it (App.Init), in testing mode (metrics written to the metrics DB), as the other test classes start it.</summary>
+        static void Start()
+        {
+            if (App.DependencyLocator == null)
+            {
+                App.Init(StartupContext.Parse(new[] { "--source-testing" }));
+            }
+            App.BootstrapStartup(StartupContext.Parse(new[] { "--source-testing" }));
+            if (!_powerObserved)
+            {
+                App.RegisterActionsForPowerStateChanges();
+                _powerObserved = true;
+            }
+        }
+
+        static int Count(string metric, string counter) =>
+            Locator.Current.GetService<IMetricsDatabase>().GetAllHealthMetrics().Count(m => m.Metric == metric && m.Counter == counter);
+
+        static int CountBusiness(string name, string tag = null) =>
+            Locator.Current.GetService<IMetricsDatabase>().GetAllBusinessMetrics().Count(m => m.EventName == name && (tag == null || m.EventTag == tag));
+
+        static void WaitFor(Func<bool> condition)
+        {
+            var sw = Stopwatch.StartNew();
+            while (!condition() && sw.ElapsedMilliseconds < 5000)
+            {
+                Thread.Sleep(20);
+            }
+            Assert.True(condition());
+        }
+
+        /// <summary>Runs with the app's delegate in place and a delivered notification; afterwards the app runs on.</summary>
+        static void WithDelegate(Action<AppDelegate> run)
+        {
+            var application = NSApplication.SharedApplication;
+            var previous = application.Delegate;
+            var appDelegate = new AppDelegate();
+            application.Delegate = appDelegate;
+            NSUserNotificationCenter.DefaultUserNotificationCenter.DeliverNotification(new NSUserNotification { Title = "t" });
+            try
+            {
+                run(appDelegate);
+            }
+            finally
+            {
+                application.Delegate = previous;
+                App.ShuttingDown = false;
+                NSUserNotificationCenter.DefaultUserNotificationCenter.RemoveAllDeliveredNotifications();
+            }
+        }
+
+        static bool Terminated => NSUserNotificationCenter.DefaultUserNotificationCenter.DeliveredNotifications.Length == 0;
+
+        /// <summary>Replaces the app's registered T (a collaborator that would end or relaunch this process) for one run.</summary>
+        static void Replacing<T>(T standIn, Action run)
+        {
+            var real = Locator.Current.GetService<T>();
+            Locator.CurrentMutable.Register(() => standIn, typeof(T));
+            try
+            {
+                run();
+            }
+            finally
+            {
+                Locator.CurrentMutable.Register(() => real, typeof(T));
+            }
+        }
+
+        sealed class Recorder : IAppRestart, IAppShutdown
+        {
+            public readonly List<string> Calls = new List<string>();
+            public void Restart() => Calls.Add("restart");
+            public void Restart(params string[] additionalArgs) => Calls.Add("restart " + string.Join(" ", additionalArgs));
+            public void Quit() => Calls.Add("quit");
+            public void Kill() => Calls.Add("kill");
+            public void Sleep() => Calls.Add("sleep");
+        }
+
+        [Theory]
+        [InlineData("--source-autoplay -u /tmp/x", AppStartupFlags.AutoPlay, LogEventLevel.Information, CrashSetting.RestartApp)]
+        [InlineData("--source-AutoStart --log=debug --crash-show --crash-exit", AppStartupFlags.AutoStart, LogEventLevel.Debug, CrashSetting.ShowCrash | CrashSetting.ExitApp)]
+        [InlineData("--crash-exit --crash-show --crash-restart --log=w --log=bogus", AppStartupFlags.None, LogEventLevel.Warning, CrashSetting.ShowCrash)]
+        [InlineData("--source-restart --source-autostart", AppStartupFlags.AutoStart, LogEventLevel.Information, CrashSetting.RestartApp)]
+        [InlineData("--source-autostart --signout", AppStartupFlags.RestartFromSignout, LogEventLevel.Information, CrashSetting.RestartApp)]
+        [InlineData("--crash-exit --source-autostart", AppStartupFlags.AutoStart, LogEventLevel.Information, CrashSetting.ExitApp)]
+        [InlineData("--source-testing", AppStartupFlags.Testing, LogEventLevel.Debug, CrashSetting.ExitApp)]
+        [InlineData("--source-unknown --whatever", AppStartupFlags.None, LogEventLevel.Information, CrashSetting.RestartApp)]
+        public void ArgumentLinesGiveTheStartupFlags(string line, AppStartupFlags source, LogEventLevel level, CrashSetting crash)
+        {
+            var context = StartupContext.Parse(line.Split(' '));
+            Assert.Equal(source, context.StartupSource);
+            Assert.Equal(level, context.LogLevel);
+            Assert.Equal(crash, context.CrashSetting);
+            Assert.Equal(source == AppStartupFlags.Testing, context.WriteMetricsToDatabase);
+            Assert.Equal(line.Contains("-u ") ? "/tmp/x" : null, context.UploadPath);
+        }
+
+        [Theory]
+        [InlineData("--enable=sync", AppMode.Sync, false)]
+        [InlineData("--enable=sync --enable=nonsense", AppMode.None, true)]
+        [InlineData("", AppMode.None, true)]
+        public void EnableChoosesTheAppModeAndOnboarding(string line, AppMode mode, bool photoOnboarding)
+        {
+            var context = StartupContext.Parse(line.Split(' ', StringSplitOptions.RemoveEmptyEntries));
+            Assert.Equal(mode, context.Enable);
+            Assert.Equal(photoOnboarding, context.ShowPhotoOnboarding);
+        }
+
+        [Fact]
+        public void TheInstallerQuitUrlQuitsTheApp()
+        {
+            Start();
+            var quits = Count(nameof(HealthMetrics.InstallerUrlHandler), nameof(HealthMetrics.InstallerUrlHandler.Quit));
+            WithDelegate(appDelegate =>
+            {
+                // As DidFinishLaunching registers it, then the OS delivers the URL.
+                NSAppleEventManager.SharedAppleEventManager.SetEventHandler(appDelegate,
+                    new ObjCRuntime.Selector("handleGetURLEvent:withReplyEvent:"), AEEventClass.Internet, AEEventID.GetUrl);
+                var get = NSAppleEventDescriptor.AppleEventWithEventClass(AEEventClass.Internet, AEEventID.GetUrl, null, 0, 0);
+                get.SetParamDescriptorforKeyword(NSAppleEventDescriptor.DescriptorWithString("AmazonPhotos://Installer/Quit"), 0x2d2d2d2d);
+                NSAppleEventManager.SharedAppleEventManager.DeliverEvent(get);
+                WaitFor(() => Terminated);
+                Assert.True(App.ShuttingDown);
+                WaitFor(() => Count(nameof(HealthMetrics.InstallerUrlHandler), nameof(HealthMetrics.InstallerUrlHandler.Quit)) == quits + 1);
+            });
+        }
+
+        [Theory]
+        [InlineData("amazonphotos://installer/update", nameof(HealthMetrics.UrlRouter.EventNotFound))]
+        [InlineData("amazonphotos://installer/quit/", nameof(HealthMetrics.UrlRouter.EventNotFound))]
+        [InlineData("amazonphotos://updater/quit", nameof(HealthMetrics.UrlRouter.HandlerNotFound))]
+        [InlineData("https://installer/quit", nameof(HealthMetrics.UrlRouter.BadRequest))]
+        [InlineData("amazonphotos://installer/quit/now", nameof(HealthMetrics.UrlRouter.BadRequest))]
+        public void OtherUrlsAreCountedAndTheAppRunsOn(string url, string counter)
+        {
+            Start();
+            var before = Count(nameof(HealthMetrics.UrlRouter), counter);
+            WithDelegate(_ =>
+            {
+                Locator.Current.GetService<Amazon.CloudDrive.Infrastructure.Url.IUrlRouter>().Route(url).Wait();
+                Assert.Equal(before + 1, Count(nameof(HealthMetrics.UrlRouter), counter));
+                Assert.False(Terminated);
+                Assert.False(App.ShuttingDown);
+            });
+        }
+
+        [Fact]
+        public void OnlyAQuitEventEndsTheApp()
+        {
+            Start();
+            var stops = CountBusiness(nameof(BusinessMetrics.SessionStop));
+            WithDelegate(_ =>
+            {
+                NSApplication.SharedApplication.Terminate(null);
+                Assert.False(Terminated);
+                NSAppleEventManager.SharedAppleEventManager.DeliverEvent(
+                    NSAppleEventDescriptor.AppleEventWithEventClass(AEEventClass.Core, AEEventID.QuitApplication, null, 0, 0));
+                Assert.True(Terminated);
+                Assert.Equal(stops + 1, CountBusiness(nameof(BusinessMetrics.SessionStop)));
+            });
+        }
+
+        [Fact]
+        public void SleepWakeAndPowerOff()
+        {
+            Start();
+            var suspends = CountBusiness(nameof(BusinessMetrics.SessionSuspend));
+            WithDelegate(_ =>
+            {
+                NSWorkspace.Post(NSWorkspace.WillSleepNotification);
+                Assert.Equal(suspends + 1, CountBusiness(nameof(BusinessMetrics.SessionSuspend)));
+                Assert.False(Terminated);
+
+                // A real relaunch would replace this process: the app's IAppRestart is replaced here.
+                var recorder = new Recorder();
+                Replacing<IAppRestart>(recorder, () => NSWorkspace.Post(NSWorkspace.DidWakeNotification));
+                Assert.Equal(new[] { "restart --source-autostart" }, recorder.Calls);
+                Assert.Equal(AppStartupFlags.AutoStart, StartupContext.Parse(new[] { "--source-restart", "--source-autostart" }).StartupSource);
+
+                NSWorkspace.Post(NSWorkspace.WillPowerOffNotification);
+                WaitFor(() => Terminated);
+            });
+        }
+
+        [Theory]
+        [InlineData(Crash.App, CrashSetting.RestartApp, "restart")]
+        [InlineData(Crash.Foreground, CrashSetting.ExitApp, "kill")]
+        [InlineData(Crash.SuperSocket, CrashSetting.ExitApp, null)]
+        public void ACrashIsWrittenCountedAndEndsTheApp(Crash type, CrashSetting setting, string end)
+        {
+            Start();
+            File.WriteAllText(Constants.CrashFrequencyPath, $"{DateTimeOffset.UtcNow.Ticks}:3");
+            var message = "crash " + Guid.NewGuid();
+            var recorder = new Recorder();
+            try
+            {
+                Replacing<IAppRestart>(recorder, () => Replacing<IAppShutdown>(recorder, () =>
+                    App.WriteCrashLog(type, new InvalidOperationException(message), "test", setting)));
+
+                Assert.Equal(end == null ? new string[0] : new[] { end }, recorder.Calls);
+                Assert.EndsWith(end == null ? ":3" : ":4", File.ReadAllText(Constants.CrashFrequencyPath));
+                Assert.Contains(Directory.GetFiles(Constants.CrashLogsPath), f => File.ReadAllText(f).Contains(message));
+            }
+            finally
+            {
+                File.Delete(Constants.CrashFrequencyPath);
+            }
+        }
+
+        sealed class Helper : CrashFrequencyHelper
+        {
+            public int Kills;
+            public override void Kill() => Kills++;
+        }
+
+        [Theory]
+        [InlineData(0, "10", true)]
+        [InlineData(0, "9", false)]
+        [InlineData(-6, "12", false)]
+        [InlineData(0, "x", false)]
+        public void TenCrashesWithinFiveMinutesStopTheNextStart(int minutes, string count, bool killed)
+        {
+            Directory.CreateDirectory(Constants.CrashLogsPath);
+            var helper = new Helper();
+            helper.SetContents(DateTimeOffset.UtcNow.AddMinutes(minutes), 0);
+            File.WriteAllText(Constants.CrashFrequencyPath, helper.GetContents().Split(':')[0] + ":" + count);
+            var warned = false;
+            try
+            {
+                helper.KillThisInstanceIfCrashedTooFrequently(() => warned = true);
+                Assert.Equal(killed ? 1 : 0, helper.Kills);
+                Assert.Equal(killed, warned);
+                // A stale or broken counter starts again at 1.
+                Assert.Equal(count == "9" ? 10 : killed ? 11 : 1, helper.IncrementCrashFrequencyCounter());
+            }
+            finally
+            {
+                helper.DeleteContents();
+            }
+        }
+
+        [Theory]
+        [InlineData("", true)]
+        [InlineData("--source-restart", true)]
+        [InlineData("--source-autostart", false)]
+        public void TheProgramStopsACrashLoopUnlessStartedFromElsewhere(string source, bool killed)
+        {
+            var home = Path.Combine(TestEnvironment.Home, "crashloop-" + Guid.NewGuid().ToString("N"));
+            var counter = Path.Combine(home, "Library", "Logs", "SolraBex", "Crashes", "crash-frequency");
+            Directory.CreateDirectory(Path.GetDirectoryName(counter));
+            File.WriteAllText(counter, $"{DateTimeOffset.UtcNow.Ticks}:10");
+            Func<bool> looping = () =>
+            {
+                try { return File.ReadAllText(counter).EndsWith(":10"); }
+                catch (IOException) { return false; }
+            };
+            // --crash-exit: should the run go on and crash, it ends instead of relaunching itself.
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+            start.ArgumentList.Add(TestEnvironment.Built("001_AmazonCloudDrive/src", "SolraBex.dll"));
+            start.ArgumentList.Add("--crash-exit");
+            if (source != "")
+            {
+                start.ArgumentList.Add(source);
+            }
+            start.Environment["HOME"] = home;
+            using var process = Process.Start(start);
+            try
+            {
+                var sw = Stopwatch.StartNew();
+                while (!process.HasExited && looping() && sw.ElapsedMilliseconds < 20000)
+                {
+                    Thread.Sleep(20);
+                }
+                Assert.Equal(killed, looping());
+                if (killed)
+                {
+                    Assert.True(process.WaitForExit(20000));
+                    Assert.Equal(137, process.ExitCode);
+                }
+            }
+            finally
+            {
+                if (!process.HasExited)
+                {
+                    process.Kill(true);
+                }
+            }
+        }
+    }
+}
