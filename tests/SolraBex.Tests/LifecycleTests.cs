@@ -18,9 +18,21 @@ using Crash = Amazon.CloudDrive.HealthMetrics.Crash;
 
 namespace SolraBex.Tests
 {
-    /// <summary>Jobs 5-8 (URL, quit, sleep/wake, crashes) and the argument rules the start rests on.</summary>
-    public class LifecycleTests
+    /// <summary>Jobs 3, 5-8 (upload path, URL, quit, sleep/wake, crashes) and the argument rules the start rests on.</summary>
+    /// <summary>The stand-in server for the upload job's hosts; the customer signs in once per run.</summary>
+    public sealed class LifecycleHosts : IDisposable
     {
+        public readonly StandInServer Server = new StandInServer();
+        public bool SignedIn;
+        public void Dispose() => Server.Dispose();
+    }
+
+    public class LifecycleTests : IClassFixture<LifecycleHosts>
+    {
+        readonly LifecycleHosts _hosts;
+
+        public LifecycleTests(LifecycleHosts hosts) => _hosts = hosts;
+
         static bool _powerObserved;
 
         /// <summary>The app as its start builds it (App.Init), in testing mode (metrics written to the metrics DB), as the other test classes start it.</summary>
@@ -264,6 +276,55 @@ namespace SolraBex.Tests
             {
                 helper.DeleteContents();
             }
+        }
+
+        [Theory]
+        [InlineData("", 2)]
+        [InlineData("--source-autoplay", 1)]
+        public async System.Threading.Tasks.Task AnUploadPathFromTheCommandLineIsQueued(string source, int files)
+        {
+            var url = _hosts.Server.Url;
+            if (!_hosts.SignedIn)
+            {
+                Directory.CreateDirectory(Constants.LocalStoragePath);
+                File.WriteAllText(Path.Combine(Constants.LocalStoragePath, "app-settings.json"), $"{{\"CloudDriveDiscoveryUrl\":\"{url}\","
+                    + $"\"SignInPageUrlFormat\":\"{url}/ap/signin?\",\"TokenServiceUrl\":\"{url}\",\"DownloadsUrl\":\"{url}\"}}");
+                File.Delete(Path.Combine(Constants.LocalStoragePath, "refresh-token"));
+            }
+            Start();
+            WaitFor(() => App.Settings.TokenServiceUrl == url);
+            if (!_hosts.SignedIn)
+            {
+                // The login window loads the sign-in page, which redirects with a code.
+                var auth = Locator.Current.GetService<Amazon.Auth.Map.IAuthService>();
+                using (auth.ShowingAuthPortal.Subscribe(async e =>
+                {
+                    var window = Locator.Current.GetService<Amazon.CloudDrive.Login.LoginWindowController>();
+                    window.ShowWindow(null);
+                    e.SetHandled(await window.LoginCompletion());
+                }))
+                {
+                    Assert.True((await auth.RenewAccessTokenAsync()).HasValue);
+                }
+                _hosts.SignedIn = true;
+            }
+            var folder = Path.Combine(TestEnvironment.Home, "to-upload-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "a.txt"), "a");
+            File.WriteAllBytes(Path.Combine(folder, "p.jpg"), new byte[] { 0xff, 0xd8, 0xff, 0xe0 });
+            var context = StartupContext.Parse(new[] { "--upload=" + folder, source });
+            foreach (var step in new[] { typeof(CustomerAutofacRegistrationTask), typeof(InitializeDatabasesTask), typeof(UploadArgStartupTask) })
+            {
+                var task = (IStartupTask)Locator.Current.GetService(step);
+                Assert.True(await task.ShouldRun(context));
+                await task.Run(context);
+            }
+            // Files under the path become upload records; a media import (AutoPlay) takes photos and videos only, into a dated cloud folder.
+            var uploads = Locator.Current.GetService<Amazon.CloudDrive.Database.ManualUpload.IManualUploadDatabase>();
+            var records = uploads.GetUploadsByPartialPath(folder + "%");
+            Assert.Equal(files, records.Count(r => r.TargetType == Amazon.CloudDrive.Services.TargetType.File));
+            Assert.Contains(records, r => r.Path == Path.Combine(folder, "p.jpg"));
+            Assert.Equal(source != "", records.All(r => r.DestinationNodeId != null));
         }
 
         [Theory]
