@@ -18,7 +18,6 @@ using Crash = Amazon.CloudDrive.HealthMetrics.Crash;
 
 namespace SolraBex.Tests
 {
-    /// <summary>Jobs 3, 5-8 (upload path, URL, quit, sleep/wake, crashes) and the argument rules the start rests on.</summary>
     /// <summary>The stand-in server for the upload job's hosts; the customer signs in once per run.</summary>
     public sealed class LifecycleHosts : IDisposable
     {
@@ -27,6 +26,7 @@ namespace SolraBex.Tests
         public void Dispose() => Server.Dispose();
     }
 
+    /// <summary>Jobs 3, 5-8 (upload path, URL, quit, sleep/wake, crashes) and the argument rules the start rests on.</summary>
     public class LifecycleTests : IClassFixture<LifecycleHosts>
     {
         readonly LifecycleHosts _hosts;
