@@ -38,6 +38,9 @@ namespace SQLite
                 _db = null;
                 throw error;
             }
+
+            // The app's SQL writes some string literals in double quotes, which the system SQLite accepts.
+            raw.sqlite3_db_config(_db, raw.SQLITE_DBCONFIG_DQS_DML, 1, out _);
         }
 
         public string DatabasePath { get; }
