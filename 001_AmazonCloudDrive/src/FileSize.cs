@@ -80,10 +80,11 @@ namespace Amazon.CloudDrive
             return ToString(format, CultureInfo.CurrentCulture);
         }
 
-        public string ToString(string format, IFormatProvider formatProvider)
+        public string ToString([NullGuard.AllowNull] string format, [NullGuard.AllowNull] IFormatProvider formatProvider)
         {
-            if (format == null) throw new ArgumentNullException(nameof(format));
-            if (formatProvider == null) throw new ArgumentNullException(nameof(formatProvider));
+            // String interpolation passes a null format and provider (the general format).
+            if (format == null) return ToString();
+            formatProvider = formatProvider ?? CultureInfo.CurrentCulture;
             
             // Always true after the null check above; any letter outside B, K, M, G, T, C drops
             // through to the throw.
