@@ -32,6 +32,7 @@ namespace Amazon.CloudDrive.Services.ManualUpload
         /// <summary>
         /// Null when the record is the upload root itself, which goes straight into the destination.
         /// </summary>
+        [return: NullGuard.AllowNull]
         public override string GetCloudParentPath() =>
             Record.UploadRootPath != null && PathEx.IsSamePath(Record.UploadRootPath, Path) ? null : MakeCloudPath(ParentPath);
 
