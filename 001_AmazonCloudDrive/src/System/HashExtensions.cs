@@ -173,7 +173,7 @@ namespace System
             if (hashName == null)
                 throw new ArgumentNullException(nameof(hashName));
 
-            using (var cancellableStream = new CancellableStream(content, cancellationToken, leaveOpen: false))
+            using (var cancellableStream = new CancellableStream(content, cancellationToken, leaveOpen: true))
             using (var hashAlgorithm = CreateHashAlgorithm(hashName))
             {
                 cancellableStream.Seek(0, SeekOrigin.Begin);
@@ -191,7 +191,7 @@ namespace System
             // Checked up front so a cancelled token throws before the stream is seeked or read.
             cancellationToken.ThrowIfCancellationRequested();
 
-            using (var cancellableStream = new CancellableStream(content, cancellationToken, leaveOpen: false))
+            using (var cancellableStream = new CancellableStream(content, cancellationToken, leaveOpen: true))
             using (var md5HashAlgorithm = CreateHashAlgorithm(MD5))
             using (var crc32HashAlgorithm = CreateHashAlgorithm(CRC32))
             {
