@@ -74,6 +74,7 @@ namespace Amazon.CloudDrive.StartupTasks {
             typeof(WorkerTask<Services.FilesSync.FileScannerService>),
 
             typeof(WorkerTask<Services.ManualDownload.ManualDownloaderWorker>),
+            typeof(WorkerTask<Services.ManualUpload.BackupUploaderWorker>),
             typeof(WorkerTask<Services.Schedules.BackupWatcherWorker>),
             typeof(WorkerTask<Services.Schedules.BackupScannerWorker>),
             typeof(WorkerTask<Services.Diagnostics.AppPerformanceService>),
