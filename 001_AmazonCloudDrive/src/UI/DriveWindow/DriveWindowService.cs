@@ -23,7 +23,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow
     /// Main status window. Its public methods post UI work to the main thread and do nothing while
     /// the window is closed.
     /// </summary>
-    public class DriveWindowService : AsyncWindowServiceBase<DriveWindowParams, DriveWindowViewModel>, IDriveWindowService
+    public class DriveWindowService : AsyncWindowServiceBase<DriveWindowParams, DriveWindowViewModel>, IDriveWindowService, DriveMainView.IDriveWindowController
     {
         private readonly Subject<bool> _windowOpenedSubject;
         private readonly LateBound<DriveWindowViewModel> _driveWindowViewModelFactory;
