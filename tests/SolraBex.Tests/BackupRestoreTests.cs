@@ -1,20 +1,89 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Amazon.Auth.Map;
 using Amazon.Auth.Map.Services.Panda;
 using Amazon.CloudDrive;
+using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.CloudDrive;
+using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Infrastructure;
+using Amazon.CloudDrive.Login;
+using Amazon.CloudDrive.Services;
+using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
+using Amazon.CloudDrive.Services.Schedules;
+using Amazon.CloudDrive.StartupTasks;
+using Autofac;
 using SQLite;
 using Xunit;
 
 namespace SolraBex.Tests
 {
-    public class BackupRestoreTests
+    /// <summary>The app's container, a signed-in customer, hosts pointing at a stand-in server, backup workers started as startup starts them.</summary>
+    public sealed class BackupFixture : IDisposable
     {
-        static readonly ICustomerInfo Customer = CustomerInfo.CreateFromPandaProfileResponse(
-            new PandaGetUserProfileResponse { user_id = "T3CUSTOMER", name = "Test", email = "t3@example.com" });
+        public readonly StandInServer Server = new StandInServer();
+
+        public BackupFixture()
+        {
+            Directory.CreateDirectory(Constants.LocalStoragePath);
+            File.WriteAllText(Path.Combine(Constants.LocalStoragePath, "app-settings.json"), $"{{\"CloudDriveDiscoveryUrl\":\"{Server.Url}\","
+                + $"\"SignInPageUrlFormat\":\"{Server.Url}/ap/signin?\",\"TokenServiceUrl\":\"{Server.Url}\",\"DownloadsUrl\":\"{Server.Url}\"}}");
+            File.Delete(Path.Combine(Constants.LocalStoragePath, "refresh-token"));
+            App.BootstrapDependencyInjection();
+            C = (IContainer)typeof(App).GetField("_container", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            App.BootstrapDirectories();
+            App.BootstrapMetricsService();
+            SignIn().GetAwaiter().GetResult();
+            new PandaGetUserProfileResponse { user_id = "T3-" + Guid.NewGuid().ToString("N"), name = "T", email = "t@example.com" }.RegisterCustomerAndCustomerSettingsWithAutoFac();
+            Drive = C.Resolve<ICloudDriveService>();
+            Root = Drive.ListNodes("isRoot:true").Result.Data.Data.Single().NodeId;
+        }
+
+        async Task SignIn()
+        {
+            var auth = C.Resolve<IAuthService>();
+            using (auth.ShowingAuthPortal.Subscribe(async e =>
+            {
+                var window = C.Resolve<LoginWindowController>();
+                window.ShowWindow(null);
+                e.SetHandled(await window.LoginCompletion());
+            }))
+            {
+                Assert.True((await auth.RenewAccessTokenAsync()).HasValue);
+            }
+        }
+
+        public IContainer C { get; }
+
+        public ICloudDriveService Drive { get; }
+
+        public string Root { get; }
+
+        /// <summary>Runs the startup list's worker tasks of the given workers, as StartupTaskManager runs them.</summary>
+        public void StartWorkers(params Type[] workers)
+        {
+            var tasks = (Type[])typeof(StartupTaskManager).GetField("Tasks", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            foreach (var t in tasks.Where(t => t.IsGenericType && workers.Contains(t.GetGenericArguments()[0])))
+            {
+                var task = (IStartupTask)C.Resolve(t);
+                task.Run(StartupContext.Parse(new string[0])).GetAwaiter().GetResult();
+            }
+        }
+
+        public void Dispose() => Server.Dispose();
+    }
+
+
+    public class BackupRestoreTests : IClassFixture<BackupFixture>
+    {
+        readonly BackupFixture _f;
+
+        public BackupRestoreTests(BackupFixture f) => _f = f;
 
         static string TempFolder()
         {
@@ -23,11 +92,21 @@ namespace SolraBex.Tests
             return path;
         }
 
+        static void WaitFor(Func<bool> condition, string what, int seconds = 20)
+        {
+            var until = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition())
+            {
+                Assert.True(DateTime.UtcNow < until, "timed out waiting for " + what);
+                System.Threading.Thread.Sleep(100);
+            }
+        }
+
         [Fact]
         public void TheNodeTableStoresANodeThroughItsMapperAndRefusesADuplicateKey()
         {
             var path = Path.Combine(TempFolder(), CloudDriveDatabase.DatabaseName);
-            var db = new CloudDriveDatabase(Customer, new AppInfo(), path);
+            var db = new CloudDriveDatabase(_f.C.Resolve<ICustomerInfo>(), new AppInfo(), path);
             var node = new Node { NodeId = "n1", Name = "Holiday.jpg", Kind = "FILE", Status = NodeStatus.Available, Parents = new List<string> { "root" }, Labels = new List<string>() };
             node.ContentProperties.MD5 = "abc";
             node.ContentProperties.Size = 42;
@@ -40,6 +119,40 @@ namespace SolraBex.Tests
 
             using var conn = new SQLiteConnection(path, SQLiteOpenFlags.ReadWrite);
             Assert.Throws<UniqueConstraintViolationException>(() => conn.Insert(node));
+        }
+
+        [Fact]
+        public void AScheduledFolderIsScannedAndItsFilesUploaded()
+        {
+            var folder = TempFolder();
+            File.WriteAllText(Path.Combine(folder, "notes.txt"), "scheduled backup " + Guid.NewGuid());
+            _f.StartWorkers(typeof(Amazon.CloudDrive.Services.CloudDrive.Workers.CloudDriveAccountRefreshWorker), typeof(Amazon.CloudDrive.Services.ManualUpload.BackupUploaderWorker), typeof(BackupWatcherWorker), typeof(BackupScannerWorker));
+            var record = new ScheduleRecord { LocalPath = folder, DestinationNodeId = _f.Root, ContentFilter = ContentFilter.Everything };
+            Assert.True(_f.C.Resolve<ISchedulesManager>().SaveScheduleRecord(record, ScheduleError.None));
+
+            _f.C.Resolve<IBackupScannerService>().RequestScan(new BackupScanRequest(record, BackupScanType.QuickScan));
+
+            var uploads = _f.C.Resolve<IManualUploadDatabase>();
+            WaitFor(() => uploads.GetAll(filterScheduleId: true, scheduleId: record.ScheduleId).Any(), "the scan to queue the file");
+            WaitFor(() => uploads.GetAll(filterScheduleId: true, scheduleId: record.ScheduleId, transferStatus: TransferStatus.Completed).Any(), "the upload");
+            Assert.Contains(_f.Drive.ListNodes("name:notes.txt").Result.Data.Data, n => n.Name == "notes.txt");
+        }
+        [Fact]
+        public void TheRestoreTabDownloadsACloudFolderIntoTheChosenFolder()
+        {
+            var folder = _f.Drive.CreateFolder(new CloudDriveFolderMetadata { Name = "Trip-" + Guid.NewGuid().ToString("N"), Parents = new() { _f.Root } }).Result.Data;
+            var bytes = System.Text.Encoding.UTF8.GetBytes("restore me " + Guid.NewGuid());
+            Assert.True(_f.Drive.CreateFile<UploadResponseNode>(new CloudDriveFileMetadata { Name = "a.txt", Parents = new() { folder.NodeId }, Md5 = Convert.ToHexString(System.Security.Cryptography.MD5.HashData(bytes)).ToLowerInvariant() }, new MemoryStream(bytes)).Result.IsSuccessStatusCode);
+            _f.StartWorkers(typeof(Amazon.CloudDrive.Services.ManualDownload.ManualDownloaderWorker));
+            var picker = _f.C.Resolve<CloudDriveDownloadViewModel>();
+            picker.CloudDrivePickerViewModel.SelectedNodeId = folder.NodeId;
+            var destination = TempFolder();
+
+            Assert.True(_f.C.Resolve<Amazon.CloudDrive.UI.DriveWindow.RestoreTab.RestoreTabViewModel>().StartFolderDownload(picker, destination));
+
+            var file = Path.Combine(destination, Amazon.CloudDrive.Resources.Strings.clouddrive_desktop_download_foldername, folder.Name, "a.txt");
+            WaitFor(() => File.Exists(file), "the downloaded file");
+            Assert.Equal(bytes, File.ReadAllBytes(file));
         }
     }
 }
