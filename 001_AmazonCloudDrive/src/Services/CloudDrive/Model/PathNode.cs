@@ -19,7 +19,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive.Model
         {
         }
 
-        public PathNode(string name, Node node, int depth)
+        public PathNode([NullGuard.AllowNull] string name, Node node, int depth)
         {
             _name = name;
             Node = node;
