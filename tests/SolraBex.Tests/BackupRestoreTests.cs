@@ -75,6 +75,12 @@ namespace SolraBex.Tests
             }
         }
 
+        public void StartBackupWorkers() => StartWorkers(typeof(Amazon.CloudDrive.Services.CloudDrive.Workers.CloudDriveAccountRefreshWorker),
+            typeof(Amazon.CloudDrive.Services.ManualUpload.BackupUploaderWorker), typeof(BackupWatcherWorker), typeof(BackupScannerWorker));
+
+        /// <summary>An intent handler with the app's registrations (the event handler worker needs every handler to resolve).</summary>
+        public THandler Handler<THandler>() => C.BeginLifetimeScope(b => b.RegisterType<THandler>()).Resolve<THandler>();
+
         public void Dispose() => Server.Dispose();
     }
 
@@ -126,7 +132,7 @@ namespace SolraBex.Tests
         {
             var folder = TempFolder();
             File.WriteAllText(Path.Combine(folder, "notes.txt"), "scheduled backup " + Guid.NewGuid());
-            _f.StartWorkers(typeof(Amazon.CloudDrive.Services.CloudDrive.Workers.CloudDriveAccountRefreshWorker), typeof(Amazon.CloudDrive.Services.ManualUpload.BackupUploaderWorker), typeof(BackupWatcherWorker), typeof(BackupScannerWorker));
+            _f.StartBackupWorkers();
             var record = new ScheduleRecord { LocalPath = folder, DestinationNodeId = _f.Root, ContentFilter = ContentFilter.Everything };
             Assert.True(_f.C.Resolve<ISchedulesManager>().SaveScheduleRecord(record, ScheduleError.None));
 
@@ -153,6 +159,41 @@ namespace SolraBex.Tests
             var file = Path.Combine(destination, Amazon.CloudDrive.Resources.Strings.clouddrive_desktop_download_foldername, folder.Name, "a.txt");
             WaitFor(() => File.Exists(file), "the downloaded file");
             Assert.Equal(bytes, File.ReadAllBytes(file));
+        }
+        [Fact]
+        public void FirstRunSetupBacksUpTheChosenPicturesFolder()
+        {
+            Directory.CreateDirectory(Path.Combine(TestEnvironment.Home, "Pictures"));
+            File.WriteAllText(Path.Combine(TestEnvironment.Home, "Pictures", "beach.jpg"), "jpeg " + Guid.NewGuid());
+            var vm = _f.C.Resolve<Func<Amazon.CloudDrive.UI.FtueWindow.FtueWindowSource, Amazon.CloudDrive.UI.FtueWindow.FtueWindowViewModel>>()(Amazon.CloudDrive.UI.FtueWindow.FtueWindowSource.FirstTimeOpened);
+            Assert.True(vm.Pictures.Available, vm.Pictures.Path);
+            _f.StartBackupWorkers();
+            vm.Pictures.Selected = true;
+
+            vm.OnFtueCompleted().Wait();
+
+            var schedule = _f.C.Resolve<ISchedulesManager>().GetScheduleRecordByPath(vm.Pictures.Path);
+            Assert.NotNull(schedule.DestinationNodeId);
+            Assert.Equal("Backup", _f.Drive.ListNodes("name:Backup").Result.Data.Data.Single().Name);
+            WaitFor(() => _f.C.Resolve<IManualUploadDatabase>().GetAll(filterScheduleId: true, scheduleId: schedule.ScheduleId).Any(), "the scan of the new backup");
+        }
+        [Fact]
+        public void PauseAllStopsEveryScheduleAndResumeAllScansAndUploadsAgain()
+        {
+            _f.StartBackupWorkers();
+            var folder = TempFolder();
+            var schedules = _f.C.Resolve<ISchedulesManager>();
+            var record = new ScheduleRecord { LocalPath = folder, DestinationNodeId = _f.Root, ContentFilter = ContentFilter.Everything };
+            Assert.True(schedules.SaveScheduleRecord(record, ScheduleError.None));
+
+            _f.Handler<Amazon.CloudDrive.UI.IntentHandlers.PauseAllBackupsIntentHandler>().OnNext(new Amazon.CloudDrive.UI.Intents.PauseAllBackupsIntent()).Wait();
+            Assert.True(schedules.GetScheduleRecordById(record.ScheduleId).IsPaused);
+
+            File.WriteAllText(Path.Combine(folder, "later.txt"), "after resume " + Guid.NewGuid());
+            _f.Handler<Amazon.CloudDrive.UI.IntentHandlers.ResumeAllBackupsIntentHandler>().OnNext(new Amazon.CloudDrive.UI.Intents.ResumeAllBackupsIntent());
+            Assert.False(schedules.GetScheduleRecordById(record.ScheduleId).IsPaused);
+            var uploads = _f.C.Resolve<IManualUploadDatabase>();
+            WaitFor(() => uploads.GetAll(filterScheduleId: true, scheduleId: record.ScheduleId, transferStatus: TransferStatus.Completed).Any(), "the upload after resume");
         }
     }
 }
