@@ -195,5 +195,25 @@ namespace SolraBex.Tests
             var uploads = _f.C.Resolve<IManualUploadDatabase>();
             WaitFor(() => uploads.GetAll(filterScheduleId: true, scheduleId: record.ScheduleId, transferStatus: TransferStatus.Completed).Any(), "the upload after resume");
         }
+        [Fact]
+        public void SavingTheBackupConfigurationWindowStoresTheScheduleAndScansIt()
+        {
+            _f.StartBackupWorkers();
+            var folder = TempFolder();
+            File.WriteAllText(Path.Combine(folder, "doc.txt"), "configured " + Guid.NewGuid());
+            var vm = _f.C.Resolve<Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews.BackupConfigurationViewModel>();
+            vm.LoadConfiguration(Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews.BackupConfigurationParams.Default(new Amazon.CloudDrive.UI.DriveWindow.DesktopBackup.ScheduledBackupItem(folder))).Wait();
+            vm.SetDestination(_f.Root).Wait();
+
+            _f.Handler<Amazon.CloudDrive.UI.IntentHandlers.ConfigureBackupActionIntentHandler>().OnNext(new Amazon.CloudDrive.UI.Intents.ConfigureBackupActionIntent
+            {
+                CloseActionType = Amazon.CloudDrive.UI.Intents.CloseAction.ApplyAndClose,
+                BackupConfigurationViewModel = vm,
+            }).Wait();
+
+            var schedule = _f.C.Resolve<ISchedulesManager>().GetScheduleRecordByPath(folder);
+            Assert.Equal(_f.Root, schedule.DestinationNodeId);
+            WaitFor(() => _f.C.Resolve<IManualUploadDatabase>().GetAll(filterScheduleId: true, scheduleId: schedule.ScheduleId).Any(), "the requested scan");
+        }
     }
 }
