@@ -215,5 +215,19 @@ namespace SolraBex.Tests
             Assert.Equal(_f.Root, schedule.DestinationNodeId);
             WaitFor(() => _f.C.Resolve<IManualUploadDatabase>().GetAll(filterScheduleId: true, scheduleId: schedule.ScheduleId).Any(), "the requested scan");
         }
+        [Fact]
+        public void FilesDroppedOnTheDriveWindowAreUploadedOnceToTheDefaultFolder()
+        {
+            _f.StartBackupWorkers();
+            var file = Path.Combine(TempFolder(), "dropped-" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(file, "dropped");
+
+            _f.C.Resolve<Amazon.CloudDrive.Services.DragDrop.DefaultFolderBackupOption>().OnDrop(new[] { file }).Wait();
+
+            var folder = _f.Drive.ListChildren(_f.Root).Result.Data.Data.Single(n => n.Name == Constants.DefaultDragDropDestination[0]);
+            var uploads = _f.C.Resolve<IManualUploadDatabase>();
+            WaitFor(() => uploads.GetAll(transferStatus: TransferStatus.Completed, filterScheduleId: true).Any(u => u.Path == file), "the one-time upload");
+            Assert.Contains(_f.Drive.ListChildren(folder.NodeId).Result.Data.Data, n => n.Name == Path.GetFileName(file));
+        }
     }
 }
