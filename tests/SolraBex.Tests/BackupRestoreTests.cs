@@ -229,5 +229,31 @@ namespace SolraBex.Tests
             WaitFor(() => uploads.GetAll(transferStatus: TransferStatus.Completed, filterScheduleId: true).Any(u => u.Path == file), "the one-time upload");
             Assert.Contains(_f.Drive.ListChildren(folder.NodeId).Result.Data.Data, n => n.Name == Path.GetFileName(file));
         }
+        [Theory]
+        [InlineData(1000, false)]
+        [InlineData(1001, true)]
+        public void RemovingABackupAsksFirstAndDeletesItsScheduleOnlyOnYes(int button, bool kept)
+        {
+            _f.StartBackupWorkers();
+            var folder = TempFolder();
+            var schedules = _f.C.Resolve<ISchedulesManager>();
+            var record = new ScheduleRecord { LocalPath = folder, DestinationNodeId = _f.Root, ContentFilter = ContentFilter.Everything };
+            Assert.True(schedules.SaveScheduleRecord(record, ScheduleError.None));
+            var item = new Amazon.CloudDrive.UI.DriveWindow.DesktopBackup.ScheduledBackupItem(folder);
+            item.FromScheduleRecord(record);
+            var asked = 0;
+            AppKit.NSAlert.Answer = _ => { asked++; return button; };
+            try
+            {
+                _f.Handler<Amazon.CloudDrive.UI.IntentHandlers.RemoveBackupItemIntentHandler>().OnNext(new Amazon.CloudDrive.UI.Intents.RemoveBackupItemIntent(item)).Wait();
+            }
+            finally
+            {
+                AppKit.NSAlert.Answer = null;
+            }
+
+            Assert.Equal(1, asked);
+            Assert.Equal(kept, schedules.GetScheduleRecordById(record.ScheduleId) != null);
+        }
     }
 }
