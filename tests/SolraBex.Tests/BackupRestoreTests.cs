@@ -216,7 +216,7 @@ namespace SolraBex.Tests
             WaitFor(() => _f.C.Resolve<IManualUploadDatabase>().GetAll(filterScheduleId: true, scheduleId: schedule.ScheduleId).Any(), "the requested scan");
         }
         [Fact]
-        public void FilesDroppedOnTheDriveWindowAreUploadedOnceToTheDefaultFolder()
+        public void FilesDroppedOnTheDriveWindowAreUploadedOnceToTheDefaultFolderAndClearedWhenDone()
         {
             _f.StartBackupWorkers();
             var file = Path.Combine(TempFolder(), "dropped-" + Guid.NewGuid().ToString("N") + ".txt");
@@ -228,6 +228,9 @@ namespace SolraBex.Tests
             var uploads = _f.C.Resolve<IManualUploadDatabase>();
             WaitFor(() => uploads.GetAll(transferStatus: TransferStatus.Completed, filterScheduleId: true).Any(u => u.Path == file), "the one-time upload");
             Assert.Contains(_f.Drive.ListChildren(folder.NodeId).Result.Data.Data, n => n.Name == Path.GetFileName(file));
+
+            _f.Handler<Amazon.CloudDrive.UI.IntentHandlers.ClearCompletedUploadsIntentHandler>().OnNext(new Amazon.CloudDrive.UI.Intents.ClearCompletedUploadsIntent()).Wait();
+            Assert.DoesNotContain(uploads.GetAll(filterScheduleId: true), u => u.Path == file);
         }
         [Theory]
         [InlineData(1000, false)]
