@@ -39,6 +39,8 @@ namespace SolraBex.Tests
             App.BootstrapDirectories();
             App.BootstrapMetricsService();
             SignIn().GetAwaiter().GetResult();
+            C.Resolve<ServiceAvailabilityTask>().Run(StartupContext.Parse(new string[0])).GetAwaiter().GetResult();
+            Assert.True(C.Resolve<IServiceDetector>().IsAvailable);
             new PandaGetUserProfileResponse { user_id = "T3-" + Guid.NewGuid().ToString("N"), name = "T", email = "t@example.com" }.RegisterCustomerAndCustomerSettingsWithAutoFac();
             Drive = C.Resolve<ICloudDriveService>();
             Root = Drive.ListNodes("isRoot:true").Result.Data.Data.Single().NodeId;
@@ -83,6 +85,7 @@ namespace SolraBex.Tests
 
         public void Dispose() => Server.Dispose();
     }
+
 
 
     public class BackupRestoreTests : IClassFixture<BackupFixture>
