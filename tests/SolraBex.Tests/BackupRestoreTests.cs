@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Amazon.Auth.Map;
-using Amazon.Auth.Map.Services.Panda;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.CloudDrive;
@@ -41,7 +40,7 @@ namespace SolraBex.Tests
             SignIn().GetAwaiter().GetResult();
             C.Resolve<ServiceAvailabilityTask>().Run(StartupContext.Parse(new string[0])).GetAwaiter().GetResult();
             Assert.True(C.Resolve<IServiceDetector>().IsAvailable);
-            new PandaGetUserProfileResponse { user_id = "T3-" + Guid.NewGuid().ToString("N"), name = "T", email = "t@example.com" }.RegisterCustomerAndCustomerSettingsWithAutoFac();
+            C.Resolve<CustomerAutofacRegistrationTask>().Run(StartupContext.Parse(new string[0])).GetAwaiter().GetResult();
             Drive = C.Resolve<ICloudDriveService>();
             Root = Drive.ListNodes("isRoot:true").Result.Data.Data.Single().NodeId;
         }
@@ -83,10 +82,12 @@ namespace SolraBex.Tests
         /// <summary>An intent handler with the app's registrations (the event handler worker needs every handler to resolve).</summary>
         public THandler Handler<THandler>() => C.BeginLifetimeScope(b => b.RegisterType<THandler>()).Resolve<THandler>();
 
-        public void Dispose() => Server.Dispose();
+        public void Dispose()
+        {
+            C.Resolve<Amazon.CloudDrive.Infrastructure.State.Workers.IWorkersStateMachine>().StopAll().Wait();
+            Server.Dispose();
+        }
     }
-
-
 
     public class BackupRestoreTests : IClassFixture<BackupFixture>
     {
@@ -143,8 +144,12 @@ namespace SolraBex.Tests
 
             var uploads = _f.C.Resolve<IManualUploadDatabase>();
             WaitFor(() => uploads.GetAll(filterScheduleId: true, scheduleId: record.ScheduleId).Any(), "the scan to queue the file");
-            WaitFor(() => uploads.GetAll(filterScheduleId: true, scheduleId: record.ScheduleId, transferStatus: TransferStatus.Completed).Any(), "the upload");
+            WaitFor(() => uploads.GetAll(filterScheduleId: true, scheduleId: record.ScheduleId, transferStatus: TransferStatus.Completed).Any(u => u.Path.EndsWith("notes.txt")), "the upload");
             Assert.Contains(_f.Drive.ListNodes("name:notes.txt").Result.Data.Data, n => n.Name == "notes.txt");
+
+            // A file added later is seen by the folder watcher, scanned and uploaded.
+            File.WriteAllText(Path.Combine(folder, "added.txt"), "watched " + Guid.NewGuid());
+            WaitFor(() => uploads.GetAll(filterScheduleId: true, scheduleId: record.ScheduleId, transferStatus: TransferStatus.Completed).Any(u => u.Path.EndsWith("added.txt")), "the watched file's upload");
         }
         [Fact]
         public void TheRestoreTabDownloadsACloudFolderIntoTheChosenFolder()
@@ -196,7 +201,7 @@ namespace SolraBex.Tests
             _f.Handler<Amazon.CloudDrive.UI.IntentHandlers.ResumeAllBackupsIntentHandler>().OnNext(new Amazon.CloudDrive.UI.Intents.ResumeAllBackupsIntent());
             Assert.False(schedules.GetScheduleRecordById(record.ScheduleId).IsPaused);
             var uploads = _f.C.Resolve<IManualUploadDatabase>();
-            WaitFor(() => uploads.GetAll(filterScheduleId: true, scheduleId: record.ScheduleId, transferStatus: TransferStatus.Completed).Any(), "the upload after resume");
+            WaitFor(() => uploads.GetAll(filterScheduleId: true, scheduleId: record.ScheduleId, transferStatus: TransferStatus.Completed).Any(u => u.Path.EndsWith("later.txt")), "the upload after resume");
         }
         [Fact]
         public void SavingTheBackupConfigurationWindowStoresTheScheduleAndScansIt()
