@@ -176,6 +176,7 @@ namespace SolraBex.Tests
             var vm = _f.C.Resolve<Func<Amazon.CloudDrive.UI.FtueWindow.FtueWindowSource, Amazon.CloudDrive.UI.FtueWindow.FtueWindowViewModel>>()(Amazon.CloudDrive.UI.FtueWindow.FtueWindowSource.FirstTimeOpened);
             Assert.True(vm.Pictures.Available, vm.Pictures.Path);
             _f.StartBackupWorkers();
+            WaitFor(() => !vm.IsFetchingAccountInfo, "the folder page (account info)");
             vm.Pictures.Selected = true;
 
             vm.OnFtueCompleted().Wait();
@@ -265,6 +266,22 @@ namespace SolraBex.Tests
 
             Assert.Equal(1, asked);
             Assert.Equal(kept, schedules.GetScheduleRecordById(record.ScheduleId) != null);
+        }
+        [Fact]
+        public void APhotosOnlyScheduleQueuesItsPhotosAndNotItsOtherFiles()
+        {
+            _f.StartBackupWorkers();
+            var folder = TempFolder();
+            File.WriteAllText(Path.Combine(folder, "beach.jpg"), "jpeg " + Guid.NewGuid());
+            File.WriteAllText(Path.Combine(folder, "notes.txt"), "text " + Guid.NewGuid());
+            var record = new ScheduleRecord { LocalPath = folder, DestinationNodeId = _f.Root, ContentFilter = ContentFilter.Photos };
+            Assert.True(_f.C.Resolve<ISchedulesManager>().SaveScheduleRecord(record, ScheduleError.None));
+
+            _f.C.Resolve<IBackupScannerService>().RequestScan(new BackupScanRequest(record, BackupScanType.QuickScan));
+
+            var uploads = _f.C.Resolve<IManualUploadDatabase>();
+            WaitFor(() => uploads.GetAll(filterScheduleId: true, scheduleId: record.ScheduleId).Any(u => u.Path.EndsWith("beach.jpg")), "the photo");
+            Assert.DoesNotContain(uploads.GetAll(filterScheduleId: true, scheduleId: record.ScheduleId), u => u.Path.EndsWith("notes.txt"));
         }
     }
 }
