@@ -39,8 +39,8 @@ namespace SQLite
                 throw error;
             }
 
-            // The app's SQL writes some string literals in double quotes, which the system SQLite it ran on accepts.
-            raw.sqlite3_db_config(_db, 1013 /* SQLITE_DBCONFIG_DQS_DML */, 1, out _);
+            // The app's SQL writes some string literals in double quotes, which the system SQLite accepts.
+            raw.sqlite3_db_config(_db, raw.SQLITE_DBCONFIG_DQS_DML, 1, out _);
         }
 
         public string DatabasePath { get; }

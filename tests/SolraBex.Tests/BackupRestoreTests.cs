@@ -1,20 +1,99 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Amazon.Auth.Map.Services.Panda;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Amazon.Auth.Map;
 using Amazon.CloudDrive;
+using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.CloudDrive;
+using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Infrastructure;
+using Amazon.CloudDrive.Login;
+using Amazon.CloudDrive.Services;
+using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
+using Amazon.CloudDrive.Services.Schedules;
+using Amazon.CloudDrive.StartupTasks;
+using Autofac;
 using SQLite;
 using Xunit;
 
 namespace SolraBex.Tests
 {
-    public class BackupRestoreTests
+    /// <summary>The app's container, a signed-in customer, hosts pointing at a stand-in server, backup workers started as startup starts them.</summary>
+    public sealed class BackupFixture : IDisposable
     {
-        static readonly ICustomerInfo Customer = CustomerInfo.CreateFromPandaProfileResponse(
-            new PandaGetUserProfileResponse { user_id = "T3CUSTOMER", name = "Test", email = "t3@example.com" });
+        public readonly StandInServer Server = new StandInServer();
+
+        public BackupFixture()
+        {
+            Directory.CreateDirectory(Constants.LocalStoragePath);
+            File.WriteAllText(Path.Combine(Constants.LocalStoragePath, "app-settings.json"), $"{{\"CloudDriveDiscoveryUrl\":\"{Server.Url}\","
+                + $"\"SignInPageUrlFormat\":\"{Server.Url}/ap/signin?\",\"TokenServiceUrl\":\"{Server.Url}\",\"DownloadsUrl\":\"{Server.Url}\"}}");
+            File.Delete(Path.Combine(Constants.LocalStoragePath, "refresh-token"));
+            App.BootstrapDependencyInjection();
+            C = (IContainer)typeof(App).GetField("_container", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            App.BootstrapDirectories();
+            App.BootstrapMetricsService();
+            SignIn().GetAwaiter().GetResult();
+            C.Resolve<ServiceAvailabilityTask>().Run(StartupContext.Parse(new string[0])).GetAwaiter().GetResult();
+            Assert.True(C.Resolve<IServiceDetector>().IsAvailable);
+            C.Resolve<CustomerAutofacRegistrationTask>().Run(StartupContext.Parse(new string[0])).GetAwaiter().GetResult();
+            Drive = C.Resolve<ICloudDriveService>();
+            Root = Drive.ListNodes("isRoot:true").Result.Data.Data.Single().NodeId;
+        }
+
+        async Task SignIn()
+        {
+            var auth = C.Resolve<IAuthService>();
+            using (auth.ShowingAuthPortal.Subscribe(async e =>
+            {
+                var window = C.Resolve<LoginWindowController>();
+                window.ShowWindow(null);
+                e.SetHandled(await window.LoginCompletion());
+            }))
+            {
+                Assert.True((await auth.RenewAccessTokenAsync()).HasValue);
+            }
+        }
+
+        public IContainer C { get; }
+
+        public ICloudDriveService Drive { get; }
+
+        public string Root { get; }
+
+        /// <summary>Runs the startup list's worker tasks of the given workers, as StartupTaskManager runs them.</summary>
+        public void StartWorkers(params Type[] workers)
+        {
+            var tasks = (Type[])typeof(StartupTaskManager).GetField("Tasks", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            foreach (var t in tasks.Where(t => t.IsGenericType && workers.Contains(t.GetGenericArguments()[0])))
+            {
+                var task = (IStartupTask)C.Resolve(t);
+                task.Run(StartupContext.Parse(new string[0])).GetAwaiter().GetResult();
+            }
+        }
+
+        public void StartBackupWorkers() => StartWorkers(typeof(Amazon.CloudDrive.Services.CloudDrive.Workers.CloudDriveAccountRefreshWorker),
+            typeof(Amazon.CloudDrive.Services.ManualUpload.BackupUploaderWorker), typeof(BackupWatcherWorker), typeof(BackupScannerWorker));
+
+        /// <summary>An intent handler with the app's registrations (the event handler worker needs every handler to resolve).</summary>
+        public THandler Handler<THandler>() => C.BeginLifetimeScope(b => b.RegisterType<THandler>()).Resolve<THandler>();
+
+        public void Dispose()
+        {
+            C.Resolve<Amazon.CloudDrive.Infrastructure.State.Workers.IWorkersStateMachine>().StopAll().Wait();
+            Server.Dispose();
+        }
+    }
+
+    public class BackupRestoreTests : IClassFixture<BackupFixture>
+    {
+        readonly BackupFixture _f;
+
+        public BackupRestoreTests(BackupFixture f) => _f = f;
 
         static string TempFolder()
         {
@@ -23,11 +102,21 @@ namespace SolraBex.Tests
             return path;
         }
 
+        static void WaitFor(Func<bool> condition, string what, int seconds = 20)
+        {
+            var until = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition())
+            {
+                Assert.True(DateTime.UtcNow < until, "timed out waiting for " + what);
+                System.Threading.Thread.Sleep(100);
+            }
+        }
+
         [Fact]
         public void TheNodeTableStoresANodeThroughItsMapperAndRefusesADuplicateKey()
         {
             var path = Path.Combine(TempFolder(), CloudDriveDatabase.DatabaseName);
-            var db = new CloudDriveDatabase(Customer, new AppInfo(), path);
+            var db = new CloudDriveDatabase(_f.C.Resolve<ICustomerInfo>(), new AppInfo(), path);
             var node = new Node { NodeId = "n1", Name = "Holiday.jpg", Kind = "FILE", Status = NodeStatus.Available, Parents = new List<string> { "root" }, Labels = new List<string>() };
             node.ContentProperties.MD5 = "abc";
             node.ContentProperties.Size = 42;
@@ -40,6 +129,159 @@ namespace SolraBex.Tests
 
             using var conn = new SQLiteConnection(path, SQLiteOpenFlags.ReadWrite);
             Assert.Throws<UniqueConstraintViolationException>(() => conn.Insert(node));
+        }
+
+        [Fact]
+        public void AScheduledFolderIsScannedAndItsFilesUploaded()
+        {
+            var folder = TempFolder();
+            File.WriteAllText(Path.Combine(folder, "notes.txt"), "scheduled backup " + Guid.NewGuid());
+            _f.StartBackupWorkers();
+            var record = new ScheduleRecord { LocalPath = folder, DestinationNodeId = _f.Root, ContentFilter = ContentFilter.Everything };
+            Assert.True(_f.C.Resolve<ISchedulesManager>().SaveScheduleRecord(record, ScheduleError.None));
+
+            _f.C.Resolve<IBackupScannerService>().RequestScan(new BackupScanRequest(record, BackupScanType.QuickScan));
+
+            var uploads = _f.C.Resolve<IManualUploadDatabase>();
+            WaitFor(() => uploads.GetAll(filterScheduleId: true, scheduleId: record.ScheduleId).Any(), "the scan to queue the file");
+            WaitFor(() => uploads.GetAll(filterScheduleId: true, scheduleId: record.ScheduleId, transferStatus: TransferStatus.Completed).Any(u => u.Path.EndsWith("notes.txt")), "the upload");
+            Assert.Contains(_f.Drive.ListNodes("name:notes.txt").Result.Data.Data, n => n.Name == "notes.txt");
+
+            // A file added later is seen by the folder watcher, scanned and uploaded.
+            File.WriteAllText(Path.Combine(folder, "added.txt"), "watched " + Guid.NewGuid());
+            WaitFor(() => uploads.GetAll(filterScheduleId: true, scheduleId: record.ScheduleId, transferStatus: TransferStatus.Completed).Any(u => u.Path.EndsWith("added.txt")), "the watched file's upload");
+        }
+        [Fact]
+        public void TheRestoreTabDownloadsACloudFolderIntoTheChosenFolder()
+        {
+            var folder = _f.Drive.CreateFolder(new CloudDriveFolderMetadata { Name = "Trip-" + Guid.NewGuid().ToString("N"), Parents = new() { _f.Root } }).Result.Data;
+            var bytes = System.Text.Encoding.UTF8.GetBytes("restore me " + Guid.NewGuid());
+            Assert.True(_f.Drive.CreateFile<UploadResponseNode>(new CloudDriveFileMetadata { Name = "a.txt", Parents = new() { folder.NodeId }, Md5 = Convert.ToHexString(System.Security.Cryptography.MD5.HashData(bytes)).ToLowerInvariant() }, new MemoryStream(bytes)).Result.IsSuccessStatusCode);
+            _f.StartWorkers(typeof(Amazon.CloudDrive.Services.ManualDownload.ManualDownloaderWorker));
+            var picker = _f.C.Resolve<CloudDriveDownloadViewModel>();
+            picker.CloudDrivePickerViewModel.SelectedNodeId = folder.NodeId;
+            var destination = TempFolder();
+
+            Assert.True(_f.C.Resolve<Amazon.CloudDrive.UI.DriveWindow.RestoreTab.RestoreTabViewModel>().StartFolderDownload(picker, destination));
+
+            var file = Path.Combine(destination, Amazon.CloudDrive.Resources.Strings.clouddrive_desktop_download_foldername, folder.Name, "a.txt");
+            WaitFor(() => File.Exists(file), "the downloaded file");
+            Assert.Equal(bytes, File.ReadAllBytes(file));
+        }
+        [Fact]
+        public void FirstRunSetupBacksUpTheChosenPicturesFolder()
+        {
+            Directory.CreateDirectory(Path.Combine(TestEnvironment.Home, "Pictures"));
+            File.WriteAllText(Path.Combine(TestEnvironment.Home, "Pictures", "beach.jpg"), "jpeg " + Guid.NewGuid());
+            var vm = _f.C.Resolve<Func<Amazon.CloudDrive.UI.FtueWindow.FtueWindowSource, Amazon.CloudDrive.UI.FtueWindow.FtueWindowViewModel>>()(Amazon.CloudDrive.UI.FtueWindow.FtueWindowSource.FirstTimeOpened);
+            Assert.True(vm.Pictures.Available, vm.Pictures.Path);
+            _f.StartBackupWorkers();
+            WaitFor(() => !vm.IsFetchingAccountInfo, "the folder page (account info)");
+            vm.Pictures.Selected = true;
+
+            vm.OnFtueCompleted().Wait();
+
+            var schedule = _f.C.Resolve<ISchedulesManager>().GetScheduleRecordByPath(vm.Pictures.Path);
+            Assert.NotNull(schedule.DestinationNodeId);
+            Assert.Equal("Backup", _f.Drive.ListNodes("name:Backup").Result.Data.Data.Single().Name);
+            WaitFor(() => _f.C.Resolve<IManualUploadDatabase>().GetAll(filterScheduleId: true, scheduleId: schedule.ScheduleId).Any(), "the scan of the new backup");
+        }
+        [Fact]
+        public void PauseAllStopsEveryScheduleAndResumeAllScansAndUploadsAgain()
+        {
+            _f.StartBackupWorkers();
+            var folder = TempFolder();
+            var schedules = _f.C.Resolve<ISchedulesManager>();
+            var record = new ScheduleRecord { LocalPath = folder, DestinationNodeId = _f.Root, ContentFilter = ContentFilter.Everything };
+            Assert.True(schedules.SaveScheduleRecord(record, ScheduleError.None));
+
+            _f.Handler<Amazon.CloudDrive.UI.IntentHandlers.PauseAllBackupsIntentHandler>().OnNext(new Amazon.CloudDrive.UI.Intents.PauseAllBackupsIntent()).Wait();
+            Assert.True(schedules.GetScheduleRecordById(record.ScheduleId).IsPaused);
+
+            File.WriteAllText(Path.Combine(folder, "later.txt"), "after resume " + Guid.NewGuid());
+            _f.Handler<Amazon.CloudDrive.UI.IntentHandlers.ResumeAllBackupsIntentHandler>().OnNext(new Amazon.CloudDrive.UI.Intents.ResumeAllBackupsIntent());
+            Assert.False(schedules.GetScheduleRecordById(record.ScheduleId).IsPaused);
+            var uploads = _f.C.Resolve<IManualUploadDatabase>();
+            WaitFor(() => uploads.GetAll(filterScheduleId: true, scheduleId: record.ScheduleId, transferStatus: TransferStatus.Completed).Any(u => u.Path.EndsWith("later.txt")), "the upload after resume");
+        }
+        [Fact]
+        public void SavingTheBackupConfigurationWindowStoresTheScheduleAndScansIt()
+        {
+            _f.StartBackupWorkers();
+            var folder = TempFolder();
+            File.WriteAllText(Path.Combine(folder, "doc.txt"), "configured " + Guid.NewGuid());
+            var vm = _f.C.Resolve<Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews.BackupConfigurationViewModel>();
+            vm.LoadConfiguration(Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews.BackupConfigurationParams.Default(new Amazon.CloudDrive.UI.DriveWindow.DesktopBackup.ScheduledBackupItem(folder))).Wait();
+            vm.SetDestination(_f.Root).Wait();
+
+            _f.Handler<Amazon.CloudDrive.UI.IntentHandlers.ConfigureBackupActionIntentHandler>().OnNext(new Amazon.CloudDrive.UI.Intents.ConfigureBackupActionIntent
+            {
+                CloseActionType = Amazon.CloudDrive.UI.Intents.CloseAction.ApplyAndClose,
+                BackupConfigurationViewModel = vm,
+            }).Wait();
+
+            var schedule = _f.C.Resolve<ISchedulesManager>().GetScheduleRecordByPath(folder);
+            Assert.Equal(_f.Root, schedule.DestinationNodeId);
+            WaitFor(() => _f.C.Resolve<IManualUploadDatabase>().GetAll(filterScheduleId: true, scheduleId: schedule.ScheduleId).Any(), "the requested scan");
+        }
+        [Fact]
+        public void FilesDroppedOnTheDriveWindowAreUploadedOnceToTheDefaultFolderAndClearedWhenDone()
+        {
+            _f.StartBackupWorkers();
+            var file = Path.Combine(TempFolder(), "dropped-" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(file, "dropped");
+
+            _f.C.Resolve<Amazon.CloudDrive.Services.DragDrop.DefaultFolderBackupOption>().OnDrop(new[] { file }).Wait();
+
+            var folder = _f.Drive.ListChildren(_f.Root).Result.Data.Data.Single(n => n.Name == Constants.DefaultDragDropDestination[0]);
+            var uploads = _f.C.Resolve<IManualUploadDatabase>();
+            WaitFor(() => uploads.GetAll(transferStatus: TransferStatus.Completed, filterScheduleId: true).Any(u => u.Path == file), "the one-time upload");
+            Assert.Contains(_f.Drive.ListChildren(folder.NodeId).Result.Data.Data, n => n.Name == Path.GetFileName(file));
+
+            _f.Handler<Amazon.CloudDrive.UI.IntentHandlers.ClearCompletedUploadsIntentHandler>().OnNext(new Amazon.CloudDrive.UI.Intents.ClearCompletedUploadsIntent()).Wait();
+            Assert.DoesNotContain(uploads.GetAll(filterScheduleId: true), u => u.Path == file);
+        }
+        [Theory]
+        [InlineData(1000, false)]
+        [InlineData(1001, true)]
+        public void RemovingABackupAsksFirstAndDeletesItsScheduleOnlyOnYes(int button, bool kept)
+        {
+            _f.StartBackupWorkers();
+            var folder = TempFolder();
+            var schedules = _f.C.Resolve<ISchedulesManager>();
+            var record = new ScheduleRecord { LocalPath = folder, DestinationNodeId = _f.Root, ContentFilter = ContentFilter.Everything };
+            Assert.True(schedules.SaveScheduleRecord(record, ScheduleError.None));
+            var item = new Amazon.CloudDrive.UI.DriveWindow.DesktopBackup.ScheduledBackupItem(folder);
+            item.FromScheduleRecord(record);
+            var asked = 0;
+            AppKit.NSAlert.Answer = _ => { asked++; return button; };
+            try
+            {
+                _f.Handler<Amazon.CloudDrive.UI.IntentHandlers.RemoveBackupItemIntentHandler>().OnNext(new Amazon.CloudDrive.UI.Intents.RemoveBackupItemIntent(item)).Wait();
+            }
+            finally
+            {
+                AppKit.NSAlert.Answer = null;
+            }
+
+            Assert.Equal(1, asked);
+            Assert.Equal(kept, schedules.GetScheduleRecordById(record.ScheduleId) != null);
+        }
+        [Fact]
+        public void APhotosOnlyScheduleQueuesItsPhotosAndNotItsOtherFiles()
+        {
+            _f.StartBackupWorkers();
+            var folder = TempFolder();
+            File.WriteAllText(Path.Combine(folder, "beach.jpg"), "jpeg " + Guid.NewGuid());
+            File.WriteAllText(Path.Combine(folder, "notes.txt"), "text " + Guid.NewGuid());
+            var record = new ScheduleRecord { LocalPath = folder, DestinationNodeId = _f.Root, ContentFilter = ContentFilter.Photos };
+            Assert.True(_f.C.Resolve<ISchedulesManager>().SaveScheduleRecord(record, ScheduleError.None));
+
+            _f.C.Resolve<IBackupScannerService>().RequestScan(new BackupScanRequest(record, BackupScanType.QuickScan));
+
+            var uploads = _f.C.Resolve<IManualUploadDatabase>();
+            WaitFor(() => uploads.GetAll(filterScheduleId: true, scheduleId: record.ScheduleId).Any(u => u.Path.EndsWith("beach.jpg")), "the photo");
+            Assert.DoesNotContain(uploads.GetAll(filterScheduleId: true, scheduleId: record.ScheduleId), u => u.Path.EndsWith("notes.txt"));
         }
     }
 }
