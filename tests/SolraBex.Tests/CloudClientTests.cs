@@ -31,7 +31,7 @@ namespace SolraBex.Tests
         {
             Directory.CreateDirectory(Constants.LocalStoragePath);
             File.WriteAllText(Path.Combine(Constants.LocalStoragePath, "app-settings.json"), $"{{\"CloudDriveDiscoveryUrl\":\"{Server.Url}\","
-                + $"\"SignInPageUrlFormat\":\"{Server.Url}/ap/signin?\",\"TokenServiceUrl\":\"{Server.Url}\",\"DownloadsUrl\":\"{Server.Url}\",\"NearQuotaValueInPercent\":0}}");
+                + $"\"SignInPageUrlFormat\":\"{Server.Url}/ap/signin?\",\"TokenServiceUrl\":\"{Server.Url}\",\"DownloadsUrl\":\"{Server.Url}\",\"NearQuotaValueInPercent\":0,\"ParallelDownloadMinPartSizeInBytes\":1000}}");
             File.Delete(Path.Combine(Constants.LocalStoragePath, "refresh-token"));
             var field = typeof(App).GetField("_container", BindingFlags.NonPublic | BindingFlags.Static);
             try
@@ -200,6 +200,25 @@ namespace SolraBex.Tests
             await Fresh().RenewAccessTokenAsync();
             Assert.False(File.Exists(TokenFile));
             Assert.Single(restarts.Args);
+        }
+
+        // Restore (job 29): a file of several parts (ParallelDownloadMinPartSizeInBytes 1000) is put back whole.
+        [Fact]
+        public async Task ARestoredFileDownloadedInSeveralPartsKeepsItsBytes()
+        {
+            await Registered();
+            var drive = _f.C.Resolve<ICloudDriveService>();
+            var root = (await drive.ListNodes("isRoot:true")).Data.Data.Single();
+            var bytes = Enumerable.Range(0, 4500).Select(i => (byte)(i * 7 % 251)).ToArray();
+            var md5 = Convert.ToHexStringLower(System.Security.Cryptography.MD5.HashData(bytes));
+            var file = await drive.CreateFile<UploadResponseNode>(new CloudDriveFileMetadata { Name = "parts-" + Guid.NewGuid() + ".bin", Parents = new() { root.NodeId }, Md5 = md5 }, new MemoryStream(bytes));
+            var path = Path.Combine(TestEnvironment.Home, "restored-" + Guid.NewGuid(), "parts.bin");
+
+            var status = await _f.C.Resolve<Amazon.CloudDrive.Services.ManualDownload.ManualDownloadCommand>().Execute(new Amazon.CloudDrive.Database.ManualDownload.DownloadRecord
+                { NodeId = file.Data.NodeId, NodeKind = "FILE", Path = path, Size = bytes.Length, Md5 = md5 });
+
+            Assert.Equal(Amazon.CloudDrive.Database.TransferStatus.Completed, status);
+            Assert.Equal(bytes, File.ReadAllBytes(path));
         }
 
         sealed class NoWindow : IAuthPortalWindow

@@ -202,7 +202,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 
                             cancellationToken.ThrowIfCancellationRequested();
                             AmazonHttpResponse<ObservableStream> part = await _service
-                                .DownloadFile(node.NodeId, position, tempLength, cancellationToken)
+                                .DownloadFile(node.NodeId, position, position + tempLength - 1, cancellationToken)
                                 .ReturnOrThrowExceptionOnFailure()
                                 .ConfigureAwait(false);
 
@@ -288,14 +288,14 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 
                     cancellationToken.ThrowIfCancellationRequested();
 
-                    // Each part is appended in order. This relies on DownloadStream opening the
-                    // existing working file and writing at its end.
+                    // Each part is written in order into the working file, which is opened once
+                    // (DownloadStream opens at offset 0).
+                    using (Stream downloadFileStream = _fileSystem.DownloadStream(workingFile.FullName, length))
                     foreach (LimitedDownloadPartResponse response in responses)
                     {
                         using (Stream fileStream = _fileSystem.OpenFileStream(response.PartPath,
                             FileAccess.Read,
                             FileMode.Open, FileShare.ReadWrite, orderBy16))
-                        using (Stream downloadFileStream = _fileSystem.DownloadStream(workingFile.FullName, length))
                         {
                             await fileStream
                                 .CopyToAsync(downloadFileStream, _appSettings.CloudDriveServiceDownloadNetworkBuffer,
