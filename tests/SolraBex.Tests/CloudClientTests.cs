@@ -221,6 +221,35 @@ namespace SolraBex.Tests
             Assert.Equal(bytes, File.ReadAllBytes(path));
         }
 
+        sealed class Quits : IAppShutdown, Serilog.Core.ILogEventSink
+        {
+            public readonly System.Collections.Generic.List<string> Lines = new();
+            public void Quit() => Lines.Add("quit");
+            public void Kill() { }
+            public void Sleep() { }
+            public void Emit(Serilog.Events.LogEvent e) => Lines.Add(e.RenderMessage());
+        }
+
+        // Restart (jobs 7, 8, 17): the program's own arguments are kept, less its start source and mode (ArgsFilter).
+        [Fact]
+        public void ARestartKeepsTheProgramsArgumentsButNotItsSourceOrMode()
+        {
+            var startupArgs = typeof(App).GetProperty(nameof(App.StartupArgs));
+            var before = App.StartupArgs;
+            startupArgs.SetValue(null, new[] { "--crash-show", "--source-autostart", "--enable=Sync" });
+            var seen = new Quits();
+            try
+            {
+                new AppRestart(seen, new Serilog.LoggerConfiguration().WriteTo.Sink(seen).CreateLogger()).Restart("--signout");
+            }
+            finally
+            {
+                startupArgs.SetValue(null, before);
+            }
+
+            Assert.Equal(new[] { "Restarting the app with [\"--crash-show\", \"--source-restart\", \"--signout\"]", "quit" }, seen.Lines);
+        }
+
         sealed class NoWindow : IAuthPortalWindow
         {
             public Task<AuthPortalResult> ShowAuthPortal() => throw new InvalidOperationException("the sign-in page was shown");

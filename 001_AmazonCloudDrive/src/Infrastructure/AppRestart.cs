@@ -10,8 +10,8 @@ using Serilog;
 namespace Amazon.CloudDrive.Infrastructure
 {
     /// <summary>
-    /// Starts this program again, marked as a restart ("--source-restart" plus the arguments
-    /// given), and quits this instance.
+    /// Starts this program again with its own arguments, marked as a restart ("--source-restart"
+    /// plus the arguments given), and quits this instance.
     /// </summary>
     public class AppRestart : IAppRestart
     {
@@ -32,8 +32,9 @@ namespace Amazon.CloudDrive.Infrastructure
 
         public void Restart(params string[] additionalArgs)
         {
-            // A later --source-* argument wins, so the additional ones can name another source.
-            var arguments = new[] { RestartArgument }.Concat(additionalArgs ?? Array.Empty<string>()).ToList();
+            // The program's own arguments less its source and mode (ArgsFilter); a later --source-*
+            // argument wins, so the additional ones can name another source.
+            var arguments = Helpers.ArgsFilter.Filter(App.StartupArgs).Append(RestartArgument).Concat(additionalArgs ?? Array.Empty<string>()).ToList();
             _logger.Information("Restarting the app with {Arguments}", arguments);
             try
             {
