@@ -240,6 +240,7 @@ namespace SolraBex.Tests
             var seen = new Quits();
             try
             {
+                // The relaunch here is of the test host, which ends at once without its own arguments.
                 new AppRestart(seen, new Serilog.LoggerConfiguration().WriteTo.Sink(seen).CreateLogger()).Restart("--signout");
             }
             finally
