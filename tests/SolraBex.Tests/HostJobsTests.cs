@@ -344,6 +344,19 @@ namespace SolraBex.Tests
             Until(() => Uploaded("det", "metrics", probe) && Uploaded("det", "business", probe) && Uploaded("metrics", null, probe), 20);
         }
 
+        // Job 10: the performance worker samples this process's counters and reports CPU, handles, threads and memory.
+        [Fact]
+        public void PerformanceMetricsAreReported()
+        {
+            Set(("AppPerformanceAggregationIntervalInSeconds", 1), ("AppPerformanceAggregationIntervalReportingCount", 2));
+            var start = DateTimeOffset.Now;
+            Assert.True(Get<IWorkersStateMachine>().AddAndStart<Amazon.CloudDrive.Services.Diagnostics.AppPerformanceService>().Result);
+            var counters = new[] { "NormalizedCpuTimePercentageMax", "HandleCountMax", "ThreadCountMax", "PrivateMBMax", "VirtualMBMax", "WorkingSetMBMax" };
+            Until(() => counters.All(c => Get<IMetricsDatabase>().GetAllHealthMetrics().Any(m => m.Metric == "Performance" && m.Counter == c && m.Timestamp >= start)), 20);
+            Assert.Contains(Get<IMetricsDatabase>().GetAllHealthMetrics(), m => m.Counter == "ThreadCountMax" && m.Value > 1);
+            Get<Amazon.CloudDrive.Services.Diagnostics.AppPerformanceService>().Stop().Wait();
+        }
+
         // Job 11: "Send logs" asks for the diagnostic report and uploads the rolled app log (the report itself needs
         // a signed-in customer's settings).
         [Fact]
