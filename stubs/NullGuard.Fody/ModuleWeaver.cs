@@ -1,5 +1,6 @@
 // Stand-in for the NullGuard.Fody weaver (not served by the package registry).
-// Adds null checks to arguments and return values as steered by the NullGuard attributes (stubs/NullGuard).
+// Adds null checks to arguments and return values as steered by the NullGuard attributes (stubs/NullGuard),
+// in types that do not carry their own.
 using System.Collections.Generic;
 using System.Linq;
 using Fody;
@@ -29,7 +30,9 @@ public class ModuleWeaver : BaseModuleWeaver
             .First(m => m.IsConstructor && m.Parameters.Count == 1 && m.Parameters[0].ParameterType.FullName == "System.String"));
         var assemblyFlags = GetFlags(ModuleDefinition.Assembly) ?? AllPublic;
 
-        foreach (var type in ModuleDefinition.GetTypes().ToList())
+        // A type whose source already carries the checks (decompiled from the woven original), or derives
+        // from one, is left as it is; all are found before any weaving.
+        foreach (var type in ModuleDefinition.GetTypes().Where(t => !HasOwnChecks(t)).ToList())
         {
             if (type.IsInterface || IsGenerated(type) || type.BaseType?.FullName == "System.MulticastDelegate")
                 continue;
@@ -109,6 +112,13 @@ public class ModuleWeaver : BaseModuleWeaver
             il.Append(Instruction.Create(OpCodes.Ret));
         }
         body.OptimizeMacros();
+    }
+
+    static bool HasOwnChecks(TypeDefinition t)
+    {
+        return t.Methods.Where(m => m.HasBody).SelectMany(m => m.Body.Instructions).Any(i => i.Operand is string s && s.StartsWith("[NullGuard]")
+            || i.Operand is MethodReference m && (m.Name == "ThrowArgumentNull" || m.DeclaringType.FullName == "System.ArgumentNullException"))
+            || t.NestedTypes.Where(IsGenerated).Any(HasOwnChecks) || t.BaseType is TypeDefinition b && HasOwnChecks(b);
     }
 
     static bool IsNullable(TypeReference t)
