@@ -141,6 +141,21 @@ namespace SolraBex.Tests
             }
         }
 
+        [Fact]
+        public void AnUnselectedSyncedFolderGoneFromTheCloudIsDeletedLocally()
+        {
+            var local = Directory.CreateDirectory(Path.Combine(SyncFolder(), "unselected")).FullName;
+            var db = Get<IFilesSyncDatabase>();
+            var record = new FilesSyncRecord(new DirectoryInfo(local).CreateFileSystemObject()) { NodeId = "gone-from-the-cloud", Status = SyncStatus.Waiting, TransferType = SyncTransferType.Delete, CloudStatus = CloudStatus.Synced, LastSynced = DateTimeOffset.Now };
+            Assert.True(db.SaveFile(record));
+            Assert.True(db.SaveRecord(new ExcludedFolderRecord { Path = Amazon.CloudDrive.Helpers.PathEx.NormalizePathWithTrailingSlash(local), NodeId = record.NodeId, Name = "unselected" }));
+            // As the sync context resolves a queued record whose node is in neither database any more.
+            var op = Get<Amazon.CloudDrive.Services.FilesSync.SyncResolver.IResolver>().GetOperation(null, null, record, new SyncEvent(EventSource.Database, ChangeType.Unknown), CancellationToken.None).Result;
+            Assert.IsType<Amazon.CloudDrive.Services.FilesSync.Operations.DeleteLocalFolderOperation>(op);
+            op.Run(Get<ISyncContext>(), CancellationToken.None).Wait();
+            Assert.False(Directory.Exists(local));
+        }
+
         // A sync folder set up as onboarding sets it, with sync mode on.
         static string SyncFolder()
         {
