@@ -3,6 +3,7 @@
 # Usage: ./start.sh [--home DIR] [--data DIR] [--] [program arguments...]
 #   --home  home folder the program runs in (default: a fresh temporary one)
 #   --data  stand-in server's data folder (default: HOME/stand-in-server)
+# Standard input is the user at the screen (windows, click <button>, close [<window>]; see README).
 set -euo pipefail
 cd "$(dirname "$0")"
 
@@ -15,7 +16,10 @@ while [ $# -gt 0 ]; do
         *) break ;;
     esac
 done
+[ -n "$HOME_DIR" ] && [ -e "$HOME_DIR" ] || NEW_HOME=1
 HOME_DIR=$(realpath -m "${HOME_DIR:-$(mktemp -d)}")
+# A new home gets a Mac user's standard folders (the first-run window offers Pictures and Movies to back up).
+[ -z "${NEW_HOME:-}" ] || mkdir -p "$HOME_DIR"/{Desktop,Documents,Downloads,Movies,Music,Pictures}
 DATA=$(realpath -m "${DATA:-$HOME_DIR/stand-in-server}")
 APP=001_AmazonCloudDrive/src/bin/Debug/net10.0/SolraBex.dll
 SERVER=stubs/Server/bin/Debug/net10.0/Server.dll

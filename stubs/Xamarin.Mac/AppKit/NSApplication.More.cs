@@ -43,6 +43,7 @@ namespace AppKit
                 if (!windows.Contains(w))
                 {
                     windows.Add(w);
+                    ScreenUser.Shown(w);
                 }
             }
         }

@@ -51,6 +51,7 @@ namespace AppKit
             using var term = PosixSignalRegistration.Create(PosixSignal.SIGTERM, QuitEvent);
             using var interrupt = PosixSignalRegistration.Create(PosixSignal.SIGINT, QuitEvent);
             MainLoop.Enter();
+            ScreenUser.Start();
             try
             {
                 app.Delegate?.DidFinishLaunching(NSNotification.FromName("NSApplicationDidFinishLaunchingNotification", app));
