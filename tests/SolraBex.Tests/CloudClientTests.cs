@@ -221,6 +221,21 @@ namespace SolraBex.Tests
             Assert.Equal(bytes, File.ReadAllBytes(path));
         }
 
+        // Start (job 1): the uploader is added again after each changes feed; the removal that makes carries no new
+        // items and must not end a transfer state's watch for its own worker.
+        [Fact]
+        public async Task ATransferStateStillFindsItsWorkerAfterAnotherWorkerIsAddedAgain()
+        {
+            await Registered();
+            var machine = _f.C.Resolve<Amazon.CloudDrive.Infrastructure.State.Workers.IWorkersStateMachine>();
+            var downloads = _f.C.Resolve<Amazon.CloudDrive.Infrastructure.State.Transfer.IGlobalDownloadTransferState>();
+            Assert.True(await machine.AddAndStart<Amazon.CloudDrive.Diagnostics.CrashReporterWorker>());
+            Assert.True(await machine.AddAndStart<Amazon.CloudDrive.Diagnostics.CrashReporterWorker>());
+            await machine.AddAndStart<Amazon.CloudDrive.Services.ManualDownload.ManualDownloaderWorker>();
+            Until(() => downloads.WorkerState != null);
+            await machine.Stop<Amazon.CloudDrive.Services.ManualDownload.ManualDownloaderWorker>();
+        }
+
         sealed class Quits : IAppShutdown, Serilog.Core.ILogEventSink
         {
             public readonly System.Collections.Generic.List<string> Lines = new();
