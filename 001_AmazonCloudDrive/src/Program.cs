@@ -11,6 +11,8 @@ namespace Amazon.CloudDrive
         public static void Main(string[] args)
         {
             NSApplication.Init();
+            // What the absent SelectiveSyncView nib registers for its outline view's rows.
+            NSTableView.NibViews["FolderCell"] = nameof(UI.SelectiveSync.SelectiveSyncTableCellView);
             NSApplication.SharedApplication.Delegate = new AppDelegate();
             NSApplication.Main(args);
         }

@@ -22,6 +22,11 @@ using Amazon.CloudDrive.UI.PreferencesWindow;
 using Amazon.CloudDrive.UI.ReleaseNotesWindow;
 using Amazon.CloudDrive.UI.StatusPopup.Views;
 using Amazon.CloudDrive.UI.StatusPopup;
+using Amazon.CloudDrive.UI.SelectiveSync;
+using Amazon.CloudDrive.Database;
+using Amazon.CloudDrive.Services.CloudDrive.Model;
+using Amazon.CloudDrive.Services.FilesSync;
+using System.Reactive.Linq;
 using Amazon.CloudDrive;
 using AppKit;
 using Foundation;
@@ -244,14 +249,101 @@ namespace SolraBex.Tests
             Locator.Current.GetService<IDriveWindowService>().Close();
         }
 
+        /// <summary>Job 30: Enable on the Preferences Sync tab asks first, closes Preferences, deletes the sync database and restarts into sync.</summary>
+        [Fact]
+        public void EnablingSyncInPreferencesDeletesTheSyncDatabaseAndRestartsIntoSync()
+        {
+            using var events = Wire();
+            Locator.Current.GetService<ICustomerSettings>().AppMode &= ~AppMode.Sync;
+            var sync = Locator.Current.GetService<IFilesSyncDatabase>();
+            sync.ListExcludedFolders();
+            var syncDb = (BaseDatabase)sync;
+            Assert.True(File.Exists(syncDb.DatabasePath));
+            App.EventService.Publish(new ShowPreferencesIntent());
+            var window = Shown<PreferencesView>();
+            SyncTab(window);
+            var asked = 0;
+            NSAlert.Answer = a => { asked++; return (nint)(long)NSAlertButtonReturn.First; };
+            Views(window.ContentView).OfType<NSButton>().Single(b => b.Title == Strings.clouddrive_desktop_enablesync).PerformClick(null);
+            Until(() => Restarts.Count > 0);
+            NSAlert.Answer = null;
+            Gone<PreferencesView>();
+            Assert.Equal(1, asked);
+            Assert.False(File.Exists(syncDb.DatabasePath));
+            Assert.Equal(AppMode.Sync, StartupContext.Parse(Restarts.Single()).Enable);
+        }
+
+        /// <summary>Job 34: Preferences' selective sync sheet, "select none", Sync, OK and confirm: the cloud folder is excluded and sync hears of it.</summary>
+        [Fact]
+        public void SelectiveSyncExcludesTheDeselectedCloudFolderWhenPreferencesAreSaved()
+        {
+            using var events = Wire();
+            var settings = Locator.Current.GetService<ICustomerSettings>();
+            var cloud = Locator.Current.GetService<ICloudDriveDatabase>();
+            if (!cloud.HasRootNode)
+            {
+                cloud.SaveNode(new Node { NodeId = "root-ui", Name = "", Kind = NodeKind.Folder, IsRoot = true, Status = NodeStatus.Available, Parents = new(), Labels = new() });
+            }
+            var folder = new Node { NodeId = "trips-" + Guid.NewGuid().ToString("N"), Name = "Trips", Kind = NodeKind.Folder, Status = NodeStatus.Available, Parents = new() { cloud.RootNode.NodeId }, Labels = new() };
+            Assert.True(cloud.SaveNode(folder));
+            Assert.True(Locator.Current.GetService<IAppSyncFolder>().Create(Path.Combine(TestEnvironment.Home, "sync-" + Guid.NewGuid().ToString("N"))).Result);
+            settings.AppMode |= AppMode.Sync;
+            var changed = App.EventService.OfType<SyncSettingsChangedEvent>().Replay();
+            using (changed.Connect())
+            try
+            {
+                App.EventService.Publish(new ShowPreferencesIntent());
+                var preferences = Shown<PreferencesView>();
+                SyncTab(preferences);
+                Views(preferences.ContentView).OfType<NSButton>().Single(b => b.Title == Strings.clouddrive_desktop_preferences_selective_sync_button_text).PerformClick(null);
+                var sheet = Until(() => preferences.AttachedSheet);
+                var vm = Locator.Current.GetService<ISelectiveSyncWindowService>().SelectiveSyncWindowViewModel;
+                Until(() => !vm.IsLoading && vm.SyncFolders.Any(f => f.Name == "Trips"));
+                Views(sheet.ContentView).OfType<NSButton>().Single(b => b.Title == Strings.clouddrive_desktop_selectivesyncwindow_selectnone).PerformClick(null);
+                Until(() => vm.SyncFolders.All(f => f.IsChecked == false));
+                var sync = Views(sheet.ContentView).OfType<NSButton>().Single(b => b.Title == Strings.clouddrive_desktop_selectivesyncwindow_sync);
+                Until(() => sync.Enabled);
+                sync.PerformClick(null);
+                Until(() => preferences.AttachedSheet == null);
+                NSAlert.Answer = a => (nint)(long)NSAlertButtonReturn.First;
+                Views(preferences.ContentView).OfType<NSButton>().Single(b => b.Title == Strings.clouddrive_desktop_preferences_okButton).PerformClick(null);
+                Gone<PreferencesView>();
+                Until(() => Locator.Current.GetService<IFilesSyncDatabase>().ListExcludedFolders().Any(e => e.NodeId == folder.NodeId));
+                Assert.NotNull(changed.Timeout(TimeSpan.FromSeconds(5)).FirstAsync().Wait());
+            }
+            finally
+            {
+                NSAlert.Answer = null;
+                settings.AppMode &= ~AppMode.Sync;
+            }
+        }
+
+        static void SyncTab(NSWindow preferences)
+        {
+            var tabs = Views(preferences.ContentView).OfType<NSTabView>().Single();
+            NSApplication.SharedApplication.InvokeOnMainThread(() => tabs.Select(tabs.Items.OfType<SyncPreferencesTabView>().Single()));
+        }
+
         static System.Collections.Generic.IEnumerable<NSView> Views(NSView view) =>
             new[] { view }.Concat(view.Subviews.SelectMany(Views));
+
+        // A relaunch would replace the test host: the app's IAppRestart records the arguments instead.
+        static readonly System.Collections.Concurrent.ConcurrentQueue<string[]> Restarts = new();
+
+        sealed class Recorder : IAppRestart
+        {
+            public void Restart() => Restarts.Enqueue(new string[0]);
+            public void Restart(params string[] additionalArgs) => Restarts.Enqueue(additionalArgs);
+        }
 
         static IDisposable Wire()
         {
             if (App.DependencyLocator == null)
             {
                 App.Init(StartupContext.Parse(new[] { "--source-testing" }));
+                Locator.CurrentMutable.Register(() => new Recorder(), typeof(IAppRestart));
+                // As Program.Main does for the absent SelectiveSyncView nib.
+                NSTableView.NibViews["FolderCell"] = nameof(SelectiveSyncTableCellView);
             }
             if (Locator.Current.GetService<Amazon.CloudDrive.Diagnostics.Sinks.IAmazonLogs>() == null)
             {
