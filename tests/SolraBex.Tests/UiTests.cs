@@ -262,15 +262,16 @@ namespace SolraBex.Tests
             App.EventService.Publish(new ShowPreferencesIntent());
             var window = Shown<PreferencesView>();
             SyncTab(window);
+            var restarts = Restarts.Count;
             var asked = 0;
             NSAlert.Answer = a => { asked++; return (nint)(long)NSAlertButtonReturn.First; };
             Views(window.ContentView).OfType<NSButton>().Single(b => b.Title == Strings.clouddrive_desktop_enablesync).PerformClick(null);
-            Until(() => Restarts.Count > 0);
+            Until(() => Restarts.Count > restarts);
             NSAlert.Answer = null;
             Gone<PreferencesView>();
             Assert.Equal(1, asked);
             Assert.False(File.Exists(syncDb.DatabasePath));
-            Assert.Equal(AppMode.Sync, StartupContext.Parse(Restarts.Single()).Enable);
+            Assert.Equal(AppMode.Sync, StartupContext.Parse(Restarts.Last()).Enable);
         }
 
         /// <summary>Job 34: Preferences' selective sync sheet, "select none", Sync, OK and confirm: the cloud folder is excluded and sync hears of it.</summary>
