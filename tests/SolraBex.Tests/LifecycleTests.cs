@@ -278,17 +278,17 @@ namespace SolraBex.Tests
             }
         }
 
-        [Theory]
-        [InlineData("", 2)]
-        [InlineData("--source-autoplay", 1)]
-        public async System.Threading.Tasks.Task AnUploadPathFromTheCommandLineIsQueued(string source, int files)
+        /// <summary>The app started (Start) with every service host at the stand-in server, and the customer signed in there once per run.</summary>
+        async System.Threading.Tasks.Task SignedIn()
         {
             var url = _hosts.Server.Url;
             if (!_hosts.SignedIn)
             {
                 Directory.CreateDirectory(Constants.LocalStoragePath);
-                File.WriteAllText(Path.Combine(Constants.LocalStoragePath, "app-settings.json"), $"{{\"CloudDriveDiscoveryUrl\":\"{url}\","
-                    + $"\"SignInPageUrlFormat\":\"{url}/ap/signin?\",\"TokenServiceUrl\":\"{url}\",\"DownloadsUrl\":\"{url}\"}}");
+                var hosts = new[] { "CloudDriveDiscoveryUrl", "TokenServiceUrl", "SettingsCdnUrl", "KillSwitchUrl", "DownloadsUrl", "UpdatesUrl",
+                    "InstallerUrl", "DetLogsUrl", "DeviceMetricsUrl", "CrashReportsUrl", "ReleaseNotesUrl" };
+                File.WriteAllText(Path.Combine(Constants.LocalStoragePath, "app-settings.json"), "{" + string.Join(",", hosts.Select(h => $"\"{h}\":\"{url}\"")) +
+                    $",\"SignInPageUrlFormat\":\"{url}/ap/signin?\",\"NotificationsEndpoint\":\"{url}/v1/desktop/notifications\",\"EnableBacktrace\":false}}");
                 File.Delete(Path.Combine(Constants.LocalStoragePath, "refresh-token"));
             }
             Start();
@@ -308,23 +308,63 @@ namespace SolraBex.Tests
                 }
                 _hosts.SignedIn = true;
             }
+        }
+
+        [Theory]
+        [InlineData("", 2)]
+        [InlineData("--source-autoplay", 1)]
+        public async System.Threading.Tasks.Task AnUploadPathFromTheCommandLineIsQueued(string source, int files)
+        {
+            await SignedIn();
             var folder = Path.Combine(TestEnvironment.Home, "to-upload-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "a.txt"), "a");
             File.WriteAllBytes(Path.Combine(folder, "p.jpg"), new byte[] { 0xff, 0xd8, 0xff, 0xe0 });
             var context = StartupContext.Parse(new[] { "--upload=" + folder, source });
-            foreach (var step in new[] { typeof(CustomerAutofacRegistrationTask), typeof(InitializeDatabasesTask), typeof(UploadArgStartupTask) })
-            {
-                var task = (IStartupTask)Locator.Current.GetService(step);
-                Assert.True(await task.ShouldRun(context));
-                await task.Run(context);
-            }
+            // The steps before it run on a first start only (another test may have run the whole start).
+            await Locator.Current.GetService<CustomerAutofacRegistrationTask>().Run(context);
+            await Locator.Current.GetService<InitializeDatabasesTask>().Run(context);
+            var upload = Locator.Current.GetService<UploadArgStartupTask>();
+            Assert.True(await upload.ShouldRun(context));
+            await upload.Run(context);
             // Files under the path become upload records; a media import (AutoPlay) takes photos and videos only, into a dated cloud folder.
             var uploads = Locator.Current.GetService<Amazon.CloudDrive.Database.ManualUpload.IManualUploadDatabase>();
             var records = uploads.GetUploadsByPartialPath(folder + "%");
             Assert.Equal(files, records.Count(r => r.TargetType == Amazon.CloudDrive.Services.TargetType.File));
             Assert.Contains(records, r => r.Path == Path.Combine(folder, "p.jpg"));
             Assert.Equal(source != "", records.All(r => r.DestinationNodeId != null));
+        }
+
+        /// <summary>Job 4: a reopen is left to the system until the start has run; after it, the external steps show the drive window.</summary>
+        [Fact]
+        public async System.Threading.Tasks.Task AReopenAfterTheStartShowsTheDriveWindow()
+        {
+            await SignedIn();
+            await Locator.Current.GetService<CustomerAutofacRegistrationTask>().Run(StartupContext.Parse(new string[0]));
+            // A customer past the first-run, onboarding and release-notes windows.
+            var settings = Locator.Current.GetService<ICustomerSettings>();
+            settings.FtueVersion = 1;
+            settings.OnboardingVersion = Amazon.CloudDrive.UI.OnboardingWindow.OnboardingInfo.LatestOnboardingVersion;
+            settings.ReleaseNotesVersion = 11;
+            var drive = (Amazon.CloudDrive.UI.DriveWindow.DriveWindowService)Locator.Current.GetService<Amazon.CloudDrive.UI.DriveWindow.IDriveWindowService>();
+            var appDelegate = new AppDelegate();
+            Assert.False(appDelegate.ApplicationShouldHandleReopen(NSApplication.SharedApplication, false));
+            try
+            {
+                Assert.True(StartupTaskManager.Run(StartupContext.Parse(new[] { "--source-testing" })).Wait(TimeSpan.FromSeconds(60)));
+                Assert.True(StartupTaskManager.HasRun);
+                Assert.False(drive.IsOpen);
+
+                Assert.True(appDelegate.ApplicationShouldHandleReopen(NSApplication.SharedApplication, false));
+                WaitFor(() => drive.IsOpen);
+            }
+            finally
+            {
+                // The reopen's context (a crash relaunches) gives way to the testing one (a crash ends the run).
+                Start();
+                drive.Close();
+                Locator.Current.GetService<Amazon.CloudDrive.Infrastructure.State.Workers.IWorkersStateMachine>().StopAll().Wait();
+            }
         }
 
         [Theory]

@@ -78,14 +78,14 @@ namespace Amazon.CloudDrive.Infrastructure.State.Transfer
                             _ => Refresh()).WithScope(d);
 
             // WorkerState is set once, from the first added worker whose type matches exactly; the
-            // filter stops later additions from replacing it. WorkerStates must implement
-            // INotifyCollectionChanged or the cast throws on subscribe.
+            // filter stops later additions from replacing it. A removal has no new items. WorkerStates
+            // must implement INotifyCollectionChanged or the cast throws on subscribe.
             Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
                 h => ((INotifyCollectionChanged)workersStateMachine.WorkerStates).CollectionChanged += h,
                 h => ((INotifyCollectionChanged)workersStateMachine.WorkerStates).CollectionChanged -= h)
                       .ObserveOn(schedulers.TaskpoolScheduler)
                       .Where(_ => WorkerState == null)
-                      .Select(changedEvents => changedEvents.EventArgs.NewItems
+                      .Select(changedEvents => changedEvents.EventArgs.NewItems?
                                                             .OfType<IPausableWorkerState>()
                                                             .FirstOrDefault(ws => ws.Worker.GetType() == TransferWorkerType))
                       .Subscribe(workerState => WorkerState = workerState)
