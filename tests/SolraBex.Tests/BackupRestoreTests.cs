@@ -267,6 +267,39 @@ namespace SolraBex.Tests
             Assert.Equal(1, asked);
             Assert.Equal(kept, schedules.GetScheduleRecordById(record.ScheduleId) != null);
         }
+        ScheduleRecord SavedSchedule(string folder)
+        {
+            var record = new ScheduleRecord { LocalPath = folder, DestinationNodeId = _f.Root, ContentFilter = ContentFilter.Everything };
+            Assert.True(_f.C.Resolve<ISchedulesManager>().SaveScheduleRecord(record, ScheduleError.None));
+            return record;
+        }
+
+        static Amazon.CloudDrive.UI.DriveWindow.DesktopBackup.ScheduledBackupItem Item(ScheduleRecord record)
+        {
+            var item = new Amazon.CloudDrive.UI.DriveWindow.DesktopBackup.ScheduledBackupItem(record.LocalPath);
+            item.FromScheduleRecord(record);
+            return item;
+        }
+
+        [Fact]
+        public void PausingOneBackupLeavesTheOthersAndResumingItUploadsItsNewFile()
+        {
+            _f.StartBackupWorkers();
+            var schedules = _f.C.Resolve<ISchedulesManager>();
+            var paused = SavedSchedule(TempFolder());
+            var other = SavedSchedule(TempFolder());
+
+            _f.Handler<Amazon.CloudDrive.UI.IntentHandlers.PauseBackupItemIntentHandler>().OnNext(new Amazon.CloudDrive.UI.Intents.PauseBackupItemIntent(Item(paused))).Wait();
+            Assert.True(schedules.GetScheduleRecordById(paused.ScheduleId).IsPaused);
+            Assert.False(schedules.GetScheduleRecordById(other.ScheduleId).IsPaused);
+
+            File.WriteAllText(Path.Combine(paused.LocalPath, "resumed.txt"), "after resume " + Guid.NewGuid());
+            _f.Handler<Amazon.CloudDrive.UI.IntentHandlers.ResumeBackupItemIntentHandler>().OnNext(new Amazon.CloudDrive.UI.Intents.ResumeBackupItemIntent(Item(paused)));
+            Assert.False(schedules.GetScheduleRecordById(paused.ScheduleId).IsPaused);
+            var uploads = _f.C.Resolve<IManualUploadDatabase>();
+            WaitFor(() => uploads.GetAll(filterScheduleId: true, scheduleId: paused.ScheduleId, transferStatus: TransferStatus.Completed).Any(u => u.Path.EndsWith("resumed.txt")), "the upload after resume");
+        }
+
         [Fact]
         public void APhotosOnlyScheduleQueuesItsPhotosAndNotItsOtherFiles()
         {
