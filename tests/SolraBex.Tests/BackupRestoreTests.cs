@@ -241,6 +241,29 @@ namespace SolraBex.Tests
             _f.Handler<Amazon.CloudDrive.UI.IntentHandlers.ClearCompletedUploadsIntentHandler>().OnNext(new Amazon.CloudDrive.UI.Intents.ClearCompletedUploadsIntent()).Wait();
             Assert.DoesNotContain(uploads.GetAll(filterScheduleId: true), u => u.Path == file);
         }
+        [Fact]
+        public void CancellingOneTimeUploadsWhileTransfersArePausedLeavesTheDroppedFileUnsent()
+        {
+            _f.StartBackupWorkers();
+            var machine = _f.C.Resolve<Amazon.CloudDrive.Infrastructure.State.Workers.IWorkersStateMachine>();
+            var file = Path.Combine(TempFolder(), "cancelled-" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(file, "never sent");
+            var uploads = _f.C.Resolve<IManualUploadDatabase>();
+            Assert.True(machine.PauseAll(Amazon.CloudDrive.Infrastructure.State.Workers.PauseSource.UserPaused).Result);
+            try
+            {
+                _f.C.Resolve<Amazon.CloudDrive.Services.DragDrop.DefaultFolderBackupOption>().OnDrop(new[] { file }).Wait();
+                WaitFor(() => uploads.GetAll(filterScheduleId: true).Any(u => u.Path == file), "the queued file");
+
+                Assert.True(_f.C.Resolve<Amazon.CloudDrive.UI.Commands.CancelManualUploadsCommand>().ExecuteAsync().Wait(TimeSpan.FromSeconds(20)));
+
+                Assert.Equal(TransferStatus.Canceled, uploads.GetAll(filterScheduleId: true).Single(u => u.Path == file).Status);
+            }
+            finally
+            {
+                machine.ResumeAll(Amazon.CloudDrive.Infrastructure.State.Workers.PauseSource.UserPaused).Wait();
+            }
+        }
         [Theory]
         [InlineData(1000, false)]
         [InlineData(1001, true)]
