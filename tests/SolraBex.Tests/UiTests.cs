@@ -290,7 +290,7 @@ namespace SolraBex.Tests
             Assert.True(Locator.Current.GetService<IAppSyncFolder>().Create(Path.Combine(TestEnvironment.Home, "sync-" + Guid.NewGuid().ToString("N"))).Result);
             settings.AppMode |= AppMode.Sync;
             var changed = App.EventService.OfType<SyncSettingsChangedEvent>().Replay();
-            using (changed.Connect())
+            using var listening = changed.Connect();
             try
             {
                 App.EventService.Publish(new ShowPreferencesIntent());
