@@ -241,6 +241,29 @@ namespace SolraBex.Tests
             _f.Handler<Amazon.CloudDrive.UI.IntentHandlers.ClearCompletedUploadsIntentHandler>().OnNext(new Amazon.CloudDrive.UI.Intents.ClearCompletedUploadsIntent()).Wait();
             Assert.DoesNotContain(uploads.GetAll(filterScheduleId: true), u => u.Path == file);
         }
+        [Fact]
+        public void CancellingOneTimeUploadsWhileTransfersArePausedLeavesTheDroppedFileUnsent()
+        {
+            _f.StartBackupWorkers();
+            var machine = _f.C.Resolve<Amazon.CloudDrive.Infrastructure.State.Workers.IWorkersStateMachine>();
+            var file = Path.Combine(TempFolder(), "cancelled-" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(file, "never sent");
+            var uploads = _f.C.Resolve<IManualUploadDatabase>();
+            Assert.True(machine.PauseAll(Amazon.CloudDrive.Infrastructure.State.Workers.PauseSource.UserPaused).Result);
+            try
+            {
+                _f.C.Resolve<Amazon.CloudDrive.Services.DragDrop.DefaultFolderBackupOption>().OnDrop(new[] { file }).Wait();
+                WaitFor(() => uploads.GetAll(filterScheduleId: true).Any(u => u.Path == file), "the queued file");
+
+                Assert.True(_f.C.Resolve<Amazon.CloudDrive.UI.Commands.CancelManualUploadsCommand>().ExecuteAsync().Wait(TimeSpan.FromSeconds(20)));
+
+                Assert.Equal(TransferStatus.Canceled, uploads.GetAll(filterScheduleId: true).Single(u => u.Path == file).Status);
+            }
+            finally
+            {
+                machine.ResumeAll(Amazon.CloudDrive.Infrastructure.State.Workers.PauseSource.UserPaused).Wait();
+            }
+        }
         [Theory]
         [InlineData(1000, false)]
         [InlineData(1001, true)]
@@ -267,6 +290,39 @@ namespace SolraBex.Tests
             Assert.Equal(1, asked);
             Assert.Equal(kept, schedules.GetScheduleRecordById(record.ScheduleId) != null);
         }
+        ScheduleRecord SavedSchedule(string folder)
+        {
+            var record = new ScheduleRecord { LocalPath = folder, DestinationNodeId = _f.Root, ContentFilter = ContentFilter.Everything };
+            Assert.True(_f.C.Resolve<ISchedulesManager>().SaveScheduleRecord(record, ScheduleError.None));
+            return record;
+        }
+
+        static Amazon.CloudDrive.UI.DriveWindow.DesktopBackup.ScheduledBackupItem Item(ScheduleRecord record)
+        {
+            var item = new Amazon.CloudDrive.UI.DriveWindow.DesktopBackup.ScheduledBackupItem(record.LocalPath);
+            item.FromScheduleRecord(record);
+            return item;
+        }
+
+        [Fact]
+        public void PausingOneBackupLeavesTheOthersAndResumingItUploadsItsNewFile()
+        {
+            _f.StartBackupWorkers();
+            var schedules = _f.C.Resolve<ISchedulesManager>();
+            var paused = SavedSchedule(TempFolder());
+            var other = SavedSchedule(TempFolder());
+
+            _f.Handler<Amazon.CloudDrive.UI.IntentHandlers.PauseBackupItemIntentHandler>().OnNext(new Amazon.CloudDrive.UI.Intents.PauseBackupItemIntent(Item(paused))).Wait();
+            Assert.True(schedules.GetScheduleRecordById(paused.ScheduleId).IsPaused);
+            Assert.False(schedules.GetScheduleRecordById(other.ScheduleId).IsPaused);
+
+            File.WriteAllText(Path.Combine(paused.LocalPath, "resumed.txt"), "after resume " + Guid.NewGuid());
+            _f.Handler<Amazon.CloudDrive.UI.IntentHandlers.ResumeBackupItemIntentHandler>().OnNext(new Amazon.CloudDrive.UI.Intents.ResumeBackupItemIntent(Item(paused)));
+            Assert.False(schedules.GetScheduleRecordById(paused.ScheduleId).IsPaused);
+            var uploads = _f.C.Resolve<IManualUploadDatabase>();
+            WaitFor(() => uploads.GetAll(filterScheduleId: true, scheduleId: paused.ScheduleId, transferStatus: TransferStatus.Completed).Any(u => u.Path.EndsWith("resumed.txt")), "the upload after resume");
+        }
+
         [Fact]
         public void APhotosOnlyScheduleQueuesItsPhotosAndNotItsOtherFiles()
         {
