@@ -13,6 +13,9 @@ namespace Amazon.CloudDrive
             NSApplication.Init();
             // What the absent SelectiveSyncView nib registers for its outline view's rows.
             NSTableView.NibViews["FolderCell"] = nameof(UI.SelectiveSync.SelectiveSyncTableCellView);
+            // What ReactiveUI's Cocoa platform registers on macOS: work observed on the UI scheduler runs on the
+            // main run loop.
+            ReactiveUI.RxApp.MainThreadScheduler = Services.Scheduler.MainThreadScheduler;
             NSApplication.SharedApplication.Delegate = new AppDelegate();
             NSApplication.Main(args);
         }
