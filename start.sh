@@ -68,6 +68,7 @@ echo "$SETTINGS" > "$DATA/files/config/all.config"
 echo "stand-in server: $URL (data: $DATA, log: $LOG)"
 echo "home: $HOME_DIR"
 echo "logs: $HOME_DIR/Library/Logs/SolraBex"
+export PATH="$PWD/stubs/FileBrowser:$PATH"  # the file browser stand-in (xdg-open)
 set +e
 HOME="$HOME_DIR" dotnet "$APP" "$@"
 CODE=$?
