@@ -290,6 +290,16 @@ namespace SolraBex.Tests
             Assert.Equal(1, asked);
             Assert.Equal(kept, schedules.GetScheduleRecordById(record.ScheduleId) != null);
         }
+        [Fact]
+        public void RevealingABackupShowsItsFolderInTheFileBrowser()
+        {
+            var folder = TempFolder();
+
+            _f.Handler<Amazon.CloudDrive.UI.IntentHandlers.ShowFolderIntentHandler>().OnNext(new Amazon.CloudDrive.UI.Intents.ShowFolderIntent(folder, Amazon.CloudDrive.Diagnostics.BusinessMetrics.OverflowMenuClick));
+
+            var log = Path.Combine(TestEnvironment.Home, "Library", "Logs", "file-browser.log");
+            WaitFor(() => File.Exists(log) && File.ReadAllLines(log).Contains(folder), "the folder in the file browser");
+        }
         ScheduleRecord SavedSchedule(string folder)
         {
             var record = new ScheduleRecord { LocalPath = folder, DestinationNodeId = _f.Root, ContentFilter = ContentFilter.Everything };

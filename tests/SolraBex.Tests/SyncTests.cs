@@ -131,6 +131,21 @@ namespace SolraBex.Tests
         }
 
         [Fact]
+        public void TheSyncShortcutShowsTheSyncFolderInTheFileBrowser()
+        {
+            var folder = SyncFolder();
+            Get<ICustomerSettings>().OnboardingVersion = Amazon.CloudDrive.UI.OnboardingWindow.OnboardingInfo.LatestOnboardingVersion;
+            // The shortcut's arguments, run as the external startup tasks run each of theirs.
+            var args = StartupContext.Parse(new[] { "--source-desktop", "--show-sync-folder" });
+            var task = Get<ShowSyncFolderStartupTask>();
+            Assert.True(task.ShouldRun(args).Result);
+            task.Run(args).Wait();
+
+            var log = Path.Combine(TestEnvironment.Home, "Library", "Logs", "file-browser.log");
+            Assert.True(Poll(() => File.Exists(log) && File.ReadAllText(log).Contains(folder)));
+        }
+
+        [Fact]
         public void SyncIsTurnedOffWhenTheSyncFolderChanged()
         {
             SyncFolder();

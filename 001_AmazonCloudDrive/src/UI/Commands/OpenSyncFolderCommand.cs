@@ -23,7 +23,7 @@ namespace Amazon.CloudDrive.UI.Commands
             _appSyncFolder = appSyncFolder;
         }
 
-        public override void Execute(object parameter)
+        public override void Execute([CanBeNull] object parameter)
         {
             // Null when the sync folder is not yet available, for example before customer data is
             // loaded.
