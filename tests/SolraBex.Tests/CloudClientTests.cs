@@ -251,7 +251,7 @@ namespace SolraBex.Tests
         {
             var startupArgs = typeof(App).GetProperty(nameof(App.StartupArgs));
             var before = App.StartupArgs;
-            startupArgs.SetValue(null, new[] { "--crash-show", "--source-autostart", "--enable=Sync" });
+            startupArgs.SetValue(null, new[] { "/Applications/SolraBex.app/Contents/MacOS/SolraBex", "--crash-show", "--source-autostart", "--enable=Sync" });
             var seen = new Quits();
             try
             {

@@ -32,9 +32,9 @@ namespace Amazon.CloudDrive.Infrastructure
 
         public void Restart(params string[] additionalArgs)
         {
-            // The program's own arguments less its source and mode (ArgsFilter); a later --source-*
-            // argument wins, so the additional ones can name another source.
-            var arguments = Helpers.ArgsFilter.Filter(App.StartupArgs).Append(RestartArgument).Concat(additionalArgs ?? Array.Empty<string>()).ToList();
+            // The program's own arguments (after its path, the first) less its source and mode
+            // (ArgsFilter); a later --source-* argument wins, so the additional ones can name another source.
+            var arguments = Helpers.ArgsFilter.Filter(App.StartupArgs.Skip(1).ToArray()).Append(RestartArgument).Concat(additionalArgs ?? Array.Empty<string>()).ToList();
             _logger.Information("Restarting the app with {Arguments}", arguments);
             try
             {
