@@ -34,28 +34,7 @@ namespace SolraBex.Tests
                 + $"\"SignInPageUrlFormat\":\"{Server.Url}/ap/signin?\",\"TokenServiceUrl\":\"{Server.Url}\",\"DownloadsUrl\":\"{Server.Url}\",\"NearQuotaValueInPercent\":0,\"ParallelDownloadMinPartSizeInBytes\":1000}}");
             File.Delete(Path.Combine(Constants.LocalStoragePath, "refresh-token"));
             var field = typeof(App).GetField("_container", BindingFlags.NonPublic | BindingFlags.Static);
-            try
-            {
-                App.BootstrapDependencyInjection();
-            }
-            catch (ArgumentException)
-            {
-                // MacUiModule does not build yet (the start chain is mended elsewhere): every other module of the app.
-                var builder = new ContainerBuilder();
-                builder.RegisterLogger();
-                foreach (var m in typeof(App).Assembly.GetTypes().Where(t => typeof(Autofac.Module).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null && t.Name != "MacUiModule"))
-                {
-                    builder.RegisterModule((Autofac.Core.IModule)Activator.CreateInstance(m));
-                }
-
-                // The MacUiModule registrations these jobs need, as that module makes them.
-                builder.RegisterType<Amazon.CloudDrive.UI.StatusPopup.StatusPopupWindowService>().As<Amazon.CloudDrive.UI.StatusPopup.IStatusPopupWindowService>().AsSelf().SingleInstance();
-                builder.RegisterType<Amazon.CloudDrive.UI.UpsellWindow.UpsellWindowService>().As<Amazon.CloudDrive.UI.UpsellWindow.IUpsellWindowService>().SingleInstance().AsSelf();
-
-                field.SetValue(null, builder.Build());
-                typeof(App).GetProperty(nameof(App.DependencyLocator)).SetValue(null, new AutofacDependencyResolver((IContainer)field.GetValue(null)));
-            }
-
+            App.BootstrapDependencyInjection();
             C = (IContainer)field.GetValue(null);
             App.BootstrapDirectories();
             App.BootstrapMetricsService();
