@@ -67,8 +67,10 @@ namespace Amazon.CloudDrive.UI.SelectiveSync
 
                 ViewModel = selectiveSyncWindowViewModel;
                 // Refresh runs off the main thread so the sheet appears at once. The view
-                // controller follows IsLoading to show the spinner until the refresh ends.
-                Task.Run(() => selectiveSyncWindowViewModel.Refresh(source, _cts.Token));
+                // controller follows IsLoading to show the spinner until the refresh ends; the
+                // refresh starts once the main thread has handed the controller its first value,
+                // so the controller does not miss the end.
+                BeginInvokeOnMainThread(() => Task.Run(() => selectiveSyncWindowViewModel.Refresh(source, _cts.Token)));
 
                 ViewController = new SelectiveSyncViewController(ViewModel);
 
