@@ -11,13 +11,21 @@ namespace Amazon.CloudDrive
         public static void Main(string[] args)
         {
             NSApplication.Init();
+            RegisterPlatform();
+            NSApplication.SharedApplication.Delegate = new AppDelegate();
+            NSApplication.Main(args);
+        }
+
+        /// <summary>
+        /// What the platform registers on macOS before the app runs.
+        /// </summary>
+        public static void RegisterPlatform()
+        {
             // What the absent SelectiveSyncView nib registers for its outline view's rows.
             NSTableView.NibViews["FolderCell"] = nameof(UI.SelectiveSync.SelectiveSyncTableCellView);
             // What ReactiveUI's Cocoa platform registers on macOS: work observed on the UI scheduler runs on the
             // main run loop.
             ReactiveUI.RxApp.MainThreadScheduler = Services.Scheduler.MainThreadScheduler;
-            NSApplication.SharedApplication.Delegate = new AppDelegate();
-            NSApplication.Main(args);
         }
     }
 }

@@ -297,7 +297,7 @@ namespace SolraBex.Tests
 
             _f.Handler<Amazon.CloudDrive.UI.IntentHandlers.ShowFolderIntentHandler>().OnNext(new Amazon.CloudDrive.UI.Intents.ShowFolderIntent(folder, Amazon.CloudDrive.Diagnostics.BusinessMetrics.OverflowMenuClick));
 
-            var log = Path.Combine(TestEnvironment.Home, "Library", "Logs", "file-browser.log");
+            var log = TestEnvironment.FileBrowserLog;
             WaitFor(() => File.Exists(log) && File.ReadAllLines(log).Contains(folder), "the folder in the file browser");
         }
         ScheduleRecord SavedSchedule(string folder)

@@ -69,13 +69,6 @@ namespace SolraBex.Tests
             }
         }
 
-        sealed class Restarts : IAppRestart
-        {
-            public readonly System.Collections.Concurrent.ConcurrentQueue<string> Args = new();
-            public void Restart() => Restart(Array.Empty<string>());
-            public void Restart(params string[] additionalArgs) => Args.Enqueue(string.Join(" ", additionalArgs));
-        }
-
         static void Until(Func<bool> condition)
         {
             for (var i = 0; i < 100 && !condition(); i++)
@@ -138,7 +131,7 @@ namespace SolraBex.Tests
         {
             await SignedIn();
             var c = _f.C;
-            var restarts = new Restarts();
+            var restarts = new RestartRecorder();
             var worker = new AccessTokenWorker(c.Resolve<IAuthService>(), c.Resolve<IAppSettings>(), c.Resolve<Serilog.ILogger>(), restarts,
                 c.Resolve<Amazon.CloudDrive.IAppInfo>(), c.Resolve<TickTockTimer>());
             var tokens = c.Resolve<ITokenProvider>();
@@ -161,7 +154,7 @@ namespace SolraBex.Tests
         {
             await SignedIn();
             var c = _f.C;
-            var restarts = new Restarts();
+            var restarts = new RestartRecorder();
             AuthService Fresh()
             {
                 var tokens = new EncryptedFileTokenProvider(c.Resolve<Amazon.CloudDrive.IAppInfo>(), c.Resolve<Amazon.Auth.Map.ILogger>());
@@ -260,7 +253,7 @@ namespace SolraBex.Tests
             await SignedIn();
             var c = _f.C;
             var refresh = c.Resolve<ITokenProvider>().GetRefreshToken().Value;
-            var restarts = new Restarts();
+            var restarts = new RestartRecorder();
             var signOut = new CustomerSignOut(c.Resolve<IAuthService>(), restarts, c.Resolve<IAppStartup>());
             if (deprecated == null)
             {
@@ -287,7 +280,7 @@ namespace SolraBex.Tests
             }
 
             Assert.False(File.Exists(TokenFile));
-            Assert.Equal("--signout", Assert.Single(restarts.Args));
+            Assert.Equal(new[] { "--signout" }, Assert.Single(restarts.Args));
             var answer = await new System.Net.Http.HttpClient().PostAsync(_f.Server.Url + "/auth/token", new System.Net.Http.FormUrlEncodedContent(
                 new System.Collections.Generic.Dictionary<string, string> { ["grant_type"] = "refresh_token", ["refresh_token"] = refresh }));
             Assert.Equal(System.Net.HttpStatusCode.BadRequest, answer.StatusCode);

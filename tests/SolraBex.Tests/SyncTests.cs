@@ -141,7 +141,7 @@ namespace SolraBex.Tests
             Assert.True(task.ShouldRun(args).Result);
             task.Run(args).Wait();
 
-            var log = Path.Combine(TestEnvironment.Home, "Library", "Logs", "file-browser.log");
+            var log = TestEnvironment.FileBrowserLog;
             Assert.True(Poll(() => File.Exists(log) && File.ReadAllText(log).Contains(folder)));
         }
 

@@ -27,6 +27,9 @@ namespace SolraBex.Tests
             ObjCRuntime.NativeStandIn.Install(typeof(Amazon.CloudDrive.App).Assembly);
         }
 
+        /// <summary>Where the file-browser stand-in (stubs/FileBrowser) notes each folder it opens.</summary>
+        public static string FileBrowserLog => Path.Combine(Home, "Library", "Logs", "file-browser.log");
+
         /// <summary>The folder of the repository's built projects (same configuration as the tests).</summary>
         public static string Built(string project, string file)
         {
@@ -34,6 +37,14 @@ namespace SolraBex.Tests
             var root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
             return Path.Combine(root, project, "bin", config, "net10.0", file);
         }
+    }
+
+    /// <summary>The app's restart, recorded: a relaunch would replace the test host.</summary>
+    public sealed class RestartRecorder : Amazon.CloudDrive.IAppRestart
+    {
+        public readonly System.Collections.Concurrent.ConcurrentQueue<string[]> Args = new();
+        public void Restart() => Restart(Array.Empty<string>());
+        public void Restart(params string[] additionalArgs) => Args.Enqueue(additionalArgs);
     }
 
     /// <summary>The stand-in server (stubs/Server) on a free 127.0.0.1 port with its own data folder.</summary>

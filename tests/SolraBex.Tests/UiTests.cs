@@ -262,16 +262,16 @@ namespace SolraBex.Tests
             App.EventService.Publish(new ShowPreferencesIntent());
             var window = Shown<PreferencesView>();
             SyncTab(window);
-            var restarts = Restarts.Count;
+            var restarts = Restarts.Args.Count;
             var asked = 0;
             NSAlert.Answer = a => { asked++; return (nint)(long)NSAlertButtonReturn.First; };
             Views(window.ContentView).OfType<NSButton>().Single(b => b.Title == Strings.clouddrive_desktop_enablesync).PerformClick(null);
-            Until(() => Restarts.Count > restarts);
+            Until(() => Restarts.Args.Count > restarts);
             NSAlert.Answer = null;
             Gone<PreferencesView>();
             Assert.Equal(1, asked);
             Assert.False(File.Exists(syncDb.DatabasePath));
-            Assert.Equal(AppMode.Sync, StartupContext.Parse(Restarts.Last()).Enable);
+            Assert.Equal(AppMode.Sync, StartupContext.Parse(Restarts.Args.Last()).Enable);
         }
 
         /// <summary>Job 34: Preferences' selective sync sheet, "select none", Sync, OK and confirm: the cloud folder is excluded and sync hears of it.</summary>
@@ -329,22 +329,15 @@ namespace SolraBex.Tests
             new[] { view }.Concat(view.Subviews.SelectMany(Views));
 
         // A relaunch would replace the test host: the app's IAppRestart records the arguments instead.
-        static readonly System.Collections.Concurrent.ConcurrentQueue<string[]> Restarts = new();
-
-        sealed class Recorder : IAppRestart
-        {
-            public void Restart() => Restarts.Enqueue(new string[0]);
-            public void Restart(params string[] additionalArgs) => Restarts.Enqueue(additionalArgs);
-        }
+        static readonly RestartRecorder Restarts = new();
 
         static IDisposable Wire()
         {
             if (App.DependencyLocator == null)
             {
                 App.Init(StartupContext.Parse(new[] { "--source-testing" }));
-                Locator.CurrentMutable.Register(() => new Recorder(), typeof(IAppRestart));
-                // As Program.Main does for the absent SelectiveSyncView nib.
-                NSTableView.NibViews["FolderCell"] = nameof(SelectiveSyncTableCellView);
+                Locator.CurrentMutable.Register(() => Restarts, typeof(IAppRestart));
+                Program.RegisterPlatform();
             }
             if (Locator.Current.GetService<Amazon.CloudDrive.Diagnostics.Sinks.IAmazonLogs>() == null)
             {
