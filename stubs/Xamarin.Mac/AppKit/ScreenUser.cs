@@ -13,7 +13,7 @@ using System.Threading;
 
 namespace AppKit
 {
-    internal static class ScreenUser
+    internal static partial class ScreenUser
     {
         static int started;
 
