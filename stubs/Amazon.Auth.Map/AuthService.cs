@@ -26,19 +26,21 @@ namespace Amazon.Auth.Map
         private readonly IClientIdProvider _clientIdProvider;
         private readonly IAuthPortalWindow _authPortalWindow;
         private readonly IInvalidRefreshTokenHandler _invalidRefreshTokenHandler;
+        private readonly INetworkDetector _networkDetector;
         private readonly ILogger _logger;
         private readonly Subject<ShowAuthPortalEventArgs> _showingAuthPortal = new Subject<ShowAuthPortalEventArgs>();
         private readonly SemaphoreSlim _renewLock = new SemaphoreSlim(1, 1);
         private readonly HttpClient _httpClient = PandaHttp.CreateClient();
 
         public AuthService(ITokenProvider tokenProvider, IPandaSettings settings, IClientIdProvider clientIdProvider,
-            IAuthPortalWindow authPortalWindow, IInvalidRefreshTokenHandler invalidRefreshTokenHandler, ILogger logger)
+            IAuthPortalWindow authPortalWindow, IInvalidRefreshTokenHandler invalidRefreshTokenHandler, INetworkDetector networkDetector, ILogger logger)
         {
             _tokenProvider = tokenProvider ?? throw new ArgumentNullException(nameof(tokenProvider));
             _settings = settings ?? throw new ArgumentNullException(nameof(settings));
             _clientIdProvider = clientIdProvider ?? throw new ArgumentNullException(nameof(clientIdProvider));
             _authPortalWindow = authPortalWindow ?? throw new ArgumentNullException(nameof(authPortalWindow));
             _invalidRefreshTokenHandler = invalidRefreshTokenHandler ?? throw new ArgumentNullException(nameof(invalidRefreshTokenHandler));
+            _networkDetector = networkDetector ?? throw new ArgumentNullException(nameof(networkDetector));
             _logger = logger ?? throw new ArgumentNullException(nameof(logger));
         }
 
@@ -58,7 +60,8 @@ namespace Amazon.Auth.Map
 
         /// <summary>
         /// Refreshes with the stored refresh token, or signs in when there is none. Returns an empty token when sign-in
-        /// gave no code or the grant was refused; throws when the service stays unreachable.
+        /// gave no code or the grant was refused; while the token service gives no answer it waits for the network
+        /// (see RequestTokenAsync); throws when the service answers with an error.
         /// </summary>
         public async Task<AmazonAccessToken> RenewAccessTokenAsync()
         {
@@ -85,7 +88,7 @@ namespace Amazon.Auth.Map
                     if (refreshed != null)
                     {
                         _logger.WritePmetMetric("RefreshAccessTokenSuccess", 1);
-                        return Store(refreshed);
+                        return Store(refreshed, refreshToken);
                     }
 
                     _logger.WriteLog("The token service refused the stored refresh token.");
@@ -133,8 +136,9 @@ namespace Amazon.Auth.Map
                     }
                 }
 
-                _tokenProvider.RemoveStoredTokens();
                 _logger.WritePmetMetric("SignOut", 1);
+                // The local tokens go last: the caller acts on the sign-out (a restart) as soon as they are gone.
+                _tokenProvider.RemoveStoredTokens();
             }
             finally
             {
@@ -181,8 +185,29 @@ namespace Amazon.Auth.Map
             return Store(tokens);
         }
 
-        /// <summary>The token answer, or null when the grant was refused (invalid_grant).</summary>
-        private Task<TokenResponse> RequestTokenAsync(Dictionary<string, string> form) =>
+        /// <summary>
+        /// The token answer, or null when the grant was refused (invalid_grant). Offline it waits until the network
+        /// detector sees the network; a request that gets no answer after its retries has the network checked again
+        /// and waits likewise.
+        /// </summary>
+        private async Task<TokenResponse> RequestTokenAsync(Dictionary<string, string> form)
+        {
+            while (true)
+            {
+                await _networkDetector.WaitUntilNetworkIsAvailable().FirstAsync();
+                try
+                {
+                    return await PostTokenAsync(form).ConfigureAwait(false);
+                }
+                catch (Exception e) when (PandaHttp.IsUnanswered(e))
+                {
+                    _logger.WriteLog("The token service did not answer; waiting for the network.", e);
+                    await _networkDetector.CheckAvailabilityAsync(force: true).ConfigureAwait(false);
+                }
+            }
+        }
+
+        private Task<TokenResponse> PostTokenAsync(Dictionary<string, string> form) =>
             PandaHttp.WithBackoffAsync(_settings, _logger, "token request", async () =>
             {
                 using (var response = await _httpClient.PostAsync(PandaHttp.Url(_settings, "auth/token"),
@@ -205,9 +230,10 @@ namespace Amazon.Auth.Map
                 }
             });
 
-        private AmazonAccessToken Store(TokenResponse tokens)
+        /// <summary>Keeps the tokens; a refresh that gives no new refresh token leaves the stored one as it is.</summary>
+        private AmazonAccessToken Store(TokenResponse tokens, AmazonRefreshToken current = null)
         {
-            if (!string.IsNullOrEmpty(tokens.RefreshToken))
+            if (!string.IsNullOrEmpty(tokens.RefreshToken) && tokens.RefreshToken != current?.Value)
             {
                 _tokenProvider.SetRefreshToken(new AmazonRefreshToken(tokens.RefreshToken));
             }
@@ -243,6 +269,10 @@ namespace Amazon.Auth.Map
 
         private static bool IsTransient(Exception e) =>
             e is HttpRequestException h ? h.StatusCode == null || IsTransient(h.StatusCode.Value) : e is TaskCanceledException;
+
+        /// <summary>No HTTP answer at all: connection refused, unreachable, timed out.</summary>
+        public static bool IsUnanswered(Exception e) =>
+            e is HttpRequestException h ? h.StatusCode == null : e is TaskCanceledException;
 
         /// <summary>
         /// Runs the call, then up to PandaServiceRetries more times after a network error, a timeout, 5xx or 429

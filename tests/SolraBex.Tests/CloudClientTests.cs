@@ -159,7 +159,7 @@ namespace SolraBex.Tests
             {
                 var tokens = new EncryptedFileTokenProvider(c.Resolve<Amazon.CloudDrive.IAppInfo>(), c.Resolve<Amazon.Auth.Map.ILogger>());
                 return new AuthService(tokens, c.Resolve<Amazon.Auth.Map.Services.Panda.IPandaSettings>(), c.Resolve<IClientIdProvider>(), new NoWindow(),
-                    new AppRestartInvalidRefreshTokenHandler(tokens, restarts, c.Resolve<IAppStartup>()), c.Resolve<Amazon.Auth.Map.ILogger>());
+                    new AppRestartInvalidRefreshTokenHandler(tokens, restarts, c.Resolve<IAppStartup>()), c.Resolve<INetworkDetector>(), c.Resolve<Amazon.Auth.Map.ILogger>());
             }
 
             var token = await Fresh().GetAccessTokenAsync();
@@ -233,6 +233,8 @@ namespace SolraBex.Tests
             finally
             {
                 startupArgs.SetValue(null, before);
+                // The restart marks the app as quitting (the real quit would end this process).
+                App.ShuttingDown = false;
             }
 
             Assert.Equal(new[] { "Restarting the app with [\"--crash-show\", \"--source-restart\", \"--signout\"]", "quit" }, seen.Lines);
