@@ -10,17 +10,19 @@ namespace Amazon.Auth.Map
 {
     /// <summary>
     /// The network counts as available when GET {IPandaSettings.BaseUrl}/ gets any HTTP answer (any status) within
-    /// 10 s. Every check publishes its result, changed or not.
+    /// 10 s. A check publishes its result when the availability changed (the first check always does); a new
+    /// subscriber is told the last known availability at once.
     /// </summary>
     public class NetworkDetector : INetworkDetector
     {
         private readonly IPandaSettings _settings;
         private readonly ILogger _logger;
-        private readonly Subject<NetworkAvailabilityEventArgs> _availability = new Subject<NetworkAvailabilityEventArgs>();
+        private readonly ReplaySubject<NetworkAvailabilityEventArgs> _availability = new ReplaySubject<NetworkAvailabilityEventArgs>(1);
         private readonly HttpClient _httpClient = new HttpClient(new AmazonHttpMessageHandler()) { Timeout = TimeSpan.FromSeconds(10) };
         private readonly object _lock = new object();
         private Task<bool> _check;
         private bool _isAvailable;
+        private bool _checked;
 
         public NetworkDetector(IPandaSettings settings, ILogger logger)
         {
@@ -82,13 +84,15 @@ namespace Amazon.Auth.Map
                 available = false;
             }
 
-            if (available != _isAvailable)
-            {
-                _logger.WriteLog($"Network available: {available}");
-            }
-
             lock (_lock)
             {
+                if (_checked && available == _isAvailable)
+                {
+                    return available;
+                }
+
+                _logger.WriteLog($"Network available: {available}");
+                _checked = true;
                 _isAvailable = available;
                 _availability.OnNext(new NetworkAvailabilityEventArgs(available));
             }
