@@ -111,13 +111,15 @@ namespace Amazon.CloudDrive.Database.Settings
         {
             if (name == null) throw new ArgumentNullException(nameof(name));
 
+            bool success;
             lock (SettingsWriteLock)
             {
                 // A null value is stored as an explicit JSON null, so the key stays in the file.
                 SettingsJson[name] = value == null ? JValue.CreateNull() : JToken.FromObject(value);
+                // Written under the same lock: a reload in between would replace the settings and lose the value.
+                success = Flush();
             }
 
-            var success = Flush();
             if (!success)
             {
                 App.Logger.Error("Failed to write '{0}' setting.", name);
