@@ -1,17 +1,19 @@
 #!/usr/bin/env bash
 # Starts the program against the stand-in server on this machine.
-# Usage: ./start.sh [--home DIR] [--data DIR] [--] [program arguments...]
+# Usage: ./start.sh [--home DIR] [--data DIR] [--token-lifetime SECONDS] [--] [program arguments...]
 #   --home  home folder the program runs in (default: a fresh temporary one)
 #   --data  stand-in server's data folder (default: HOME/stand-in-server)
+#   --token-lifetime  lifetime of the access tokens the stand-in server gives (default: 3600)
 # Standard input is the user at the screen (windows, click <button>, close [<window>]; see README).
 set -euo pipefail
 cd "$(dirname "$0")"
 
-HOME_DIR="" DATA=""
+HOME_DIR="" DATA="" SERVER_ARGS=()
 while [ $# -gt 0 ]; do
     case "$1" in
         --home) HOME_DIR=$2; shift 2 ;;
         --data) DATA=$2; shift 2 ;;
+        --token-lifetime) SERVER_ARGS+=(--token-lifetime "$2"); shift 2 ;;
         --) shift; break ;;
         *) break ;;
     esac
@@ -21,7 +23,7 @@ HOME_DIR=$(realpath -m "${HOME_DIR:-$(mktemp -d)}")
 # A new home gets a Mac user's standard folders (the first-run window offers Pictures and Movies to back up).
 [ -z "${NEW_HOME:-}" ] || mkdir -p "$HOME_DIR"/{Desktop,Documents,Downloads,Movies,Music,Pictures}
 DATA=$(realpath -m "${DATA:-$HOME_DIR/stand-in-server}")
-APP=001_AmazonCloudDrive/src/bin/Debug/net10.0/SolraBex.dll
+APP=$(pwd -P)/001_AmazonCloudDrive/src/bin/Debug/net10.0/SolraBex.dll
 SERVER=stubs/Server/bin/Debug/net10.0/Server.dll
 
 [ -f "$APP" ] || dotnet build 001_AmazonCloudDrive/src/SolraBex.csproj
@@ -29,9 +31,11 @@ SERVER=stubs/Server/bin/Debug/net10.0/Server.dll
 
 mkdir -p "$DATA/files/config" "$HOME_DIR/Library/Application Support/SolraBex"
 LOG="$DATA/server.log"
-dotnet "$SERVER" --port 0 --data "$DATA" >"$LOG" 2>&1 &
+dotnet "$SERVER" --port 0 --data "$DATA" "${SERVER_ARGS[@]}" >"$LOG" 2>&1 &
 SERVER_PID=$!
-trap 'kill $SERVER_PID 2>/dev/null; wait $SERVER_PID 2>/dev/null || true' EXIT
+KEEPER_PID=""
+stop() { [ -z "$1" ] || { kill "$1" 2>/dev/null; wait "$1" 2>/dev/null || true; }; }
+trap 'stop "$KEEPER_PID"; stop $SERVER_PID' EXIT
 URL=""
 for _ in $(seq 300); do
     URL=$(sed -n 's/^listening //p' "$LOG" | head -n 1)
@@ -69,8 +73,51 @@ echo "stand-in server: $URL (data: $DATA, log: $LOG)"
 echo "home: $HOME_DIR"
 echo "logs: $HOME_DIR/Library/Logs/SolraBex"
 export PATH="$PWD/stubs/FileBrowser:$PATH"  # the file browser stand-in (xdg-open)
+
+# The keeper runs the program and stays while any instance of it runs: an instance that the program relaunches
+# (AppRestart) is handed to the keeper, their subreaper, when the instance that started it exits. The keeper
+# ends with the exit code of the last instance. On TERM (start.sh's TERM or Ctrl-C) it sends TERM, the
+# program's 'quit' event, to the running instance, and to any instance handed over later.
+KEEPER=$(cat <<'PY'
+import ctypes, os, signal, sys
+ctypes.CDLL(None).prctl(36, 1, 0, 0, 0)  # PR_SET_CHILD_SUBREAPER
+app, me, quitting = sys.argv[2].encode(), os.getpid(), False
+def instances():  # {pid: parent} of the processes running the program below the keeper
+    procs = {}
+    for p in filter(str.isdigit, os.listdir("/proc")):
+        try:
+            with open(f"/proc/{p}/stat") as f: parent = int(f.read().rsplit(")", 1)[1].split()[1])
+            with open(f"/proc/{p}/cmdline", "rb") as f: procs[int(p)] = (parent, app in f.read().split(b"\0"))
+        except (OSError, IndexError, ValueError): pass
+    below = lambda p: p in procs and (procs[p][0] == me or below(procs[p][0]))
+    return {p: parent for p, (parent, runs) in procs.items() if runs and below(p)}
+def quit(*_):
+    global quitting
+    quitting = True
+    for p in instances():
+        try: os.kill(p, signal.SIGTERM)
+        except ProcessLookupError: pass
+signal.signal(signal.SIGTERM, quit)
+mine, code = {os.posix_spawnp(sys.argv[1], sys.argv[1:], os.environ)}, 0
+while mine:
+    pid, status = os.wait()
+    if pid in mine:
+        mine.discard(pid)
+        code = os.waitstatus_to_exitcode(status)
+        code = 128 - code if code < 0 else code
+        handed = {p for p, parent in instances().items() if parent == me} - mine
+        mine |= handed
+        if quitting and handed: quit()
+sys.exit(code)
+PY
+)
+HOME="$HOME_DIR" python3 -c "$KEEPER" dotnet "$APP" "$@" <&0 &
+KEEPER_PID=$!
+trap 'kill -TERM $KEEPER_PID 2>/dev/null' TERM INT
 set +e
-HOME="$HOME_DIR" dotnet "$APP" "$@"
+wait $KEEPER_PID
 CODE=$?
+while kill -0 $KEEPER_PID 2>/dev/null; do wait $KEEPER_PID; CODE=$?; done
+KEEPER_PID=""
 echo "program exited with code $CODE"
 exit $CODE
