@@ -367,6 +367,43 @@ namespace SolraBex.Tests
             }
         }
 
+        sealed class Seen : IAppShutdown, Serilog.Core.ILogEventSink
+        {
+            public readonly System.Collections.Concurrent.ConcurrentQueue<string> Lines = new();
+            public void Quit() => Lines.Enqueue("quit");
+            public void Kill() => Lines.Enqueue("kill");
+            public void Sleep() { }
+            public void Emit(Serilog.Events.LogEvent e) => Lines.Enqueue(e.RenderMessage());
+        }
+
+        /// <summary>Job 20: sign-out deletes the refresh token, which the token worker's watcher sees as well; the app restarts once, as a sign-out.</summary>
+        [Fact]
+        public async System.Threading.Tasks.Task SignOutRestartsOnceAsASignOut()
+        {
+            await SignedIn();
+            var seen = new Seen();
+            var restart = new AppRestart(seen, new Serilog.LoggerConfiguration().WriteTo.Sink(seen).CreateLogger());
+            var auth = Locator.Current.GetService<Amazon.Auth.Map.IAuthService>();
+            var worker = new AccessTokenWorker(auth, Locator.Current.GetService<IAppSettings>(), App.Logger, restart,
+                Locator.Current.GetService<IAppInfo>(), Locator.Current.GetService<TickTockTimer>());
+            await worker.Start();
+            try
+            {
+                // The relaunch here is of the test host, which ends at once.
+                await new CustomerSignOut(auth, restart, Locator.Current.GetService<IAppStartup>()).SignOut();
+                // The watcher's restart (it has no reason of its own, so it waits a second) comes within this time.
+                Thread.Sleep(2000);
+                Assert.Equal(new[] { "Restarting the app with [\"--source-restart\", \"--signout\"]", "quit",
+                    "Already quitting: no restart with [\"--source-restart\"]" }, seen.Lines);
+            }
+            finally
+            {
+                await worker.Stop();
+                App.ShuttingDown = false;
+                _hosts.SignedIn = false;
+            }
+        }
+
         [Theory]
         [InlineData("", true)]
         [InlineData("--source-restart", true)]
