@@ -33,9 +33,7 @@ mkdir -p "$DATA/files/config" "$HOME_DIR/Library/Application Support/SolraBex"
 LOG="$DATA/server.log"
 dotnet "$SERVER" --port 0 --data "$DATA" "${SERVER_ARGS[@]}" >"$LOG" 2>&1 &
 SERVER_PID=$!
-KEEPER_PID=""
-stop() { [ -z "$1" ] || { kill "$1" 2>/dev/null; wait "$1" 2>/dev/null || true; }; }
-trap 'stop "$KEEPER_PID"; stop $SERVER_PID' EXIT
+trap 'kill $SERVER_PID 2>/dev/null; wait $SERVER_PID 2>/dev/null || true' EXIT
 URL=""
 for _ in $(seq 300); do
     URL=$(sed -n 's/^listening //p' "$LOG" | head -n 1)
@@ -74,14 +72,14 @@ echo "home: $HOME_DIR"
 echo "logs: $HOME_DIR/Library/Logs/SolraBex"
 export PATH="$PWD/stubs/FileBrowser:$PATH"  # the file browser stand-in (xdg-open)
 
-# The keeper runs the program and stays while any instance of it runs: an instance that the program relaunches
-# (AppRestart) is handed to the keeper, their subreaper, when the instance that started it exits. The keeper
-# ends with the exit code of the last instance. On TERM (start.sh's TERM or Ctrl-C) it sends TERM, the
-# program's 'quit' event, to the running instance, and to any instance handed over later.
+# start.sh becomes the keeper: it runs the program and stays while any instance of it runs (an instance that the
+# program relaunches, AppRestart, is handed to the keeper, their subreaper, when the instance that started it
+# exits), then stops the server and ends with the exit code of the last instance. TERM or Ctrl-C to it sends TERM,
+# the program's 'quit' event, to the running instance and to any instance handed over later.
 KEEPER=$(cat <<'PY'
 import ctypes, os, signal, sys
 ctypes.CDLL(None).prctl(36, 1, 0, 0, 0)  # PR_SET_CHILD_SUBREAPER
-app, me, quitting = sys.argv[2].encode(), os.getpid(), False
+server, app, me, quitting = int(sys.argv[1]), sys.argv[3].encode(), os.getpid(), False
 def instances():  # {pid: parent} of the processes running the program below the keeper
     procs = {}
     for p in filter(str.isdigit, os.listdir("/proc")):
@@ -98,7 +96,8 @@ def quit(*_):
         try: os.kill(p, signal.SIGTERM)
         except ProcessLookupError: pass
 signal.signal(signal.SIGTERM, quit)
-mine, code = {os.posix_spawnp(sys.argv[1], sys.argv[1:], os.environ)}, 0
+signal.signal(signal.SIGINT, quit)
+mine, code = {os.posix_spawnp(sys.argv[2], sys.argv[2:], os.environ)}, 0
 while mine:
     pid, status = os.wait()
     if pid in mine:
@@ -108,16 +107,12 @@ while mine:
         handed = {p for p, parent in instances().items() if parent == me} - mine
         mine |= handed
         if quitting and handed: quit()
+try:
+    os.kill(server, signal.SIGTERM)
+    os.waitpid(server, 0)
+except (ProcessLookupError, ChildProcessError): pass
+print(f"program exited with code {code}", flush=True)
 sys.exit(code)
 PY
 )
-HOME="$HOME_DIR" python3 -c "$KEEPER" dotnet "$APP" "$@" <&0 &
-KEEPER_PID=$!
-trap 'kill -TERM $KEEPER_PID 2>/dev/null' TERM INT
-set +e
-wait $KEEPER_PID
-CODE=$?
-while kill -0 $KEEPER_PID 2>/dev/null; do wait $KEEPER_PID; CODE=$?; done
-KEEPER_PID=""
-echo "program exited with code $CODE"
-exit $CODE
+HOME="$HOME_DIR" exec python3 -c "$KEEPER" $SERVER_PID dotnet "$APP" "$@"
