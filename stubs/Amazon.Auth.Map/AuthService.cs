@@ -268,7 +268,7 @@ namespace Amazon.Auth.Map
         public static bool IsTransient(HttpStatusCode code) => (int)code >= 500 || (int)code == 429;
 
         private static bool IsTransient(Exception e) =>
-            e is HttpRequestException h ? h.StatusCode == null || IsTransient(h.StatusCode.Value) : e is TaskCanceledException;
+            IsUnanswered(e) || e is HttpRequestException h && IsTransient(h.StatusCode.Value);
 
         /// <summary>No HTTP answer at all: connection refused, unreachable, timed out.</summary>
         public static bool IsUnanswered(Exception e) =>
