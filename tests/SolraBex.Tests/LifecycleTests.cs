@@ -103,7 +103,7 @@ namespace SolraBex.Tests
             }
         }
 
-        sealed class Recorder : IAppRestart, IAppShutdown
+        sealed class Recorder : IAppRestart, IAppShutdown, Serilog.Core.ILogEventSink
         {
             public readonly List<string> Calls = new List<string>();
             public void Restart() => Calls.Add("restart");
@@ -111,6 +111,7 @@ namespace SolraBex.Tests
             public void Quit() => Calls.Add("quit");
             public void Kill() => Calls.Add("kill");
             public void Sleep() => Calls.Add("sleep");
+            public void Emit(Serilog.Events.LogEvent e) => Calls.Add(e.RenderMessage());
         }
 
         [Theory]
@@ -367,21 +368,12 @@ namespace SolraBex.Tests
             }
         }
 
-        sealed class Seen : IAppShutdown, Serilog.Core.ILogEventSink
-        {
-            public readonly System.Collections.Concurrent.ConcurrentQueue<string> Lines = new();
-            public void Quit() => Lines.Enqueue("quit");
-            public void Kill() => Lines.Enqueue("kill");
-            public void Sleep() { }
-            public void Emit(Serilog.Events.LogEvent e) => Lines.Enqueue(e.RenderMessage());
-        }
-
         /// <summary>Job 20: sign-out deletes the refresh token, which the token worker's watcher sees as well; the app restarts once, as a sign-out.</summary>
         [Fact]
         public async System.Threading.Tasks.Task SignOutRestartsOnceAsASignOut()
         {
             await SignedIn();
-            var seen = new Seen();
+            var seen = new Recorder();
             var restart = new AppRestart(seen, new Serilog.LoggerConfiguration().WriteTo.Sink(seen).CreateLogger());
             var auth = Locator.Current.GetService<Amazon.Auth.Map.IAuthService>();
             var worker = new AccessTokenWorker(auth, Locator.Current.GetService<IAppSettings>(), App.Logger, restart,
@@ -394,7 +386,7 @@ namespace SolraBex.Tests
                 // The watcher's restart (it has no reason of its own, so it waits a second) comes within this time.
                 Thread.Sleep(2000);
                 Assert.Equal(new[] { "Restarting the app with [\"--source-restart\", \"--signout\"]", "quit",
-                    "Already quitting: no restart with [\"--source-restart\"]" }, seen.Lines);
+                    "Already quitting: no restart with [\"--source-restart\"]" }, seen.Calls);
             }
             finally
             {
