@@ -74,6 +74,15 @@ namespace StandIn.Server
             return H(c, "x-amz-access-token") ?? (auth?.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) == true ? auth.Substring(7).Trim() : null);
         }
 
+        // The sign-in the access token in the headers came from: its client id, and the application its device registered as.
+        public static JObject Session(HttpContext c)
+        {
+            lock (Lock)
+            {
+                return AccessToken(c) is string a && T.access.TryGetValue(a, out var at) && T.refresh.TryGetValue((string)at["refresh"], out var r) ? r : null;
+            }
+        }
+
         public static bool Valid(string token)
         {
             lock (Lock)

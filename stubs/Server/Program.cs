@@ -59,6 +59,8 @@ namespace StandIn.Server
                 }
                 else
                 {
+                    var session = Auth.Session(c);
+                    Store.Caller.Value = (string)session?["application"] ?? (string)session?["clientId"];
                     try
                     {
                         await next();

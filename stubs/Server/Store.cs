@@ -8,6 +8,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -20,7 +21,7 @@ namespace StandIn.Server
         public List<string> parents = new List<string>();
         public bool isRoot;
         public int version = 1;
-        public string createdDate, modifiedDate, description, purgeReason;
+        public string createdDate, modifiedDate, description, purgeReason, createdBy;
         public bool isShared, restricted, protectedFolder;
         public List<string> labels = new List<string>();
         public NodeSettings settings = new NodeSettings();
@@ -91,6 +92,8 @@ namespace StandIn.Server
         public static State S;
         public static Tokens T;
         public static event Action Changed;
+        // The application making the request (set per request): the creator of the nodes it makes.
+        public static readonly AsyncLocal<string> Caller = new AsyncLocal<string>();
         static bool dirty, changed;
 
         public static void Load(string dir)
@@ -194,7 +197,7 @@ namespace StandIn.Server
         public static Node NewNode(string kind, string name, string parentId)
         {
             var now = Now();
-            var n = new Node { id = NewId(), kind = kind, name = name, status = "AVAILABLE", createdDate = now, modifiedDate = now };
+            var n = new Node { id = NewId(), kind = kind, name = name, status = "AVAILABLE", createdDate = now, modifiedDate = now, createdBy = Caller.Value };
             if (parentId != null)
             {
                 n.parents.Add(parentId);

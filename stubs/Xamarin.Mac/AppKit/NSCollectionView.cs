@@ -1,6 +1,6 @@
 // Stand-in for the Apple AppKit framework (Xamarin.Mac is not available on Linux): collection views.
-// ReloadData prepares the layout and asks the data source for the sections, item counts and items, as
-// AppKit does; items are reused through MakeItem. Nothing is drawn.
+// ReloadData prepares the layout and asks the data source for the sections, item counts and the items that
+// lie in the view's bounds, as AppKit does; items are reused through MakeItem. Nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -268,19 +268,23 @@ namespace AppKit
 
             selection.RemoveAll(p => p.Section >= counts.Length || p.Item >= counts[p.Section]);
             layout?.PrepareLayout();
-            for (int s = 0; s < counts.Length; s++)
+            foreach (NSCollectionViewLayoutAttributes a in Visible())
             {
-                for (nint n = 0; n < counts[s]; n++)
-                {
-                    LoadItem(NSIndexPath.FromItemSection(n, s));
-                }
+                LoadItem(a);
             }
 
             SyncSelection();
         }
 
-        void LoadItem(NSIndexPath path)
+        // The layout's items that lie in the bounds: only those are loaded, none while the view has no size.
+        NSCollectionViewLayoutAttributes[] Visible() =>
+            layout == null || Bounds.Width <= 0 || Bounds.Height <= 0 ? new NSCollectionViewLayoutAttributes[0]
+                : (layout.GetLayoutAttributesForElements(Bounds) ?? new NSCollectionViewLayoutAttributes[0])
+                    .Where(a => a?.IndexPath != null && a.IndexPath.Section < counts.Length && a.IndexPath.Item < counts[a.IndexPath.Section]).ToArray();
+
+        void LoadItem(NSCollectionViewLayoutAttributes attributes)
         {
+            NSIndexPath path = attributes.IndexPath;
             if (!(NSTableView.Ask(WeakDataSource, "collectionView:itemForRepresentedObjectAtIndexPath:", this, path) is NSCollectionViewItem item))
             {
                 return;
@@ -291,27 +295,23 @@ namespace AppKit
             NSView v = item.View;
             if (v != null)
             {
-                CGRect? frame = layout?.GetLayoutAttributesForItem(path)?.Frame;
-                if (frame.HasValue)
-                {
-                    v.Frame = frame.Value;
-                }
-
+                v.Frame = attributes.Frame;
                 AddSubview(v);
             }
         }
 
         public virtual void ReloadItems(NSSet indexPaths)
         {
-            foreach (NSIndexPath p in indexPaths?.ToArray<NSIndexPath>() ?? new NSIndexPath[0])
+            NSIndexPath[] reload = indexPaths?.ToArray<NSIndexPath>() ?? new NSIndexPath[0];
+            foreach (NSCollectionViewLayoutAttributes a in Visible().Where(a => reload.Contains(a.IndexPath)))
             {
-                if (items.TryGetValue(p, out NSCollectionViewItem old))
+                if (items.TryGetValue(a.IndexPath, out NSCollectionViewItem old))
                 {
                     old.View?.RemoveFromSuperview();
-                    items.Remove(p);
+                    items.Remove(a.IndexPath);
                 }
 
-                LoadItem(p);
+                LoadItem(a);
             }
 
             SyncSelection();
