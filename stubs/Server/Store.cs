@@ -23,6 +23,8 @@ namespace StandIn.Server
         public int version = 1;
         public string createdDate, modifiedDate, description, purgeReason, createdBy;
         public bool isShared, restricted, protectedFolder;
+        // false: on the list of nodes the client is asked to upload again (set in state.json); true once it has.
+        public bool? removeFromReupdateList;
         public List<string> labels = new List<string>();
         public NodeSettings settings = new NodeSettings();
         public JObject clientProperties;
