@@ -90,6 +90,7 @@ namespace AppKit
     public class NSImage : NSObject
     {
         readonly List<NSImageRep> representations = new List<NSImageRep>();
+        readonly Stack<NSGraphicsContext> focusedFrom = new Stack<NSGraphicsContext>();
 
         public NSImage() { }
         public NSImage(CGSize aSize) { Size = aSize; }
@@ -115,9 +116,23 @@ namespace AppKit
         public virtual void AddRepresentation(NSImageRep imageRep) => representations.Add(imageRep);
         public virtual NSImageRep BestRepresentation(CGRect rect, NSGraphicsContext context, NSDictionary hints) => new NSImageRep { Size = Size };
         public virtual NSData AsTiff() => NSData.FromArray(new byte[0]);
-        public virtual void LockFocus() { }
-        public virtual void LockFocusFlipped(bool flipped) { }
-        public virtual void UnlockFocus() { }
+        // While the image has focus, drawing goes to a context of its own: the thread's current context until UnlockFocus.
+        public virtual void LockFocus() => LockFocusFlipped(false);
+
+        public virtual void LockFocusFlipped(bool flipped)
+        {
+            focusedFrom.Push(NSGraphicsContext.CurrentContext);
+            NSGraphicsContext.CurrentContext = new NSGraphicsContext();
+        }
+
+        public virtual void UnlockFocus()
+        {
+            if (focusedFrom.Count > 0)
+            {
+                NSGraphicsContext.CurrentContext = focusedFrom.Pop();
+            }
+        }
+
         public virtual void Draw(CGRect rect) { }
         public virtual void Draw(CGRect dstRect, CGRect srcRect, NSCompositingOperation operation, nfloat delta) { }
         public virtual void DrawInRect(CGRect dstRect, CGRect srcRect, NSCompositingOperation operation, nfloat delta) { }
@@ -151,8 +166,11 @@ namespace AppKit
 
     public class NSGraphicsContext : NSObject
     {
-        // No drawing happens, so there is no current context.
-        public static NSGraphicsContext CurrentContext { get; set; }
+        [ThreadStatic]
+        static NSGraphicsContext current;
+
+        // The thread's context drawing goes to: none unless an image has focus (nothing is drawn on screen).
+        public static NSGraphicsContext CurrentContext { get => current; set => current = value; }
         public virtual CGContext CGContext { get; } = new CGContext();
         public virtual void SaveGraphicsState() { }
         public virtual void RestoreGraphicsState() { }
