@@ -152,7 +152,8 @@ namespace SolraBex.Tests
         {
             using var events = Wire();
             var culture = System.Globalization.CultureInfo.DefaultThreadCurrentUICulture;
-            System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = new System.Globalization.CultureInfo("en-US");
+            // A plain locale (LANG=C.UTF-8): the invariant culture, which stands for the default en-US.
+            System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = System.Globalization.CultureInfo.InvariantCulture;
             var campaign = Guid.NewGuid().ToString("N");
             File.WriteAllText(Path.Combine(App.Info.LocalStoragePath, "feedback-campaign.config"), new JObject
             {

@@ -41,9 +41,9 @@ namespace Amazon.CloudDrive.Infrastructure
         public string Region => System.Globalization.RegionInfo.CurrentRegion.TwoLetterISORegionName;
 
         /// <summary>
-        /// Language of the system settings, e.g. "de-DE".
+        /// Language of the system settings, e.g. "de-DE"; en-US when the system names none (the invariant culture).
         /// </summary>
-        public string Culture => CultureInfo.CurrentUICulture.Name;
+        public string Culture => string.IsNullOrEmpty(CultureInfo.CurrentUICulture.Name) ? "en-US" : CultureInfo.CurrentUICulture.Name;
 
         public string CustomerRegion => _customerInfo.TryInvoke()?.Region ?? Region;
 
@@ -57,7 +57,7 @@ namespace Amazon.CloudDrive.Infrastructure
         /// </summary>
         public string AmazonRegion => Supported(Region) ?? DefaultRegion;
 
-        public string AmazonCulture => string.IsNullOrEmpty(Culture) ? "en-US" : Culture;
+        public string AmazonCulture => Culture;
 
         public bool IsEuropeanUnion => LocalizationHelper.IsEuropeanUnion(CustomerRegion);
 
