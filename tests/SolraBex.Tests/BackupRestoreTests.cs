@@ -333,6 +333,41 @@ namespace SolraBex.Tests
             WaitFor(() => uploads.GetAll(filterScheduleId: true, scheduleId: paused.ScheduleId, transferStatus: TransferStatus.Completed).Any(u => u.Path.EndsWith("resumed.txt")), "the upload after resume");
         }
 
+        /// <summary>Job 25: a file edited in a backed-up folder is uploaded again, and the server then holds its new bytes.</summary>
+        [Fact]
+        public void AnEditedFileInABackedUpFolderReachesTheServerWithItsNewBytes()
+        {
+            _f.StartBackupWorkers();
+            var folder = TempFolder();
+            var file = Path.Combine(folder, "edited-" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(file, "first version");
+            var record = SavedSchedule(folder);
+            _f.C.Resolve<IBackupScannerService>().RequestScan(new BackupScanRequest(record, BackupScanType.QuickScan));
+            string CloudMd5() => _f.Drive.ListNodes("name:" + Path.GetFileName(file)).Result.Data.Data.SingleOrDefault()?.ContentProperties.MD5;
+            WaitFor(() => CloudMd5() != null, "the first upload");
+
+            File.AppendAllText(file, ", then edited");
+
+            var md5 = Convert.ToHexString(System.Security.Cryptography.MD5.HashData(File.ReadAllBytes(file))).ToLowerInvariant();
+            WaitFor(() => CloudMd5() == md5, "the edited bytes at the server", 60);
+        }
+
+        /// <summary>Job 39: a photo uploaded to the drive is among the Home tab's recent uploads, and the tab shows them.</summary>
+        [Fact]
+        public void AnUploadedPhotoShowsAmongTheHomeTabsRecentUploads()
+        {
+            var bytes = System.Text.Encoding.UTF8.GetBytes("jpeg " + Guid.NewGuid());
+            var photo = _f.Drive.CreateFile<UploadResponseNode>(new CloudDriveFileMetadata { Name = "recent-" + Guid.NewGuid().ToString("N") + ".jpg", Parents = new() { _f.Root }, Md5 = Convert.ToHexString(System.Security.Cryptography.MD5.HashData(bytes)).ToLowerInvariant() }, new MemoryStream(bytes)).Result.Data;
+            var recent = _f.C.Resolve<Amazon.CloudDrive.UI.DriveWindow.HomeTab.RecentUploadsViewModel>();
+
+            recent.Refresh().Wait();
+
+            Assert.Contains(recent.RecentUploads, u => u.NodeId == photo.NodeId);
+            using var tab = new Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews.RecentUploadsViewController(recent);
+            var photos = tab.View.Subviews.OfType<Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews.RecentPhotosView>().Single();
+            Assert.Equal(recent.RecentUploads.Count, (int)photos.GetNumberOfItems(0));
+        }
+
         [Fact]
         public void APhotosOnlyScheduleQueuesItsPhotosAndNotItsOtherFiles()
         {
