@@ -1,8 +1,9 @@
 // Stand-in for the Apple AppKit framework (Xamarin.Mac is not available on Linux): alerts, open/save panels
-// and the pasteboard. Modal runs return a default answer (first button; OK with no URLs) unless a test or
-// a run sets Answer beforehand.
+// and the pasteboard. A modal run is answered by Answer when a test or a run sets it, else by the user at the
+// screen (ScreenUser) while one is there, else with a default answer (first button; OK with no URLs).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Foundation;
 
@@ -25,16 +26,19 @@ namespace AppKit
         public virtual bool ShowsSuppressionButton { get; set; }
         public virtual NSButton SuppressionButton { get; } = new NSButton { Title = "Do not show this message again" };
         public NSAlertPredicate ShowHelp { get; set; }
-        public virtual NSWindow Window => window ??= new NSPanel { StyleMask = NSWindowStyle.Titled };
+        public virtual NSWindow Window => window ??= new NSAlertPanel { Alert = this, StyleMask = NSWindowStyle.Titled };
 
+        // A click on a button ends the modal run with the button's tag, as in AppKit.
         public virtual NSButton AddButton(string title)
         {
             var b = new NSButton { Title = title, Tag = (nint)(long)NSAlertButtonReturn.First + buttons.Count };
+            b.Activated += (s, e) => NSApplication.SharedApplication.EndModal((NSModalResponse)(long)b.Tag);
             buttons.Add(b);
             return b;
         }
 
-        // Shows the alert's window modally; AbortModal (e.g. from a close observer) ends it with Abort.
+        // Shows the alert's window (its texts and buttons) modally; AbortModal (e.g. from a close observer) ends it
+        // with Abort.
         public virtual nint RunModal()
         {
             if (buttons.Count == 0)
@@ -43,12 +47,38 @@ namespace AppKit
             }
 
             SuppressionButton.SetButtonType(NSButtonType.Switch);
-            return NSApplication.SharedApplication.RunModalSession(Window, () => Answer?.Invoke(this) ?? (nint)(long)NSAlertButtonReturn.First);
+            Window.ContentView.Subviews = new[] { MessageText, InformativeText }.Where(t => t != "")
+                .Select(t => new NSTextField { StringValue = t, Editable = false, Bezeled = false })
+                .Concat<NSView>(buttons).Concat(ShowsSuppressionButton ? new[] { SuppressionButton } : new NSButton[0]).ToArray();
+            return NSApplication.SharedApplication.RunModalSession(Window, () => Answer?.Invoke(this) ?? UserAnswer());
+        }
+
+        // The user at the screen is told the alert and clicks a button (the run ends with its tag); with no user, the
+        // first button; the app quitting meanwhile ends the run with Abort.
+        nint UserAnswer()
+        {
+            if (ScreenUser.Answers)
+            {
+                ScreenUser.Tell($"alert: {MessageText}{(InformativeText != "" ? " / " + InformativeText : "")}: ".Replace('\n', ' ') +
+                    string.Join(", ", buttons.Select(b => $"[{b.Title}]")));
+                if (!ScreenUser.Await(() => NSApplication.SharedApplication.ModalEnd.HasValue) && ScreenUser.Answers)
+                {
+                    return (nint)(long)NSModalResponse.Abort;
+                }
+            }
+
+            return (nint)(long)NSAlertButtonReturn.First;
         }
 
 
         // The user's click on the help button.
         public bool PerformHelp() => ShowHelp?.Invoke(this) ?? false;
+    }
+
+    // An alert's window (untitled, as in AppKit); the user at the screen names it by the alert's message.
+    internal class NSAlertPanel : NSPanel
+    {
+        internal NSAlert Alert { get; set; }
     }
 
     public class NSOpenSavePanelDelegate : NSObject
@@ -80,7 +110,7 @@ namespace AppKit
             Urls = new NSUrl[0];
             return NSApplication.SharedApplication.RunModalSession(this, () =>
             {
-                nint result = Answer?.Invoke(this) ?? (nint)(long)NSModalResponse.OK;
+                nint result = Answer?.Invoke(this) ?? UserAnswer();
                 if (result == (nint)(long)NSModalResponse.OK && Delegate != null
                     && !Urls.All(u => Delegate.ShouldEnableUrl(this, u) && Delegate.ValidateUrl(this, u, out _)))
                 {
@@ -90,6 +120,53 @@ namespace AppKit
 
                 return result;
             });
+        }
+
+        // The user at the screen is told what the panel asks for and chooses (see Choose) or clicks Cancel; with no
+        // user, OK with no URLs; the app quitting meanwhile cancels.
+        nint UserAnswer()
+        {
+            if (!ScreenUser.Answers)
+            {
+                return (nint)(long)NSModalResponse.OK;
+            }
+
+            var cancel = new NSButton { Title = "Cancel" };
+            cancel.Activated += (s, e) => NSApplication.SharedApplication.EndModal(NSModalResponse.Cancel);
+            ContentView.Subviews = new NSView[] { cancel };
+            var open = this as NSOpenPanel;
+            string what = open == null ? "a file to save" : open.CanChooseFiles && open.CanChooseDirectories ? "a file or folder"
+                : open.CanChooseDirectories ? "a folder" : "a file";
+            ScreenUser.Tell($"panel: choose {what}{(Directory != null ? $" (in {Directory})" : "")}: choose <path> | click Cancel");
+            return ScreenUser.Await(() => NSApplication.SharedApplication.ModalEnd.HasValue)
+                ? (nint)(long)NSApplication.SharedApplication.ModalEnd.Value : (nint)(long)NSModalResponse.Cancel;
+        }
+
+        // The user's choice while the panel runs: a file or folder it takes is selected and Open clicked (the run
+        // ends with OK); otherwise the panel stays, as in AppKit, and the reason is returned.
+        internal string Choose(string path)
+        {
+            path = Path.GetFullPath(path, Directory ?? System.Environment.CurrentDirectory);
+            bool folder = System.IO.Directory.Exists(path);
+            if (this is NSOpenPanel open && !(folder ? open.CanChooseDirectories : File.Exists(path) && open.CanChooseFiles))
+            {
+                return folder ? "folders can't be chosen here" : File.Exists(path) ? "files can't be chosen here" : "no such file or folder";
+            }
+
+            NSUrl url = NSUrl.FromFilename(path);
+            if (Delegate != null && !Delegate.ShouldEnableUrl(this, url))
+            {
+                return "not selectable here";
+            }
+
+            if (Delegate != null && !Delegate.ValidateUrl(this, url, out NSError error))
+            {
+                return error?.LocalizedDescription ?? "refused";
+            }
+
+            Urls = new[] { url };
+            NSApplication.SharedApplication.EndModal(NSModalResponse.OK);
+            return null;
         }
     }
 

@@ -134,7 +134,7 @@ namespace AppKit
 
         public virtual void AbortModal() => EndModal(NSModalResponse.Abort);
 
-        void EndModal(NSModalResponse response)
+        internal void EndModal(NSModalResponse response)
         {
             if (ModalDepth > 0)
             {

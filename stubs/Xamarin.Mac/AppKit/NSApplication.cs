@@ -240,6 +240,32 @@ namespace AppKit
 
         public static void Run() => Pump(() => stopRequested);
 
+        // A modal session on the main thread (alert, panel, menu tracking): posted work runs until ended() or
+        // a stop is requested; timers wait, as AppKit fires them in the default run-loop mode only.
+        public static void RunModal(Func<bool> ended)
+        {
+            while (true)
+            {
+                Action work;
+                lock (gate)
+                {
+                    while (queue.Count == 0 && !ended() && !stopRequested)
+                    {
+                        Monitor.Wait(gate, 100);
+                    }
+
+                    if (ended() || stopRequested)
+                    {
+                        return;
+                    }
+
+                    work = queue.Dequeue();
+                }
+
+                work();
+            }
+        }
+
         public static void Leave()
         {
             lock (gate)

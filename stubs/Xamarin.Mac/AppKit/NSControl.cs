@@ -234,6 +234,16 @@ namespace AppKit
         public virtual void SetButtonType(NSButtonType aType) => Cell.SetButtonType(aType);
 
         internal override void OnClicked() => Cell.OnClicked();
+
+        // A press: the button tracks the mouse until it is released over it, then clicks; the release is not
+        // passed on (Tracked tells the one pressing), as in AppKit.
+        public override void MouseDown(NSEvent theEvent)
+        {
+            Tracked = true;
+            PerformClick(this);
+        }
+
+        internal bool Tracked { get; set; }
     }
 
     public class NSTextField : NSControl
@@ -366,6 +376,23 @@ namespace AppKit
         public virtual void SelectItem(string title) => selected = Menu.Items.FirstOrDefault(i => i.Title == title);
         public virtual void SelectItem(NSMenuItem item) => selected = item;
         public override string Title { get => TitleOfSelectedItem ?? base.Title; set => base.Title = value; }
+
+        // A click opens the menu; the item chosen becomes the selection and its own action, else the button's, is sent.
+        public override void PerformClick(NSObject sender)
+        {
+            if (Enabled && Menu.Track() is NSMenuItem chosen)
+            {
+                selected = chosen;
+                if (chosen.HasAction)
+                {
+                    chosen.PerformClick();
+                }
+                else
+                {
+                    SendActionNow();
+                }
+            }
+        }
     }
 
     public class NSProgressIndicator : NSView

@@ -57,23 +57,22 @@ namespace AppKit
 
         public bool IsOpen { get; private set; }
 
-        // Tracking a pop-up menu is modal in AppKit: it opens, the user chooses (see ChooseOnPopUp) or
-        // dismisses, and it closes before this returns.
-        public virtual bool PopUpMenu(NSMenuItem item, CGPoint location, NSView view)
+        // Tracking a pop-up menu is modal in AppKit: it opens, the user chooses or dismisses, and it closes
+        // before this returns; then the chosen item's action is sent.
+        public virtual bool PopUpMenu(NSMenuItem item, CGPoint location, NSView view) => Track() is NSMenuItem chosen && chosen.PerformClick();
+
+        // Set by a test or a run to pick the item a user would choose when a pop-up menu opens; else the user at
+        // the screen chooses.
+        public static Func<NSMenu, NSMenuItem> ChooseOnPopUp { get; set; }
+
+        // Opens the menu, takes the item chosen (none when dismissed) and closes it.
+        internal NSMenuItem Track()
         {
             Open();
-            NSMenuItem chosen = ChooseOnPopUp?.Invoke(this);
+            NSMenuItem chosen = ChooseOnPopUp != null ? ChooseOnPopUp(this) : ScreenUser.Track(this);
             Close();
-            if (chosen != null && chosen.Menu == this)
-            {
-                return chosen.PerformClick();
-            }
-
-            return false;
+            return chosen?.Menu == this ? chosen : null;
         }
-
-        // Set by a test or a run to pick the item a user would choose when a pop-up menu opens.
-        public static Func<NSMenu, NSMenuItem> ChooseOnPopUp { get; set; }
 
         // The menu opening and closing (status-item menu click, pop-up): the delegate's menuWillOpen:/menuDidClose:.
         public void Open()
@@ -126,6 +125,7 @@ namespace AppKit
         public virtual Selector Action { get; set; }
         public virtual string ToolTip { get; set; }
         public event EventHandler Activated;
+        internal bool HasAction => Activated != null || Action != null;
 
         // A user choosing the item: disabled, hidden and separator items do nothing.
         public bool PerformClick()

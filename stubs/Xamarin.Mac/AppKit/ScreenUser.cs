@@ -1,13 +1,27 @@
 // Stand-in for the user at the Mac's screen (Xamarin.Mac is not available on Linux and nothing is drawn here):
 // while NSApplication.Main runs, each line on standard input is what the user does with the app's windows.
-//   windows                 each shown window's title and the titles of its visible, enabled buttons
-//   click <title>           waits (up to a minute) for a visible, enabled button with that title (any case) in a
-//                           shown window and clicks it on the main loop; a button without a title goes by its
-//                           tooltip, else by the label beside it (a checkbox by its folder's name)
-//   close [<window title>]  the close button of that window, else of the key window
-// A shown window is told as "window: <title>". End of input ends the reader; nothing else changes.
+//   windows                 each shown window's title and the names of its visible, enabled buttons; under it its
+//                           tab view's tabs (* = selected) and its editable fields and sliders with their values;
+//                           then the open menu's items and the menu bar's menus
+//   click <name>            waits (up to a minute) for a visible, enabled button with that name (any case) in a
+//                           shown window and clicks it with the mouse on the main loop (a button that opens a menu
+//                           on mouse-down opens it); a button without a title goes by its tooltip, else by the label
+//                           beside it (a checkbox by its folder's name), else by its image's name; a radio cell of a
+//                           matrix by its title; buttons of one name are told apart as "<name> #2", "#3"... in order
+//   choose <title>          the item with that title of the open menu; with no menu open, of the menu bar's menus
+//   choose <path>           while an open panel shows: selects that file or folder and clicks Open
+//   tab <label>             selects that tab of a shown tab view
+//   type <label> = <text>   types the text into the editable field with that label (the text before it) or
+//                           placeholder and leaves it with Tab; a slider with that label moves to the value
+//   close [<window title>]  the close button of that window; without a title the open menu is dismissed, else the
+//                           key window is closed
+// Told as they show: "window: <title>"; "menu: <items>" as a menu opens; "alert: <message> / <text>: <buttons>" as
+// an alert runs; "panel: ..." as an open panel runs. An open menu, alert or panel waits for the user while input is
+// open (its main-thread work runs meanwhile, as in AppKit's modal loop); at end of input the reader ends and they
+// take today's defaults (no item, the first button, OK with no file).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 
@@ -16,11 +30,15 @@ namespace AppKit
     internal static partial class ScreenUser
     {
         static int started;
+        static volatile bool reading;
+        static volatile NSMenu tracked;
+        static NSMenuItem picked;
 
         public static void Start()
         {
             if (Interlocked.Exchange(ref started, 1) == 0)
             {
+                reading = true;
                 new Thread(Read) { IsBackground = true, Name = "User at the screen (stand-in)" }.Start();
             }
         }
@@ -33,6 +51,66 @@ namespace AppKit
             }
         }
 
+        // Whether a user is there to answer a modal alert, panel or menu (input is open).
+        internal static bool Answers => reading;
+
+        internal static void Tell(string line)
+        {
+            if (reading)
+            {
+                Console.WriteLine(line);
+            }
+        }
+
+        // Waits for the user's answer (true) or the end of input or of the app (false); on the main thread its posted
+        // work runs meanwhile.
+        internal static bool Await(Func<bool> answered)
+        {
+            Func<bool> ended = () => answered() || !reading;
+            if (MainLoop.IsMainThread)
+            {
+                MainLoop.RunModal(ended);
+            }
+            else
+            {
+                while (!ended())
+                {
+                    Thread.Sleep(100);
+                }
+            }
+
+            return answered();
+        }
+
+        // A menu the user sees open: its items are told (again when the app changes them while it is open) and the
+        // user chooses one (null: dismissed or no user).
+        internal static NSMenuItem Track(NSMenu menu)
+        {
+            if (!reading)
+            {
+                return null;
+            }
+
+            picked = null;
+            tracked = menu;
+            string told = null;
+            Await(() =>
+            {
+                if (tracked == menu && Items(menu) is var now && now != told)
+                {
+                    Console.WriteLine($"menu: {told = now}");
+                }
+
+                return tracked != menu;
+            });
+            if (tracked == menu)
+            {
+                tracked = null;
+            }
+
+            return picked;
+        }
+
         static void Read()
         {
             string line;
@@ -43,36 +121,39 @@ namespace AppKit
                 switch (words.FirstOrDefault())
                 {
                     case "windows":
-                        MainLoop.Invoke(() =>
-                        {
-                            NSWindow[] shown = Shown().Where(w => w.Title != "" || Buttons(w).Any()).ToArray();
-                            foreach (NSWindow w in shown)
-                            {
-                                Console.WriteLine($"window \"{w.Title}\"{(w.IsKeyWindow ? " (key)" : "")}: " +
-                                    string.Join(", ", Buttons(w).Select(b => $"[{Name(b)}]")));
-                            }
-
-                            if (shown.Length == 0)
-                            {
-                                Console.WriteLine("no windows");
-                            }
-                        });
+                        MainLoop.Invoke(List);
                         break;
                     case "click" when arg != null:
-                        Act($"click {arg}", () => Shown().SelectMany(Buttons).FirstOrDefault(b => Same(Name(b), arg)) is NSButton b
-                            ? ($"{Name(b)} in \"{b.Window?.Title}\"", () => b.PerformClick(null)) : default);
+                        Act($"click {arg}", () => Clickables().FirstOrDefault(c => Is(c.Name, arg)) is var c && c.Name != null
+                            ? ($"{c.Name} in {Title(c.Item.Window)}", c.Item.Click) : default);
+                        break;
+                    case "choose" when arg != null:
+                        Act($"choose {arg}", () => Choice(arg));
+                        break;
+                    case "tab" when arg != null:
+                        Act($"tab {arg}", () => Usable().SelectMany(w => Views(w.ContentView)).OfType<NSTabView>().Where(Tabbed)
+                            .SelectMany(t => t.Items.Select(i => (View: t, Item: i))).FirstOrDefault(t => Same(t.Item.Label, arg)) is var t && t.View != null
+                            ? ($"{t.Item.Label} in \"{t.View.Window?.Title}\"", () => t.View.Select(t.Item)) : default);
+                        break;
+                    case "type" when arg?.Contains('=') == true:
+                        string label = arg.Substring(0, arg.IndexOf('=')).Trim(), text = arg.Substring(arg.IndexOf('=') + 1).Trim();
+                        Act($"type {label}", () => Fields().FirstOrDefault(f => Is(f.Name, label)) is var f && f.Name != null
+                            ? ($"{f.Name} in {Title(f.Item.Window)}", () => Type(f.Item, text)) : default);
                         break;
                     case "close":
-                        Act($"close {arg}", () => (arg == null ? NSApplication.SharedApplication.KeyWindow : Shown().FirstOrDefault(w => Same(w.Title, arg))) is NSWindow w
-                            ? ($"\"{w.Title}\"", () => w.PerformClose(null)) : default);
+                        Act($"close {arg}", () => arg == null && tracked != null ? ("the menu", () => tracked = null)
+                            : (arg == null ? NSApplication.SharedApplication.KeyWindow : Usable().FirstOrDefault(w => Same(w.Title, arg))) is NSWindow w
+                            ? (Title(w), () => w.PerformClose(null)) : default);
                         break;
                     case null:
                         break;
                     default:
-                        Console.WriteLine("commands: windows | click <button title> | close [<window title>]");
+                        Console.WriteLine("commands: windows | click <name> | choose <item or path> | tab <label> | type <label> = <text> | close [<window title>]");
                         break;
                 }
             }
+
+            reading = false;
         }
 
         // Looks on the main loop until the target shows (up to a minute), then acts there as the user would.
@@ -85,9 +166,9 @@ namespace AppKit
                 MainLoop.Invoke(() => found = find().Name);
                 if (found != null)
                 {
+                    Console.WriteLine($"{what.Split(' ')[0]}: {found}");
                     MainLoop.Post(() => find().Do?.Invoke());
                     MainLoop.Invoke(() => { });
-                    Console.WriteLine($"{what.Split(' ')[0]}: {found}");
                     return;
                 }
 
@@ -97,17 +178,180 @@ namespace AppKit
             Console.WriteLine($"{what.Trim()}: none showed");
         }
 
+        static void List()
+        {
+            var names = Clickables().ToLookup(c => c.Item.Window);
+            NSWindow[] usable = Usable().ToArray(), shown = Shown().Where(w => w.Title != "" || names[w].Any()).ToArray();
+            foreach (NSWindow w in shown)
+            {
+                Console.WriteLine($"{(w is NSAlertPanel || Title(w) == "panel" ? "" : "window ")}{Title(w)}{(w.IsKeyWindow ? " (key)" : "")}" +
+                    (usable.Contains(w) ? ": " + string.Join(", ", names[w].Select(c => $"[{c.Name}]{(c.Item.On ? "*" : "")}")) : " (blocked)"));
+                if (!usable.Contains(w))
+                {
+                    continue;
+                }
+
+                foreach (NSTabView t in Views(w.ContentView).OfType<NSTabView>().Where(Tabbed))
+                {
+                    Console.WriteLine("  tabs: " + string.Join(", ", t.Items.Select(i => $"[{i.Label}]{(i == t.Selected ? "*" : "")}")));
+                }
+
+                string[] fields = Fields().Where(f => f.Item.Window == w)
+                    .Select(f => $"[{f.Name} = {f.Item.StringValue}{(f.Item is NSSlider s ? $" ({s.MinValue}-{s.MaxValue})" : "")}]").ToArray();
+                if (fields.Length > 0)
+                {
+                    Console.WriteLine("  fields: " + string.Join(", ", fields));
+                }
+            }
+
+            if (shown.Length == 0)
+            {
+                Console.WriteLine("no windows");
+            }
+
+            if (tracked != null)
+            {
+                Console.WriteLine($"menu (open): {Items(tracked)}");
+            }
+
+            NSMenuItem[] bar = NSApplication.SharedApplication.MainMenu?.Items.Where(i => i.Submenu != null).ToArray() ?? new NSMenuItem[0];
+            if (bar.Length > 0)
+            {
+                Console.WriteLine("menu bar: " + string.Join("; ", bar.Select(i => $"{(i.Title != "" ? i.Title : "(app)")}: {Items(i.Submenu)}")));
+            }
+        }
+
+        static string Title(NSWindow w) => w is NSAlertPanel a ? $"alert \"{a.Alert.MessageText}\"" : w is NSSavePanel && w.Title == "" ? "panel" : $"\"{w.Title}\"";
+
         static IEnumerable<NSWindow> Shown() => NSApplication.SharedApplication.Windows.Where(w => w.IsVisible);
 
-        static IEnumerable<NSButton> Buttons(NSWindow w) =>
-            Views(w.ContentView).OfType<NSButton>().Where(b => b.Enabled && !string.IsNullOrEmpty(Name(b)));
+        // The windows the user can act in: while an alert or panel runs modally only that one, else each shown window
+        // that no sheet covers.
+        static IEnumerable<NSWindow> Usable() =>
+            NSApplication.SharedApplication.ModalDepth > 0 && Shown().LastOrDefault(w => w is NSAlertPanel || w is NSSavePanel) is NSWindow modal
+                ? new[] { modal } : Shown().Where(w => w.AttachedSheet == null);
+
+        // Names as the user tells them apart: each of a name shown more than once gets " #n", in window order.
+        static IEnumerable<(string Name, T Item)> Numbered<T>(IEnumerable<(string Name, T Item)> items)
+        {
+            var all = items.ToArray();
+            var seen = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+            foreach ((string name, T item) in all)
+            {
+                int n = seen[name] = seen.GetValueOrDefault(name) + 1;
+                yield return (n > 1 || all.Count(o => Same(o.Name, name)) > 1 ? $"{name} #{n}" : name, item);
+            }
+        }
+
+        static bool Is(string name, string arg) => Same(name, arg) || Same(name, arg + " #1");
+
+        // What can be clicked: buttons, and the cells of button matrices (radio groups); On: a ticked checkbox or radio.
+        static IEnumerable<(string Name, (NSWindow Window, bool On, Action Click) Item)> Clickables() => Numbered(Usable().SelectMany(w =>
+            Views(w.ContentView).SelectMany(v =>
+                v is NSButton b && b.Enabled && !string.IsNullOrEmpty(Name(b)) ? new[] { (Name(b), (w, b.Cell.Toggles && b.State == NSCellStateValue.On, (Action)(() => Press(b)))) }
+                : v is NSMatrix m && m.Enabled ? m.Cells.OfType<NSButtonCell>().Where(c => c.Enabled && c.Title != "")
+                    .Select(c => (c.Title, (w, c.State == NSCellStateValue.On, (Action)(() => c.PerformClick(m)))))
+                : Enumerable.Empty<(string, (NSWindow, bool, Action))>())));
 
         static IEnumerable<NSView> Views(NSView v) =>
             v.Hidden ? Enumerable.Empty<NSView>() : new[] { v }.Concat(v.Subviews.SelectMany(Views));
 
         static string Name(NSButton b) =>
             !string.IsNullOrEmpty(b.Title) ? b.Title : !string.IsNullOrEmpty(b.ToolTip) ? b.ToolTip :
-            b.Superview?.Subviews.OfType<NSTextField>().Select(t => t.StringValue).FirstOrDefault(s => !string.IsNullOrEmpty(s));
+            b.Superview?.Subviews.OfType<NSTextField>().Select(t => t.StringValue).FirstOrDefault(s => !string.IsNullOrEmpty(s)) ?? b.Image?.Name;
+
+        // A click as the mouse gives it: the pointer enters the button's tracking areas, presses, releases (unless
+        // the button tracked the press itself, as NSButton does, and clicked) and leaves.
+        static void Press(NSButton b)
+        {
+            b.UpdateTrackingAreas();
+            NSResponder[] hover = b.TrackingAreas().Where(a => a.Options.HasFlag(NSTrackingAreaOptions.MouseEnteredAndExited))
+                .Select(a => a.Owner).OfType<NSResponder>().ToArray();
+            foreach (NSResponder r in hover)
+            {
+                r.MouseEntered(new NSEvent { Type = NSEventType.MouseEntered });
+            }
+
+            b.Tracked = false;
+            b.MouseDown(new NSEvent { Type = NSEventType.LeftMouseDown });
+            if (!b.Tracked)
+            {
+                b.MouseUp(new NSEvent { Type = NSEventType.LeftMouseUp });
+            }
+
+            foreach (NSResponder r in hover)
+            {
+                r.MouseExited(new NSEvent { Type = NSEventType.MouseExited });
+            }
+        }
+
+        static string Items(NSMenu m) => string.Join(", ", Visible(m).Select(i => $"[{i.Title}]"));
+
+        static IEnumerable<NSMenuItem> Visible(NSMenu m) => m.Items.Where(i => !i.Hidden && !i.IsSeparatorItem && i.Enabled && i.Title != "");
+
+        // The open menu's item; else, while an open panel shows, the file or folder; else a menu bar menu's item.
+        static (string Name, Action Do) Choice(string arg)
+        {
+            if (tracked is NSMenu open)
+            {
+                return Visible(open).FirstOrDefault(i => Same(i.Title, arg)) is NSMenuItem item ? (item.Title, () =>
+                {
+                    picked = item;
+                    tracked = null;
+                }) : default;
+            }
+
+            if (Shown().OfType<NSSavePanel>().LastOrDefault() is NSSavePanel panel)
+            {
+                return (arg, () =>
+                {
+                    if (panel.Choose(arg) is string refused)
+                    {
+                        Console.WriteLine($"choose: {arg} refused: {refused}");
+                    }
+                });
+            }
+
+            return (NSApplication.SharedApplication.MainMenu?.Items ?? new NSMenuItem[0]).Select(i => i.Submenu).Where(s => s != null)
+                .SelectMany(s => Visible(s).Select(i => (Menu: s, Item: i))).FirstOrDefault(x => Same(x.Item.Title, arg)) is var bar && bar.Item != null
+                ? (bar.Item.Title, () =>
+                {
+                    bar.Menu.Open();
+                    bar.Menu.Close();
+                    bar.Item.PerformClick();
+                }) : default;
+        }
+
+        // A tab view that shows its tabs (not one the app switches itself).
+        static bool Tabbed(NSTabView t) => (ulong)t.TabViewType < (ulong)NSTabViewType.NSNoTabsBezelBorder;
+
+        // Editable text fields and sliders, each by its placeholder or the label just before it.
+        static IEnumerable<(string Name, NSControl Item)> Fields() => Numbered(Usable().SelectMany(w => Views(w.ContentView)).OfType<NSControl>()
+            .Where(c => c.Enabled && (c is NSTextField { Editable: true } || c is NSSlider))
+            .Select(c => (Name: c is NSTextField { PlaceholderString: { Length: > 0 } p } ? p : c.Superview?.Subviews.TakeWhile(v => v != c).OfType<NSTextField>()
+                .LastOrDefault(t => !t.Editable && !string.IsNullOrEmpty(t.StringValue))?.StringValue, Item: c))
+            .Where(f => f.Name != null));
+
+        // Typing: a click into the field, the text replacing its value (text-change notifications), then Tab ends the
+        // editing; the field's value is told after, as the app may have changed it. A slider moves to the value.
+        static void Type(NSControl field, string text)
+        {
+            if (field is NSSlider s)
+            {
+                double v = double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double d) ? d : s.DoubleValue;
+                double step = s.AllowsTickMarkValuesOnly && s.TickMarksCount > 1 ? (s.MaxValue - s.MinValue) / (s.TickMarksCount - 1) : 0;
+                s.DoubleValue = step > 0 ? s.MinValue + Math.Round((v - s.MinValue) / step) * step : v;
+                s.SendActionNow();
+            }
+            else if (field is NSTextField t)
+            {
+                t.Window?.MakeFirstResponder(t);
+                t.TypeText(text);
+                t.EndEditing(false);
+            }
+
+            Console.WriteLine($"  reads: {field.StringValue}");
+        }
 
         static bool Same(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
     }
