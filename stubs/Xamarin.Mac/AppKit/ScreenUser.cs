@@ -133,7 +133,7 @@ namespace AppKit
                     case "tab" when arg != null:
                         Act($"tab {arg}", () => Usable().SelectMany(w => Views(w.ContentView)).OfType<NSTabView>().Where(Tabbed)
                             .SelectMany(t => t.Items.Select(i => (View: t, Item: i))).FirstOrDefault(t => Same(t.Item.Label, arg)) is var t && t.View != null
-                            ? ($"{t.Item.Label} in \"{t.View.Window?.Title}\"", () => t.View.Select(t.Item)) : default);
+                            ? ($"{t.Item.Label} in {Title(t.View.Window)}", () => t.View.Select(t.Item)) : default);
                         break;
                     case "type" when arg?.Contains('=') == true:
                         string label = arg.Substring(0, arg.IndexOf('=')).Trim(), text = arg.Substring(arg.IndexOf('=') + 1).Trim();
