@@ -115,9 +115,16 @@ namespace AppKit
         public virtual void AddRepresentation(NSImageRep imageRep) => representations.Add(imageRep);
         public virtual NSImageRep BestRepresentation(CGRect rect, NSGraphicsContext context, NSDictionary hints) => new NSImageRep { Size = Size };
         public virtual NSData AsTiff() => NSData.FromArray(new byte[0]);
-        public virtual void LockFocus() { }
-        public virtual void LockFocusFlipped(bool flipped) { }
-        public virtual void UnlockFocus() { }
+        // While the focus is locked the image is the current context (nothing is drawn into it).
+        public virtual void LockFocus() => LockFocusFlipped(false);
+        public virtual void LockFocusFlipped(bool flipped)
+        {
+            unlocked = NSGraphicsContext.CurrentContext;
+            NSGraphicsContext.CurrentContext = new NSGraphicsContext();
+        }
+
+        public virtual void UnlockFocus() => NSGraphicsContext.CurrentContext = unlocked;
+        NSGraphicsContext unlocked;
         public virtual void Draw(CGRect rect) { }
         public virtual void Draw(CGRect dstRect, CGRect srcRect, NSCompositingOperation operation, nfloat delta) { }
         public virtual void DrawInRect(CGRect dstRect, CGRect srcRect, NSCompositingOperation operation, nfloat delta) { }
@@ -151,7 +158,7 @@ namespace AppKit
 
     public class NSGraphicsContext : NSObject
     {
-        // No drawing happens, so there is no current context.
+        // No drawing happens: there is a current context only while an image's focus is locked.
         public static NSGraphicsContext CurrentContext { get; set; }
         public virtual CGContext CGContext { get; } = new CGContext();
         public virtual void SaveGraphicsState() { }
