@@ -112,7 +112,10 @@ namespace AppKit
         public static NSPasteboard GeneralPasteboard { get; } = new NSPasteboard();
 
         public virtual string[] Types => data.Keys.ToArray();
-        public virtual NSPasteboardItem[] PasteboardItems => data.Count == 0 ? new NSPasteboardItem[0] : new[] { new NSPasteboardItem() };
+        // One item, or one for each file of a file-names list (a drag of files).
+        public virtual NSPasteboardItem[] PasteboardItems =>
+            Enumerable.Range(0, data.Count == 0 ? 0 : GetPropertyListForType(NSFilenamesType) is NSArray files ? (int)files.Count : 1)
+                .Select(_ => new NSPasteboardItem()).ToArray();
 
         public virtual nint DeclareTypes(string[] newTypes, NSObject newOwner)
         {

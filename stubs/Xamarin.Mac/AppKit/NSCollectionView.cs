@@ -388,5 +388,20 @@ namespace AppKit
                 NSTableView.Ask(WeakDelegate, "collectionView:didSelectItemsAtIndexPaths:", this, new NSSet<NSIndexPath>(indexPath));
             }
         }
+
+        // A mouse-down no item's view took: the collection view tracks the mouse until it is released and
+        // clicks the item the click landed in.
+        public override void MouseDown(NSEvent theEvent)
+        {
+            theEvent.Tracked = true;
+            for (NSView v = theEvent.Hit; v != null; v = v.Superview)
+            {
+                if (items.FirstOrDefault(kv => kv.Value.View == v).Key is NSIndexPath path)
+                {
+                    ClickItem(path);
+                    return;
+                }
+            }
+        }
     }
 }

@@ -366,6 +366,21 @@ namespace AppKit
 
             SendActionNow();
         }
+
+        // A mouse-down no view under the mouse took: the table tracks the mouse until it is released (no view
+        // gets the mouse-up) and clicks the row and column the click landed in.
+        public override void MouseDown(NSEvent theEvent)
+        {
+            theEvent.Tracked = true;
+            NSView cell = theEvent.Hit;
+            while (cell != null && !rows.Any(r => r.Cells.Contains(cell)))
+            {
+                cell = cell.Superview;
+            }
+
+            NSTableRowView row = rows.FirstOrDefault(r => r.Cells.Contains(cell));
+            ClickRow(row == null ? -1 : rows.IndexOf(row), row == null ? -1 : Array.IndexOf(row.Cells, cell));
+        }
     }
 
     // Only the rows of expanded items are visible; ExpandItem asks outlineView:shouldExpandItem: first.

@@ -296,8 +296,9 @@ namespace AppKit
         public virtual void ResetCursorRects() { }
         public virtual void AddCursorRect(CGRect aRect, NSCursor cursor) { }
         public virtual void RemoveCursorRect(CGRect aRect, NSCursor cursor) { }
-        public virtual void RegisterForDraggedTypes(string[] newTypes) { }
-        public virtual void UnregisterDraggedTypes() { }
+        public virtual void RegisterForDraggedTypes(string[] newTypes) => DraggedTypes = newTypes ?? new string[0];
+        public virtual void UnregisterDraggedTypes() => DraggedTypes = new string[0];
+        internal string[] DraggedTypes { get; private set; } = new string[0];
         public virtual void AddGestureRecognizer(NSGestureRecognizer gestureRecognizer)
         {
             gestureRecognizers.Add(gestureRecognizer);
@@ -407,6 +408,11 @@ namespace AppKit
         public virtual NSEventPhase Phase { get; set; }
         public virtual nfloat ScrollingDeltaX { get; set; }
         public virtual nfloat ScrollingDeltaY { get; set; }
+
+        // Where a click landed (the view under the mouse), and whether a view took the mouse until its release
+        // (then no view gets the mouse-up), as a table view does.
+        internal NSView Hit { get; set; }
+        internal bool Tracked { get; set; }
     }
 
     public class NSDraggingInfo : NSObject

@@ -1,9 +1,14 @@
 // Stand-in for the Apple AppKit framework (Xamarin.Mac is not available on Linux): the workspace and
-// running applications. There is no desktop here: what would be opened is recorded (Opened) and reported
-// as done; the workspace notifications (sleep, wake, power off, volume mounts) reach their observers when
-// a run posts them with NSWorkspace.Post.
+// running applications. There is no desktop here: what would be opened is recorded (Opened), told to the
+// user at the screen and reported as done; the power notifications (sleep, wake, power off) reach their
+// observers when a run posts them with NSWorkspace.Post. Volumes: once the app observes mounts, the mount
+// points of this machine right under /Volumes, /media, /media/$USER, /run/media/$USER and /mnt are looked at
+// every 2 seconds, and each new or gone one is posted as mounted or unmounted, as macOS posts a volume's.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
 using Foundation;
 
 namespace AppKit
@@ -50,6 +55,7 @@ namespace AppKit
                 opened.Add(what);
             }
 
+            ScreenUser.Tell((what.StartsWith("select:") ? "revealed: " : "opened: ") + what.Substring(what.IndexOf(':') + 1));
             return true;
         }
 
@@ -76,8 +82,81 @@ namespace AppKit
             public static NSObject ObserveDidMount(EventHandler<NSWorkspaceMountEventArgs> handler) => Observe(DidMountNotification, handler, n => new NSWorkspaceMountEventArgs(n));
             public static NSObject ObserveDidUnmount(EventHandler<NSWorkspaceMountEventArgs> handler) => Observe(DidUnmountNotification, handler, n => new NSWorkspaceMountEventArgs(n));
 
-            static NSObject Observe<T>(NSString name, EventHandler<T> handler, Func<NSNotification, T> args) =>
-                SharedWorkspace.NotificationCenter.AddObserver(name, n => handler(null, args(n)), null);
+            static NSObject Observe<T>(NSString name, EventHandler<T> handler, Func<NSNotification, T> args)
+            {
+                if (name == DidMountNotification || name == DidUnmountNotification)
+                {
+                    Volumes.Watch();
+                }
+
+                return SharedWorkspace.NotificationCenter.AddObserver(name, n => handler(null, args(n)), null);
+            }
+        }
+    }
+
+    // The machine's mounted volumes, as the workspace sees them come and go.
+    internal static class Volumes
+    {
+        static readonly object gate = new object();
+        static HashSet<string> mounted;
+        static Timer timer;
+
+        public static void Watch()
+        {
+            lock (gate)
+            {
+                if (timer == null)
+                {
+                    mounted = new HashSet<string>(Mounted());
+                    timer = new Timer(_ => Look(), null, TimeSpan.FromSeconds(2), TimeSpan.FromSeconds(2));
+                }
+            }
+        }
+
+        // Posts each volume mounted or unmounted since the last look.
+        public static void Look()
+        {
+            lock (gate)
+            {
+                if (mounted == null)
+                {
+                    return;
+                }
+
+                var now = new HashSet<string>(Mounted());
+                foreach (string v in now.Except(mounted))
+                {
+                    Post(NSWorkspace.DidMountNotification, v);
+                }
+
+                foreach (string v in mounted.Except(now))
+                {
+                    Post(NSWorkspace.DidUnmountNotification, v);
+                }
+
+                mounted = now;
+            }
+        }
+
+        static void Post(NSString name, string volume)
+        {
+            ScreenUser.Tell($"{(name == NSWorkspace.DidMountNotification ? "volume mounted" : "volume unmounted")}: {volume}");
+            MainLoop.Post(() => NSWorkspace.SharedWorkspace.NotificationCenter.PostNotificationName(name, NSWorkspace.SharedWorkspace,
+                new NSDictionary(NSWorkspaceMountEventArgs.VolumeUrlKey, NSUrl.FromFilename(volume))));
+        }
+
+        static IEnumerable<string> Mounted()
+        {
+            string user = Environment.UserName;
+            string[] places = { "/Volumes", "/media", "/media/" + user, "/run/media/" + user, "/mnt" };
+            try
+            {
+                return DriveInfo.GetDrives().Select(d => d.Name.TrimEnd('/')).Where(n => places.Contains(Path.GetDirectoryName(n))).ToList();
+            }
+            catch (IOException)
+            {
+                return Enumerable.Empty<string>();
+            }
         }
     }
 

@@ -5,6 +5,7 @@
 //                           shown window and clicks it on the main loop; a button without a title goes by its
 //                           tooltip, else by the label beside it (a checkbox by its folder's name)
 //   close [<window title>]  the close button of that window, else of the key window
+// Rows, dropped files, system events and what shows outside windows: see ScreenUser.Outside.cs.
 // A shown window is told as "window: <title>". End of input ends the reader; nothing else changes.
 using System;
 using System.Collections.Generic;
@@ -50,6 +51,7 @@ namespace AppKit
                             {
                                 Console.WriteLine($"window \"{w.Title}\"{(w.IsKeyWindow ? " (key)" : "")}: " +
                                     string.Join(", ", Buttons(w).Select(b => $"[{Name(b)}]")));
+                                ListRows(w);
                             }
 
                             if (shown.Length == 0)
@@ -69,7 +71,11 @@ namespace AppKit
                     case null:
                         break;
                     default:
-                        Console.WriteLine("commands: windows | click <button title> | close [<window title>]");
+                        if (!Outside(words[0], arg))
+                        {
+                            Console.WriteLine("commands: windows | click <button title> | close [<window title>] | " + OutsideHelp);
+                        }
+
                         break;
                 }
             }

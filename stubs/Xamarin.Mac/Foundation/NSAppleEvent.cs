@@ -1,7 +1,9 @@
 // Stand-in for the Apple Foundation framework (Xamarin.Mac is not available on Linux): Apple events. There
-// are no Apple events on Linux; DeliverEvent hands one to the app the way macOS would.
+// are no Apple events on Linux; DeliverEvent hands one to the app the way macOS would (the user at the
+// screen sends reopen and get-URL events, a TERM or INT signal the quit event).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using AppKit;
 using ObjCRuntime;
 
@@ -59,7 +61,8 @@ namespace Foundation
         }
 
         // Delivers an event on the main thread: to the registered handler (by its selector), else a
-        // quit event to NSApplication.Terminate. Returns the reply event.
+        // quit event to NSApplication.Terminate and a reopen event to the application delegate's
+        // ApplicationShouldHandleReopen, as AppKit's own handlers do. Returns the reply event.
         public NSAppleEventDescriptor DeliverEvent(NSAppleEventDescriptor appleEvent)
         {
             var reply = NSAppleEventDescriptor.AppleEventWithEventClass(appleEvent.EventClass, appleEvent.EventID, null, 0, 0);
@@ -83,6 +86,11 @@ namespace Foundation
                     else if (appleEvent.EventClass == AEEventClass.Core && appleEvent.EventID == AEEventID.QuitApplication)
                     {
                         NSApplication.SharedApplication.Terminate(null);
+                    }
+                    else if (appleEvent.EventClass == AEEventClass.Core && appleEvent.EventID == AEEventID.ReopenApplication)
+                    {
+                        NSApplication app = NSApplication.SharedApplication;
+                        app.Delegate?.ApplicationShouldHandleReopen(app, app.Windows.Any(w => w.IsVisible));
                     }
                 }
                 finally

@@ -1,5 +1,6 @@
 // Stand-in for the Apple Foundation framework (Xamarin.Mac is not available on Linux): user notifications.
-// Delivered notifications are kept in a list; a run plays the user's click with Activate.
+// Delivered notifications are kept in a list and told to the user at the screen; a run plays the user's
+// click with Activate.
 using System.Collections.Generic;
 
 namespace Foundation
@@ -56,6 +57,7 @@ namespace Foundation
             }
 
             notification.Presented = Delegate?.ShouldPresentNotification(this, notification) ?? false;
+            AppKit.ScreenUser.Delivered(notification);
         }
 
         public virtual void RemoveAllDeliveredNotifications()
