@@ -69,6 +69,7 @@ echo "stand-in server: $URL (data: $DATA, log: $LOG)"
 echo "home: $HOME_DIR"
 echo "logs: $HOME_DIR/Library/Logs/SolraBex"
 export PATH="$PWD/stubs/FileBrowser:$PATH"  # the file browser stand-in (xdg-open)
+export PATH="$PWD/stubs/DiskUtil:$PATH"  # the diskutil stand-in
 set +e
 HOME="$HOME_DIR" dotnet "$APP" "$@"
 CODE=$?

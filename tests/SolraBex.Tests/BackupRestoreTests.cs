@@ -300,6 +300,40 @@ namespace SolraBex.Tests
             var log = TestEnvironment.FileBrowserLog;
             WaitFor(() => File.Exists(log) && File.ReadAllLines(log).Contains(folder), "the folder in the file browser");
         }
+        /// <summary>Job 28: a drive's volume mounted under /Volumes (here a folder bound there, which needs root) is
+        /// posted by the workspace, diskutil tells it is external, and the scanner offers to back the new drive up.</summary>
+        [Fact]
+        public void AMountedExternalDriveIsOfferedForBackup()
+        {
+            _f.StartBackupWorkers();
+            var volume = "/Volumes/t28-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Directory.CreateDirectory(volume);
+            Amazon.CloudDrive.Services.FileSystem.DriveDetails offered = null;
+            using (_f.C.Resolve<IEventService>().Subscribe(e => offered = (e as Amazon.CloudDrive.UI.Intents.ShowAutoConnectWindowIntent)?.DriveDetails ?? offered))
+            {
+                Assert.Equal(0, Run("mount", "--bind", TempFolder(), volume));
+                try
+                {
+                    WaitFor(() => offered?.Volume == volume, "the offer to back up the drive");
+                }
+                finally
+                {
+                    Run("umount", volume);
+                    Directory.Delete(volume);
+                }
+            }
+
+            Assert.True(offered.IsExternal);
+            Assert.Equal(Path.GetFileName(volume), offered.VolumeLabel);
+        }
+
+        static int Run(string command, params string[] args)
+        {
+            using var p = System.Diagnostics.Process.Start(command, args);
+            p.WaitForExit();
+            return p.ExitCode;
+        }
+
         ScheduleRecord SavedSchedule(string folder)
         {
             var record = new ScheduleRecord { LocalPath = folder, DestinationNodeId = _f.Root, ContentFilter = ContentFilter.Everything };

@@ -23,7 +23,10 @@ namespace SolraBex.Tests
         {
             Directory.CreateDirectory(Home);
             Environment.SetEnvironmentVariable("HOME", Home);
-            Environment.SetEnvironmentVariable("PATH", Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/FileBrowser")) + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+            foreach (var standIn in new[] { "FileBrowser", "DiskUtil" })
+            {
+                Environment.SetEnvironmentVariable("PATH", Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs", standIn)) + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+            }
             ObjCRuntime.NativeStandIn.Install(typeof(Amazon.CloudDrive.App).Assembly);
         }
 

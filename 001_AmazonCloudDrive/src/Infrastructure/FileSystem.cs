@@ -24,7 +24,8 @@ namespace Amazon.CloudDrive.Infrastructure
     /// </summary>
     public class FileSystem : IFileSystem
     {
-        private const string DiskUtilCommand = "/usr/sbin/diskutil";
+        private static readonly string DiskUtilCommand = (System.Environment.GetEnvironmentVariable("PATH") ?? "").Split(Path.PathSeparator)
+            .Select(folder => Path.Combine(folder, "diskutil")).FirstOrDefault(File.Exists) ?? "/usr/sbin/diskutil";
         private const string VolumesPath = "/Volumes";
 
         private readonly Regex _systemDriveRegex;

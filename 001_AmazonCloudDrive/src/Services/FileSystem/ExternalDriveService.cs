@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
-using AppKit;
-using Foundation;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
 using Serilog;
@@ -13,17 +10,11 @@ namespace Amazon.CloudDrive.Services.FileSystem
 {
     /// <summary>
     /// Drive details come from IFileSystem.GetDriveDetails (diskutil); without the tool there are none. A drive's
-    /// details as first seen are kept in a file at its root. Where the system posts no volume notifications
-    /// (Linux), mounts under the volume folders are polled and posted as the workspace's mount notifications.
+    /// details as first seen are kept in a file at its root.
     /// </summary>
     public class ExternalDriveService : IExternalDriveService
     {
         private const string ConfigFileName = ".drive-details.json";
-        private static readonly TimeSpan MountPollInterval = TimeSpan.FromSeconds(2);
-        private static readonly NSString VolumeUrlKey = new NSString("NSWorkspaceVolumeURLKey");
-        private static readonly object MonitorLock = new object();
-        private static Timer _mountMonitor;
-        private static HashSet<string> _mounted;
 
         private readonly IFileSystem _fileSystem;
         private readonly ILogger _logger;
@@ -32,8 +23,6 @@ namespace Amazon.CloudDrive.Services.FileSystem
         {
             _fileSystem = fileSystem ?? throw new ArgumentNullException(nameof(fileSystem));
             _logger = logger ?? throw new ArgumentNullException(nameof(logger));
-            if (!OperatingSystem.IsMacOS())
-                StartMountMonitor();
         }
 
         [CanBeNull]
@@ -129,50 +118,6 @@ namespace Amazon.CloudDrive.Services.FileSystem
             {
                 return Enumerable.Empty<string>();
             }
-        }
-
-        private void StartMountMonitor()
-        {
-            lock (MonitorLock)
-            {
-                if (_mountMonitor != null)
-                    return;
-                _mounted = new HashSet<string>(MountedVolumes());
-                _mountMonitor = new Timer(_ => PollMounts(), null, MountPollInterval, MountPollInterval);
-            }
-        }
-
-        private void PollMounts()
-        {
-            lock (MonitorLock)
-            {
-                var now = new HashSet<string>(MountedVolumes());
-                foreach (var volume in now.Except(_mounted))
-                    Post(NSWorkspace.DidMountNotification, volume);
-                foreach (var volume in _mounted.Except(now))
-                    Post(NSWorkspace.DidUnmountNotification, volume);
-                _mounted = now;
-            }
-        }
-
-        /// <summary>
-        /// On the main thread, as the system does.
-        /// </summary>
-        private void Post(NSString notification, string volume)
-        {
-            _logger.Information("{notification} {volume}", notification, volume);
-            var workspace = NSWorkspace.SharedWorkspace;
-            workspace.BeginInvokeOnMainThread(() =>
-            {
-                try
-                {
-                    workspace.NotificationCenter.PostNotificationName(notification, workspace, new NSDictionary(VolumeUrlKey, NSUrl.FromFilename(volume)));
-                }
-                catch (Exception e)
-                {
-                    _logger.Error(e, "Posting {notification} for {volume} failed", notification, volume);
-                }
-            });
         }
     }
 }
