@@ -71,6 +71,7 @@ echo "stand-in server: $URL (data: $DATA, log: $LOG)"
 echo "home: $HOME_DIR"
 echo "logs: $HOME_DIR/Library/Logs/SolraBex"
 export PATH="$PWD/stubs/FileBrowser:$PATH"  # the file browser stand-in (xdg-open)
+export PATH="$PWD/stubs/DiskUtil:$PATH"  # the diskutil stand-in
 
 # start.sh becomes the keeper: it runs the program and stays while any instance of it runs (an instance that the
 # program relaunches, AppRestart, is handed to the keeper, their subreaper, when the instance that started it

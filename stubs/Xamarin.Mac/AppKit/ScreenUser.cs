@@ -15,6 +15,7 @@
 //                           placeholder and leaves it with Tab; a slider with that label moves to the value
 //   close [<window title>]  the close button of that window; without a title the open menu is dismissed, else the
 //                           key window is closed
+// Rows, dropped files, system events and what shows outside windows: see ScreenUser.Outside.cs.
 // Told as they show: "window: <title>"; "menu: <items>" as a menu opens; "alert: <message> / <text>: <buttons>" as
 // an alert runs; "panel: ..." as an open panel runs. An open menu, alert or panel waits for the user while input is
 // open (its main-thread work runs meanwhile, as in AppKit's modal loop); at end of input the reader ends and they
@@ -56,7 +57,7 @@ namespace AppKit
 
         internal static void Tell(string line)
         {
-            if (reading)
+            if (started != 0)
             {
                 Console.WriteLine(line);
             }
@@ -148,7 +149,11 @@ namespace AppKit
                     case null:
                         break;
                     default:
-                        Console.WriteLine("commands: windows | click <name> | choose <item or path> | tab <label> | type <label> = <text> | close [<window title>]");
+                        if (!Outside(words[0], arg))
+                        {
+                            Console.WriteLine("commands: windows | click <name> | choose <item or path> | tab <label> | type <label> = <text> | close [<window title>] | " + OutsideHelp);
+                        }
+
                         break;
                 }
             }
@@ -202,6 +207,8 @@ namespace AppKit
                 {
                     Console.WriteLine("  fields: " + string.Join(", ", fields));
                 }
+
+                ListRows(w);
             }
 
             if (shown.Length == 0)
