@@ -2,7 +2,7 @@
 // storyboards and nib loading. There are no nib or storyboard files: a "nib" is the project class
 // registered ([Register]) under a name, with each [Outlet] property filled with a new instance of its type.
 // What a storyboard would say can be set by a run: NSStoryboard.InitialControllers / Scenes (and
-// NSTableView.NibViews for the cell views a table's nib provides).
+// NSTableView.NibViews for the cell views a table's nib provides, NibLoader.OutletSetup for what a nib sets on an outlet).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -185,6 +185,9 @@ namespace AppKit
         const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
         static Dictionary<string, Type> registered;
 
+        // What a nib sets on an outlet's object beyond its type ("Class.Outlet" -> setup); a run can fill these before use.
+        public static Dictionary<string, Action<NSObject>> OutletSetup { get; } = new Dictionary<string, Action<NSObject>>();
+
         static Dictionary<string, Type> Registered
         {
             get
@@ -314,6 +317,11 @@ namespace AppKit
                     }
 
                     NSObject value = Create(p.PropertyType, depth);
+                    if (value != null && OutletSetup.TryGetValue(t.Name + "." + p.Name, out Action<NSObject> setup))
+                    {
+                        setup(value);
+                    }
+
                     p.SetValue(owner, value);
                     if (value is NSView v && root != null && v != root)
                     {
