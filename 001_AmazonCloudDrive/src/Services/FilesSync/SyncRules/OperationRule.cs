@@ -21,6 +21,8 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules
 
         public abstract Task<bool> IsMatch(Node cloudNode, Node lastSyncNode, FilesSyncRecord fileSyncRecord, SyncEvent syncEvent, CancellationToken cancellationToken);
 
+        // Null for a rule built with no operation (the no-change rules): the resolver then tries the next rule.
+        [JetBrains.Annotations.CanBeNull]
         public virtual Operation GetOperation([JetBrains.Annotations.CanBeNull] Node cloudNode, [JetBrains.Annotations.CanBeNull] Node lastSyncNode, [JetBrains.Annotations.CanBeNull] FilesSyncRecord fileSyncRecord)
         {
             var operation = _op?.Invoke();
