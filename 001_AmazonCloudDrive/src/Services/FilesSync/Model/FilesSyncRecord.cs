@@ -10,7 +10,8 @@ namespace Amazon.CloudDrive.Services.FilesSync.Model
 {
     /// <summary>
     /// A row of the files table in sync.db: one local path and/or cloud node and its sync state.
-    /// Two records are equal when all their stored columns are equal.
+    /// Two records are equal when all their stored columns but LastSynced are equal: an operation stamps
+    /// LastSynced on its record as it resolves, before it deletes the record only if that is still the stored one.
     /// </summary>
     [Table(Files)]
     public class FilesSyncRecord : ISyncRecord, IFileSystemObject
@@ -18,7 +19,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Model
         public const string Files = "files";
 
         private static readonly PropertyInfo[] Columns = typeof(FilesSyncRecord).GetProperties(BindingFlags.Public | BindingFlags.Instance)
-            .Where(p => p.CanWrite && p.GetCustomAttribute<IgnoreAttribute>() == null).ToArray();
+            .Where(p => p.CanWrite && p.GetCustomAttribute<IgnoreAttribute>() == null && p.Name != nameof(LastSynced)).ToArray();
 
         public FilesSyncRecord()
         {
