@@ -5,7 +5,7 @@ using System.Reactive.Subjects;
 namespace Amazon.CloudDrive.Services.FileSystem
 {
     /// <summary>
-    /// Watches a folder and everything below it; a rename is reported under the new name.
+    /// Watches a folder and everything below it; a rename is reported under the old name, then the new one.
     /// </summary>
     public class ObservableFileSystemWatcher : IObservableFileSystemWatcher
     {
@@ -27,7 +27,11 @@ namespace Amazon.CloudDrive.Services.FileSystem
             _watcher.Created += (_, e) => Publish(e.FullPath, ChangeType.Create);
             _watcher.Changed += (_, e) => Publish(e.FullPath, ChangeType.Modify);
             _watcher.Deleted += (_, e) => Publish(e.FullPath, ChangeType.Delete);
-            _watcher.Renamed += (_, e) => Publish(e.FullPath, ChangeType.Rename);
+            _watcher.Renamed += (_, e) =>
+            {
+                Publish(e.OldFullPath, ChangeType.Rename);
+                Publish(e.FullPath, ChangeType.Rename);
+            };
             _watcher.Error += (_, e) => _errored.OnNext(e.GetException()?.Message ?? "file system watcher error");
             _watcher.EnableRaisingEvents = true;
         }
