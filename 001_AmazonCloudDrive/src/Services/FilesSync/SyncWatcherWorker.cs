@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Reactive.Disposables;
+using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading;
 using System.Threading.Tasks;
@@ -21,7 +22,8 @@ using Serilog;
 namespace Amazon.CloudDrive.Services.FilesSync
 {
     /// <summary>
-    /// Watches the sync folder and listens to the folder, file and cloud scanners. Each change is
+    /// Watches the sync folder and listens to the folder, file and cloud scanners; each run of the cloud
+    /// changes feed that completes asks the cloud scanner for the nodes it changed. Each change is
     /// resolved, with the item's record and nodes, into an operation that is handed to the sync
     /// worker through OperationFound.
     /// </summary>
@@ -38,6 +40,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
         private readonly IFolderScannerService _folderScanner;
         private readonly IFileScannerService _fileScanner;
         private readonly ICloudDriveScannerService _cloudScanner;
+        private readonly ICloudDriveChangesService _cloudChanges;
         private readonly Subject<Operation> _operationFound = new Subject<Operation>();
         private readonly ConcurrentQueue<Change> _changes = new ConcurrentQueue<Change>();
         private readonly AutoResetEvent _event = new AutoResetEvent(false);
@@ -49,7 +52,8 @@ namespace Amazon.CloudDrive.Services.FilesSync
             [NotNull] IAppSyncFolder syncFolder, [NotNull] IObservableFileSystemWatcherFactory watcherFactory,
             [NotNull] IFileSystem fileSystem, [NotNull] IFileSystemFilter fileFilter, [NotNull] IFilesSyncDatabase db,
             [NotNull] INodeService nodeService, [NotNull] IResolver resolver, [NotNull] IFolderScannerService folderScanner,
-            [NotNull] IFileScannerService fileScanner, [NotNull] ICloudDriveScannerService cloudScanner)
+            [NotNull] IFileScannerService fileScanner, [NotNull] ICloudDriveScannerService cloudScanner,
+            [NotNull] ICloudDriveChangesService cloudChanges)
             : base(appSettings, timer, logger)
         {
             _syncFolder = syncFolder ?? throw new ArgumentNullException(nameof(syncFolder));
@@ -62,6 +66,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
             _folderScanner = folderScanner ?? throw new ArgumentNullException(nameof(folderScanner));
             _fileScanner = fileScanner ?? throw new ArgumentNullException(nameof(fileScanner));
             _cloudScanner = cloudScanner ?? throw new ArgumentNullException(nameof(cloudScanner));
+            _cloudChanges = cloudChanges ?? throw new ArgumentNullException(nameof(cloudChanges));
         }
 
         public override HealthMetrics.WorkerCrash WorkerCrashMetric => HealthMetrics.WorkerCrash.SyncWatcher;
@@ -82,6 +87,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
                 _folderScanner.Changed.Subscribe(c => EnqueueLocal(c.Path, new SyncEvent(PathChange.EventSource, c.ChangeType))),
                 _fileScanner.Changed.Subscribe(c => EnqueueLocal(c.Path, new SyncEvent(PathChange.EventSource, c.ChangeType))),
                 _cloudScanner.NodesChanged.Subscribe(OnNodesChanged),
+                _cloudChanges.Completed.Where(completed => completed).Subscribe(_ => _cloudScanner.RequestScan()),
                 Disposable.Create(StopWatching)
             };
             Watch();
