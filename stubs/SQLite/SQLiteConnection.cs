@@ -390,7 +390,8 @@ namespace SQLite
                 throw Error(rc);
             }
 
-            for (var i = 0; args != null && i < args.Length; i++)
+            // Values past the statement's own parameters are left out, as sqlite-net leaves unchecked what binding them returns.
+            for (var i = 0; args != null && i < args.Length && i < raw.sqlite3_bind_parameter_count(stmt); i++)
             {
                 Bind(stmt, i + 1, args[i]);
             }
