@@ -23,6 +23,9 @@ using Amazon.CloudDrive.Services.FilesSync.Model;
 using Amazon.CloudDrive.UI;
 using Amazon.CloudDrive.UI.IntentHandlers;
 using Amazon.CloudDrive.UI.Intents;
+using Amazon.CloudDrive.UI.OnboardingWindow;
+using Amazon.CloudDrive.Resources;
+using AppKit;
 using System.Collections.Generic;
 using Amazon.CloudDrive.Services.PushNotifications;
 using Amazon.CloudDrive.Services.PushNotifications.Events;
@@ -80,40 +83,75 @@ namespace SolraBex.Tests
             }
         }
 
+        /// <summary>Job 31: a file made in the sync folder goes up, and a file another device adds comes down into the folder.</summary>
         [Fact]
-        public void TheSyncWorkersTurnANewLocalFileIntoAnUploadAndANewCloudFileIntoADownload()
+        public void TheSyncWorkersUploadANewLocalFileAndDownloadANewCloudFile()
         {
             var folder = SyncFolder();
-            var errors = new List<Exception>();
-            var workers = new IWorker[] { Get<SyncWorker>(), Get<SyncWatcherWorker>(), Get<SyncReconciliationWorker>() };
-            foreach (var worker in workers)
-            {
-                worker.UnhandledException = errors.Add;
-                Assert.True(worker.Start().Result);
-            }
-            try
+            var scans = Get<ICloudDriveScannerService>().NodesChanged.Replay();
+            using (scans.Connect())
+            using (SyncWorkers())
             {
                 var db = Get<IFilesSyncDatabase>();
                 var local = Path.Combine(folder, "made-here.txt");
                 File.WriteAllText(local, "local bytes");
-                Assert.True(Poll(() => db.GetFileByLocalPath(local)?.TransferType.HasFlag(SyncTransferType.Upload) == true), "upload");
+                Assert.True(Poll(() => db.GetFileByLocalPath(local) is { Status: SyncStatus.Synced, NodeId: not null }), "upload");
+
+                // Sync has had its first look at the cloud: a file added after it comes down through the changes feed.
+                Assert.NotNull(scans.Timeout(TimeSpan.FromSeconds(10)).FirstAsync().Wait());
 
                 var bytes = Encoding.UTF8.GetBytes("cloud bytes");
-                var metadata = new CloudDriveFileMetadata { Name = "made-there.txt", Md5 = Convert.ToHexString(MD5.HashData(bytes)).ToLowerInvariant(), Parents = new List<string> { Get<ICloudDriveDatabase>().RootNode.NodeId } };
-                var cloud = Get<ICloudDriveService>().CreateFile<UploadResponseNode>(metadata, new MemoryStream(bytes)).Result;
-                Assert.True(cloud.IsSuccessStatusCode);
-                Assert.True(Poll(() => Get<ICloudDriveChangesService>().GetLatestChanges().Result
-                    && db.GetFileByNodeId(cloud.Data.NodeId)?.TransferType.HasFlag(SyncTransferType.Download) == true), "download");
-                Assert.Empty(errors);
+                var metadata = new CloudDriveFileMetadata { Name = "made-there-" + Guid.NewGuid().ToString("N") + ".txt", Md5 = Convert.ToHexString(MD5.HashData(bytes)).ToLowerInvariant(), Parents = new List<string> { Get<ICloudDriveDatabase>().RootNode.NodeId } };
+                Assert.True(Get<ICloudDriveService>().CreateFile<UploadResponseNode>(metadata, new MemoryStream(bytes)).Result.IsSuccessStatusCode);
+                // The changes feed, as a push or its timer runs it.
+                Assert.True(Get<ICloudDriveChangesService>().GetLatestChanges().Result);
+                var downloaded = Path.Combine(folder, metadata.Name);
+                Assert.True(Poll(() => File.Exists(downloaded) && File.ReadAllText(downloaded) == "cloud bytes"), "download");
             }
-            finally
+        }
+
+        /// <summary>Job 31: a synced file renamed in the sync folder while sync runs reaches the cloud under its new name; its old node goes to the trash and its old record goes.</summary>
+        [Fact]
+        public void ALocalRenameIsPassedOnWhileSyncRuns()
+        {
+            var folder = SyncFolder();
+            using (SyncWorkers())
             {
-                foreach (var worker in workers.Reverse())
-                {
-                    worker.Stop().Wait();
-                }
-                Get<ICustomerSettings>().AppMode &= ~AppMode.Sync;
+                var db = Get<IFilesSyncDatabase>();
+                var before = Path.Combine(folder, "before.txt");
+                File.WriteAllText(before, "renamed bytes");
+                Assert.True(Poll(() => db.GetFileByLocalPath(before) is { Status: SyncStatus.Synced, NodeId: not null }), "upload");
+                var oldNode = db.GetFileByLocalPath(before).NodeId;
+
+                var after = Path.Combine(folder, "after.txt");
+                File.Move(before, after);
+                Assert.True(Poll(() => db.GetFileByLocalPath(before) == null && db.GetFileByLocalPath(after) is { Status: SyncStatus.Synced, NodeId: not null }
+                    && Get<INodeService>().GetNode(oldNode, NodeSource.Network).Result.Status == "TRASH", 30));
             }
+        }
+
+        /// <summary>Job 30: started to turn sync on, the onboarding window opens on its sync page; Start sync creates the sync folder and turns sync on.</summary>
+        [Fact]
+        public void StartSyncInTheOnboardingWindowTurnsSyncOn()
+        {
+            Program.RegisterPlatform();
+            var settings = Get<ICustomerSettings>();
+            settings.AppMode &= ~AppMode.Sync;
+            // Sync is not set up: its last folder is gone.
+            var parent = Path.Combine(TestEnvironment.Home, "onboarding-" + Guid.NewGuid().ToString("N"));
+            settings.SyncPath = Path.Combine(parent, "gone");
+            var onboarding = System.Threading.Tasks.Task.Run(() => Run(typeof(WorkflowManagerTask<OnboardingWorkflowManager>)));
+
+            NSButton start = null;
+            Assert.True(Poll(() => (start = NSApplication.SharedApplication.Windows.Where(w => w.IsVisible && w.ContentView != null).SelectMany(w => Views(w.ContentView))
+                .OfType<NSButton>().FirstOrDefault(b => b.Title == Strings.clouddrive_desktop_onboarding_startsync)) != null), "Start sync");
+            // The folder the user picks under "Other…".
+            Get<OnboardingViewModel>().SyncPage.ChosenFolderPath = parent;
+            NSApplication.SharedApplication.InvokeOnMainThread(() => start.PerformClick(null));
+            Assert.True(onboarding.Wait(TimeSpan.FromSeconds(15)));
+            Assert.True(Directory.Exists(Path.Combine(parent, "Amazon Drive")));
+            Assert.Equal(Path.Combine(parent, "Amazon Drive"), settings.SyncPath);
+            Assert.True(settings.AppMode.HasFlag(AppMode.Sync));
         }
 
         [Fact]
@@ -181,6 +219,29 @@ namespace SolraBex.Tests
             return folder;
         }
 
+        // The sync workers as sync mode starts them; stopping them fails the test if one crashed.
+        static IDisposable SyncWorkers()
+        {
+            var errors = new List<Exception>();
+            var workers = new IWorker[] { Get<SyncWorker>(), Get<SyncWatcherWorker>(), Get<SyncReconciliationWorker>(), Get<FileScannerService>() };
+            foreach (var worker in workers)
+            {
+                worker.UnhandledException = errors.Add;
+                Assert.True(worker.Start().Result);
+            }
+            return Disposable(() =>
+            {
+                foreach (var worker in workers.Reverse())
+                {
+                    worker.Stop().Wait();
+                }
+                Get<ICustomerSettings>().AppMode &= ~AppMode.Sync;
+                Assert.Empty(errors);
+            });
+        }
+
+        static IEnumerable<NSView> Views(NSView view) => new[] { view }.Concat(view.Subviews.SelectMany(Views));
+
         static IDisposable Handling<T>() where T : ICloudDriveEventHandler
         {
             var handler = Get<IEnumerable<ICloudDriveEventHandler>>().OfType<T>().Single();
@@ -219,6 +280,8 @@ namespace SolraBex.Tests
                 hosts[key] = server.Url;
             }
             hosts["SignInPageUrlFormat"] = server.Url + "/ap/signin?";
+            // Sync looks at its queue every 5 s (a remote setting; a minute by default), so a test waits seconds for it.
+            hosts["SyncPollIntervalInSeconds"] = 5;
             File.WriteAllText(settings, hosts.ToString());
             if (App.DependencyLocator == null)
             {
