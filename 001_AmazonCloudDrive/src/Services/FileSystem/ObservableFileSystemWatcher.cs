@@ -5,7 +5,8 @@ using System.Reactive.Subjects;
 namespace Amazon.CloudDrive.Services.FileSystem
 {
     /// <summary>
-    /// Watches a folder and everything below it; a rename is reported under the old name, then the new one.
+    /// Watches a folder and everything below it; a rename is reported under the old name, then the new one,
+    /// and a new folder with what it already holds.
     /// </summary>
     public class ObservableFileSystemWatcher : IObservableFileSystemWatcher
     {
@@ -24,7 +25,23 @@ namespace Amazon.CloudDrive.Services.FileSystem
                 IncludeSubdirectories = true,
                 NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.LastWrite | NotifyFilters.Size
             };
-            _watcher.Created += (_, e) => Publish(e.FullPath, ChangeType.Create);
+            _watcher.Created += (_, e) =>
+            {
+                Publish(e.FullPath, ChangeType.Create);
+                // What is made in a new folder before the watcher watches it (mkdir -p, a copied tree) is told too;
+                // a folder gone again before it is read is told by its delete.
+                try
+                {
+                    var made = Directory.Exists(e.FullPath) ? Directory.EnumerateFileSystemEntries(e.FullPath, "*", new EnumerationOptions { RecurseSubdirectories = true, IgnoreInaccessible = true }) : new string[0];
+                    foreach (var path in made)
+                    {
+                        Publish(path, ChangeType.Create);
+                    }
+                }
+                catch (IOException)
+                {
+                }
+            };
             _watcher.Changed += (_, e) => Publish(e.FullPath, ChangeType.Modify);
             _watcher.Deleted += (_, e) => Publish(e.FullPath, ChangeType.Delete);
             _watcher.Renamed += (_, e) =>
