@@ -83,7 +83,7 @@ namespace SolraBex.Tests
             }
         }
 
-        /// <summary>Job 31: a file made in the sync folder goes up, and a file another device adds comes down into the folder.</summary>
+        /// <summary>Job 31: a file made in new folders in the sync folder goes up, and a file another device adds comes down into the folder.</summary>
         [Fact]
         public void TheSyncWorkersUploadANewLocalFileAndDownloadANewCloudFile()
         {
@@ -92,13 +92,13 @@ namespace SolraBex.Tests
             using (scans.Connect())
             using (SyncWorkers())
             {
+                // Sync has had its first look at both sides: what is made after it comes through the watcher and the changes feed.
+                Assert.NotNull(scans.Timeout(TimeSpan.FromSeconds(10)).FirstAsync().Wait());
+
                 var db = Get<IFilesSyncDatabase>();
-                var local = Path.Combine(folder, "made-here.txt");
+                var local = Path.Combine(Directory.CreateDirectory(Path.Combine(folder, "new", "newer")).FullName, "made-here.txt");
                 File.WriteAllText(local, "local bytes");
                 Assert.True(Poll(() => db.GetFileByLocalPath(local) is { Status: SyncStatus.Synced, NodeId: not null }), "upload");
-
-                // Sync has had its first look at the cloud: a file added after it comes down through the changes feed.
-                Assert.NotNull(scans.Timeout(TimeSpan.FromSeconds(10)).FirstAsync().Wait());
 
                 var bytes = Encoding.UTF8.GetBytes("cloud bytes");
                 var metadata = new CloudDriveFileMetadata { Name = "made-there-" + Guid.NewGuid().ToString("N") + ".txt", Md5 = Convert.ToHexString(MD5.HashData(bytes)).ToLowerInvariant(), Parents = new List<string> { Get<ICloudDriveDatabase>().RootNode.NodeId } };
