@@ -255,9 +255,10 @@ namespace SolraBex.Tests
                 _f.C.Resolve<Amazon.CloudDrive.Services.DragDrop.DefaultFolderBackupOption>().OnDrop(new[] { file }).Wait();
                 WaitFor(() => uploads.GetAll(filterScheduleId: true).Any(u => u.Path == file), "the queued file");
 
-                Assert.True(_f.C.Resolve<Amazon.CloudDrive.UI.Commands.CancelManualUploadsCommand>().ExecuteAsync().Wait(TimeSpan.FromSeconds(20)));
+                // As the one-time row's menu and its details view do.
+                _f.C.Resolve<Amazon.CloudDrive.UI.Commands.CancelManualUploadsCommand>().Execute(null);
 
-                Assert.Equal(TransferStatus.Canceled, uploads.GetAll(filterScheduleId: true).Single(u => u.Path == file).Status);
+                WaitFor(() => uploads.GetAll(filterScheduleId: true).Single(u => u.Path == file).Status == TransferStatus.Canceled, "the canceled upload");
             }
             finally
             {

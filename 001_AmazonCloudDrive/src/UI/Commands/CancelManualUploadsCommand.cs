@@ -1,4 +1,5 @@
 using System.Threading;
+using JetBrains.Annotations;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Infrastructure.State.Transfer;
@@ -40,7 +41,7 @@ namespace Amazon.CloudDrive.UI.Commands
         /// Fire and forget: the returned task is not awaited, so exceptions from it are not
         /// observed here.
         /// </summary>
-        public override void Execute(object parameter)
+        public override void Execute([CanBeNull] object parameter)
         {
             ExecuteAsync();
         }
