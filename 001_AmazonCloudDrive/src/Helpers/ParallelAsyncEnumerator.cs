@@ -125,9 +125,12 @@ namespace Amazon.CloudDrive.Helpers
             }
             catch (OperationCanceledException)
             {
-                // Copies the values first, since completions remove entries from the dictionary
-                // while this awaits.
-                foreach (var task in _runningTasks.Values.ToList())
+                // Copies the values first, under the lock, since completions remove entries from the
+                // dictionary while this awaits.
+                List<ConfiguredTaskAwaitable> running;
+                lock (_runningTasksLock)
+                    running = _runningTasks.Values.ToList();
+                foreach (var task in running)
                     await task;
 
                 throw;

@@ -33,7 +33,7 @@ namespace Amazon.CloudDrive.UI.Commands
         /// Runs on the thread pool so the UI thread never waits on the worker interrupt; faults are
         /// observed rather than lost.
         /// </summary>
-        public override void Execute(object parameter)
+        public override void Execute([JetBrains.Annotations.CanBeNull] object parameter)
         {
             System.Threading.Tasks.Task.Run(ExecuteAsync).ObserveFaults();
         }
