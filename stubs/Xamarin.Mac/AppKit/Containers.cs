@@ -1,5 +1,6 @@
 // Stand-in for the Apple AppKit framework (Xamarin.Mac is not available on Linux): scroll, stack, split and
-// tab views and text views. They keep their contents and settings; nothing is laid out or drawn.
+// tab views and text views. They keep their contents and settings; a scroll view's clip view and a tab view's
+// selected view fill it (see NSView.Tiles); nothing else is laid out and nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,6 +29,9 @@ namespace AppKit
         public NSScrollView(NSCoder coder) : base(coder) { AddSubview(contentView); }
 
         public virtual NSClipView ContentView => contentView;
+
+        // The clip view fills the scroll view.
+        internal override bool Tiles(NSView subview) => subview == contentView || base.Tiles(subview);
 
         // The document view lives in the clip view, so it finds this scroll view as its enclosing one.
         public virtual NSView DocumentView
@@ -235,12 +239,14 @@ namespace AppKit
             NSView v = ItemView(tabViewItem);
             if (v != null)
             {
-                v.Frame = new CGRect(CGPoint.Empty, Frame.Size);
                 AddSubview(v);
             }
 
             TabNotify("tabView:didSelectTabViewItem:", tabViewItem);
         }
+
+        // The selected item's view fills the tab view.
+        internal override bool Tiles(NSView subview) => true;
 
         static NSView ItemView(NSTabViewItem item) => item?.View ?? item?.ViewController?.View;
 

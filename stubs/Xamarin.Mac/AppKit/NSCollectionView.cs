@@ -1,6 +1,7 @@
 // Stand-in for the Apple AppKit framework (Xamarin.Mac is not available on Linux): collection views.
 // ReloadData prepares the layout and asks the data source for the sections, item counts and the items that
-// lie in the view's bounds, as AppKit does; items are reused through MakeItem. Nothing is drawn.
+// lie in the view's bounds, as AppKit does, and so does a new size; items are reused through MakeItem. Nothing
+// is drawn.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -167,6 +168,7 @@ namespace AppKit
         readonly List<NSIndexPath> selection = new List<NSIndexPath>();
         NSCollectionViewLayout layout;
         nint[] counts = new nint[0];
+        bool loaded;
 
         public NSCollectionView() { }
         public NSCollectionView(CGRect frameRect) : base(frameRect) { }
@@ -191,6 +193,46 @@ namespace AppKit
                 if (value != null)
                 {
                     value.CollectionView = this;
+                }
+            }
+        }
+
+        // Its items' views are placed by the layout.
+        internal override bool Tiles(NSView subview) => false;
+
+        // A new size: the data is loaded if it never was (AppKit loads it at the first layout), else the layout is
+        // prepared again if it asks to be, and the items then in the bounds are placed and loaded.
+        public override CGRect Frame
+        {
+            get => base.Frame;
+            set
+            {
+                bool resized = base.Frame.Size != value.Size;
+                base.Frame = value;
+                if (resized && !loaded)
+                {
+                    ReloadData();
+                }
+                else if (resized && layout != null)
+                {
+                    if (layout.ShouldInvalidateLayout(Bounds))
+                    {
+                        layout.PrepareLayout();
+                    }
+
+                    foreach (NSCollectionViewLayoutAttributes a in Visible())
+                    {
+                        if (items.TryGetValue(a.IndexPath, out NSCollectionViewItem shown) && shown.View != null)
+                        {
+                            shown.View.Frame = a.Frame;
+                        }
+                        else if (!items.ContainsKey(a.IndexPath))
+                        {
+                            LoadItem(a);
+                        }
+                    }
+
+                    SyncSelection();
                 }
             }
         }
@@ -242,6 +284,7 @@ namespace AppKit
 
         public virtual void ReloadData()
         {
+            loaded = true;
             foreach (NSCollectionViewItem old in items.Values)
             {
                 old.View?.RemoveFromSuperview();

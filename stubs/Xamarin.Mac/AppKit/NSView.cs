@@ -1,5 +1,6 @@
 // Stand-in for the Apple AppKit framework (Xamarin.Mac is not available on Linux): responders and views.
-// Views keep their state (frame, hierarchy, constraints, layers, tracking areas) and draw nothing.
+// Views keep their state (frame, hierarchy, constraints, layers, tracking areas) and draw nothing; a view placed
+// by constraints takes its container's size (see Tiles), no constraint is solved.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -58,6 +59,7 @@ namespace AppKit
                 if (resized)
                 {
                     NeedsDisplay = true;
+                    subviews.ToList().ForEach(Tile);
                 }
             }
         }
@@ -151,7 +153,23 @@ namespace AppKit
             subviews.Add(aView);
             aView.Superview = this;
             aView.NextResponder = this;
+            Tile(aView);
         }
+
+        // No constraints are solved here. A view placed by them takes its container's bounds, as most are pinned to
+        // their container's edges, less a constant width or height of its own; it follows the container's size.
+        internal virtual bool Tiles(NSView subview) => !subview.TranslatesAutoresizingMaskIntoConstraints;
+
+        void Tile(NSView v)
+        {
+            if (Tiles(v))
+            {
+                v.SetFrameSize(new CGSize(Fixed(v, NSLayoutAttribute.Width) ?? frame.Width, Fixed(v, NSLayoutAttribute.Height) ?? frame.Height));
+            }
+        }
+
+        nfloat? Fixed(NSView v, NSLayoutAttribute size) => v.constraints.Concat(constraints).FirstOrDefault(c =>
+            c.FirstItem == v && c.FirstAttribute == size && c.SecondItem == null && c.Relation == NSLayoutRelation.Equal)?.Constant;
 
         public virtual void RemoveFromSuperview() => Superview?.RemoveChild(this);
 
@@ -251,6 +269,10 @@ namespace AppKit
             {
                 constraints.Add(constraint);
                 constraint.Active = true;
+                if (constraint.FirstItem is NSView v && v.Superview != null && (v == this || v.Superview == this))
+                {
+                    v.Superview.Tile(v);
+                }
             }
         }
 
