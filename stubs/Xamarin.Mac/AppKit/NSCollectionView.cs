@@ -432,10 +432,16 @@ namespace AppKit
             }
         }
 
-        // A mouse-down no item's view took: the collection view tracks the mouse until it is released and
-        // clicks the item the click landed in.
+        // A mouse-down no item's view took: a selectable collection view tracks the mouse until it is released and
+        // clicks the item the click landed in; else the item's view gets the mouse-up.
         public override void MouseDown(NSEvent theEvent)
         {
+            if (!Selectable)
+            {
+                base.MouseDown(theEvent);
+                return;
+            }
+
             theEvent.Tracked = true;
             for (NSView v = theEvent.Hit; v != null; v = v.Superview)
             {
