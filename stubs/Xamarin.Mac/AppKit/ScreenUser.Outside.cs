@@ -1,7 +1,8 @@
 // Stand-in for the user at the Mac's screen (see ScreenUser.cs), beyond the windows' buttons: rows, dropped
 // files, what macOS itself sends the app, and what the app shows outside its windows.
 //   select <text>            waits (up to a minute) for a row of a table or outline, or an item of a collection
-//                            view, showing that text (any case) in a shown window, and clicks it
+//                            view, showing that text (any case) in a shown window, and clicks it; the pointer
+//                            stays on it (what shows on hover, as a This Day card's years, can then be clicked)
 //   drop <path>              drags that file or folder onto the key (else first) window's view registered for
 //                            file names and drops it on the innermost such view it then shows
 //   reopen                   the reopen Apple event (the Dock icon clicked, the running app launched again)
@@ -14,7 +15,8 @@
 //                            notification showing it, else the body of the latest one with that title
 // Told as they happen: each delivered desktop notification (notification "<title>": <text> [<action button>]),
 // each link, file or folder the app opens or reveals (opened:/revealed: <url or path>), each volume posted
-// (volume mounted:/unmounted: <path>); `windows` lists under each window its lists' rows by their first text.
+// (volume mounted:/unmounted: <path>); `windows` lists under each window its lists' rows by their first text (a
+// photo without text by its tooltip).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -139,6 +141,8 @@ namespace AppKit
                 foreach ((NSView hit, bool selected) in rows)
                 {
                     string[] texts = Views(hit).Select(v => v is NSTextField f ? f.StringValue : (v as NSButton)?.Title).Where(s => !string.IsNullOrEmpty(s)).ToArray();
+                    // An item with no text (a photo) goes by its tooltip, what the user sees pointing at it.
+                    texts = texts.Length > 0 ? texts : Views(hit).Select(v => v.ToolTip?.ReplaceLineEndings(" / ")).Where(s => !string.IsNullOrEmpty(s)).ToArray();
                     if (texts.Length > 0)
                     {
                         yield return (list, hit, texts, selected);
@@ -147,9 +151,17 @@ namespace AppKit
             }
         }
 
-        // A click: the view under the mouse gets the mouse-down, then the mouse-up unless a view took the mouse.
+        // A click: the pointer comes onto the row (its views' tracking areas hear it enter, and it stays there), the
+        // view under the mouse gets the mouse-down, then the mouse-up unless a view took the mouse.
         static void Press(NSView hit)
         {
+            foreach (NSView v in Views(hit).ToArray())
+            {
+                v.UpdateTrackingAreas();
+                v.TrackingAreas().Where(a => a.Options.HasFlag(NSTrackingAreaOptions.MouseEnteredAndExited)).ToList()
+                    .ForEach(a => (a.Owner as NSResponder)?.MouseEntered(new NSEvent { Type = NSEventType.MouseEntered, TrackingArea = a }));
+            }
+
             var down = new NSEvent { Type = NSEventType.LeftMouseDown, Hit = hit };
             hit.MouseDown(down);
             if (!down.Tracked)
