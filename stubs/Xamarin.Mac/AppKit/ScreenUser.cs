@@ -272,11 +272,10 @@ namespace AppKit
         static void Press(NSButton b)
         {
             b.UpdateTrackingAreas();
-            NSResponder[] hover = b.TrackingAreas().Where(a => a.Options.HasFlag(NSTrackingAreaOptions.MouseEnteredAndExited))
-                .Select(a => a.Owner).OfType<NSResponder>().ToArray();
-            foreach (NSResponder r in hover)
+            NSTrackingArea[] hover = b.TrackingAreas().Where(a => a.Options.HasFlag(NSTrackingAreaOptions.MouseEnteredAndExited) && a.Owner is NSResponder).ToArray();
+            foreach (NSTrackingArea a in hover)
             {
-                r.MouseEntered(new NSEvent { Type = NSEventType.MouseEntered });
+                ((NSResponder)a.Owner).MouseEntered(new NSEvent { Type = NSEventType.MouseEntered, TrackingArea = a });
             }
 
             b.Tracked = false;
@@ -286,9 +285,9 @@ namespace AppKit
                 b.MouseUp(new NSEvent { Type = NSEventType.LeftMouseUp });
             }
 
-            foreach (NSResponder r in hover)
+            foreach (NSTrackingArea a in hover)
             {
-                r.MouseExited(new NSEvent { Type = NSEventType.MouseExited });
+                ((NSResponder)a.Owner).MouseExited(new NSEvent { Type = NSEventType.MouseExited, TrackingArea = a });
             }
         }
 
