@@ -387,7 +387,7 @@ namespace SolraBex.Tests
             WaitFor(() => CloudMd5() == md5, "the edited bytes at the server", 60);
         }
 
-        /// <summary>Job 39: a photo uploaded to the drive is among the Home tab's recent uploads, and the tab shows them.</summary>
+        /// <summary>Job 39: a photo uploaded to the drive is among the Home tab's recent uploads, and the tab shows it.</summary>
         [Fact]
         public void AnUploadedPhotoShowsAmongTheHomeTabsRecentUploads()
         {
@@ -399,8 +399,10 @@ namespace SolraBex.Tests
 
             Assert.Contains(recent.RecentUploads, u => u.NodeId == photo.NodeId);
             using var tab = new Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews.RecentUploadsViewController(recent);
+            new AppKit.NSView(new CoreGraphics.CGRect(0, 0, 800, 600)).AddSubview(tab.View); // the room the drive window gives it
             var photos = tab.View.Subviews.OfType<Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews.RecentPhotosView>().Single();
             Assert.Equal(recent.RecentUploads.Count, (int)photos.GetNumberOfItems(0));
+            Assert.NotNull(photos.GetItem(Foundation.NSIndexPath.FromItemSection(0, 0))); // the newest, this photo, shows
         }
 
         [Fact]
