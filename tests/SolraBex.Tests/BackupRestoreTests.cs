@@ -368,6 +368,24 @@ namespace SolraBex.Tests
             WaitFor(() => uploads.GetAll(filterScheduleId: true, scheduleId: paused.ScheduleId, transferStatus: TransferStatus.Completed).Any(u => u.Path.EndsWith("resumed.txt")), "the upload after resume");
         }
 
+        /// <summary>Job 26: a backup's details (its row clicked, or View details) list the files it backed up.</summary>
+        [Fact]
+        public void ABackupsDetailsListTheFilesItBackedUp()
+        {
+            _f.StartBackupWorkers();
+            var folder = TempFolder();
+            File.WriteAllText(Path.Combine(folder, "kept.txt"), "details " + Guid.NewGuid());
+            var record = SavedSchedule(folder);
+            _f.C.Resolve<IBackupScannerService>().RequestScan(new BackupScanRequest(record, BackupScanType.QuickScan));
+            var backedUp = _f.C.Resolve<IAutoSaveDatabase>();
+            WaitFor(() => backedUp.GetRecordsForScheduleId(record.ScheduleId).Any(r => r.RelativePath == "kept.txt"), "the backed-up file");
+            using var details = _f.C.Resolve<Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews.ScheduledBackupItemsViewModel>();
+
+            details.LoadSchedule(Item(record));
+
+            WaitFor(() => details.DisplayNodes?.Any(n => n.FriendlyName == "kept.txt") == true, "the file in the details");
+        }
+
         /// <summary>Job 25: a file edited in a backed-up folder is uploaded again, and the server then holds its new bytes.</summary>
         [Fact]
         public void AnEditedFileInABackedUpFolderReachesTheServerWithItsNewBytes()

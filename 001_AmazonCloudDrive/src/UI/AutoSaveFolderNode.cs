@@ -58,7 +58,8 @@ namespace Amazon.CloudDrive.UI
             if (dirtyNodes == null) throw new ArgumentNullException(nameof(dirtyNodes));
 
             var tokens = item.RelativePath.Split(NodePathSeparators);
-            var depth = RelativePathTokens.Length;
+            // The backed-up folder's own item (relative path "") has no depth: its files go right below it.
+            var depth = RelativePathTokens.Count(t => t.Length > 0);
             if (tokens.Length <= depth)
             {
                 throw new InvalidOperationException($"{item.RelativePath} is not below {FriendlyName}");
