@@ -133,6 +133,10 @@ namespace SolraBex.Tests
             var opened = NSWorkspace.SharedWorkspace.Opened.Count;
             Item(Strings.clouddrive_desktop_contextmenu_support_help).PerformClick();
             Until(() => NSWorkspace.SharedWorkspace.Opened.Count > opened);
+            Item(Strings.clouddrive_desktop_contextmenu_support_sendfeedback).PerformClick();
+            Until(() => NSWorkspace.SharedWorkspace.Opened.Count > opened + 1);
+            // The feedback form's link is absolute (here the old form's: the test customer has no region): it opens as it is.
+            Assert.Equal("/clouddrive/desktop/feedback", new Uri(NSWorkspace.SharedWorkspace.Opened.Last().Substring("open:".Length)).AbsolutePath);
             Item(Strings.clouddrive_desktop_contextmenu_support_about).PerformClick();
             Item(Strings.clouddrive_desktop_contextmenu_preferences).PerformClick();
             Item(Strings.clouddrive_desktop_contextmenu_releasenotes).PerformClick();

@@ -17,6 +17,9 @@ namespace Amazon.CloudDrive.Services
             _browserLauncher = browserLauncher ?? throw new ArgumentNullException(nameof(browserLauncher));
         }
 
-        public void NavigateTo(CloudDriveLink urlType) => _browserLauncher.LaunchUrl(_domainProvider.BuildLink(urlType));
+        // A link stored whole (an absolute URL such as the feedback form's, a system preference URI) opens as it is;
+        // a path opens on the region's site.
+        public void NavigateTo(CloudDriveLink urlType) =>
+            _browserLauncher.LaunchUrl(urlType.UrlPath.Contains(':') ? urlType.UrlPath : _domainProvider.BuildLink(urlType));
     }
 }
