@@ -254,6 +254,23 @@ namespace SolraBex.Tests
             Locator.Current.GetService<IDriveWindowService>().Close();
         }
 
+        /// <summary>Job 14: an update found by the timed check while the drive window is open is told as a toast, with the
+        /// minutes until it installs itself.</summary>
+        [Fact]
+        public void AnUpdateFoundWhileTheDriveWindowIsOpenIsToldWithTheMinutesUntilItInstalls()
+        {
+            using var events = Wire();
+            App.EventService.Publish(new ShowDriveWindowIntent());
+            Shown<DriveMainView>();
+            var settings = new Amazon.CloudDrive.Infrastructure.S3UpdateSettings(JObject.Parse("{\"Default\":{\"AutoUpdateAfterTimeInSeconds\":5400}}"), "US", App.Settings);
+
+            App.EventService.Publish(new UpdateAvailableEvent(settings, TimeSpan.FromSeconds(settings.AutoUpdateAfterTimeInSeconds)));
+
+            var title = string.Format(Strings.clouddrive_desktop_notification_update_title, 90);
+            Until(() => NSUserNotificationCenter.DefaultUserNotificationCenter.DeliveredNotifications.Any(n => n.Title == title));
+            Locator.Current.GetService<IDriveWindowService>().Close();
+        }
+
         /// <summary>Job 30: Enable on the Preferences Sync tab asks first, closes Preferences, deletes the sync database and restarts into sync.</summary>
         [Fact]
         public void EnablingSyncInPreferencesDeletesTheSyncDatabaseAndRestartsIntoSync()

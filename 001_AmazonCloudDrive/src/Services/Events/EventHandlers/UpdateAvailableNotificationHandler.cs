@@ -119,7 +119,7 @@ namespace Amazon.CloudDrive.Services.Events.EventHandlers
 			var isSync = e.Settings.NotifyUpdateForSync;
 			var toastUpdateAvailableNotificaton = new ToastUpdateAvailableNotification()
 			{
-				Title = isSync ? Strings.clouddrive_desktop_notification_syncupdate_title : string.Format(Strings.clouddrive_desktop_notification_update_title, e.AutoUpdateAfter.Minutes),
+				Title = isSync ? Strings.clouddrive_desktop_notification_syncupdate_title : string.Format(Strings.clouddrive_desktop_notification_update_title, (int)e.AutoUpdateAfter.TotalMinutes),
 				ActionButtonText = isSync ? Strings.clouddrive_desktop_notification_syncupdate_button : Strings.clouddrive_desktop_notification_update_button,
 				Message = isSync ? Strings.clouddrive_desktop_notification_syncupdate_message : Strings.clouddrive_desktop_notification_update_message,
 				Priority = ToastNotificationPriority.High
