@@ -39,7 +39,7 @@ namespace AppKit
             {
                 case "select" when arg != null:
                     Act($"select {arg}", () => Shown().SelectMany(Rows).FirstOrDefault(r => r.Texts.Any(t => Same(t, arg))) is var r && r.Hit != null
-                        ? ($"{r.Texts[0]} in \"{r.Hit.Window?.Title}\"", () => Press(r.Hit)) : default);
+                        ? ($"{r.Texts[0]} in {Title(r.Hit.Window)}", () => Press(r.Hit)) : default);
                     return true;
                 case "drop" when arg != null:
                     string path = Path.GetFullPath(arg);
@@ -50,7 +50,7 @@ namespace AppKit
                     }
 
                     Act($"drop {path}", () => Shown().OrderByDescending(w => w.IsKeyWindow).SelectMany(w => Views(w.ContentView)).FirstOrDefault(Takes) is NSView v
-                        ? ($"{path} on \"{v.Window?.Title}\"", () => Drop(v, path)) : default);
+                        ? ($"{path} on {Title(v.Window)}", () => Drop(v, path)) : default);
                     return true;
                 case "reopen":
                     Send(NSAppleEventDescriptor.AppleEventWithEventClass(AEEventClass.Core, AEEventID.ReopenApplication, null, 0, 0));

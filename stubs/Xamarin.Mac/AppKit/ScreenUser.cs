@@ -189,7 +189,7 @@ namespace AppKit
             NSWindow[] usable = Usable().ToArray(), shown = Shown().Where(w => w.Title != "" || names[w].Any()).ToArray();
             foreach (NSWindow w in shown)
             {
-                Console.WriteLine($"{(w is NSAlertPanel || Title(w) == "panel" ? "" : "window ")}{Title(w)}{(w.IsKeyWindow ? " (key)" : "")}" +
+                Console.WriteLine($"{(Title(w).StartsWith('"') ? "window " : "")}{Title(w)}{(w.IsKeyWindow ? " (key)" : "")}" +
                     (usable.Contains(w) ? ": " + string.Join(", ", names[w].Select(c => $"[{c.Name}]{(c.Item.On ? "*" : "")}")) : " (blocked)"));
                 if (!usable.Contains(w))
                 {
@@ -228,7 +228,10 @@ namespace AppKit
             }
         }
 
-        static string Title(NSWindow w) => w is NSAlertPanel a ? $"alert \"{a.Alert.MessageText}\"" : w is NSSavePanel && w.Title == "" ? "panel" : $"\"{w.Title}\"";
+        // A window by its title; one without a title by what it is (the menu-bar icon, a popover, a sheet, a panel).
+        static string Title(NSWindow w) => w is NSAlertPanel a ? $"alert \"{a.Alert.MessageText}\"" : w.Title != "" ? $"\"{w.Title}\""
+            : w is NSSavePanel ? "panel" : w is NSStatusBarWindow ? "status item" : w is NSPopoverWindow ? "popover"
+            : w.SheetParent != null ? $"sheet of {Title(w.SheetParent)}" : "\"\"";
 
         static IEnumerable<NSWindow> Shown() => NSApplication.SharedApplication.Windows.Where(w => w.IsVisible);
 
