@@ -233,7 +233,19 @@ namespace AppKit
         public virtual NSEventModifierMask KeyEquivalentModifierMask { get; set; }
         public virtual void SetButtonType(NSButtonType aType) => Cell.SetButtonType(aType);
 
-        internal override void OnClicked() => Cell.OnClicked();
+        // A radio button clicked on turns off the radio buttons beside it that send the same action: AppKit makes
+        // them one group.
+        internal override void OnClicked()
+        {
+            Cell.OnClicked();
+            if (Cell.ButtonType == NSButtonType.Radio && Action != null && Superview != null)
+            {
+                foreach (NSButton other in Superview.Subviews.OfType<NSButton>().Where(b => b != this && b.Cell.ButtonType == NSButtonType.Radio && Action.Equals(b.Action)))
+                {
+                    other.State = NSCellStateValue.Off;
+                }
+            }
+        }
 
         // A press: the button tracks the mouse until it is released over it, then clicks; the release is not
         // passed on (Tracked tells the one pressing), as in AppKit.
