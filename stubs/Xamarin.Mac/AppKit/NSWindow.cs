@@ -141,6 +141,7 @@ namespace AppKit
 
             NSViewController vc = ShownController;
             vc?.NotifyWillAppear();
+            IsMiniaturized = false;
             IsVisible = true;
             NSApplication.SharedApplication.WindowShown(this);
             vc?.NotifyDidAppear();
@@ -162,6 +163,21 @@ namespace AppKit
             IsVisible = false;
             NSApplication.SharedApplication.WindowHidden(this);
             vc?.NotifyDidDisappear();
+        }
+
+        // Minimize (the window's button, or performMiniaturize: from the Window menu): a window that may be minimized
+        // goes to the Dock, off screen, until it is ordered front again.
+        public virtual bool IsMiniaturized { get; private set; }
+
+        public virtual void PerformMiniaturize(NSObject sender) => Miniaturize(sender);
+
+        public virtual void Miniaturize(NSObject sender)
+        {
+            if (IsVisible && StyleMask.HasFlag(NSWindowStyle.Miniaturizable))
+            {
+                OrderOut(sender);
+                IsMiniaturized = true;
+            }
         }
 
         public virtual void MakeKeyWindow()
