@@ -133,6 +133,10 @@ namespace SolraBex.Tests
             var opened = NSWorkspace.SharedWorkspace.Opened.Count;
             Item(Strings.clouddrive_desktop_contextmenu_support_help).PerformClick();
             Until(() => NSWorkspace.SharedWorkspace.Opened.Count > opened);
+            Item(Strings.clouddrive_desktop_contextmenu_support_sendfeedback).PerformClick();
+            Until(() => NSWorkspace.SharedWorkspace.Opened.Count > opened + 1);
+            // The feedback form's link is absolute (here the old form's: the test customer has no region): it opens as it is.
+            Assert.Equal("/clouddrive/desktop/feedback", new Uri(NSWorkspace.SharedWorkspace.Opened.Last().Substring("open:".Length)).AbsolutePath);
             Item(Strings.clouddrive_desktop_contextmenu_support_about).PerformClick();
             Item(Strings.clouddrive_desktop_contextmenu_preferences).PerformClick();
             Item(Strings.clouddrive_desktop_contextmenu_releasenotes).PerformClick();
@@ -247,6 +251,23 @@ namespace SolraBex.Tests
             Assert.Equal(Strings.clouddrive_desktop_notification_mediaimport_button, toast.ActionButtonTitle);
             NSUserNotificationCenter.DefaultUserNotificationCenter.Activate(toast);
             Shown<DriveMainView>();
+            Locator.Current.GetService<IDriveWindowService>().Close();
+        }
+
+        /// <summary>Job 14: an update found by the timed check while the drive window is open is told as a toast, with the
+        /// minutes until it installs itself.</summary>
+        [Fact]
+        public void AnUpdateFoundWhileTheDriveWindowIsOpenIsToldWithTheMinutesUntilItInstalls()
+        {
+            using var events = Wire();
+            App.EventService.Publish(new ShowDriveWindowIntent());
+            Shown<DriveMainView>();
+            var settings = new Amazon.CloudDrive.Infrastructure.S3UpdateSettings(JObject.Parse("{\"Default\":{\"AutoUpdateAfterTimeInSeconds\":5400}}"), "US", App.Settings);
+
+            App.EventService.Publish(new UpdateAvailableEvent(settings, TimeSpan.FromSeconds(settings.AutoUpdateAfterTimeInSeconds)));
+
+            var title = string.Format(Strings.clouddrive_desktop_notification_update_title, 90);
+            Until(() => NSUserNotificationCenter.DefaultUserNotificationCenter.DeliveredNotifications.Any(n => n.Title == title));
             Locator.Current.GetService<IDriveWindowService>().Close();
         }
 
