@@ -303,7 +303,7 @@ namespace SolraBex.Tests
         }
         /// <summary>Job 28: a drive's volume mounted under /Volumes (here a folder bound there, which needs root) is
         /// posted by the workspace, diskutil tells it is external, and the scanner offers to back the new drive up.</summary>
-        [Fact]
+        [MountFact]
         public void AMountedExternalDriveIsOfferedForBackup()
         {
             _f.StartBackupWorkers();

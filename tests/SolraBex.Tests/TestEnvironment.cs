@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Runtime.CompilerServices;
 using Xunit;
@@ -10,6 +11,20 @@ using Xunit;
 
 namespace SolraBex.Tests
 {
+    /// <summary>
+    /// A test that mounts a volume as macOS does (mount --bind under /Volumes): skipped where the process may
+    /// not mount (CAP_SYS_ADMIN, bit 21 of the effective capabilities), rather than failing for the machine.
+    /// </summary>
+    public sealed class MountFactAttribute : FactAttribute
+    {
+        public MountFactAttribute()
+        {
+            var capabilities = File.ReadAllLines("/proc/self/status").FirstOrDefault(l => l.StartsWith("CapEff:"))?.Substring(7).Trim();
+            if (capabilities == null || (Convert.ToUInt64(capabilities, 16) & (1UL << 21)) == 0)
+                Skip = "this process may not mount a volume";
+        }
+    }
+
     /// <summary>
     /// Runs before any test: a fresh $HOME (Constants reads it once) and the native stand-in for the
     /// macOS libraries the app calls.
