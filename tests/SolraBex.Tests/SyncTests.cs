@@ -183,6 +183,7 @@ namespace SolraBex.Tests
             Assert.True(Poll(() => File.Exists(log) && File.ReadAllText(log).Contains(folder)));
         }
 
+        /// <summary>Job 35: sync turned off stays off when startup runs again (as turning it off reruns it) with the folder still there.</summary>
         [Fact]
         public void SyncIsTurnedOffWhenTheSyncFolderChanged()
         {
@@ -192,6 +193,8 @@ namespace SolraBex.Tests
                 App.EventService.Publish(new DisableSyncIntent(ToggleSyncSource.FromSyncFolderChangeEvent));
                 Assert.True(Poll(() => !Get<ICustomerSettings>().AppMode.HasFlag(AppMode.Sync)));
             }
+            Run(typeof(EnsureSyncFolderIsValidTask));
+            Assert.False(Get<ICustomerSettings>().AppMode.HasFlag(AppMode.Sync));
         }
 
         [Fact]

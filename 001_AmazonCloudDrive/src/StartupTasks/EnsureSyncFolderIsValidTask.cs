@@ -67,7 +67,7 @@ namespace Amazon.CloudDrive.StartupTasks
                 args.SyncFolderExistsAndIsValid = true;
                 
                 // if the app mode is unexpectedly Desktop, then set it to Sync
-                if (_customerSettings.AppMode == AppMode.Backup)
+                if (_customerSettings.AppMode == AppMode.None)
                 {
                     // Adds the Sync flag to the existing mode rather than replacing it.
                     _customerSettings.AppMode = _customerSettings.AppMode | AppMode.Sync;
