@@ -1,9 +1,10 @@
 // Stand-in for the Apple AppKit framework (Xamarin.Mac is not available on Linux): the workspace and
 // running applications. There is no desktop here: what would be opened is recorded (Opened), told to the
-// user at the screen and reported as done; the power notifications (sleep, wake, power off) reach their
-// observers when a run posts them with NSWorkspace.Post. Volumes: once the app observes mounts, the mount
-// points of this machine right under /Volumes, /media, /media/$USER, /run/media/$USER and /mnt are looked at
-// every 2 seconds, and each new or gone one is posted as mounted or unmounted, as macOS posts a volume's.
+// user at the screen and reported as done; a folder's custom icon is kept in its "Icon\r" file; the power
+// notifications (sleep, wake, power off) reach their observers when a run posts them with NSWorkspace.Post.
+// Volumes: once the app observes mounts, the mount points of this machine right under /Volumes, /media,
+// /media/$USER, /run/media/$USER and /mnt are looked at every 2 seconds, and each new or gone one is posted as
+// mounted or unmounted, as macOS posts a volume's.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -65,7 +66,28 @@ namespace AppKit
 
         public virtual NSImage IconForFile(string fullPath) => new NSImage { Name = fullPath };
         public virtual NSImage IconForFileType(string fileType) => new NSImage { Name = fileType };
-        public virtual bool SetIconforFile(NSImage image, string fullPath, NSWorkspaceIconCreationOptions options) => false;
+
+        // A folder's custom icon (the app sets the sync folder's) is kept, as macOS keeps it, in the file "Icon\r" inside
+        // the folder, here holding the image's name; no image takes the custom icon away.
+        public virtual bool SetIconforFile(NSImage image, string fullPath, NSWorkspaceIconCreationOptions options)
+        {
+            if (!Directory.Exists(fullPath))
+            {
+                return false;
+            }
+
+            string icon = Path.Combine(fullPath, "Icon\r");
+            if (image == null)
+            {
+                File.Delete(icon);
+            }
+            else
+            {
+                File.WriteAllText(icon, image.Name ?? "");
+            }
+
+            return true;
+        }
 
         // Posts a workspace notification as the system would, on the main thread (for a mount, with the volume's path).
         public static void Post(NSString name, string volumePath = null)
