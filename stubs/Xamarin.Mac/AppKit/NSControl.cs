@@ -248,14 +248,12 @@ namespace AppKit
         }
 
         // A press: the button tracks the mouse until it is released over it, then clicks; the release is not
-        // passed on (Tracked tells the one pressing), as in AppKit.
+        // passed on (the event tells the one pressing), as in AppKit.
         public override void MouseDown(NSEvent theEvent)
         {
-            Tracked = true;
+            theEvent.Tracked = true;
             PerformClick(this);
         }
-
-        internal bool Tracked { get; set; }
     }
 
     public class NSTextField : NSControl

@@ -432,7 +432,7 @@ namespace AppKit
         public virtual nfloat ScrollingDeltaY { get; set; }
 
         // Where a click landed (the view under the mouse), and whether a view took the mouse until its release
-        // (then no view gets the mouse-up), as a table view does.
+        // (then no view gets the mouse-up), as a button or a table view does.
         internal NSView Hit { get; set; }
         internal bool Tracked { get; set; }
     }

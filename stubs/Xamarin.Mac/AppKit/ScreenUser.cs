@@ -281,9 +281,9 @@ namespace AppKit
                 ((NSResponder)a.Owner).MouseEntered(new NSEvent { Type = NSEventType.MouseEntered, TrackingArea = a });
             }
 
-            b.Tracked = false;
-            b.MouseDown(new NSEvent { Type = NSEventType.LeftMouseDown });
-            if (!b.Tracked)
+            var down = new NSEvent { Type = NSEventType.LeftMouseDown };
+            b.MouseDown(down);
+            if (!down.Tracked)
             {
                 b.MouseUp(new NSEvent { Type = NSEventType.LeftMouseUp });
             }
