@@ -163,8 +163,8 @@ namespace AppKit
         static void Post(NSString name, string volume)
         {
             ScreenUser.Tell($"{(name == NSWorkspace.DidMountNotification ? "volume mounted" : "volume unmounted")}: {volume}");
-            MainLoop.Post(() => NSWorkspace.SharedWorkspace.NotificationCenter.PostNotificationName(name, NSWorkspace.SharedWorkspace,
-                new NSDictionary(NSWorkspaceMountEventArgs.VolumeUrlKey, NSUrl.FromFilename(volume))));
+            // Queued, not waited for: the look holds its lock, and the main thread may be waiting for it.
+            MainLoop.Post(() => NSWorkspace.Post(name, volume));
         }
 
         static IEnumerable<string> Mounted()
