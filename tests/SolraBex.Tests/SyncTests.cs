@@ -143,7 +143,7 @@ namespace SolraBex.Tests
             var onboarding = System.Threading.Tasks.Task.Run(() => Run(typeof(WorkflowManagerTask<OnboardingWorkflowManager>)));
 
             NSButton start = null;
-            Assert.True(Poll(() => (start = NSApplication.SharedApplication.Windows.Where(w => w.IsVisible && w.ContentView != null).SelectMany(w => Views(w.ContentView))
+            Assert.True(Poll(() => (start = NSApplication.SharedApplication.Windows.Where(w => w.IsVisible && w.ContentView != null).SelectMany(w => UiTests.Views(w.ContentView))
                 .OfType<NSButton>().FirstOrDefault(b => b.Title == Strings.clouddrive_desktop_onboarding_startsync)) != null), "Start sync");
             // The folder the user picks under "Other…".
             Get<OnboardingViewModel>().SyncPage.ChosenFolderPath = parent;
@@ -242,8 +242,6 @@ namespace SolraBex.Tests
                 Assert.Empty(errors);
             });
         }
-
-        static IEnumerable<NSView> Views(NSView view) => new[] { view }.Concat(view.Subviews.SelectMany(Views));
 
         static IDisposable Handling<T>() where T : ICloudDriveEventHandler
         {

@@ -347,7 +347,7 @@ namespace SolraBex.Tests
             NSApplication.SharedApplication.InvokeOnMainThread(() => tabs.Select(tabs.Items.OfType<SyncPreferencesTabView>().Single()));
         }
 
-        static System.Collections.Generic.IEnumerable<NSView> Views(NSView view) =>
+        internal static System.Collections.Generic.IEnumerable<NSView> Views(NSView view) =>
             new[] { view }.Concat(view.Subviews.SelectMany(Views));
 
         // A relaunch would replace the test host: the app's IAppRestart records the arguments instead.
