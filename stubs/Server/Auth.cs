@@ -34,16 +34,27 @@ namespace StandIn.Server
             app.MapPost("/auth/cookies", async c =>
             {
                 var b = await Body(c);
-                await Send(c, Locked(() => RefreshOf(b, c) == null ? Invalid() : Ok(new JObject
+                await Send(c, Locked(() =>
                 {
-                    ["response"] = new JObject
+                    var refresh = RefreshOf(b, c);
+                    if (refresh == null)
                     {
-                        ["tokens"] = new JObject
-                        {
-                            ["cookies"] = new JArray(new JObject { ["Name"] = "session-token", ["Value"] = Rand(24), ["Domain"] = "127.0.0.1", ["Path"] = "/" })
-                        }
+                        return Invalid();
                     }
-                })));
+                    var session = Rand(24);
+                    T.cookies[session] = refresh;
+                    MarkDirty();
+                    return Ok(new JObject
+                    {
+                        ["response"] = new JObject
+                        {
+                            ["tokens"] = new JObject
+                            {
+                                ["cookies"] = new JArray(new JObject { ["Name"] = "session-token", ["Value"] = session, ["Domain"] = "127.0.0.1", ["Path"] = "/" })
+                            }
+                        }
+                    });
+                }));
             });
             app.MapPost("/auth/deregister", async c =>
             {
@@ -59,6 +70,10 @@ namespace StandIn.Server
                     foreach (var a in T.access.Where(a => (string)a.Value["refresh"] == refresh).Select(a => a.Key).ToList())
                     {
                         T.access.Remove(a);
+                    }
+                    foreach (var k in T.cookies.Where(k => k.Value == refresh).Select(k => k.Key).ToList())
+                    {
+                        T.cookies.Remove(k);
                     }
                     MarkDirty();
                     return Ok(new JObject());
@@ -80,6 +95,15 @@ namespace StandIn.Server
             lock (Lock)
             {
                 return AccessToken(c) is string a && T.access.TryGetValue(a, out var at) && T.refresh.TryGetValue((string)at["refresh"], out var r) ? r : null;
+            }
+        }
+
+        // A web view's request signed in by the session cookie /auth/cookies gave, while the sign-in it came from stands.
+        public static bool CookieValid(HttpContext c)
+        {
+            lock (Lock)
+            {
+                return c.Request.Cookies["session-token"] is string v && T.cookies.TryGetValue(v, out var refresh) && T.refresh.ContainsKey(refresh);
             }
         }
 

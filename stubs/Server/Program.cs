@@ -53,7 +53,7 @@ namespace StandIn.Server
                 c.Response.Headers["x-amzn-RequestId"] = Guid.NewGuid().ToString();
                 var p = c.Request.Path;
                 if ((p.StartsWithSegments("/drive") || p.StartsWithSegments("/v2/upload") || p.StartsWithSegments("/photoapp") || p.StartsWithSegments("/thumb"))
-                    && !Auth.Valid(Auth.AccessToken(c)))
+                    && !Auth.Valid(Auth.AccessToken(c)) && !(p.StartsWithSegments("/thumb") && Auth.CookieValid(c)))
                 {
                     await Http.Send(c, Http.Fail(401, "AuthenticationError", "unknown or expired access token"));
                 }

@@ -75,6 +75,8 @@ namespace StandIn.Server
     public class Tokens
     {
         public Dictionary<string, JObject> codes = new Dictionary<string, JObject>(), access = new Dictionary<string, JObject>(), refresh = new Dictionary<string, JObject>();
+        // Website session cookie value → the refresh token it was given for.
+        public Dictionary<string, string> cookies = new Dictionary<string, string>();
     }
 
     // Content sent by a client, saved to a temporary file with its md5.
