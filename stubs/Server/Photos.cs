@@ -1,5 +1,5 @@
 // Stand-in server for the cloud drive, sign-in and other outside hosts: the photos calls of the
-// Home tab (search, aggregation, account state, this day, stories, collage) computed from stored nodes.
+// Home tab (search, aggregation, account state, this day, stories, collage) computed from stored nodes and stories.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -25,7 +25,7 @@ namespace StandIn.Server
             app.MapGet(M + "search/aggregation", c => Send(c, Locked(() =>
             {
                 var category = Q(c, "category");
-                var groups = category == "time" ? Group(Media(), Q(c, "groupBy")) : new List<IGrouping<string, Node>>();
+                var groups = Group(Media(), category, Q(c, "groupBy"));
                 return Ok(new
                 {
                     category, aggregations = groups.Take(QInt(c, "limit") ?? int.MaxValue).Select(g => new { count = g.Count(), value = g.Key, nodeId = g.First().id })
@@ -57,7 +57,16 @@ namespace StandIn.Server
                 collection["nodes"] = new JArray(page.Select(PhotoNode));
                 return Ok(new { collection, count = page.Count, maxResults = limit, offset });
             })));
-            app.MapGet(A + "stories", c => Send(c, Ok(new { stories = new object[0], totalCount = 0 })));
+            app.MapGet(A + "stories", c => Send(c, Locked(() =>
+            {
+                var stories = S.stories.Select(s => (s, photos: s.nodes.Select(Live).Where(n => n != null && IsMedia(n)).ToList())).Where(x => x.photos.Count > 0)
+                    .Select(x => new
+                    {
+                        x.s.id, ownerId = S.customer.user_id, coverPhoto = x.photos[0].id, x.s.name, x.s.subtitle, endDate = x.photos.Max(Taken),
+                        activationDate = x.s.activationDate ?? x.photos.Max(Taken).ToString("o")
+                    }).ToList();
+                return Ok(new { stories, totalCount = stories.Count });
+            })));
             app.MapPost(A + "collage/narratives", async c =>
             {
                 var b = await Body(c);
@@ -77,10 +86,14 @@ namespace StandIn.Server
         static DateTime Taken(Node n) =>
             DateTime.TryParse(n.contentProperties?.contentDate ?? n.createdDate, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out var d) ? d : DateTime.MinValue;
 
-        static List<IGrouping<string, Node>> Group(IEnumerable<Node> nodes, string by)
+        // Groups by when a photo was taken (newest first), or, with recognition on, by its recognised location or things (largest first).
+        static List<IGrouping<string, Node>> Group(IEnumerable<Node> nodes, string category, string by)
         {
             var format = by == "day" ? "yyyy-MM-dd" : by == "month" ? "yyyy-MM" : "yyyy";
-            return nodes.OrderByDescending(Taken).GroupBy(n => Taken(n).ToString(format, CultureInfo.InvariantCulture)).ToList();
+            IEnumerable<string> Keys(Node n) => category == "time" ? new[] { Taken(n).ToString(format, CultureInfo.InvariantCulture) }
+                : !S.customer.recognitionEnabled ? new string[0] : category == "location" ? new[] { n.location } : category == "things" ? n.things : null;
+            return nodes.OrderByDescending(Taken).SelectMany(n => (Keys(n) ?? new string[0]).Where(k => k != null).Select(k => (k, n))).GroupBy(x => x.k, x => x.n)
+                .OrderByDescending(g => category == "time" ? 0 : g.Count()).ToList();
         }
 
         // Photos and videos taken on this month/day in earlier years, one group per year, newest first.
@@ -130,13 +143,12 @@ namespace StandIn.Server
                 var start = Math.Max(0, QInt(c, "startToken") ?? 0);
                 var limit = Math.Clamp(QInt(c, "limit") ?? 200, 1, 200);
                 var matched = new HashSet<string>(items.Select(j => (string)j["id"]));
-                var time = Group(files.Where(n => matched.Contains(n.id) && IsMedia(n)), Q(c, "groupByForTime"))
+                object Aggregate(string category) => Group(files.Where(n => matched.Contains(n.id) && IsMedia(n)), category, Q(c, "groupByForTime"))
                     .Select(g => new { count = g.Count(), match = g.Key });
-                var empty = new object[0];
                 return Ok(new
                 {
                     data = items.Skip(start).Take(limit), count = items.Count, nextToken = start + limit < items.Count ? (start + limit).ToString() : null,
-                    aggregations = new { things = empty, location = empty, time, favorite = empty }
+                    aggregations = new { things = Aggregate("things"), location = Aggregate("location"), time = Aggregate("time"), favorite = new object[0] }
                 });
             }));
         }

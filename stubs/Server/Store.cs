@@ -30,6 +30,9 @@ namespace StandIn.Server
         public JObject clientProperties;
         public ContentProps contentProperties;
         public Dictionary<string, Dictionary<string, string>> properties;
+        // What the service's recognition found in a photo (set in state.json): the place it was taken, the things in it.
+        public string location;
+        public List<string> things;
     }
 
     public class NodeSettings
@@ -52,6 +55,15 @@ namespace StandIn.Server
         public List<string> plans = new List<string>();
         public JArray benefits = new JArray();
         public Dictionary<string, string> features = new Dictionary<string, string> { ["this_day"] = "enabled", ["stories"] = "enabled" };
+        // The account's setting for recognising places and things in its photos (set in state.json).
+        public bool recognitionEnabled;
+    }
+
+    // A story the service made of the customer's photos (set in state.json): its title, subtitle and photos, the first its cover.
+    public class Story
+    {
+        public string id, name, subtitle, activationDate;
+        public List<string> nodes = new List<string>();
     }
 
     public class Upload
@@ -70,6 +82,7 @@ namespace StandIn.Server
         public Dictionary<string, long> nodeSeq = new Dictionary<string, long>();
         public Dictionary<string, string> localIds = new Dictionary<string, string>(), trashedWith = new Dictionary<string, string>(), sources = new Dictionary<string, string>();
         public Dictionary<string, Upload> uploads = new Dictionary<string, Upload>();
+        public List<Story> stories = new List<Story>();
     }
 
     public class Tokens
@@ -111,6 +124,7 @@ namespace StandIn.Server
             T = Read<Tokens>("tokens.json") ?? new Tokens();
             S.secret ??= Rand(32);
             S.customer.user_id ??= "C" + Convert.ToHexString(RandomNumberGenerator.GetBytes(7));
+            S.stories.ForEach(s => s.id ??= NewId());
             Save();
         }
 
