@@ -70,6 +70,7 @@ echo "$SETTINGS" > "$DATA/files/config/all.config"
 echo "stand-in server: $URL (data: $DATA, log: $LOG)"
 echo "home: $HOME_DIR"
 echo "logs: $HOME_DIR/Library/Logs/SolraBex"
+export WEBKIT_SITES="*=$URL"  # the web views fetch every web site's pages (the upgrade page) from the server
 export PATH="$PWD/stubs/FileBrowser:$PATH"  # the file browser stand-in (xdg-open)
 export PATH="$PWD/stubs/DiskUtil:$PATH"  # the diskutil stand-in
 

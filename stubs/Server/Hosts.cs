@@ -1,5 +1,6 @@
-// Stand-in server for the cloud drive, sign-in and other outside hosts: settings/kill/update files,
-// reachability probe, log and metric uploads, push registration and a small MQTT 3.1.1-over-WebSocket broker.
+// Stand-in server for the cloud drive, sign-in and other outside hosts: settings/kill/update files, the web
+// site's upgrade page, reachability probe, log and metric uploads, push registration and a small MQTT
+// 3.1.1-over-WebSocket broker.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -26,6 +27,7 @@ namespace StandIn.Server
             {
                 app.MapGet(root + "/{**path}", ServeFile);
             }
+            app.MapGet("/photos/webview/upgrade", Upgrade);
             app.MapMethods("/is_the_internet_accessible", new[] { "GET", "HEAD" }, c => c.Response.WriteAsync("ok"));
             app.MapPost("/DeviceEventProxy/DETLogServlet", c => Keep(c, "det"));
             app.MapPost("/metricsBatch", c => Keep(c, "metrics"));
@@ -50,8 +52,22 @@ namespace StandIn.Server
                 c.Response.StatusCode = 404;
                 return Task.CompletedTask;
             }
-            var type = path.EndsWith(".zip") ? "application/zip" : "application/json";
+            var type = path.EndsWith(".zip") ? "application/zip" : path.EndsWith(".html") ? "text/html" : "application/json";
             return TypedResults.PhysicalFile(path, type).ExecuteAsync(c);
+        }
+
+        // The web site's upgrade page: the account's storage and plans, and an offer no payment can be made for here.
+        static Task Upgrade(HttpContext c)
+        {
+            string page;
+            lock (Store.Lock)
+            {
+                page = "<!DOCTYPE html>\n<html><head><title>Upgrade your storage</title></head><body>\n<h1>Upgrade your storage</h1>\n" +
+                    $"<p>{UsedBytes() / 1073741824.0:0.##} GB of {S.customer.quota / 1073741824.0:0.##} GB used; plans: {(S.customer.plans.Count > 0 ? string.Join(", ", S.customer.plans) : "none")}.</p>\n" +
+                    "<p>100 GB for 1.99 a month. Payment can't be taken here: the offer stays unpaid.</p>\n<p><a href=\"/photos/webview/quit\">Not now</a></p>\n</body></html>\n";
+            }
+            c.Response.ContentType = "text/html; charset=utf-8";
+            return c.Response.WriteAsync(page);
         }
 
         // Each uploaded body goes to DATA/uploads/<stamp>-<kind>.body with a .json sidecar of method, URL and headers.
