@@ -3,8 +3,8 @@
 //   select <text>            waits (up to a minute) for a row of a table or outline, or an item of a collection
 //                            view, showing that text (any case) in a shown window, and clicks it; the pointer
 //                            stays on it (what shows on hover, as a This Day card's years, can then be clicked)
-//   drop <path>              drags that file or folder onto the key (else first) window's view registered for
-//                            file names and drops it on the innermost such view it then shows
+//   drop <path>              drags that file or folder (~ is the home) onto the key (else first) window's view
+//                            registered for file names and drops it on the innermost such view it then shows
 //   reopen                   the reopen Apple event (the Dock icon clicked, the running app launched again)
 //   open <url>               the get-URL Apple event for that URL (a link with one of the app's schemes)
 //   sleep | wake | poweroff  the workspace's will-sleep, did-wake and will-power-off notifications
@@ -44,7 +44,7 @@ namespace AppKit
                         ? ($"{r.Texts[0]} in {Title(r.Hit.Window)}", () => Press(r.Hit)) : default);
                     return true;
                 case "drop" when arg != null:
-                    string path = Path.GetFullPath(arg);
+                    string path = Path.GetFullPath(arg.StartsWith("~") ? System.Environment.GetEnvironmentVariable("HOME") + arg.Substring(1) : arg);
                     if (!File.Exists(path) && !Directory.Exists(path))
                     {
                         Console.WriteLine($"drop: {path} does not exist");
