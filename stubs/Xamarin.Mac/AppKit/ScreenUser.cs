@@ -129,7 +129,7 @@ namespace AppKit
                             ? ($"{c.Name} in {Title(c.Item.Window)}", c.Item.Click) : default);
                         break;
                     case "choose" when arg != null:
-                        Act($"choose {arg}", () => Choice(arg));
+                        Act($"choose {arg}", () => Choice(arg), tracked != null ? 0 : 60);
                         break;
                     case "tab" when arg != null:
                         Act($"tab {arg}", () => Usable().SelectMany(w => Views(w.ContentView)).OfType<NSTabView>().Where(Tabbed)
@@ -161,26 +161,33 @@ namespace AppKit
             reading = false;
         }
 
-        // Looks on the main loop until the target shows (up to a minute), then acts there as the user would.
-        static void Act(string what, Func<(string Name, Action Do)> find)
+        // Looks on the main loop until the target shows (up to the given seconds), then acts on it there, in the same
+        // step, as the user would (a modal run it starts goes on while input is read).
+        static void Act(string what, Func<(string Name, Action Do)> find, int seconds = 60)
         {
-            DateTime end = DateTime.UtcNow.AddSeconds(60);
+            DateTime end = DateTime.UtcNow.AddSeconds(seconds);
             do
             {
-                string found = null;
-                MainLoop.Invoke(() => found = find().Name);
-                if (found != null)
+                bool found = false;
+                MainLoop.Post(() =>
                 {
-                    Console.WriteLine($"{what.Split(' ')[0]}: {found}");
-                    MainLoop.Post(() => find().Do?.Invoke());
-                    MainLoop.Invoke(() => { });
+                    (string name, Action act) = find();
+                    if (found = name != null)
+                    {
+                        Console.WriteLine($"{what.Split(' ')[0]}: {name}");
+                        act?.Invoke();
+                    }
+                });
+                MainLoop.Invoke(() => { });
+                if (found)
+                {
                     return;
                 }
 
                 Thread.Sleep(250);
             }
             while (DateTime.UtcNow < end);
-            Console.WriteLine($"{what.Trim()}: none showed");
+            Console.WriteLine($"{what.Trim()}: {(seconds > 0 ? "none showed" : "not there")}");
         }
 
         static void List()
