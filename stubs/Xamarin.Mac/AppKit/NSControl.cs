@@ -356,6 +356,14 @@ namespace AppKit
         public virtual nint SelectedSegment { get; set; } = -1;
         public virtual NSSegmentSwitchTracking TrackingMode { get; set; }
         public virtual void SetLabel(string label, nint segment) => labels[segment] = label;
+        public virtual string GetLabel(nint segment) => labels.GetValueOrDefault(segment);
+
+        // A user's click on a segment: it becomes the selected one and the action is sent.
+        internal void ClickSegment(nint segment)
+        {
+            SelectedSegment = segment;
+            SendActionNow();
+        }
     }
 
     // The selection is one of the menu's items (the first one until another is selected), as in AppKit.

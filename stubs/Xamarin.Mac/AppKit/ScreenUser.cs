@@ -1,8 +1,8 @@
 // Stand-in for the user at the Mac's screen (Xamarin.Mac is not available on Linux and nothing is drawn here):
 // while NSApplication.Main runs, each line on standard input is what the user does with the app's windows.
-//   windows                 each shown window's title and the names of its visible, enabled buttons; under it its
-//                           tab view's tabs (* = selected) and its editable fields and sliders with their values;
-//                           then the open menu's items and the menu bar's menus
+//   windows                 each shown window's title and the names of its visible, enabled buttons and segments
+//                           (* = ticked, selected); under it its tab view's tabs (* = selected) and its editable
+//                           fields and sliders with their values; then the open menu's items and the menu bar's menus
 //   click <name>            waits (up to a minute) for a visible, enabled button with that name (any case) in a
 //                           shown window and clicks it with the mouse on the main loop (a button that opens a menu
 //                           on mouse-down opens it); a button without a title goes by its tooltip, else by the label
@@ -262,7 +262,8 @@ namespace AppKit
 
         static bool Is(string name, string arg) => Same(name, arg) || Same(name, arg + " #1");
 
-        // What can be clicked: buttons, and the cells of button matrices (radio groups); On: a ticked checkbox or radio.
+        // What can be clicked: buttons, the cells of button matrices (radio groups) and the segments of segmented
+        // controls; On: a ticked checkbox or radio, the selected segment.
         static IEnumerable<(string Name, (NSWindow Window, bool On, Action Click) Item)> Clickables() => Numbered(Usable().SelectMany(w =>
             Views(w.ContentView).SelectMany(v =>
                 v is NSButton b && b.Enabled && !string.IsNullOrEmpty(Name(b)) ? new[] { (Name(b), (w, b.Cell.Toggles && b.State == NSCellStateValue.On, (Action)(() => Press(b)))) }
@@ -291,6 +292,8 @@ namespace AppKit
             var down = new NSEvent { Type = NSEventType.LeftMouseDown };
             b.MouseDown(down);
             if (!down.Tracked)
+                : v is NSSegmentedControl s && s.Enabled ? Enumerable.Range(0, (int)s.SegmentCount).Where(i => !string.IsNullOrEmpty(s.GetLabel(i)))
+                    .Select(i => (s.GetLabel(i), (w, s.SelectedSegment == i, (Action)(() => s.ClickSegment(i)))))
             {
                 b.MouseUp(new NSEvent { Type = NSEventType.LeftMouseUp });
             }
