@@ -1,5 +1,6 @@
 // Stand-in for the Apple AppKit framework (Xamarin.Mac is not available on Linux): menus, the menu-bar
-// status item and popovers. Opening, choosing and closing call the delegates as AppKit does; nothing is shown.
+// status item and popovers (a transient one closes on a click outside it). Opening, choosing and closing call the
+// delegates as AppKit does; nothing is shown.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -208,6 +209,7 @@ namespace AppKit
     [Register("_NSPopoverWindow")]
     internal class NSPopoverWindow : NSWindow
     {
+        internal NSPopover Popover { get; set; }
     }
 
     public class NSPopover : NSResponder
@@ -233,7 +235,7 @@ namespace AppKit
 
             Notify("popoverWillShow:");
             NSView content = ContentViewController.View;
-            window = new NSPopoverWindow { ContentView = content };
+            window = new NSPopoverWindow { ContentView = content, Popover = this };
             positioningView?.Window?.AddChildWindow(window, NSWindowOrderingMode.Above);
             window.OrderFront(this);
             Notify("popoverDidShow:");
@@ -270,6 +272,18 @@ namespace AppKit
             w.ParentWindow?.RemoveChildWindow(w);
             w.Close();
             Notify("popoverDidClose:");
+        }
+
+        // A click in another window (the status item's included) closes each shown transient popover, as AppKit does.
+        internal static void ClickedIn(NSWindow clicked)
+        {
+            foreach (NSPopoverWindow w in NSApplication.SharedApplication.Windows.OfType<NSPopoverWindow>().Where(w => w != clicked).ToArray())
+            {
+                if (w.Popover.Behavior == NSPopoverBehavior.Transient)
+                {
+                    w.Popover.PerformClose(null);
+                }
+            }
         }
 
         void Notify(string selector)

@@ -41,7 +41,7 @@ namespace AppKit
             {
                 case "select" when arg != null:
                     Act($"select {arg}", () => Shown().SelectMany(Rows).FirstOrDefault(r => r.Texts.Any(t => Same(t, arg))) is var r && r.Hit != null
-                        ? ($"{r.Texts[0]} in {Title(r.Hit.Window)}", () => Press(r.Hit)) : default);
+                        ? ($"{r.Texts[0]} in {Title(r.Hit.Window)}", In(r.Hit.Window, () => Press(r.Hit))) : default);
                     return true;
                 case "drop" when arg != null:
                     string path = Path.GetFullPath(arg.StartsWith("~") ? System.Environment.GetEnvironmentVariable("HOME") + arg.Substring(1) : arg);

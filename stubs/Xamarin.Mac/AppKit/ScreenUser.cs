@@ -7,14 +7,17 @@
 //                           shown window and clicks it with the mouse on the main loop (a button that opens a menu
 //                           on mouse-down opens it); a button without a title goes by its tooltip, else by the label
 //                           beside it (a checkbox by its folder's name), else by its image's name; a radio cell of a
-//                           matrix by its title; buttons of one name are told apart as "<name> #2", "#3"... in order
-//   choose <title>          the item with that title of the open menu; with no menu open, of the menu bar's menus
+//                           matrix by its title; a segment of a segmented control by its label; buttons of one name
+//                           are told apart as "<name> #2", "#3"... in order; a click (as select, tab, type) outside a
+//                           shown transient popover closes it first
+//   choose <title>          the item with that title of the open menu as it is then, else "not there" at once; with no
+//                           menu open, of the menu bar's menus
 //   choose <path>           while an open panel shows: selects that file or folder and clicks Open
 //   tab <label>             selects that tab of a shown tab view
 //   type <label> = <text>   types the text into the editable field with that label (the text before it) or
 //                           placeholder and leaves it with Tab; a slider with that label moves to the value
 //   close [<window title>]  the close button of that window; without a title the open menu is dismissed, else the
-//                           key window is closed
+//                           key window is closed (a popover as Esc closes it: its performClose:)
 // Rows, dropped files, system events and what shows outside windows: see ScreenUser.Outside.cs.
 // Told as they show: "window: <title>"; "menu: <items>" as a menu opens; "alert: <message> / <text>: <buttons>" as
 // an alert runs; "panel: ..." as an open panel runs. An open menu, alert or panel waits for the user while input is
@@ -126,7 +129,7 @@ namespace AppKit
                         break;
                     case "click" when arg != null:
                         Act($"click {arg}", () => Clickables().FirstOrDefault(c => Is(c.Name, arg)) is var c && c.Name != null
-                            ? ($"{c.Name} in {Title(c.Item.Window)}", c.Item.Click) : default);
+                            ? ($"{c.Name} in {Title(c.Item.Window)}", In(c.Item.Window, c.Item.Click)) : default);
                         break;
                     case "choose" when arg != null:
                         Act($"choose {arg}", () => Choice(arg), tracked != null ? 0 : 60);
@@ -134,17 +137,17 @@ namespace AppKit
                     case "tab" when arg != null:
                         Act($"tab {arg}", () => Usable().SelectMany(w => Views(w.ContentView)).OfType<NSTabView>().Where(Tabbed)
                             .SelectMany(t => t.Items.Select(i => (View: t, Item: i))).FirstOrDefault(t => Same(t.Item.Label, arg)) is var t && t.View != null
-                            ? ($"{t.Item.Label} in {Title(t.View.Window)}", () => t.View.Select(t.Item)) : default);
+                            ? ($"{t.Item.Label} in {Title(t.View.Window)}", In(t.View.Window, () => t.View.Select(t.Item))) : default);
                         break;
                     case "type" when arg?.Contains('=') == true:
                         string label = arg.Substring(0, arg.IndexOf('=')).Trim(), text = arg.Substring(arg.IndexOf('=') + 1).Trim();
                         Act($"type {label}", () => Fields().FirstOrDefault(f => Is(f.Name, label)) is var f && f.Name != null
-                            ? ($"{f.Name} in {Title(f.Item.Window)}", () => Type(f.Item, text)) : default);
+                            ? ($"{f.Name} in {Title(f.Item.Window)}", In(f.Item.Window, () => Type(f.Item, text))) : default);
                         break;
                     case "close":
                         Act($"close {arg}", () => arg == null && tracked != null ? ("the menu", () => tracked = null)
                             : (arg == null ? NSApplication.SharedApplication.KeyWindow : Usable().FirstOrDefault(w => Same(w.Title, arg))) is NSWindow w
-                            ? (Title(w), () => w.PerformClose(null)) : default);
+                            ? (Title(w), () => Close(w)) : default);
                         break;
                     case null:
                         break;
@@ -189,6 +192,26 @@ namespace AppKit
             while (DateTime.UtcNow < end);
             Console.WriteLine($"{what.Trim()}: {(seconds > 0 ? "none showed" : "not there")}");
         }
+
+        // A window's close button; a popover (which has none) the user closes with Esc, its performClose:.
+        static void Close(NSWindow w)
+        {
+            if (w is NSPopoverWindow p)
+            {
+                p.Popover.PerformClose(null);
+            }
+            else
+            {
+                w.PerformClose(null);
+            }
+        }
+
+        // A mouse-down in the window: first a transient popover outside it closes.
+        static Action In(NSWindow w, Action click) => () =>
+        {
+            NSPopover.ClickedIn(w);
+            click();
+        };
 
         static void List()
         {
@@ -269,6 +292,8 @@ namespace AppKit
                 v is NSButton b && b.Enabled && !string.IsNullOrEmpty(Name(b)) ? new[] { (Name(b), (w, b.Cell.Toggles && b.State == NSCellStateValue.On, (Action)(() => Press(b)))) }
                 : v is NSMatrix m && m.Enabled ? m.Cells.OfType<NSButtonCell>().Where(c => c.Enabled && c.Title != "")
                     .Select(c => (c.Title, (w, c.State == NSCellStateValue.On, (Action)(() => c.PerformClick(m)))))
+                : v is NSSegmentedControl s && s.Enabled ? Enumerable.Range(0, (int)s.SegmentCount).Where(i => !string.IsNullOrEmpty(s.GetLabel(i)))
+                    .Select(i => (s.GetLabel(i), (w, s.SelectedSegment == i, (Action)(() => s.ClickSegment(i)))))
                 : Enumerable.Empty<(string, (NSWindow, bool, Action))>())));
 
         static IEnumerable<NSView> Views(NSView v) =>
@@ -292,8 +317,6 @@ namespace AppKit
             var down = new NSEvent { Type = NSEventType.LeftMouseDown };
             b.MouseDown(down);
             if (!down.Tracked)
-                : v is NSSegmentedControl s && s.Enabled ? Enumerable.Range(0, (int)s.SegmentCount).Where(i => !string.IsNullOrEmpty(s.GetLabel(i)))
-                    .Select(i => (s.GetLabel(i), (w, s.SelectedSegment == i, (Action)(() => s.ClickSegment(i)))))
             {
                 b.MouseUp(new NSEvent { Type = NSEventType.LeftMouseUp });
             }
