@@ -19,11 +19,15 @@ namespace Amazon.CloudDrive
         protected void RaisePropertyChanged([CallerMemberName] string propertyName = null)
         {
             IReactiveObjectExtensions.RaisePropertyChanged(this, propertyName);
+            // ReactiveUI raises the event itself only for an object subscribed to its own changes, as
+            // ReactiveObject is; its handlers are called here.
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
         protected void RaisePropertyChanging([CallerMemberName] string propertyName = null)
         {
             IReactiveObjectExtensions.RaisePropertyChanging(this, propertyName);
+            PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
         }
 
         protected TRet RaiseAndSetIfChanged<TRet>(ref TRet backingField, TRet newValue, [CallerMemberName] string propertyName = null)

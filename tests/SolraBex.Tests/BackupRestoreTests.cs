@@ -356,10 +356,16 @@ namespace SolraBex.Tests
             var schedules = _f.C.Resolve<ISchedulesManager>();
             var paused = SavedSchedule(TempFolder());
             var other = SavedSchedule(TempFolder());
+            // The Backup tab's rows, as the drive window shows them: a running backup offers Pause and Scan now.
+            using var rows = _f.C.Resolve<Amazon.CloudDrive.UI.DriveWindow.DesktopBackup.BackupItemsViewModel>();
+            Amazon.CloudDrive.UI.DriveWindow.DesktopBackup.ScheduledBackupItem Row(ScheduleRecord r) => rows.ScheduledBackupItems.ToArray().SingleOrDefault(i => i.ScheduleId == r.ScheduleId);
+            WaitFor(() => Row(paused)?.StatusViewModel.PauseButtonVisible == true && Row(paused).StatusViewModel.ScanAndUploadNowItemEnabled, "the running row's Pause and Scan now");
 
-            _f.Handler<Amazon.CloudDrive.UI.IntentHandlers.PauseBackupItemIntentHandler>().OnNext(new Amazon.CloudDrive.UI.Intents.PauseBackupItemIntent(Item(paused))).Wait();
+            _f.Handler<Amazon.CloudDrive.UI.IntentHandlers.PauseBackupItemIntentHandler>().OnNext(new Amazon.CloudDrive.UI.Intents.PauseBackupItemIntent(Row(paused))).Wait();
             Assert.True(schedules.GetScheduleRecordById(paused.ScheduleId).IsPaused);
             Assert.False(schedules.GetScheduleRecordById(other.ScheduleId).IsPaused);
+            WaitFor(() => !Row(paused).StatusViewModel.PauseButtonVisible, "Resume in place of Pause");
+            Assert.True(Row(other).StatusViewModel.PauseButtonVisible);
 
             File.WriteAllText(Path.Combine(paused.LocalPath, "resumed.txt"), "after resume " + Guid.NewGuid());
             _f.Handler<Amazon.CloudDrive.UI.IntentHandlers.ResumeBackupItemIntentHandler>().OnNext(new Amazon.CloudDrive.UI.Intents.ResumeBackupItemIntent(Item(paused)));

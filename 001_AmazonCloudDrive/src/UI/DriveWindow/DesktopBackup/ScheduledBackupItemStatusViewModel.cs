@@ -25,11 +25,18 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
 			: base(state, appStatus)
 		{
 			// A change of the global worker state or of the schedule's pause or error also
-			// refreshes the status; the current state is shown at once.
+			// refreshes the status, and with it pause and scan-and-upload, offered while the
+			// backup runs; the current state is shown at once.
 			_otherStateChangedSubscriptions = WorkersStateMachine.ObservableForPropertyValue(x => x.GlobalState).ToUnit()
 				.Merge(state.ObservableForAnyProperty().ToUnit())
-				.Subscribe(_ => OnStateChanged(state));
-			OnStateChanged(state);
+				.StartWith(Unit.Default)
+				.Subscribe(_ =>
+				{
+					OnStateChanged(state);
+					var running = !WorkersStateMachine.GlobalState.HasFlag(AggregatedWorkerState.Paused) && !((IScheduledBackupTransferState)state).Paused;
+					TogglePauseButton(running);
+					EnableMenuItem(running);
+				});
 		}
 
 		/// <inheritdoc cref="BackupItemStatusViewModel.OnStateChanged"/>
