@@ -308,8 +308,8 @@ namespace Amazon.CloudDrive.Services.Schedules
             if (!backupsOnExternalDrive.Any()
                 && _customerSettings.EnableAutoConnect)
             {
-                // The drive root without its trailing backslash identifies which prompt to hide.
-                _eventService.Publish(new HideAutoConnectWindowIntent(System.IO.Path.GetPathRoot(args.Path).TrimEnd('\\')));
+                // The drive root, on a Mac the volume's own path, identifies which prompt to hide.
+                _eventService.Publish(new HideAutoConnectWindowIntent(args.Path));
             }
 
             foreach (var backupOnExternalDrive in backupsOnExternalDrive)
