@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Foundation;
 using JetBrains.Annotations;
 
 namespace Amazon.CloudDrive.Infrastructure
@@ -40,7 +41,17 @@ namespace Amazon.CloudDrive.Infrastructure
         /// </summary>
         public string OSModel => OSType.ToString();
 
-        public Version OSVersion => System.Environment.OSVersion.Version;
+        /// <summary>
+        /// The macOS version, as Foundation tells it (not the kernel's, which OSVersion gives).
+        /// </summary>
+        public Version OSVersion
+        {
+            get
+            {
+                var version = NSProcessInfo.ProcessInfo.OperatingSystemVersion;
+                return new Version((int)version.Major, (int)version.Minor, (int)version.PatchVersion);
+            }
+        }
 
         public Version DotNetVersion => System.Environment.Version;
 

@@ -1,5 +1,5 @@
 // Stand-in for the Apple Foundation framework (Xamarin.Mac is not available on Linux): the main bundle (a
-// folder shipped beside the program), user defaults and process information.
+// folder shipped beside the program), user defaults and process information (the macOS version among it).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -302,8 +302,25 @@ namespace Foundation
 
         public ulong PhysicalMemory => (ulong)GC.GetGCMemoryInfo().TotalAvailableMemoryBytes;
 
+        // The macOS release these frameworks stand in for (README), not this machine's kernel.
+        public NSOperatingSystemVersion OperatingSystemVersion => new NSOperatingSystemVersion(11, 7, 0);
+
         // Activities (App Nap / sleep prevention) have no effect here; the token is kept for EndActivity.
         public NSObject BeginActivity(NSActivityOptions options, string reason) => new NSObject();
         public void EndActivity(NSObject activity) { }
+    }
+
+    public struct NSOperatingSystemVersion
+    {
+        public nint Major;
+        public nint Minor;
+        public nint PatchVersion;
+
+        public NSOperatingSystemVersion(nint major, nint minor, nint patchVersion)
+        {
+            Major = major;
+            Minor = minor;
+            PatchVersion = patchVersion;
+        }
     }
 }
