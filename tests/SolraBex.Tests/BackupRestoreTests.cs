@@ -151,22 +151,41 @@ namespace SolraBex.Tests
             File.WriteAllText(Path.Combine(folder, "added.txt"), "watched " + Guid.NewGuid());
             WaitFor(() => uploads.GetAll(filterScheduleId: true, scheduleId: record.ScheduleId, transferStatus: TransferStatus.Completed).Any(u => u.Path.EndsWith("added.txt")), "the watched file's upload");
         }
+        /// <summary>Job 29: the Restore tab downloads a cloud folder, and an album made in the cloud by another device, into the chosen folder.</summary>
         [Fact]
-        public void TheRestoreTabDownloadsACloudFolderIntoTheChosenFolder()
+        public void TheRestoreTabDownloadsACloudFolderAndAnAlbumIntoTheChosenFolder()
         {
             var folder = _f.Drive.CreateFolder(new CloudDriveFolderMetadata { Name = "Trip-" + Guid.NewGuid().ToString("N"), Parents = new() { _f.Root } }).Result.Data;
             var bytes = System.Text.Encoding.UTF8.GetBytes("restore me " + Guid.NewGuid());
-            Assert.True(_f.Drive.CreateFile<UploadResponseNode>(new CloudDriveFileMetadata { Name = "a.txt", Parents = new() { folder.NodeId }, Md5 = Convert.ToHexString(System.Security.Cryptography.MD5.HashData(bytes)).ToLowerInvariant() }, new MemoryStream(bytes)).Result.IsSuccessStatusCode);
-            _f.StartWorkers(typeof(Amazon.CloudDrive.Services.ManualDownload.ManualDownloaderWorker));
+            var photo = _f.Drive.CreateFile<UploadResponseNode>(new CloudDriveFileMetadata { Name = "a.jpg", Parents = new() { folder.NodeId }, Md5 = Convert.ToHexString(System.Security.Cryptography.MD5.HashData(bytes)).ToLowerInvariant() }, new MemoryStream(bytes)).Result.Data;
+            // The photos app's calls: an album, and the photo added to it.
+            var http = new System.Net.Http.HttpClient { BaseAddress = new Uri(_f.Server.Url + "/drive/v1/") };
+            http.DefaultRequestHeaders.Authorization = new("Bearer", _f.C.Resolve<ITokenProvider>().GetAccessToken().Value);
+            var albumName = "Album-" + Guid.NewGuid().ToString("N");
+            var albumId = (string)Newtonsoft.Json.Linq.JObject.Parse(http.PostAsync("nodes", new System.Net.Http.StringContent($"{{\"name\":\"{albumName}\",\"kind\":\"VISUAL_COLLECTION\"}}")).Result.Content.ReadAsStringAsync().Result)["id"];
+            http.PatchAsync($"nodes/{albumId}/children", new System.Net.Http.StringContent($"{{\"op\":\"add\",\"value\":[\"{photo.NodeId}\"]}}")).Result.EnsureSuccessStatusCode();
+            _f.StartWorkers(typeof(Amazon.CloudDrive.Services.CloudDrive.Workers.CloudDriveGetChangesWorker), typeof(Amazon.CloudDrive.Services.ManualDownload.ManualDownloaderWorker));
             var picker = _f.C.Resolve<CloudDriveDownloadViewModel>();
             picker.CloudDrivePickerViewModel.SelectedNodeId = folder.NodeId;
             var destination = TempFolder();
+            var tab = _f.C.Resolve<Amazon.CloudDrive.UI.DriveWindow.RestoreTab.RestoreTabViewModel>();
 
-            Assert.True(_f.C.Resolve<Amazon.CloudDrive.UI.DriveWindow.RestoreTab.RestoreTabViewModel>().StartFolderDownload(picker, destination));
+            Assert.True(tab.StartFolderDownload(picker, destination));
 
-            var file = Path.Combine(destination, Amazon.CloudDrive.Resources.Strings.clouddrive_desktop_download_foldername, folder.Name, "a.txt");
-            WaitFor(() => File.Exists(file), "the downloaded file");
-            Assert.Equal(bytes, File.ReadAllBytes(file));
+            var downloads = Path.Combine(destination, Amazon.CloudDrive.Resources.Strings.clouddrive_desktop_download_foldername);
+            WaitFor(() => File.Exists(Path.Combine(downloads, folder.Name, "a.jpg")), "the downloaded file");
+            Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(downloads, folder.Name, "a.jpg")));
+
+            // "Download albums" is offered on this macOS; the album picker lists the album once the changes bring it.
+            Assert.True(tab.AlbumDownloadsEnabled);
+            var albums = picker.AlbumPickerViewModel;
+            WaitFor(() => { albums.LoadAlbums().Wait(); return albums.Albums.Any(a => a.AlbumMetadata.NodeID == albumId); }, "the album in the picker");
+            albums.SelectedAlbums.Add(albums.Albums.Single(a => a.AlbumMetadata.NodeID == albumId));
+
+            Assert.True(tab.StartAlbumDownload(picker, destination));
+
+            WaitFor(() => File.Exists(Path.Combine(downloads, albumName, "a.jpg")), "the album's photo");
+            Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(downloads, albumName, "a.jpg")));
         }
         [Fact]
         public void FirstRunSetupBacksUpTheChosenPicturesFolder()
