@@ -38,9 +38,13 @@ namespace Amazon.CloudDrive.UI.Controls.Buttons
                 NSLayoutConstraint.Create(_searchButton, NSLayoutAttribute.Width, NSLayoutRelation.Equal, null, NSLayoutAttribute.NoAttribute, 1.0f, 20)
             });
 
-            Clicked = Observable.FromEventPattern(h => _textField.Activated += h, h => _textField.Activated -= h)
-                .Merge(Observable.FromEventPattern(h => _searchButton.Activated += h, h => _searchButton.Activated -= h))
-                .Select(_ => _textField.StringValue);
+            // The controls themselves, not the fields Dispose clears: a subscription ended after the
+            // bar's disposal (its picker's) still takes its handlers off.
+            var textField = _textField;
+            var searchButton = _searchButton;
+            Clicked = Observable.FromEventPattern(h => textField.Activated += h, h => textField.Activated -= h)
+                .Merge(Observable.FromEventPattern(h => searchButton.Activated += h, h => searchButton.Activated -= h))
+                .Select(_ => textField.StringValue);
         }
 
         public IObservable<string> Clicked { get; }
