@@ -56,11 +56,14 @@ namespace Amazon.CloudDrive.Services.ManualUpload
 
         private UploadRecord NextRecord(ContentType? contentType, FileSizeFilter? fileSizeFilter)
         {
-            // A record that another pass took meanwhile fails SetProcessing; look a few further.
-            foreach (var record in _db.GetAll(transferStatus: TransferStatus.Waiting | TransferStatus.Retrying, count: 5,
+            // SetProcessing takes any unfinished row, and a start of the worker while this pass runs puts the rows it
+            // uploads back to Waiting: a record a lent slot holds is passed over, as one SetProcessing refuses.
+            foreach (var record in _db.GetAll(transferStatus: TransferStatus.Waiting | TransferStatus.Retrying, count: 5 + _lent.Count,
                          filterRetries: true, suspendedReason: UploadSuspendedReason.None, excludeSkipped: true,
                          contentType: contentType, fileSizeFilter: fileSizeFilter))
             {
+                if (_lent.Any(s => record.Equals(s.Record)))
+                    continue;
                 if (_db.SetProcessing(record, DateTimeOffset.Now))
                     return record;
                 _logger.Debug("Upload record {record} was taken by someone else", record);
