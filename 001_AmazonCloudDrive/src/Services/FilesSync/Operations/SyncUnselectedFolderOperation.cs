@@ -60,7 +60,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
             }
 
             // The folder itself is updated first; its children are only updated if that succeeds.
-            bool result = await _selectiveSyncService.UpdateNode(unselectedCloudNode, false)
+            bool result = await _selectiveSyncService.UpdateNode(unselectedCloudNode, true)
                 .ConfigureAwait(false);
             var childCloudNodes = _cloudDriveDatabase.GetChildNodes(unselectedCloudNode.NodeId,
                 "FOLDER", "AVAILABLE");
