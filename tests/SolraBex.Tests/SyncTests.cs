@@ -130,6 +130,37 @@ namespace SolraBex.Tests
             }
         }
 
+        /// <summary>Issue 28: a change the watcher finds to an item the sync engine has taken (Processing) leaves its record to the engine; saved as Waiting, the record was taken again while its upload ran, and uploaded twice.</summary>
+        [Fact]
+        public void TheWatcherLeavesARecordTheSyncEngineHasTakenToIt()
+        {
+            var folder = SyncFolder();
+            var db = Get<IFilesSyncDatabase>();
+            var taken = Path.Combine(folder, "taken.txt");
+            File.WriteAllText(taken, "taken bytes");
+            var record = new FilesSyncRecord(Get<Amazon.CloudDrive.Services.FileSystem.IFileSystem>().GetPath(taken)) { Status = SyncStatus.Waiting, CloudStatus = CloudStatus.Unsynced, TransferType = SyncTransferType.Upload };
+            Assert.True(db.SaveFile(record) && db.SetProcessing(record, DateTimeOffset.Now));
+            // The engine takes what the watcher finds; not running, it leaves Processing as it is.
+            Get<SyncWorker>();
+            var watcher = Get<SyncWatcherWorker>();
+            Assert.True(watcher.Start().Result);
+            try
+            {
+                // As the app writes its own metadata on the item, which the watcher is told of.
+                Assert.True(Get<IFilesSyncMetadata>().Set(taken, null, Guid.NewGuid().ToString("N"), TargetType.File));
+                // The watcher takes its changes in turn: once the later file has its record, the change above was taken.
+                var later = Path.Combine(folder, "later.txt");
+                File.WriteAllText(later, "later bytes");
+                Assert.True(Poll(() => db.GetFileByLocalPath(later) != null));
+                Assert.Equal(SyncStatus.Processing, db.GetFileByLocalPath(taken).Status);
+            }
+            finally
+            {
+                watcher.Stop().Wait();
+                Get<ICustomerSettings>().AppMode &= ~AppMode.Sync;
+            }
+        }
+
         /// <summary>Job 30: started to turn sync on, the onboarding window opens on its sync page; Start sync creates the sync folder and turns sync on.</summary>
         [Fact]
         public void StartSyncInTheOnboardingWindowTurnsSyncOn()

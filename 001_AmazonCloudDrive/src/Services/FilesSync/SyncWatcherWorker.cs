@@ -217,6 +217,14 @@ namespace Amazon.CloudDrive.Services.FilesSync
             else
             {
                 record = _db.GetFileByLocalPath(change.Path);
+                // The sync engine has taken the record: its operation resolves it again from the item as it ends,
+                // so what is found meanwhile is left to it (saving it would set the record back to Waiting under
+                // that operation, which was then dispatched again until it ended, and once more after).
+                if (record?.Status == SyncStatus.Processing)
+                {
+                    return Task.FromResult<Operation>(null);
+                }
+
                 if (record == null)
                 {
                     var fso = _fileSystem.GetPath(change.Path);
