@@ -159,7 +159,7 @@ namespace SolraBex.Tests
             var bytes = System.Text.Encoding.UTF8.GetBytes("restore me " + Guid.NewGuid());
             var photo = _f.Drive.CreateFile<UploadResponseNode>(new CloudDriveFileMetadata { Name = "a.jpg", Parents = new() { folder.NodeId }, Md5 = Convert.ToHexString(System.Security.Cryptography.MD5.HashData(bytes)).ToLowerInvariant() }, new MemoryStream(bytes)).Result.Data;
             // The photos app's calls: an album, and the photo added to it.
-            var http = new System.Net.Http.HttpClient { BaseAddress = new Uri(_f.Server.Url + "/drive/v1/") };
+            using var http = new System.Net.Http.HttpClient { BaseAddress = new Uri(_f.Server.Url + "/drive/v1/") };
             http.DefaultRequestHeaders.Authorization = new("Bearer", _f.C.Resolve<ITokenProvider>().GetAccessToken().Value);
             var albumName = "Album-" + Guid.NewGuid().ToString("N");
             var albumId = (string)Newtonsoft.Json.Linq.JObject.Parse(http.PostAsync("nodes", new System.Net.Http.StringContent($"{{\"name\":\"{albumName}\",\"kind\":\"VISUAL_COLLECTION\"}}")).Result.Content.ReadAsStringAsync().Result)["id"];

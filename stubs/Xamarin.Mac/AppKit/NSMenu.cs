@@ -210,6 +210,9 @@ namespace AppKit
     internal class NSPopoverWindow : NSWindow
     {
         internal NSPopover Popover { get; set; }
+
+        // The popover's window has no close button: closing it (Esc, Close Window) is its popover's performClose:.
+        public override void PerformClose(NSObject sender) => Popover.PerformClose(sender);
     }
 
     public class NSPopover : NSResponder

@@ -17,7 +17,7 @@
 //   type <label> = <text>   types the text into the editable field with that label (the text before it) or
 //                           placeholder and leaves it with Tab; a slider with that label moves to the value
 //   close [<window title>]  the close button of that window; without a title the open menu is dismissed, else the
-//                           key window is closed (a popover as Esc closes it: its performClose:)
+//                           key window is closed (a popover through its performClose:)
 // Rows, dropped files, system events and what shows outside windows: see ScreenUser.Outside.cs.
 // Told as they show: "window: <title>"; "menu: <items>" as a menu opens; "alert: <message> / <text>: <buttons>" as
 // an alert runs; "panel: ..." as an open panel runs. An open menu, alert or panel waits for the user while input is
@@ -147,7 +147,7 @@ namespace AppKit
                     case "close":
                         Act($"close {arg}", () => arg == null && tracked != null ? ("the menu", () => tracked = null)
                             : (arg == null ? NSApplication.SharedApplication.KeyWindow : Usable().FirstOrDefault(w => Same(w.Title, arg))) is NSWindow w
-                            ? (Title(w), () => Close(w)) : default);
+                            ? (Title(w), () => w.PerformClose(null)) : default);
                         break;
                     case null:
                         break;
@@ -191,19 +191,6 @@ namespace AppKit
             }
             while (DateTime.UtcNow < end);
             Console.WriteLine($"{what.Trim()}: {(seconds > 0 ? "none showed" : "not there")}");
-        }
-
-        // A window's close button; a popover (which has none) the user closes with Esc, its performClose:.
-        static void Close(NSWindow w)
-        {
-            if (w is NSPopoverWindow p)
-            {
-                p.Popover.PerformClose(null);
-            }
-            else
-            {
-                w.PerformClose(null);
-            }
         }
 
         // A mouse-down in the window: first a transient popover outside it closes.
