@@ -169,6 +169,16 @@ namespace SolraBex.Tests
             picker.CloudDrivePickerViewModel.SelectedNodeId = folder.NodeId;
             var destination = TempFolder();
             var tab = _f.C.Resolve<Amazon.CloudDrive.UI.DriveWindow.RestoreTab.RestoreTabViewModel>();
+            // Cancel in the destination panel gives no folder, and the tab starts nothing.
+            AppKit.NSSavePanel.Answer = _ => (nint)(long)AppKit.NSModalResponse.Cancel;
+            try
+            {
+                Assert.Equal(string.Empty, tab.GetDownloadLocation());
+            }
+            finally
+            {
+                AppKit.NSSavePanel.Answer = null;
+            }
 
             Assert.True(tab.StartFolderDownload(picker, destination));
 

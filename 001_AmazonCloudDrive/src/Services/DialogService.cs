@@ -50,6 +50,7 @@ namespace Amazon.CloudDrive.Services
                 : openPanel.Urls.Select(url => url.Path).ToArray();
         }
 
+        [CanBeNull]
         public IReadOnlyCollection<string> ShowFolderSelectionDialog(
             string title,
             string parentPath = null,

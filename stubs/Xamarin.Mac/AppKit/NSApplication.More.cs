@@ -10,6 +10,8 @@ namespace AppKit
     public partial class NSApplication
     {
         readonly List<NSWindow> windows = new List<NSWindow>();
+        // The same windows front to back from the end: the one last made key is in front.
+        readonly List<NSWindow> front = new List<NSWindow>();
         NSWindow keyWindow;
         NSWindow mainWindow;
 
@@ -43,6 +45,7 @@ namespace AppKit
                 if (!windows.Contains(w))
                 {
                     windows.Add(w);
+                    front.Add(w);
                     ScreenUser.Shown(w);
                 }
             }
@@ -53,14 +56,15 @@ namespace AppKit
             lock (windows)
             {
                 windows.Remove(w);
+                front.Remove(w);
                 if (keyWindow == w)
                 {
-                    keyWindow = windows.LastOrDefault(x => !(x is NSStatusBarWindow));
+                    keyWindow = front.LastOrDefault(x => !(x is NSStatusBarWindow));
                 }
 
                 if (mainWindow == w)
                 {
-                    mainWindow = windows.LastOrDefault(CanBeMain);
+                    mainWindow = front.LastOrDefault(CanBeMain);
                 }
             }
         }
@@ -71,6 +75,13 @@ namespace AppKit
         internal void SetKeyWindow(NSWindow w)
         {
             keyWindow = w;
+            lock (windows)
+            {
+                if (front.Remove(w))
+                {
+                    front.Add(w);
+                }
+            }
             if (CanBeMain(w))
             {
                 mainWindow = w;
