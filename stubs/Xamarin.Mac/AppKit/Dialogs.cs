@@ -146,8 +146,7 @@ namespace AppKit
         // ends with OK); otherwise the panel stays, as in AppKit, and the reason is returned.
         internal string Choose(string path)
         {
-            path = Path.GetFullPath(path.StartsWith("~") ? System.Environment.GetEnvironmentVariable("HOME") + path.Substring(1) : path,
-                Directory ?? System.Environment.CurrentDirectory);
+            path = ScreenUser.FullPath(path, Directory ?? System.Environment.CurrentDirectory);
             bool folder = System.IO.Directory.Exists(path);
             if (this is NSOpenPanel open && !(folder ? open.CanChooseDirectories : File.Exists(path) && open.CanChooseFiles))
             {

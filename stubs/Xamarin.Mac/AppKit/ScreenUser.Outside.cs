@@ -44,7 +44,7 @@ namespace AppKit
                         ? ($"{r.Texts[0]} in {Title(r.Hit.Window)}", In(r.Hit.Window, () => Press(r.Hit))) : default);
                     return true;
                 case "drop" when arg != null:
-                    string path = Path.GetFullPath(arg.StartsWith("~") ? System.Environment.GetEnvironmentVariable("HOME") + arg.Substring(1) : arg);
+                    string path = FullPath(arg, System.Environment.CurrentDirectory);
                     if (!File.Exists(path) && !Directory.Exists(path))
                     {
                         Console.WriteLine($"drop: {path} does not exist");

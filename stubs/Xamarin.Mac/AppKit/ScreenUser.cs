@@ -58,6 +58,10 @@ namespace AppKit
         // Whether a user is there to answer a modal alert, panel or menu (input is open).
         internal static bool Answers => reading;
 
+        // A path the user gives (choose, drop): "~" is the home folder; a relative one is under the given folder.
+        internal static string FullPath(string path, string folder) =>
+            System.IO.Path.GetFullPath(path.StartsWith("~") ? System.Environment.GetEnvironmentVariable("HOME") + path.Substring(1) : path, folder);
+
         internal static void Tell(string line)
         {
             if (started != 0)
