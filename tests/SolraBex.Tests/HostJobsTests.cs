@@ -372,6 +372,34 @@ namespace SolraBex.Tests
             }
         }
 
+        // Job 11: a sent log with non-ASCII text declares its content length in the UTF-8 bytes its body carries.
+        [Fact]
+        public async System.Threading.Tasks.Task SentLogsDeclareTheirContentLengthInBytes()
+        {
+            var probe = "Probe" + Guid.NewGuid().ToString("N") + " caf\u00e9 \u00fcber";
+            App.Logger.Information(probe);
+            await Get<SendLogsCommand>().ExecuteAsync();
+            Until(() => Uploaded("det", "log", probe));
+            var file = Uploads("det").First(f => Read(f).Contains(probe));
+            int declared = 0, carried = 0;
+            // The server may still be writing the body.
+            Until(() =>
+            {
+                var body = File.ReadAllBytes(file);
+                var text = System.Text.Encoding.UTF8.GetString(body);
+                var end = text.IndexOf("\n\n", StringComparison.Ordinal);
+                if (end < 0)
+                {
+                    return false;
+                }
+                declared = int.Parse(text.Substring(0, end).Split('\n').Single(l => l.StartsWith("Content-Length: ")).Substring("Content-Length: ".Length));
+                // The header is ASCII: its characters are its bytes.
+                carried = body.Length - (end + 2);
+                return carried >= declared;
+            });
+            Assert.Equal(carried, declared);
+        }
+
         // Job 16: the session ping task reports a Session ping on its timer.
         [Fact]
         public void SessionPingIsReportedOnItsTimer()

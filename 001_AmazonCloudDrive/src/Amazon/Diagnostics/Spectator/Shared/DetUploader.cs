@@ -190,7 +190,7 @@ namespace Amazon.Diagnostics.Spectator.Shared
 
         private HttpRequestMessage CreateDetUploadRequest(string fileName, string content)
         {
-            var contentLength = content.Length;
+            var contentLength = Constants.UTF8NoBOM.GetByteCount(content);
             // The body is an MFBS header followed by a blank line and then the text. For content
             // "abc" the header ends "Content-Length: 3\n\n" and "abc" follows.
             var contentHeader = "MFBS/1.0 1\n"
