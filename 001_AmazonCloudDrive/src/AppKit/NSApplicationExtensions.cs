@@ -30,7 +30,7 @@ namespace AppKit
             NSTimer.CreateScheduledTimer(0.1, t =>
             {
                 var activeWindow = NSApplication.SharedApplication.Windows
-                    .Count(x => !IgnoredWindowTypesForDockIcon.Contains(x.Class.Name));
+                    .Count(x => x.IsVisible && !IgnoredWindowTypesForDockIcon.Contains(x.Class.Name));
 
                 // Only hides; the dock icon is never shown again from here, which is left to
                 // ShowDockIcon.
