@@ -55,7 +55,7 @@ namespace Amazon.CloudDrive.Config
             builder.RegisterType<SelectiveSyncService>()
                    .As<ISelectiveSyncService>()
                    .SingleInstance();
-            builder.RegisterType<SelectiveSyncService>().SingleInstance();
+            builder.Register(c => (SelectiveSyncService)c.Resolve<ISelectiveSyncService>()).AsSelf();
 
             builder.RegisterMutable<IFolderScannerService>();
             // Every IRule in the assembly is registered as itself and as all its interfaces, which
