@@ -706,26 +706,30 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
                         var assignContentTypeSql = @"update uploads
                                                         set content_type = 
                                                             (case 
-                                                                when lower(replace(path, rtrim(path, replace(path, '.', '')), '.')) in (?) then ?
-                                                                when lower(replace(path, rtrim(path, replace(path, '.', '')), '.')) in (?) then ?
-                                                                when lower(replace(path, rtrim(path, replace(path, '.', '')), '.')) in (?) then ?
+                                                                when lower(replace(path, rtrim(path, replace(path, '.', '')), '.')) in ({0}) then ?
+                                                                when lower(replace(path, rtrim(path, replace(path, '.', '')), '.')) in ({1}) then ?
+                                                                when lower(replace(path, rtrim(path, replace(path, '.', '')), '.')) in ({2}) then ?
                                                                 else ?
                                                             end)
                                                         where type = ? and content_type is null";
 
 
                         var contentTypesMap = MimeTypeMap.LazyContentMap.Value;
-                        // Each in (?) parameter is bound as one string, so the list is compared as
-                        // a single value rather than as separate items.
-                        conn.Execute(assignContentTypeSql,
-                                     string.Join(",", contentTypesMap[ContentType.Image].Select(s => $"'{s}'")),
-                                     ContentType.Image,
-                                     string.Join(",", contentTypesMap[ContentType.Video].Select(s => $"'{s}'")),
-                                     ContentType.Video,
-                                     string.Join(",", contentTypesMap[ContentType.Sidecar].Select(s => $"'{s}'")),
-                                     ContentType.Sidecar,
-                                     ContentType.Other,
-                                     TargetType.File);
+                        // Each extension list gets one parameter per item in its in (...) test, so
+                        // every item is compared on its own.
+                        var images = contentTypesMap[ContentType.Image].Cast<object>().ToList();
+                        var videos = contentTypesMap[ContentType.Video].Cast<object>().ToList();
+                        var sidecars = contentTypesMap[ContentType.Sidecar].Cast<object>().ToList();
+                        conn.Execute(string.Format(assignContentTypeSql,
+                                     string.Join(",", images.Select(_ => "?")),
+                                     string.Join(",", videos.Select(_ => "?")),
+                                     string.Join(",", sidecars.Select(_ => "?"))),
+                                     images.Append(ContentType.Image)
+                                           .Concat(videos).Append(ContentType.Video)
+                                           .Concat(sidecars).Append(ContentType.Sidecar)
+                                           .Append(ContentType.Other)
+                                           .Append(TargetType.File)
+                                           .ToArray());
                         return 17;
                     });
                     break;
@@ -2075,10 +2079,9 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
 
             if(orderByClause != null)
             {
-                // The column name is bound as a value, so SQLite sorts by a constant and the
-                // ordering has no effect.
-                querybuilder.Append($" order by ? {(orderByClause.Value.Order == default ? "asc" : "desc") }");
-                queryParams.Add(orderByClause.Value.ColumnName);
+                // The column name is written into the SQL as a quoted identifier, with embedded
+                // quotes doubled.
+                querybuilder.Append($" order by \"{orderByClause.Value.ColumnName.Replace("\"", "\"\"")}\" {(orderByClause.Value.Order == default ? "asc" : "desc") }");
             }
 
             if (count != null)
