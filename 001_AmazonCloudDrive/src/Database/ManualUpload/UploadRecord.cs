@@ -64,8 +64,8 @@ namespace Amazon.CloudDrive.Database.ManualUpload {
 		/// </summary>
 		private void RecomputePaths() {
 			var schedulePath = SchedulePath;
-			Path = RelativePath != null ? System.IO.Path.Combine(schedulePath, RelativePath) : schedulePath;
-			ParentPath = RelativeParentPath != null ? System.IO.Path.Combine(schedulePath, RelativeParentPath) : schedulePath;
+			Path = schedulePath != null && RelativePath != null ? System.IO.Path.Combine(schedulePath, RelativePath) : schedulePath;
+			ParentPath = schedulePath != null && RelativeParentPath != null ? System.IO.Path.Combine(schedulePath, RelativeParentPath) : schedulePath;
 		}
 
 		[Column("node_id")] public string NodeId { get; set; }
