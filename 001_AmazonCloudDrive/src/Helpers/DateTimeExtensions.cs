@@ -21,7 +21,7 @@ namespace Amazon.CloudDrive.Helpers
 		{
 			// Drops the millisecond part of each time before comparing. 12:00:00.900 and
 			// 12:00:00.100 are equal, but 12:00:00.999 and 12:00:01.000 are not.
-			return Math.Abs((dt1.AddMilliseconds(-dt1.Millisecond) - dt2.AddMilliseconds(-dt2.Millisecond)).TotalSeconds) < Double.Epsilon;
+			return Math.Abs((dt1.Floor(TimeSpan.FromSeconds(1)) - dt2.Floor(TimeSpan.FromSeconds(1))).TotalSeconds) < Double.Epsilon;
 		}
 
 		/// <summary>
