@@ -127,8 +127,27 @@ namespace Amazon.CloudDrive.Helpers
 		{
 			if (disposing)
 			{
-				_errorSubject?.Dispose();
-				_currentTask?.Dispose();
+				Task currentTask;
+				lock (_lock)
+				{
+					currentTask = _currentTask;
+				}
+
+				if (currentTask == null)
+				{
+					_errorSubject?.Dispose();
+				}
+				else
+				{
+					// Release resources only once the running action has finished.
+					currentTask.ContinueWith(
+						t =>
+						{
+							_errorSubject?.Dispose();
+							t.Dispose();
+						},
+						TaskScheduler.Default);
+				}
 			}
 		}
 	}
