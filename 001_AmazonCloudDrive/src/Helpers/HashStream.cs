@@ -201,7 +201,7 @@ namespace Amazon.CloudDrive.Helpers
 			{
 				Assume.ShouldNotHappen($"The end of file was already reached, there shouldn't have been any more bytes to read for '{Name}'.");
 			}
-			TryHash(buffer, bytesRead);
+			TryHash(buffer, offset, bytesRead);
 			TryEnd(bytesRead);
 			return bytesRead;
 		}
@@ -214,7 +214,7 @@ namespace Amazon.CloudDrive.Helpers
 			}
 
 			base.Write(buffer, offset, count);
-			TryHash(buffer, count);
+			TryHash(buffer, offset, count);
 			TryEnd(count);
 		}
 
@@ -222,8 +222,9 @@ namespace Amazon.CloudDrive.Helpers
 		/// Compute the hash of the buffer if the stream still needs to be hashed.
 		/// </summary>
 		/// <param name="buffer">The data to hash.</param>
+		/// <param name="offset">The offset in the buffer at which the data starts.</param>
 		/// <param name="bytesRead">The number of bytes in the buffer to hash.</param>
-		private void TryHash(byte[] buffer, int bytesRead)
+		private void TryHash(byte[] buffer, int offset, int bytesRead)
 		{
 			if (!NeedToHashStream)
 			{
@@ -242,8 +243,8 @@ namespace Amazon.CloudDrive.Helpers
 
 			if (bytesRead > 0)
 			{
-				_md5.TransformBlock(buffer, 0, bytesRead, null, 0);
-				_crc32.TransformBlock(buffer, 0, bytesRead, null, 0);
+				_md5.TransformBlock(buffer, offset, bytesRead, null, 0);
+				_crc32.TransformBlock(buffer, offset, bytesRead, null, 0);
 			}
 		}
 
