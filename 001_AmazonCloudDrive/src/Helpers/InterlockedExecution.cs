@@ -66,8 +66,8 @@ namespace Amazon.CloudDrive.Helpers
             {
                 //Unsubscribe once a result is returned
                 unsubscriber.Dispose();
-                return t.Result;
-            });
+                return t;
+            }).Unwrap();
         }
 
         private async Task InnerExecute()
