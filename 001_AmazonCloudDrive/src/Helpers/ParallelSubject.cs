@@ -47,14 +47,16 @@ namespace Amazon.CloudDrive.Helpers
             if (observer == null) throw new ArgumentNullException(nameof(observer), "[NullGuard] observer is null.");
 
             var retval = default(IDisposable);
+            // The loop is stopped before the observer list changes and is started again
+            // afterwards with the new list.
+            StopParallelOnNext();
             lock (_observersLock)
             {
-                // The loop is stopped before the observer list changes; the next OnNext starts it
-                // again with the new list.
-                StopParallelOnNext();
                 _observers.Add(observer);
                 retval = new ParallelSubjectSubscription(observer, this);
             }
+            if (!_disposed)
+                MakeSureParallelOnNextLoopRunning();
             return retval ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.IDisposable Amazon.CloudDrive.Helpers.ParallelSubject`1::Subscribe(System.IObserver`1<T>)' is null.");
         }
 
@@ -134,6 +136,9 @@ namespace Amazon.CloudDrive.Helpers
                             // Clearing the task lets the next OnNext start a fresh loop.
                             _task = null;
                         }
+
+                        if (!newToken.IsCancellationRequested && !_onNextValues.IsEmpty)
+                            MakeSureParallelOnNextLoopRunning();
                     },
                     TaskContinuationOptions.ExecuteSynchronously);
             }
@@ -246,7 +251,7 @@ namespace Amazon.CloudDrive.Helpers
 
         /// <summary>
         /// Removes its observer on dispose, stopping the loop first so no pass keeps delivering
-        /// from the old list.
+        /// from the old list, and starting it again afterwards.
         /// </summary>
         private class ParallelSubjectSubscription : IDisposable
         {
@@ -261,11 +266,13 @@ namespace Amazon.CloudDrive.Helpers
 
             public void Dispose()
             {
+                _subject.StopParallelOnNext();
                 lock (_subject._observersLock)
                 {
-                    _subject.StopParallelOnNext();
                     _subject._observers.Remove(_obs);
                 }
+                if (!_subject._disposed)
+                    _subject.MakeSureParallelOnNextLoopRunning();
             }
         }
     }
