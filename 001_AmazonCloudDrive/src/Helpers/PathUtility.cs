@@ -154,7 +154,7 @@ namespace Amazon.CloudDrive.Helpers
             }
 
             // Return the relative path to the path
-            return Path.Combine(libraryContentsPath, originalsDirectory);
+            return Path.Combine(libraryContentsPath, MakeRelativePath(libraryPath, path, true) ?? string.Empty);
         }
     }
 }
