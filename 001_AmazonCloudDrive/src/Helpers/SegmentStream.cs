@@ -37,7 +37,7 @@ namespace Amazon.CloudDrive.Helpers
         {
             // Reported relative to the window start: inner position 30 with offset 10 gives 20.
             get { return base.Position - _offset; }
-            set { base.Position = value; }
+            set { base.Position = value + _offset; }
         }
 
         public override int Read(byte[] buffer, int offset, int count)
@@ -63,12 +63,12 @@ namespace Amazon.CloudDrive.Helpers
                     }
                 case SeekOrigin.Current:
                     {
-                        offset += Position;
+                        offset += base.Position;
                         break;
                     }
                 case SeekOrigin.End:
                 {
-                        offset -= (_offset + _length);
+                        offset += (_offset + _length);
                         break;
                     }
             }
@@ -77,7 +77,7 @@ namespace Amazon.CloudDrive.Helpers
             // stream.
             offset = Math.Max(0, offset);
             offset = Math.Min(_offset + _length, offset);
-            base.Seek(offset, origin);
+            base.Seek(offset, SeekOrigin.Begin);
 
             return Position;
         }
