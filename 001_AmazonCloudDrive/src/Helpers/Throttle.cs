@@ -61,16 +61,14 @@ namespace Amazon.CloudDrive.Helpers
 
         private void Release()
         {
-            if (Monitor.TryEnter(_lock))
+            Monitor.Enter(_lock);
+            try
             {
-                try
-                {
-                    _allow = true;
-                }
-                finally
-                {
-                    Monitor.Exit(_lock);
-                }
+                _allow = true;
+            }
+            finally
+            {
+                Monitor.Exit(_lock);
             }
         }
     }
