@@ -212,10 +212,9 @@ namespace Amazon.CloudDrive.Infrastructure
                 var backupStats = _backupTransferStateMutable.TryInvoke()?.Stats;
                 var downloadStats = _downloadTransferStateMutable.TryInvoke()?.Stats;
                 var syncStats = _syncTransferStateMutable.TryInvoke()?.Stats;
-                // The first non-null stats object wins, so the backup failed count hides the
-                // download and sync counts whenever backup stats exist; zero is used only when
-                // none of the three is available.
-                TotalErroredCount = backupStats?.FailedCount ?? downloadStats?.FailedCount ?? syncStats?.FailedCount ?? default(int);
+                // The failed counts of backup, download and sync are summed; a stats object that
+                // is not available counts as zero.
+                TotalErroredCount = (backupStats?.FailedCount ?? default(int)) + (downloadStats?.FailedCount ?? default(int)) + (syncStats?.FailedCount ?? default(int));
 
                 // The checks run sync, then download, then backup, and return at the first that
                 // has queued or in-progress items, so later stats are not examined once one is
