@@ -185,6 +185,17 @@ namespace SolraBex.Tests
             Assert.True(settings.AppMode.HasFlag(AppMode.Sync));
         }
 
+        /// <summary>Job 30: a sync folder chosen under "Other…" on the system drive is refused outside the home and taken inside it.</summary>
+        [Fact]
+        public void ASyncFolderOnTheSystemDriveIsTakenOnlyInsideTheHome()
+        {
+            var syncFolder = Get<IAppSyncFolder>();
+            // A folder right under the root; asked again while the shared mount table is changing.
+            var outside = Path.Combine("/", "solrabex-outside-" + Guid.NewGuid().ToString("N"));
+            Assert.True(Poll(() => !syncFolder.ValidateDrive(outside), 5), "refused");
+            Assert.True(syncFolder.ValidateDrive(Path.Combine(TestEnvironment.Home, "inside-" + Guid.NewGuid().ToString("N"))));
+        }
+
         [Fact]
         public void RetryingFailedSyncItemsPutsErroredItemsBackToWaiting()
         {

@@ -43,7 +43,7 @@ namespace Amazon.CloudDrive.Infrastructure
         {
             // These patterns read fields from "diskutil info" text. Mount Point "/" alone marks
             // the system drive.
-            _systemDriveRegex = new Regex(@"\s*Mount Point:\s*/$", RegexOptions.Compiled);
+            _systemDriveRegex = new Regex(@"\s*Mount Point:\s*/$", RegexOptions.Compiled | RegexOptions.Multiline);
             _externalRegex = new Regex(@"\s*Device Location:\s+External", RegexOptions.Compiled);
             _removableRegex = new Regex(@"\s*Removable Media:\s+Removable", RegexOptions.Compiled);
             _protocolRegex = new Regex(@"\s*Protocol:\s*(.*)", RegexOptions.Compiled);
