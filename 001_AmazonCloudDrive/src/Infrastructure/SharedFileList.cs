@@ -173,6 +173,9 @@ namespace Amazon.CloudDrive.Infrastructure
         [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation")]
         public static extern void CFRelease(IntPtr cf);
 
+        [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation")]
+        private static extern IntPtr CFRetain(IntPtr cf);
+
         /// <summary>
         /// The count is a CFIndex, which is native sized, hence nint.
         /// </summary>
@@ -233,7 +236,12 @@ namespace Amazon.CloudDrive.Infrastructure
             }
 
             // Any non zero item reference counts as present.
-            return itemRef != IntPtr.Zero;
+            if (itemRef != IntPtr.Zero)
+            {
+                CFRelease(itemRef);
+                return true;
+            }
+            return false;
         }
 
         public static bool RemoveItemForURL(IntPtr listRef, NSUrl url)
@@ -256,7 +264,17 @@ namespace Amazon.CloudDrive.Infrastructure
                     // so a Launch Services call that stalls cannot block the caller for longer
                     // than that; on timeout the result is false while the removal task may still
                     // finish later.
-                    var removalTask = Task.Run(() => LSSharedFileListItemRemove(listRef, itemRef) == 0);
+                    var removalTask = Task.Run(() =>
+                    {
+                        try
+                        {
+                            return LSSharedFileListItemRemove(listRef, itemRef) == 0;
+                        }
+                        finally
+                        {
+                            CFRelease(itemRef);
+                        }
+                    });
                     // The delay completes with false, which makes a timeout look like a failed
                     // removal.
                     var timeoutTask = Task.Delay(1000).ContinueWith(_ => false);
@@ -302,7 +320,7 @@ namespace Amazon.CloudDrive.Infrastructure
                         // differently do not match.
                         if (itemUrl != null && url.Path.Equals(itemUrl.Path))
                         {
-                            return itemRef;
+                            return CFRetain(itemRef);
                         }
                     }
                     finally
