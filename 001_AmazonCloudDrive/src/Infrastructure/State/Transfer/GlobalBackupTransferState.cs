@@ -164,6 +164,7 @@ namespace Amazon.CloudDrive.Infrastructure.State.Transfer
 							return;
 						}
 
+						scheduledBackupTransferState.RefreshState(e.Record, scheduledBackupTransferState.ScanState);
 						Refresh();
 						_backupStateChanged.OnNext(new BackupStateChange(ScheduleChangeType.Modify, e.Record.ScheduleId));
 					}
