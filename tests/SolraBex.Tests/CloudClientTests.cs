@@ -208,6 +208,25 @@ namespace SolraBex.Tests
             await machine.Stop<Amazon.CloudDrive.Services.ManualDownload.ManualDownloaderWorker>();
         }
 
+        // Start (job 1): a worker that cannot be resolved fails its own start and leaves the next worker free to start.
+        [Fact]
+        public async Task AWorkerThatCannotBeResolvedDoesNotHoldUpTheNextWorker()
+        {
+            await Registered();
+            var machine = _f.C.Resolve<Amazon.CloudDrive.Infrastructure.State.Workers.IWorkersStateMachine>();
+            await Assert.ThrowsAnyAsync<Exception>(() => machine.AddAndStart<UnregisteredWorker>());
+            Assert.True(await machine.AddAndStart<Amazon.CloudDrive.Diagnostics.CrashReporterWorker>().WaitAsync(TimeSpan.FromSeconds(20)));
+        }
+
+        sealed class UnregisteredWorker : Amazon.CloudDrive.Workers.IWorker
+        {
+            public HealthMetrics.WorkerCrash WorkerCrashMetric => HealthMetrics.WorkerCrash.CrashReporter;
+            public HealthMetrics.WorkerRestartedTooManyTimes WorkerRestartedTooManyTimesMetric => HealthMetrics.WorkerRestartedTooManyTimes.CrashReporter;
+            public Action<Exception> UnhandledException { get; set; }
+            public Task<bool> Start() => Task.FromResult(true);
+            public Task<bool> Stop() => Task.FromResult(true);
+        }
+
         sealed class Quits : IAppShutdown, Serilog.Core.ILogEventSink
         {
             public readonly System.Collections.Generic.List<string> Lines = new();

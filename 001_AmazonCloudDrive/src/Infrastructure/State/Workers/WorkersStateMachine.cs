@@ -88,6 +88,9 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
             //Suspend manager updates
             await _opsLock.WaitAsync().ConfigureAwait(false);
 
+            bool opSuccess;
+            try
+            {
             // Resolved directly from the locator and not through GetWorker, so a worker can be
             // added even if it has no state entry yet.
             var worker = Locator.Current.GetService<TWorker>();
@@ -102,7 +105,8 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
 
             // opSuccess and isWorkerStarted are reported separately, so a start can fail while the
             // worker still ends up running, or the other way round.
-            var (opSuccess, isWorkerStarted) = await OperationsHelper.AddAndStart(worker.Start, OnCrash).ConfigureAwait(false);
+            bool isWorkerStarted;
+            (opSuccess, isWorkerStarted) = await OperationsHelper.AddAndStart(worker.Start, OnCrash).ConfigureAwait(false);
 
             //Register state regardless of success or not
             //Worker management will try fix it
@@ -120,9 +124,12 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
             if (isWorkerStarted)
                 workerState.Refresh(AggregatedWorkerState.Running);
 
-            // Released only on this path with no finally, so an exception thrown between WaitAsync
-            // and this line keeps the lock held and blocks every later operation.
-            _opsLock.Release();
+            }
+            finally
+            {
+                // Released on every path, including when resolving or starting the worker throws.
+                _opsLock.Release();
+            }
 
             if (opSuccess)
                 _logger.Information($"Completed AddAndStart on {typeof(TWorker).Name} ");
@@ -176,11 +183,11 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
         /// <returns></returns>
         public async Task<bool> Stop<TWorker>() where TWorker : class, IWorker
         {
-            //Suspend manager updates
-            await _opsLock.WaitAsync().ConfigureAwait(false);
-
             //NOTE: get the PausableWorker from ServiceLocator to avoid resolving a new one
             var worker = GetWorker<TWorker>();
+
+            //Suspend manager updates
+            await _opsLock.WaitAsync().ConfigureAwait(false);
 
             bool opSuccess = false;
             lock (_statesLock)
