@@ -196,9 +196,12 @@ namespace Amazon.CloudDrive.Infrastructure.Stats.Aggregation
                     return;
                 }
 
-                // Any navigation, including the timer's own auto-cycle tick, permanently stops
-                // automatic cycling, because the subscription is readonly and never recreated.
-                _statsCycleSubscription?.Dispose();
+                // User navigation permanently stops automatic cycling, because the subscription
+                // is readonly and never recreated.
+                if (origin != NavOrigin.AutoCycle)
+                {
+                    _statsCycleSubscription?.Dispose();
+                }
 
                 switch (direction)
                 {
