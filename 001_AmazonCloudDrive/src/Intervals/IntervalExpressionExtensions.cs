@@ -252,7 +252,7 @@ namespace Amazon.CloudDrive.Intervals
 
     /// <summary>
     /// Keeps baseTime's offset inside its interval. With a 10-minute interval and baseTime 12:03,
-    /// the offset is 3 minutes, so afterTime 12:14 is ceiled to 12:20 and gives 12:23.
+    /// the offset is 3 minutes, so afterTime 12:14 less the offset is ceiled to 12:20 and gives 12:23.
     /// </summary>
     private static DateTimeOffset GetNextAfter(
       DateTimeOffset baseTime,
@@ -262,7 +262,7 @@ namespace Amazon.CloudDrive.Intervals
       var baseTimeTruncated = baseTime.Floor(interval);
       TimeSpan timeOfTheInterval = baseTime - baseTimeTruncated;
 
-      var afterTimeCeiled = afterTime.Ceil(interval);
+      var afterTimeCeiled = (afterTime - timeOfTheInterval).Ceil(interval);
 
       return afterTimeCeiled + timeOfTheInterval;
     }
