@@ -45,6 +45,7 @@ namespace Amazon.CloudDrive.Login
                 // ShowDockIcon, otherwise window key will not make the window Key
                 // this is not required in dev, since it was already shown due to
                 // debugging.
+                _authenticated = false;
                 if (_loginWindowController == null)
                     _loginWindowController = _loginWindowFactory();
                 else _loginWindowController.Refresh();
