@@ -479,10 +479,6 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             {
                 throw new ArgumentNullException(nameof(rawStream), "[NullGuard] " + nameof(rawStream) + " is null.");
             }
-            if (md5 == null)
-            {
-                throw new ArgumentNullException(nameof(md5), "[NullGuard] " + nameof(md5) + " is null.");
-            }
             if (request == null)
             {
                 throw new ArgumentNullException(nameof(request), "[NullGuard] " + nameof(request) + " is null.");
