@@ -162,9 +162,9 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                         _logger.Warning("getChanges stream failed; retry {0} of {1}", i, _appSettings.CloudDriveServiceRetries);
                         // Resume from the oldest of the last three checkpoints delivered to
                         // onNext, so some already-reported pages may be replayed. If no page has
-                        // succeeded yet, FirstOrDefault gives null, which restarts the feed with
-                        // no checkpoint rather than from the caller's checkpoint.
-                        checkpoint = lastCheckpoints.FirstOrDefault();
+                        // succeeded yet, the current checkpoint is kept, so the retry starts again
+                        // from the caller's checkpoint.
+                        checkpoint = lastCheckpoints.FirstOrDefault() ?? checkpoint;
                         _logger.Warning("getChanges resetting back {0} checkpoints to {1}", lastCheckpoints.MaximumCount, checkpoint);
                         _logger.Warning(e, "getChanges failed with  {0}", e.Message);
                         // On the final attempt the stream error is rethrown with its original
