@@ -227,6 +227,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                     {
                         throw;
                     }
+                    resumeMd5 = false;
                 }
             }
 
