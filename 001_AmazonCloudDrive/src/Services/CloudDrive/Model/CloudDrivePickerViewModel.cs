@@ -69,8 +69,15 @@ namespace Amazon.CloudDrive.Services.CloudDrive.Model
             // Refreshing spans the await so the view can show progress; after
             // ConfigureAwait(false), the reset can run off the UI thread.
             Refreshing = true;
-            var ret = await _nodeService.GetNodeBranch(nodeId).ConfigureAwait(false);
-            Refreshing = false;
+            NodeBranch ret;
+            try
+            {
+                ret = await _nodeService.GetNodeBranch(nodeId).ConfigureAwait(false);
+            }
+            finally
+            {
+                Refreshing = false;
+            }
 
             return ret;
         }
@@ -78,8 +85,15 @@ namespace Amazon.CloudDrive.Services.CloudDrive.Model
         public async Task<NodeBranch> GetRootBranch()
         {
             Refreshing = true;
-            var ret = await _nodeService.GetRootBranch().ConfigureAwait(false);
-            Refreshing = false;
+            NodeBranch ret;
+            try
+            {
+                ret = await _nodeService.GetRootBranch().ConfigureAwait(false);
+            }
+            finally
+            {
+                Refreshing = false;
+            }
 
             return ret;
         }
