@@ -30,7 +30,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive.Model
         /// Same precedence: the single id, then the first listed id; null when Info is null or the
         /// list is empty.
         /// </summary>
-        public string ConflictNodeId => Info?.NodeId ?? Info?.NodeIdList.FirstOrDefault();
+        public string ConflictNodeId => Info?.NodeId ?? Info?.NodeIdList?.FirstOrDefault();
     }
 
     [ExcludeFromCodeCoverage]
