@@ -30,7 +30,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive.Model
         /// Takes the single conflicting id first, then the first id in the list; gives null when
         /// Info is null or the list is empty.
         /// </summary>
-        public string ConflictNodeId => Info?.NodeId ?? Info?.NodeIdList.FirstOrDefault();
+        public string ConflictNodeId => Info?.NodeId ?? Info?.NodeIdList?.FirstOrDefault();
     }
 
     [ExcludeFromCodeCoverage]
