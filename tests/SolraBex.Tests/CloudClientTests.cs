@@ -174,7 +174,7 @@ namespace SolraBex.Tests
             Assert.Single(restarts.Args);
         }
 
-        // Restore (job 29): a file of several parts (ParallelDownloadMinPartSizeInBytes 1000) is put back whole.
+        // Restore (job 29): a file of several parts (ParallelDownloadMinPartSizeInBytes 1000) is put back whole, leaving no part files behind.
         [Fact]
         public async Task ARestoredFileDownloadedInSeveralPartsKeepsItsBytes()
         {
@@ -185,12 +185,25 @@ namespace SolraBex.Tests
             var md5 = Convert.ToHexStringLower(System.Security.Cryptography.MD5.HashData(bytes));
             var file = await drive.CreateFile<UploadResponseNode>(new CloudDriveFileMetadata { Name = "parts-" + Guid.NewGuid() + ".bin", Parents = new() { root.NodeId }, Md5 = md5 }, new MemoryStream(bytes));
             var path = Path.Combine(TestEnvironment.Home, "restored-" + Guid.NewGuid(), "parts.bin");
+            var temp = Directory.CreateDirectory(Path.Combine(TestEnvironment.Home, "temp-" + Guid.NewGuid())).FullName;
+            var tmpdir = System.Environment.GetEnvironmentVariable("TMPDIR");
+            System.Environment.SetEnvironmentVariable("TMPDIR", temp);
 
-            var status = await _f.C.Resolve<Amazon.CloudDrive.Services.ManualDownload.ManualDownloadCommand>().Execute(new Amazon.CloudDrive.Database.ManualDownload.DownloadRecord
-                { NodeId = file.Data.NodeId, NodeKind = "FILE", Path = path, Size = bytes.Length, Md5 = md5 });
+            Amazon.CloudDrive.Database.TransferStatus status;
+            try
+            {
+                status = await _f.C.Resolve<Amazon.CloudDrive.Services.ManualDownload.ManualDownloadCommand>().Execute(new Amazon.CloudDrive.Database.ManualDownload.DownloadRecord
+                    { NodeId = file.Data.NodeId, NodeKind = "FILE", Path = path, Size = bytes.Length, Md5 = md5 });
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("TMPDIR", tmpdir);
+            }
 
             Assert.Equal(Amazon.CloudDrive.Database.TransferStatus.Completed, status);
             Assert.Equal(bytes, File.ReadAllBytes(path));
+            // The parts' temporary files (tmp*.tmp) are gone once the file is put back.
+            Assert.Empty(Directory.GetFiles(temp, "tmp*"));
         }
 
         // Start (job 1): the uploader is added again after each changes feed; the removal that makes carries no new

@@ -182,6 +182,8 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 
                 CompositeDisposable? disposable = null;
                 Stream[]? streams = null;
+                ConcurrentQueue<Stream> openedParts = new ConcurrentQueue<Stream>();
+                ConcurrentQueue<string> partPaths = new ConcurrentQueue<string>();
 
                 try
                 {
@@ -206,6 +208,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                                 .ReturnOrThrowExceptionOnFailure()
                                 .ConfigureAwait(false);
 
+                            openedParts.Enqueue(part.Data);
                             return part.Data;
                         })
                         .Concat()
@@ -230,6 +233,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 
                             Stream partStream = streams[i];
                             string partPath = Path.GetTempFileName();
+                            partPaths.Enqueue(partPath);
 
                             // Limits reads to the requested range length in case the server sends
                             // more than asked.
@@ -332,6 +336,25 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                         foreach (Stream part in streams)
                         {
                             part.Dispose();
+                        }
+                    }
+                    else
+                    {
+                        while (openedParts.TryDequeue(out Stream opened))
+                        {
+                            opened.Dispose();
+                        }
+                    }
+
+                    while (partPaths.TryDequeue(out string partPath))
+                    {
+                        try
+                        {
+                            File.Delete(partPath);
+                        }
+                        catch (IOException ex)
+                        {
+                            _logger.Warning(ex, "Could not delete part file {partPath}.", partPath);
                         }
                     }
 
