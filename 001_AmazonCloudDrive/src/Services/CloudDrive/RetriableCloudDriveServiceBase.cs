@@ -76,7 +76,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             {
                 return new T
                 {
-                    StatusCode = (HttpStatusCode) LocalErrorStatusCode,
+                    StatusCode = (HttpStatusCode) LocalNoNetworkStatusCode,
                     Error = "Network Not Available",
                     ErrorType = "NETWORK_TIMEOUT",
                     ErrorDetails =
