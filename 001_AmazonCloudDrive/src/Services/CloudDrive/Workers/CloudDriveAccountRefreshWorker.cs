@@ -138,9 +138,9 @@ namespace Amazon.CloudDrive.Services.CloudDrive.Workers
                         {
                             UnhandledException(t.Exception);
                         }
-                        // t.Result rethrows for a faulted task; UnhandledException has already
-                        // been handed the exception above.
-                        return t.IsCompleted && t.Result;
+                        // t.Result is read only when the task ran to completion; UnhandledException
+                        // has already been handed any exception above.
+                        return t.Status == TaskStatus.RanToCompletion && t.Result;
                     },
                     TaskContinuationOptions.ExecuteSynchronously);
         }
