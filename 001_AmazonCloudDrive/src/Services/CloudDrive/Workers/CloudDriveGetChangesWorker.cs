@@ -209,6 +209,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive.Workers
             var stopwatch = Stopwatch.StartNew();
             TimeSpan? memorySwapDiff = null;
             long? changesSwapDiff = null;
+            Action completeChanges = null;
             _logger.Debug("GetChanges waiting for network...");
             await _network.WaitUntilNetworkIsAvailable();
             // A cold boot bulk-loads into memory only when the existing database file is no larger
@@ -244,7 +245,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive.Workers
                     if (changesResult.End)
                     {
                         cts.Cancel();
-                        tcs.TrySetResult(true);
+                        completeChanges();
                         return;
                     }
                     // Once in-memory use reaches the budget, the load is flushed to disk. The time
@@ -318,7 +319,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive.Workers
                         }
                         tcs.TrySetException(exc);
                     }
-                }, () =>
+                }, completeChanges = () =>
                 {
                     stopwatch.Stop();
                     var elapsed = stopwatch.Elapsed;
