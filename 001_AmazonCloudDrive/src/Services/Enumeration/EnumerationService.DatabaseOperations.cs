@@ -648,6 +648,7 @@ namespace Amazon.CloudDrive.Services.Enumeration
                 _logger.Information($"Running DeepScan on schedule: {record.LocalPath}");
                 App.AddHealthMetricWithPivot(HealthMetrics.Schedules.BackupDeepScanStarted, Pivots.ScanSource.Enumeration, 1);
 
+                var claimed = false;
                 try
                 {
                     // The check and the add happen under one lock, so two scans cannot both claim
@@ -666,6 +667,7 @@ namespace Amazon.CloudDrive.Services.Enumeration
                         }
 
                         _enumerations.Add(record.ScheduleId);
+                        claimed = true;
                     }
 
                     await DeepScan(record, record.Token).ConfigureAwait(continueOnCapturedContext: false);
@@ -689,11 +691,14 @@ namespace Amazon.CloudDrive.Services.Enumeration
                     App.AddHealthMetric(HealthMetrics.Schedules.DeepEnumerationTime,
                                         stopWatch.ElapsedMilliseconds);
                     // Releasing the claim in finally frees the schedule whether the scan succeeds,
-                    // is cancelled or fails. An early return from the overlap branch also removes
-                    // an id owned by the other scan.
-                    lock (_enumerationLock)
+                    // is cancelled or fails. An early return from the overlap branch leaves the
+                    // other scan's id in place.
+                    if (claimed)
                     {
-                        _enumerations.Remove(record.ScheduleId);
+                        lock (_enumerationLock)
+                        {
+                            _enumerations.Remove(record.ScheduleId);
+                        }
                     }
                 }
             }
