@@ -52,7 +52,7 @@ namespace Amazon.CloudDrive.Services.Enumeration
                         _enumerations.Add(record.ScheduleId);
                         
                         // only show the start scan message when they are not paused. To start progress bar without uploading paused files
-                        if (nextUploadTime <= DateTimeOffset.Now)
+                        if (!nextUploadTime.HasValue || nextUploadTime <= DateTimeOffset.Now)
                             _eventService.Publish(new ScheduleEnumeratingStartEvent() {ScheduleId = record.ScheduleId});
                     }
 
@@ -146,6 +146,7 @@ namespace Amazon.CloudDrive.Services.Enumeration
                 var now = DateTimeOffset.Now;
                 var nextUploadTime = scheduleRecord.GetNextUploadTime(now);
                 int saved = 0;
+                bool claimed = false;
 
                 Stopwatch stopWatch = Stopwatch.StartNew();
                 try
@@ -168,12 +169,13 @@ namespace Amazon.CloudDrive.Services.Enumeration
                             // So we do a quick-scan instead to make it up to date...
                             _needsRequeueSubject?.OnNext(
                                 new BackupScanRequest(scheduleRecord, BackupScanType.QuickScan));
-                            // finally still runs on this return and removes the schedule claim
+                            // finally still runs on this return but leaves the schedule claim
                             // owned by the other scan.
                             return;
                         }
 
                         _enumerations.Add(scheduleRecord.ScheduleId);
+                        claimed = true;
                         if (nextUploadTime <= now)
                         {
                             // only show the start scan message when they are not paused. To start progress bar without uploading paused files
@@ -225,7 +227,8 @@ namespace Amazon.CloudDrive.Services.Enumeration
                     }
                     lock (_enumerationLock)
                     {
-                        _enumerations.Remove(scheduleRecord.ScheduleId);
+                        if (claimed)
+                            _enumerations.Remove(scheduleRecord.ScheduleId);
                     }
                 }
             }
