@@ -166,7 +166,7 @@ namespace Amazon.CloudDrive.Services.Feedback
 
             if (ignoredEvent) campaignToUpdate.EventsIgnored += 1;
             else campaignToUpdate.TimesShown += 1;
-            campaignToUpdate.LastDateShown = date;
+            if (!ignoredEvent) campaignToUpdate.LastDateShown = date;
 
             timesShown[campaign.Id] = campaignToUpdate;
             _feedbackCampaignInteractions.LatestInteraction = timesShown;
