@@ -247,11 +247,16 @@ namespace SolraBex.Tests
             var record = new FilesSyncRecord(new DirectoryInfo(local).CreateFileSystemObject()) { NodeId = "gone-from-the-cloud", Status = SyncStatus.Waiting, TransferType = SyncTransferType.Delete, CloudStatus = CloudStatus.Synced, LastSynced = DateTimeOffset.Now };
             Assert.True(db.SaveFile(record));
             Assert.True(db.SaveRecord(new ExcludedFolderRecord { Path = Amazon.CloudDrive.Helpers.PathEx.NormalizePathWithTrailingSlash(local), NodeId = record.NodeId, Name = "unselected" }));
+            // A file in a sibling folder whose name begins with this folder's name keeps its record.
+            var kept = Path.Combine(Directory.CreateDirectory(local + "-kept").FullName, "kept.txt");
+            File.WriteAllText(kept, "kept bytes");
+            Assert.True(db.SaveFile(new FilesSyncRecord(new FileInfo(kept).CreateFileSystemObject()) { Status = SyncStatus.Synced, TransferType = SyncTransferType.Upload }));
             // As the sync context resolves a queued record whose node is in neither database any more.
             var op = Get<Amazon.CloudDrive.Services.FilesSync.SyncResolver.IResolver>().GetOperation(null, null, record, new SyncEvent(EventSource.Database, ChangeType.Unknown), CancellationToken.None).Result;
             Assert.IsType<Amazon.CloudDrive.Services.FilesSync.Operations.DeleteLocalFolderOperation>(op);
             op.Run(Get<ISyncContext>(), CancellationToken.None).Wait();
             Assert.False(Directory.Exists(local));
+            Assert.NotNull(db.GetFileByLocalPath(kept));
         }
 
         // A sync folder set up as onboarding sets it, with sync mode on.

@@ -864,12 +864,12 @@ namespace Amazon.CloudDrive.Services.FilesSync
             parentPath = PathEx.NormalizePathWithoutTrailingSlash(parentPath);
             var unsyncedChildrenQuery =
                 "select f.* from files f " +
-                "where f.local_parent_path like ? || '%' " +
+                "where (f.local_parent_path = ? or f.local_parent_path like ? || '%') " +
                     "and f.local_path is not null " +
                     "and (((f.cloud_status & 1) = 1 and f.node_id is not null) " +    // unsynced record
                         "or f.node_id is null) " +                                   // unconfirmed upload record
                     "limit 1";
-            return Read(conn => conn.Query<FilesSyncRecord>(unsyncedChildrenQuery, parentPath, CloudStatus.Unsynced, CloudStatus.Unsynced).Any());
+            return Read(conn => conn.Query<FilesSyncRecord>(unsyncedChildrenQuery, parentPath, PathEx.NormalizePathWithTrailingSlash(parentPath), CloudStatus.Unsynced, CloudStatus.Unsynced).Any());
         }
 
         public bool HasSyncedChildren(string parentPath)
@@ -1106,9 +1106,9 @@ namespace Amazon.CloudDrive.Services.FilesSync
             if (deleteChildren)
             {
                 query = "delete from " + FilesSyncRecord.Files + " where local_parent_path = ? or local_parent_path like ? || '%'";
-                conn.Execute(query, path, path);
+                conn.Execute(query, path, PathEx.NormalizePathWithTrailingSlash(path));
                 query2 = "select count(*) from " + FilesSyncRecord.Files + " where local_parent_path = ? or local_parent_path like ? || '%'";
-                int count = conn.ExecuteScalar<int>(query2, path, path);
+                int count = conn.ExecuteScalar<int>(query2, path, PathEx.NormalizePathWithTrailingSlash(path));
                 overallResult = (count == 0);
             }
 
