@@ -86,7 +86,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
         public override bool Complete(bool isResolved, out OperationStatus operationStatus)
         {
             var completed = _filesSyncDatabase.DeleteFile(FileRecord, false);
-            if (completed)
+            if (completed && CloudNode != null)
             {
                 // Scans each cloud parent only after the record delete succeeds.
                 foreach (var parentId in CloudNode.Parents)
