@@ -78,9 +78,15 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
                 }
             }
 
-            // The status handed in is replaced by whatever the base class sets through out.
-            // isResolved is always passed as false.
-            return base.Complete(isResolved: false, operationStatus: out operationStatus);
+            // A Failed status set above is kept over whatever the base class sets through out.
+            var failed = operationStatus == OperationStatus.Failed;
+            var result = base.Complete(isResolved: isResolved, operationStatus: out operationStatus);
+            if (failed)
+            {
+                operationStatus = OperationStatus.Failed;
+            }
+
+            return result;
          }
     }
 }
