@@ -502,9 +502,9 @@ namespace Amazon.CloudDrive.Services.FilesSync
         private static void RemovePathFromQueue(string path, Queue<FilesSyncRecord> queue)
         {
             var curretQueurArray = queue.ToArray();
-            var toKeep = curretQueurArray.Where(x => x.LocalPath.IsPathChildOf(path)).ToList();
+            var toKeep = curretQueurArray.Where(x => !x.LocalPath.IsPathChildOf(path)).ToList();
 
-            if (toKeep.Any())
+            if (toKeep.Count != curretQueurArray.Length)
             {
                 queue.Clear();
 
