@@ -43,11 +43,10 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.LocalRules
             CancellationToken cancellationToken)
         {
             if (fileSyncRecord == null) return false;
-            // A record is left alone only when it is not ColdBoot, has a local path and lacks a
-            // display path; any other record with a cloud node is repaired below.
+            // A record is left alone unless it is ColdBoot and lacks a display path; such a
+            // record with a cloud node is repaired below.
             if (fileSyncRecord.CloudStatus != CloudStatus.ColdBoot
-                && !string.IsNullOrEmpty(fileSyncRecord.LocalPath)
-                && string.IsNullOrEmpty(fileSyncRecord.DisplayPath)) return false;
+                || !string.IsNullOrEmpty(fileSyncRecord.DisplayPath)) return false;
             if (cloudNode == null) return false;
 
             // The mapped local path replaces the stored one, so the record is rebuilt from the
