@@ -425,6 +425,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
         {
             // Checks every 30 seconds but reports at most once per UTC hour. With no earlier
             // report the minimum date is used, so the first tick reports.
+            _metricTimerSubscription?.Dispose();
             _metricTimerSubscription = Timer.TickEvery(() => TimeSpan.FromSeconds(30), date =>
             {
                 var lastRun = (_db.LastRemainingFilesReported ?? DateTimeOffset.MinValue).ToUniversalTime();
