@@ -62,13 +62,14 @@ namespace Amazon.CloudDrive.Services.ManualDownload
                 localPath = GetLocalPath(localPath);
 
                 _logger.Debug("walking nodes {nodes} for folder download", string.Join(",", nodeIds));
+                var enumeratingToken = _enumeratingCancellationTokenSource.Token;
                 foreach (var nodeId in nodeIds)
                 {
-                    _enumeratingCancellationTokenSource.Token.ThrowIfCancellationRequested();
+                    enumeratingToken.ThrowIfCancellationRequested();
 
                     if (_nodeService.TryGetNode(nodeId, out var node) && node != null)
                     {
-                        await AddNodes(new List<Node> { node }, localPath, 0, _enumeratingCancellationTokenSource.Token)
+                        await AddNodes(new List<Node> { node }, localPath, 0, enumeratingToken)
                             .ConfigureAwait(false);
                     }
                 }
@@ -151,7 +152,7 @@ namespace Amazon.CloudDrive.Services.ManualDownload
             return System.IO.Path.Combine(localPath, Strings.clouddrive_desktop_download_foldername);
         }
 
-        private Task AddNodes(
+        private async Task AddNodes(
             IEnumerable<Node> nodes,
             string parentPath,
             int level,
@@ -162,14 +163,12 @@ namespace Amazon.CloudDrive.Services.ManualDownload
             // Nodes are grouped by Kind, and only FILE, FOLDER and VISUAL_COLLECTION are handled.
             // Nodes of any other kind are silently skipped.
             var nodesByType = nodes.ToLookup(n => n.Kind);
-            // The AddFolders tasks are not awaited, so this method returns before subfolders have
-            // been walked. Their exceptions, including cancellation, do not reach DownloadNodes,
-            // so the enumerating count and the end event are not tied to the recursive walk.
+            // The AddFolders tasks are awaited, so this method returns only after subfolders have
+            // been walked. Their exceptions, including cancellation, reach DownloadNodes, so the
+            // enumerating count and the end event are tied to the recursive walk.
             AddFiles(nodesByType["FILE"], parentPath, cancellationToken);
-            AddFolders(nodesByType["FOLDER"], parentPath, level, cancellationToken);
-            AddFolders(nodesByType["VISUAL_COLLECTION"], parentPath, level, cancellationToken);
-
-            return Task.CompletedTask;
+            await AddFolders(nodesByType["FOLDER"], parentPath, level, cancellationToken).ConfigureAwait(false);
+            await AddFolders(nodesByType["VISUAL_COLLECTION"], parentPath, level, cancellationToken).ConfigureAwait(false);
         }
 
         private async Task AddFolders(
