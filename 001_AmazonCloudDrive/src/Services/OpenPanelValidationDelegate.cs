@@ -51,9 +51,9 @@ namespace Amazon.CloudDrive.Services
                 throw new ArgumentNullException(nameof(url), $"[NullGuard] {nameof(url)} is null.");
             }
 
-            // The parent itself can be shown and navigated but not confirmed; the error carries
+            // The parent and its ancestors can be shown and navigated but not confirmed; the error carries
             // the caller's message with code 1.
-            if (!Validate(url.Path) || PathEx.IsSamePath(url.Path, _parentPath))
+            if (!Validate(url.Path) || PathEx.IsSamePath(url.Path, _parentPath) || !PathEx.IsPathChildOf(url.Path, _parentPath))
             {
                 outError = new NSError(new NSString(_validationMessage), 1);
                 return false;
