@@ -310,6 +310,14 @@ namespace Amazon.CloudDrive.Services.Photos
                 cropInfo.Width = imageWidth;
                 // caclculating height based on desired ratio
                 cropInfo.Height = (int)(cropInfo.Width / desiredAspectRatio);
+
+                if (cropInfo.Height > imageHeight)
+                {
+                    // if recalculated height exceeds original height
+                    // set original height and recalculate
+                    cropInfo.Height = imageHeight;
+                    cropInfo.Width = (int)(cropInfo.Height * desiredAspectRatio);
+                }
             }
             else
             {
