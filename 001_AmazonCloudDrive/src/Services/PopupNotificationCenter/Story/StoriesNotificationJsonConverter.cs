@@ -57,9 +57,15 @@ namespace Amazon.CloudDrive.Services.PopupNotificationCenter.Story
             // calling ToObject on it fails.
             var expiration = jObject["expiration"].ToObject<DateTimeOffset>();
             var id = jObject["id"].ToObject<string>();
-            // Read notices keep the constructor default of IsNew true, because isNew is not read
-            // here.
-            return new StoriesNotification(storyInfos, expiration, id);
+            // isNew is optional. When it is missing, the constructor default of IsNew true is kept.
+            var notification = new StoriesNotification(storyInfos, expiration, id);
+            var isNew = jObject["isNew"];
+            if (isNew != null && isNew.Type != JTokenType.Null)
+            {
+                notification.IsNew = isNew.ToObject<bool>();
+            }
+
+            return notification;
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)

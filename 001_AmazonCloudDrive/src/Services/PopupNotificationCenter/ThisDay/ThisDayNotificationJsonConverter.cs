@@ -94,7 +94,7 @@ namespace Amazon.CloudDrive.Services.PopupNotificationCenter.ThisDay
 
             var id = jObject["id"].ToObject<string>();
             var expiration = jObject["expiration"].ToObject<DateTimeOffset>();
-            // Unlike stories, the saved unread state is restored here, which overrides the
+            // As with stories, the saved unread state is restored here, which overrides the
             // constructor default of true.
             var isNew = jObject["isNew"].ToObject<bool>();
             return new ThisDayNotification(thisDayInfo, expiration, id)
