@@ -74,12 +74,13 @@ namespace Amazon.CloudDrive.Services
                 IDisposable innerDisp = Disposable.Empty;
                 bool isCancelled = false;
 
-                // The timer fires once, after dueTime, on the run loop it was scheduled on.
-                var timer = NSTimer.CreateScheduledTimer (dueTime, _ => 
+                // The timer fires once, after dueTime, on the main run loop.
+                var timer = NSTimer.CreateTimer (dueTime, _ => 
                 {
                     if (!isCancelled)
                         innerDisp = action(this, state);
                 });
+                NSRunLoop.Main.AddTimer (timer, NSRunLoopMode.Default);
 
                 return Disposable.Create (() =>
                 {

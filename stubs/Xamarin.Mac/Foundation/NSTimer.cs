@@ -29,6 +29,7 @@ namespace Foundation
         public static NSTimer CreateScheduledTimer(double seconds, Action<NSTimer> action) => Schedule(new NSTimer(seconds, false, action));
         public static NSTimer CreateScheduledTimer(TimeSpan when, Action<NSTimer> action) => CreateScheduledTimer(when.TotalSeconds, action);
         public static NSTimer CreateRepeatingScheduledTimer(double seconds, Action<NSTimer> action) => Schedule(new NSTimer(seconds, true, action));
+        public static NSTimer CreateTimer(TimeSpan when, Action<NSTimer> action) => new NSTimer(when.TotalSeconds, false, action);
 
         public static NSTimer CreateScheduledTimer(double seconds, NSObject target, Selector selector, NSObject userInfo, bool repeats)
         {
@@ -36,7 +37,7 @@ namespace Foundation
             return Schedule(timer);
         }
 
-        static NSTimer Schedule(NSTimer timer)
+        internal static NSTimer Schedule(NSTimer timer)
         {
             MainLoop.AddTimer(timer);
             return timer;
@@ -79,6 +80,19 @@ namespace Foundation
 
             base.Dispose(disposing);
         }
+    }
+
+    public enum NSRunLoopMode
+    {
+        Default
+    }
+
+    // The main thread's run loop is the stand-in's main loop; it is the only run loop that runs.
+    public class NSRunLoop : NSObject
+    {
+        public static NSRunLoop Main { get; } = new NSRunLoop();
+
+        public void AddTimer(NSTimer timer, NSRunLoopMode mode) => NSTimer.Schedule(timer);
     }
 
     public class NSThread : NSObject
