@@ -143,20 +143,27 @@ namespace Amazon.CloudDrive.Services.Schedules
                     Logger.Information($"Ignoring Backup Scan Request: {backupScanRequest} | Reason: AlreadyQueued");
                     return;
                 }
+            }
 
-                // Validation runs before the request is queued. A failing request is never queued,
-                // and the worker is not woken for it.
-                var errorCode = ProcessScanRequest(backupScanRequest).Result;
-                if (errorCode == ScheduleError.None)
+            // Validation runs before the request is queued. A failing request is never queued,
+            // and the worker is not woken for it.
+            var errorCode = ProcessScanRequest(backupScanRequest).Result;
+            if (errorCode != ScheduleError.None)
+            {
+                return;
+            }
+
+            lock (_scanRequests)
+            {
+                if (_scanRequests.Any(backupScanRequest.Equals))
                 {
-                    _scanRequests.Enqueue(backupScanRequest);
-                    backupScanRequest.ScanRequestState = ScanRequestState.Queued;
-                    _eventService.Publish(new ScheduleBackupRequestQueueEvent { ScanRequest = backupScanRequest });
-                }
-                else
-                {
+                    Logger.Information($"Ignoring Backup Scan Request: {backupScanRequest} | Reason: AlreadyQueued");
                     return;
                 }
+
+                _scanRequests.Enqueue(backupScanRequest);
+                backupScanRequest.ScanRequestState = ScanRequestState.Queued;
+                _eventService.Publish(new ScheduleBackupRequestQueueEvent { ScanRequest = backupScanRequest });
             }
             // Signalled after the lock is released, so the loop can take the lock as soon as it
             // wakes.
