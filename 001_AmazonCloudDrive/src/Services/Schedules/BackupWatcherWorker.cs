@@ -127,8 +127,8 @@ namespace Amazon.CloudDrive.Services.Schedules
                 _subscriptionDictionary.Values.ToList().ForEach(
                     i =>
                     {
-                        i.Item1.Dispose();
                         i.Item2.Dispose();
+                        i.Item1.Dispose();
                     });
                 _subscriptionDictionary.Clear();
             }
@@ -251,14 +251,14 @@ namespace Amazon.CloudDrive.Services.Schedules
                         () =>
                         {
                             // Observable has completed, attempt to re-setup watchers if needed
-                            AddFileSystemWatcherForPath(path);
+                            ResetupWatcher(path, watcher);
                         })
                     .WithScope(compositeDisposable);
                 watcher.Errored.Subscribe(
                         _ =>
                         {
                             // attempt to re-setup watchers if needed
-                            AddFileSystemWatcherForPath(path);
+                            ResetupWatcher(path, watcher);
                         })
                     .WithScope(compositeDisposable);
                 // Groups photo library requests by path; a group closes after five seconds with no
@@ -302,13 +302,25 @@ namespace Amazon.CloudDrive.Services.Schedules
             {
                 if (_subscriptionDictionary.ContainsKey(path))
                 {
-                    _subscriptionDictionary[path].Item1.Dispose();
                     _subscriptionDictionary[path].Item2.Dispose();
+                    _subscriptionDictionary[path].Item1.Dispose();
                     _subscriptionDictionary.Remove(path);
                 }
             }
         }
         #endregion IBackupWatcherService
+
+        private void ResetupWatcher(string path, IObservableFileSystemWatcher watcher)
+        {
+            lock (_subscriptionDictionary)
+            {
+                if (_subscriptionDictionary.TryGetValue(path, out var entry) && entry.Item1 == watcher)
+                {
+                    RemoveFileSystemWatcherForPath(path);
+                    AddFileSystemWatcherForPath(path);
+                }
+            }
+        }
 
         private void HandleFileSystemChange(FileSystemEvent fileEvent, string backupPath)
         {
