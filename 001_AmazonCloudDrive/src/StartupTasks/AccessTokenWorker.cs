@@ -232,6 +232,11 @@ namespace Amazon.CloudDrive.StartupTasks
                     }
                 }
 
+                if (tick < _nextAccessTokenRefreshDate)
+                {
+                    return;
+                }
+
                 // Reached only when all maxRetries attempts left the refresh date at or before
                 // this tick. When maxRetries is zero or less, it is reached without any attempt.
                 _logger.Fatal("Failed to refresh access token {0} times.", maxRetries);
