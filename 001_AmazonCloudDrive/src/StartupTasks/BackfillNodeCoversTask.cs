@@ -33,7 +33,7 @@ namespace Amazon.CloudDrive.StartupTasks
 
             if (nodeIds.Any())
             {
-                // Fetches run in parallel; the continuation runs only on faults and logs them, so
+                // Fetches run in parallel; the continuation logs any fault, so
                 // one failing node neither stops the others nor fails the task.
                 await Task.WhenAll(nodeIds.Select(nodeId => _nodeService.GetNode(nodeId, NodeSource.Network).ContinueWith(t =>
                 {
@@ -42,7 +42,7 @@ namespace Amazon.CloudDrive.StartupTasks
                         _logger.Error(t.Exception, $"Failed to query node \'{nodeId}\' during BackfillNodeCoversTask startup task.");
                     }
                 },
-                TaskContinuationOptions.OnlyOnFaulted))).ConfigureAwait(false);
+                TaskContinuationOptions.None))).ConfigureAwait(false);
             }
         }
     }
