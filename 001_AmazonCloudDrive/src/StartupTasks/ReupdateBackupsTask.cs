@@ -97,7 +97,10 @@ namespace Amazon.CloudDrive.StartupTasks
                 if (res.IsSuccessStatusCode)
                 {
                     nextToken = res?.Data?.NextToken;
-                    reupdateNodeList.AddRange(res?.Data?.Data);
+                    if (res?.Data?.Data != null)
+                    {
+                        reupdateNodeList.AddRange(res.Data.Data);
+                    }
                 }
                 else
                 {
