@@ -45,8 +45,8 @@ namespace Amazon.CloudDrive.StartupTasks
             App.Logger.Information("{0} Started", Name);
             var sw = Stopwatch.StartNew();
 
-            // The continuation logs the failure and completes normally, so callers never see a
-            // fault from InternalRun.
+            // The continuation logs the failure and then rethrows it, so the returned task still
+            // faults when InternalRun does.
             return InternalRun(args).ContinueWith(t =>
             {
                 sw.Stop();
@@ -55,6 +55,7 @@ namespace Amazon.CloudDrive.StartupTasks
                 if (t.Exception != null)
                 {
                     App.WriteCrashLog(HealthMetrics.Crash.App, t.Exception);
+                    t.GetAwaiter().GetResult();
                 }
             }) ?? throw new InvalidOperationException();
         }
