@@ -34,9 +34,8 @@ namespace System
             // The default message is built on every call, even when the check passes.
             message = message ?? string.Format("{0} should be equal to {1}", paramName, expected);
 
-            // Called on expected, so a null expected of a reference type throws
-            // NullReferenceException.
-            if(!expected.Equals(target))
+            // Compared through object.Equals, so a null expected of a reference type is handled.
+            if(!object.Equals(expected, target))
             {
                 Log(filePath, memberName, lineNumber, paramName, "!=", expected, message);
             }
@@ -50,7 +49,7 @@ namespace System
         {
             message = message ?? string.Format("{0} should not be equal to {1}", paramName, expected);
 
-            if(expected.Equals(target))
+            if(object.Equals(expected, target))
             {
                 Log(filePath, memberName, lineNumber, paramName, "==", expected, message);
             }
