@@ -89,6 +89,7 @@ namespace System.Net.Http
                 // The placeholder StringContent only holds content headers while they are sorted;
                 // it is swapped for the real stream at line 110 and its headers are copied over.
                 response = new HttpResponseMessage(webResponse.StatusCode) {Content = new StringContent("{}")};
+                response.Content.Headers.ContentType = null;
                 response.RequestMessage = request;
 
                 var headers = webResponse.Headers;
@@ -120,8 +121,8 @@ namespace System.Net.Http
                 response.Content = new StreamContent(webResponse.GetResponseStream());
 
                 // This copies the headers gathered on the placeholder, Content-Length included,
-                // onto the stream content; the placeholder's own default Content-Type would come
-                // along too if the reply had none.
+                // onto the stream content; the placeholder's own default Content-Type was cleared
+                // above, so only the reply's Content-Type is carried.
                 foreach (var header in responseContent.Headers)
                 {
                     response.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
@@ -130,9 +131,10 @@ namespace System.Net.Http
             catch (Exception exc)
             {
                 App.Logger.Error<Uri>(exc, "could not construct response for {0}", webResponse.ResponseUri);
+                response = null;
             }
-            // If the response object was built before a later step threw, this still returns true
-            // with a partly filled response, with the error logged.
+            // If any step threw, the partly filled response is dropped and this returns false,
+            // with the error logged.
             return response != null;
         }
 
