@@ -62,11 +62,18 @@ namespace Amazon.CloudDrive.UI.AboutWindow
                 .WithScope(_scope);
 
             // The async lambda becomes an async void handler, so an exception thrown by the upload
-            // escapes to the synchronisation context instead of reaching the subscriber.
+            // is caught here; otherwise it would escape to the synchronisation context.
             View.SendLogsButton
                 .Subscribe(async _ =>
                 {
-                    await OnSendLogsButtonPressed();
+                    try
+                    {
+                        await OnSendLogsButtonPressed();
+                    }
+                    catch (Exception ex)
+                    {
+                        App.Logger.Error(ex, "Failed to send logs");
+                    }
                 })
                 .WithScope(_scope);
         }
