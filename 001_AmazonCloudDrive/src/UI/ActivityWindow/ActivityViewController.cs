@@ -25,8 +25,10 @@ namespace Amazon.CloudDrive.UI.ActivityWindow
         NSStackView _activityStackView;
         ActivityToggleButtonView _processingItemsToggleButtonView;
         NSView _processingItemsTableView;
+        ActivityItemsTableViewController _processingItemsTableViewController;
         ActivityToggleButtonView _waitingItemsToggleButtonView;
         NSView _waitingItemsTableView;
+        ActivityItemsTableViewController _waitingItemsTableViewController;
 
         public ActivityViewController(ActivityViewModel activityViewModel)
         {
@@ -63,17 +65,17 @@ namespace Amazon.CloudDrive.UI.ActivityWindow
                 HeaderText = Amazon.CloudDrive.Resources.Strings.clouddrive_desktop_activitywindow_processingitems_title,
                 Identifier = nameof(_processingItemsToggleButtonView)
             };
-            // Only each controller's View is kept; the controllers themselves are not stored by
+            // Each controller is stored alongside its View so that it stays alive as long as
             // this class.
-            var processingItemsTableViewController = new ActivityItemsTableViewController(_activityViewModel.ProcessingItems);
-            _processingItemsTableView = processingItemsTableViewController.View;
+            _processingItemsTableViewController = new ActivityItemsTableViewController(_activityViewModel.ProcessingItems);
+            _processingItemsTableView = _processingItemsTableViewController.View;
             _waitingItemsToggleButtonView = new ActivityToggleButtonView
             {
                 HeaderText = Amazon.CloudDrive.Resources.Strings.clouddrive_desktop_activitywindow_waitingitems_title,
                 Identifier = nameof(_waitingItemsToggleButtonView)
             };
-            var waitingItemsTableViewController = new ActivityItemsTableViewController(_activityViewModel.WaitingItems);
-            _waitingItemsTableView = waitingItemsTableViewController.View;
+            _waitingItemsTableViewController = new ActivityItemsTableViewController(_activityViewModel.WaitingItems);
+            _waitingItemsTableView = _waitingItemsTableViewController.View;
 
             // The order sets the layout: each header sits directly above its own list.
             _activityStackView.SetViews(new NSView[]
