@@ -260,6 +260,13 @@ namespace Amazon.CloudDrive.UI.ActivityWindow
                             ProcessingItemsRemainingSizeInBytes -= sizeChanged;
                         }
 
+                        if (_itemsMap.TryGetValue(newItem.Id, out var existing) && existing.Status != newItem.Status &&
+                            TryRemoveItem(newItem.Id, WaitingItems, out sizeChanged))
+                        {
+                            --WaitingItemsRemainingCount;
+                            WaitingItemsRemainingSizeInBytes -= sizeChanged;
+                        }
+
                         if (TryAddItem(newItem, WaitingItems, out sizeChanged))
                         {
                             ++WaitingItemsRemainingCount;
@@ -276,6 +283,13 @@ namespace Amazon.CloudDrive.UI.ActivityWindow
                         {
                             --WaitingItemsRemainingCount;
                             WaitingItemsRemainingSizeInBytes -= sizeChanged;
+                        }
+
+                        if (_itemsMap.TryGetValue(newItem.Id, out var existing) && existing.Status != newItem.Status &&
+                            TryRemoveItem(newItem.Id, ProcessingItems, out sizeChanged))
+                        {
+                            --ProcessingItemsRemainingCount;
+                            ProcessingItemsRemainingSizeInBytes -= sizeChanged;
                         }
 
                         if (TryAddItem(newItem, ProcessingItems, out sizeChanged))
@@ -413,6 +427,11 @@ namespace Amazon.CloudDrive.UI.ActivityWindow
                     foreach (var uploadRecord in activeUploadRecords)
                     {
                         var uploadItem = new UploadItem(uploadRecord);
+                        if (_itemsMap.ContainsKey(uploadItem.Id))
+                        {
+                            uploadItem.Dispose();
+                            continue;
+                        }
                         switch (uploadRecord.Status)
                         {
                             case TransferStatus.Waiting:
@@ -431,11 +450,11 @@ namespace Amazon.CloudDrive.UI.ActivityWindow
                     }
 
                     WaitingItems.AddRange(waitingRecords);
-                    // Totals are set outright rather than added to, because ClearItems has already
-                    // zeroed them. For example, waiting records of 100 and 250 bytes give 350.
-                    WaitingItemsRemainingSizeInBytes = waitingSize;
+                    // Totals are added to rather than set, because items added by events since
+                    // ClearItems are already counted. For example, waiting records of 100 and 250 bytes add 350.
+                    WaitingItemsRemainingSizeInBytes += waitingSize;
                     ProcessingItems.AddRange(processingRecords);
-                    ProcessingItemsRemainingSizeInBytes = processingSize;
+                    ProcessingItemsRemainingSizeInBytes += processingSize;
                 }        
                 
                 // The counts come from the lists themselves, so after a reload they agree with
