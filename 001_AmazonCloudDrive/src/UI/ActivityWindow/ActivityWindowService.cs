@@ -26,6 +26,7 @@ namespace Amazon.CloudDrive.UI.ActivityWindow
         private readonly IObservable<ICloudDriveEvent> _cloudDriveEvents;
         private readonly IObservable<ITransferEvent> _transferEvents;
         private readonly ISchedulers _schedulers;
+        private NSObject _windowCloseObserver;
 
         [NullGuard.ValidateNotNull]
         [SuppressMessage("Microsoft.Maintainability", "CA1506:AvoidExcessiveClassCoupling", Justification = "Required dependencies for activity view.")]
@@ -76,9 +77,9 @@ namespace Amazon.CloudDrive.UI.ActivityWindow
                                };
             App.AddHealthMetric(HealthMetrics.WindowOpened.Activity, 1);
 
-            // Registered on every show, and removed in the close handler; without the removal
-            // repeated shows would add duplicate observers.
-            NSNotificationCenter.DefaultCenter.AddObserver(NSWindow.WillCloseNotification, OnWindowCloseHandler, WindowController.Window);
+            // Registered once per window, even when shown again while open, and removed in the
+            // close handler, so repeated shows add no duplicate observers.
+            _windowCloseObserver = _windowCloseObserver ?? NSNotificationCenter.DefaultCenter.AddObserver(NSWindow.WillCloseNotification, OnWindowCloseHandler, WindowController.Window);
             WindowController.Window.Center();
             WindowController.Window.MakeKeyAndOrderFront(null);
             // Brings the window forward even when the app itself is not active.
@@ -91,9 +92,10 @@ namespace Amazon.CloudDrive.UI.ActivityWindow
             // receives that same reference.
             notification?.Dispose();
 
-            if (WindowController?.Window != null)
+            if (_windowCloseObserver != null)
             {
-                NSNotificationCenter.DefaultCenter.RemoveObserver(WindowController.Window);
+                NSNotificationCenter.DefaultCenter.RemoveObserver(_windowCloseObserver);
+                _windowCloseObserver = null;
             }
             base.OnWindowCloseHandler(notification);
         }
