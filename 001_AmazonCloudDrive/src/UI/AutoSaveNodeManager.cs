@@ -280,6 +280,7 @@ namespace Amazon.CloudDrive.UI
             {
                 modifiedParents = Enumerable.Empty<AutoSaveNode>();
                 removedNode = AutoSaveItemRootNode;
+                if (removedNode == null) return false;
                 AutoSaveItemRootNode.Dispose();
                 return true;
             }
