@@ -239,7 +239,7 @@ namespace Amazon.CloudDrive.UI.CampaignWindow
 					// Ensure we always try to fire the URL. Even when we get an error above. Because prior to adding this call when the service errors out the URL request for campains
 					// is never sent out and page just stays blank.
 					InvokeOnMainThread(() =>
-						MainFrame.LoadRequest(new NSUrlRequest(new NSUrl(_viewModel.CampaignUri.AbsolutePath)))
+						MainFrame.LoadRequest(new NSUrlRequest(new NSUrl(_viewModel.CampaignUri.AbsoluteUri)))
 					);
 				}
 			}, cancellationTokenSource.Token);
