@@ -52,9 +52,12 @@ namespace Amazon.CloudDrive.UI.CampaignWindow
 			{
 				throw new ArgumentNullException(nameof(url));
 			}
-			// A new completion source is made for each call, so a caller from an earlier call that
-			// is still waiting is no longer resolved by this service.
-			_campaignCompletion = new TaskCompletionSource<bool>();
+			// A pending completion source is shared, so every caller waiting on the open window is
+			// resolved when it closes; a new one is made only once the earlier one has completed.
+			if (_campaignCompletion == null || _campaignCompletion.Task.IsCompleted)
+			{
+				_campaignCompletion = new TaskCompletionSource<bool>();
+			}
 			BeginInvokeOnMainThread(() => InternalShow(url));
 			return _campaignCompletion.Task ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.Threading.Tasks.Task`1<System.Boolean> Amazon.CloudDrive.UI.CampaignWindow.CampaignWindowService::ShowAsync(System.String)' is null.");
 		}
