@@ -73,9 +73,8 @@ namespace Amazon.CloudDrive.UI.Controls.Carousel
         {
             if (indexPath == null) { throw new ArgumentNullException(nameof(indexPath)); }
 
-            // The dictionary indexer throws for a path not in the cache rather than returning
-            // null.
-            return _attributesCache[indexPath] ?? null;
+            // A path not in the cache, or a cache not yet built, yields null.
+            return _attributesCache != null && _attributesCache.TryGetValue(indexPath, out var attributes) ? attributes : null;
         }
 
         public override bool ShouldInvalidateLayout(CGRect newBounds)
