@@ -50,26 +50,25 @@ namespace Amazon.CloudDrive.UI.Controls
                 return;
             }
 
-            // Only one scroller exists past this point, so exactly one of the two checks below
-            // scrolls locally and the other forwards. Ties go to the local axis, e.g. a delta of 3
+            // Only one scroller exists past this point, so only the check for that scroller acts,
+            // either scrolling locally or forwarding. Ties go to the local axis, e.g. a delta of 3
             // on both axes scrolls vertically.
             if (HasVerticalScroller && Math.Abs(theEvent.ScrollingDeltaY) >= Math.Abs(theEvent.ScrollingDeltaX))
             {
                 base.ScrollWheel(theEvent);
             }
-            else
+            else if (HasVerticalScroller)
             {
                 NextResponder?.ScrollWheel(theEvent);
             }
 
-            // With only a vertical scroller this test always fails, so the event is also
-            // forwarded; with only a horizontal one the first test forwarded it. Either way each
-            // event reaches both handlers once.
+            // With only a vertical scroller this check does nothing; with only a horizontal one
+            // the first check did nothing. Either way each event reaches exactly one handler once.
             if (HasHorizontalScroller && Math.Abs(theEvent.ScrollingDeltaX) >= Math.Abs(theEvent.ScrollingDeltaY))
             {
                 base.ScrollWheel(theEvent);
             }
-            else
+            else if (HasHorizontalScroller)
             {
                 NextResponder?.ScrollWheel(theEvent);
             }
