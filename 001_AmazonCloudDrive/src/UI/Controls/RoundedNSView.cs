@@ -35,13 +35,13 @@ namespace Amazon.CloudDrive.UI.Controls
             // radius.
             if(CornerRadius.IsEmpty)
             {
-                bezierPath = NSBezierPath.FromRect(dirtyRect);
+                bezierPath = NSBezierPath.FromRect(Bounds);
             }
             else
             {
                 // Arguments are passed in the order T, L, R, B, matching the top-left,
                 // bottom-left, top-right, bottom-right parameters.
-                bezierPath = DrawBezierPath(dirtyRect, CornerRadius.T, CornerRadius.L, CornerRadius.R, CornerRadius.B);
+                bezierPath = DrawBezierPath(Bounds, CornerRadius.T, CornerRadius.L, CornerRadius.R, CornerRadius.B);
             }
 
             BackgroundColor.SetFill();
