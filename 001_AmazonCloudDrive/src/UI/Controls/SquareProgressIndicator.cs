@@ -45,17 +45,17 @@ namespace Amazon.CloudDrive.UI.Controls {
 		public override CGSize IntrinsicContentSize => new CGSize(-1, BarHeight);
 
 		public override void DrawRect(CGRect dirtyRect) {
-			var y = (dirtyRect.Height - BarHeight) / 2;
+			var y = (Bounds.Height - BarHeight) / 2;
 
 			BackgroundColor.Set();
-			var background = NSBezierPath.FromRect(new CGRect(dirtyRect.Left, y, dirtyRect.Width, BarHeight));
+			var background = NSBezierPath.FromRect(new CGRect(Bounds.Left, y, Bounds.Width, BarHeight));
 			background.Fill();
 
-			// This uses dirtyRect and not Bounds, so a partial redraw would scale the fill to the
-			// dirty width. A MaxValue of 0 makes the ratio infinite or NaN.
-			var progressWidth = dirtyRect.Width * (DoubleValue / MaxValue);
+			// This uses Bounds and not dirtyRect, so a partial redraw keeps the fill scaled to the
+			// full width. A MaxValue of 0 makes the ratio infinite or NaN.
+			var progressWidth = Bounds.Width * (DoubleValue / MaxValue);
 			ProgressColor.Set();
-			var progress = NSBezierPath.FromRect(new CGRect(dirtyRect.Left, y, progressWidth, BarHeight));
+			var progress = NSBezierPath.FromRect(new CGRect(Bounds.Left, y, progressWidth, BarHeight));
 			progress.Fill();
 		}
 	}
