@@ -143,11 +143,11 @@ namespace Amazon.CloudDrive.UI.Controls.TabControls
                         break;
                     case NSCellImagePosition.ImageBelow:
                         textX = textX - (float)NMath.Ceiling((size.Width - Image.Size.Width) / 2);
-                        textY = textY - Image.Size.Height - ContentPadding;
+                        textY = textY - size.Height - ContentPadding;
                         break;
                     case NSCellImagePosition.ImageAbove:
                         textX = textX - (float)NMath.Ceiling(size.Width / 2) + (float)NMath.Ceiling(Image.Size.Width / 2);
-                        textY = textY + size.Height + ContentPadding;
+                        textY = textY + Image.Size.Height + ContentPadding;
                         break;
                 }
 
