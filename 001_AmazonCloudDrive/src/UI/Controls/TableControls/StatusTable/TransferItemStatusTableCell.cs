@@ -65,10 +65,11 @@ namespace Amazon.CloudDrive.UI.Controls.TableControls.StatusTable
 
         private void OnTransferItemUpdated(IDisplayItem item)
         {
-            // The old subscription is dropped only when the item changes; setting the same item
-            // again leaves it running.
+            // The old subscription is always dropped; stored progress is reset only when the item
+            // changes.
+            _progressSubscription?.Dispose();
             if (_item != item)
-                _progressSubscription?.Dispose();
+                Interlocked.Exchange(ref _progress, 0);
 
             _item = item;
             // Progress is 0..1 scaled to a whole percent, rounded up. Example: 0.421 becomes 43.
@@ -107,9 +108,9 @@ namespace Amazon.CloudDrive.UI.Controls.TableControls.StatusTable
                     ? _item.DisplayStatusString
                     : _item.StatusString;
                 ToolTip = _item.StatusToolTip;
-                // The current colour is kept for other states, so a reused cell that once showed a
-                // failure keeps the error colour.
-                TextColor = _item.UserStatus == UserStatus.Failed ? UIExtensions.ErrorTextColor : TextColor;
+                // Other states get the label's original colour, so a reused cell that once showed a
+                // failure does not keep the error colour.
+                TextColor = _item.UserStatus == UserStatus.Failed ? UIExtensions.ErrorTextColor : _defaultTextColor;
                 _statusInfoView.AddSubview(_statusLabel);
                 displayView = _statusLabel;
             }
@@ -225,6 +226,7 @@ namespace Amazon.CloudDrive.UI.Controls.TableControls.StatusTable
             };
 
             _statusLabel.Cell.LineBreakMode = NSLineBreakMode.TruncatingMiddle;
+            _defaultTextColor = _statusLabel.TextColor;
             
             _hyperlinkButton = DriveButton.HyperlinkButton(string.Empty);
 
@@ -284,6 +286,7 @@ namespace Amazon.CloudDrive.UI.Controls.TableControls.StatusTable
         private IDisplayItem _item;
         private NSView _statusInfoView;
         private NSTextField _statusLabel;
+        private NSColor _defaultTextColor;
         private DriveButton _hyperlinkButton;
         private CompositeDisposable _scope;
         private IDisposable _progressSubscription;
