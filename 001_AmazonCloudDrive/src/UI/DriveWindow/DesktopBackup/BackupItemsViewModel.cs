@@ -194,9 +194,14 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
                     break;
 
                 case ScheduleChangeType.Modify:
-                    // The record is used without a null check, so a Modify for an unknown id
-                    // throws here. The list lookup is also done outside _itemsLock.
+                    // A Modify for an unknown id is ignored. The list lookup is done outside
+                    // _itemsLock.
                     var schedule = _schedulesManager.GetScheduleRecordById(change.ScheduleId);
+                    if (schedule == null)
+                    {
+                        break;
+                    }
+
                     var existing = ScheduledBackupItems.FirstOrDefault(x => x.ScheduleId == schedule.ScheduleId);
                     existing?.FromScheduleRecord(schedule);
                     break;
@@ -204,7 +209,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
                 case ScheduleChangeType.Delete:
                     void DeselectWhenRemoved(IBackupItem backupItemRemoved)
                     {
-                        if (SelectedItem?.ScheduleId == backupItemRemoved.ScheduleId)
+                        if (backupItemRemoved != null && SelectedItem?.ScheduleId == backupItemRemoved.ScheduleId)
                         {
                             ClearSelection();
                         }
