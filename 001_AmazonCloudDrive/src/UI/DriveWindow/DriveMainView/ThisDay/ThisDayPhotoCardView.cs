@@ -48,16 +48,22 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DriveMainView.ThisDay
                 // invisible to half opacity.
                 AddCursorRect(Bounds, NSCursor.PointingHandCursor);
                 AlphaValue = 0.8f;
-                // This requires ApplyMask to have run; hovering over a card that was never
-                // refreshed with a NodeId would dereference null.
-                _maskOverlayView.AlphaValue = 0.5f;
+                // The overlay exists only once ApplyMask has run; a card never refreshed with a
+                // NodeId has none to raise.
+                if (_maskOverlayView != null)
+                {
+                    _maskOverlayView.AlphaValue = 0.5f;
+                }
             }
             else
             {
                 RemoveCursorRect(Bounds, NSCursor.PointingHandCursor);
                 AddCursorRect(Bounds, NSCursor.ArrowCursor);
                 AlphaValue = 1f;
-                _maskOverlayView.AlphaValue = 0f;
+                if (_maskOverlayView != null)
+                {
+                    _maskOverlayView.AlphaValue = 0f;
+                }
             }
 
             NeedsDisplay = true;
