@@ -132,11 +132,12 @@ namespace Amazon.CloudDrive.UI.DriveWindow
                     };
 
                     NSNotificationCenter.DefaultCenter.AddObserver(NSWindow.WillCloseNotification, OnWindowCloseHandler, WindowController.Window);
-                    // A window that is already open keeps the user's current screen when brought
-                    // up from the dock icon. Any other launch source switches to the requested
-                    // screen.
-                    ViewModel.SetSelectedScreen(param.InitialScreen);
                 }
+
+                // A window that is already open keeps the user's current screen when brought
+                // up from the dock icon. Any other launch source switches to the requested
+                // screen.
+                ViewModel.SetSelectedScreen(param.InitialScreen);
             }
             else if (param.LaunchSource != DriveWindowLaunchSource.FromDockIcon)
             {
@@ -247,7 +248,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow
             }
 
             // The empty handler ignores the sheet's return code.
-            WindowController.Window.BeginSheet(window, (nint) => { });
+            WindowController?.Window?.BeginSheet(window, (nint) => { });
         }
     }
 }
