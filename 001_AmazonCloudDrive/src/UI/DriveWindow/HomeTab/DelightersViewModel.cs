@@ -202,7 +202,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.HomeTab
                     {
                         // Stories are removed one by one, so entries added by a later notification
                         // and not in this one stay.
-                        foreach (var story in n.StoryInfos)
+                        foreach (var story in n.StoryInfos ?? Enumerable.Empty<StoryInfo>())
                         {
                             StoryInfos.Remove(story);
                         }
