@@ -88,14 +88,14 @@ namespace Amazon.CloudDrive.UI.DriveWindow.PickerViews.AlbumCollectionViews
         }
 
         /// <summary>
-        /// Deselection runs before the data source is torn down, whether or not disposing is true.
+        /// Deselection runs before the data source is torn down, when disposing is true.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            DeselectAll(null);
-
             if (disposing)
             {
+                DeselectAll(null);
+
                 // Only section 0 is counted, matching the single-section data source. With no data
                 // source the count is 0 and no items are disposed.
                 var numberModelItems = _dataSource?.GetNumberofItems(this, 0) ?? 0;
@@ -234,8 +234,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow.PickerViews.AlbumCollectionViews
                 collectionView.SelectItems(indexPaths, NSCollectionViewScrollPosition.None);
                 foreach (NSIndexPath path in indexPaths)
                 {
-                    // GetItem returns null for tiles that are not currently realized. Those skip
-                    // the view model update, so SelectedAlbums changes only for visible tiles.
+                    // GetItem returns null for tiles that are not currently realized. Their albums
+                    // are read from the data source, so SelectedAlbums still gets them.
                     var collectionViewItem = collectionView.GetItem(path) as AlbumCollectionViewItem;
                     if (collectionViewItem?.View is AlbumView albumView)
                     {
@@ -249,6 +249,12 @@ namespace Amazon.CloudDrive.UI.DriveWindow.PickerViews.AlbumCollectionViews
                                 apvm.SelectedAlbums.Add(albumView.AlbumMetadataViewModel);
                             }
                         }
+                    }
+                    else if (_apvm.TryGetTarget(out AlbumPickerViewModel offscreenApvm) &&
+                             (collectionView.DataSource as AlbumCollectionViewDataSource)?.Data?.ElementAtOrDefault((int)path.Item) is AlbumMetadataViewModel offscreenAlbum &&
+                             !offscreenApvm.SelectedAlbums.Contains(offscreenAlbum))
+                    {
+                        offscreenApvm.SelectedAlbums.Add(offscreenAlbum);
                     }
                 }
             }
@@ -288,6 +294,11 @@ namespace Amazon.CloudDrive.UI.DriveWindow.PickerViews.AlbumCollectionViews
                                 apvm.SelectedAlbums.Remove(albumView.AlbumMetadataViewModel);
                             }
                         }
+                    }
+                    else if (_apvm.TryGetTarget(out AlbumPickerViewModel offscreenApvm) &&
+                             (collectionView.DataSource as AlbumCollectionViewDataSource)?.Data?.ElementAtOrDefault((int)path.Item) is AlbumMetadataViewModel offscreenAlbum)
+                    {
+                        offscreenApvm.SelectedAlbums.Remove(offscreenAlbum);
                     }
                 }
             }
