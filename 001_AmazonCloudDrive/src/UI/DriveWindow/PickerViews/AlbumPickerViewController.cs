@@ -243,6 +243,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.PickerViews
             }
 
             RemoveNoContentView();
+            PrimaryActionButton.Enabled = ViewModel.SelectedAlbums.Count > 0;
 
             // Activating constraints that are already active is harmless, so repeated calls after
             // each search are fine.
