@@ -1,6 +1,7 @@
 using System;
 using System.Reactive;
 using System.Reactive.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Resources;
@@ -32,6 +33,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.PickerViews
         private NSTableColumn _folderListColumn;
         private DriveButton _createNewFolderButton;
         private NodeBranch _data;
+        private int _loadVersion;
 
         private bool _canCreateNewFolders;
         
@@ -252,21 +254,21 @@ namespace Amazon.CloudDrive.UI.DriveWindow.PickerViews
         {
             try
             {
+                var version = Interlocked.Increment(ref _loadVersion);
+                NodeBranch branch;
                 // An empty id means a full refresh: the view model is refreshed first and the
                 // first row of the root branch becomes the selection.
                 if (string.IsNullOrEmpty(selectedNodeId))
                 {
                     await ViewModel.Refresh();
-                    ViewModel.SelectedNodeBranch =
-                        _data = await ViewModel.GetRootBranch().ConfigureAwait(false);
+                    branch = await ViewModel.GetRootBranch().ConfigureAwait(false);
 
                     // Do not change or refactor it in view model since view model and platform layer are designed to be separated. 
-                    selectedNodeId = _data[0].Node.NodeId;
+                    selectedNodeId = branch[0].Node.NodeId;
                 }
                 else
                 {
-                    ViewModel.SelectedNodeBranch =
-                        _data = await ViewModel.GetNodeBranch(selectedNodeId).ConfigureAwait(false);
+                    branch = await ViewModel.GetNodeBranch(selectedNodeId).ConfigureAwait(false);
                 }
 
                 // ConfigureAwait(false) leaves this method on a pool thread, so table and view
@@ -276,6 +278,10 @@ namespace Amazon.CloudDrive.UI.DriveWindow.PickerViews
                     // After Dispose the column is nulled, so a load that finishes late returns
                     // here instead of touching released views.
                     if (_folderListColumn == null) return;
+
+                    // Only the most recently started load is applied.
+                    if (version != Volatile.Read(ref _loadVersion)) return;
+                    ViewModel.SelectedNodeBranch = _data = branch;
 
                     // Reload the entire tree from root.
                     _foldersTableView.ReloadData();
