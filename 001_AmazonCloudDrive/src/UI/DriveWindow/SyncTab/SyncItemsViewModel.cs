@@ -111,6 +111,10 @@ namespace Amazon.CloudDrive.UI.DriveWindow.SyncTab
         {
             lock (_itemsLock)
             {
+                foreach (var item in TransferItems)
+                {
+                    item.Dispose();
+                }
                 TransferItems.Clear();
                 _transferItemsMapById.Clear();
             }
@@ -144,6 +148,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.SyncTab
                 {
                     _transferItemsMapById.Remove(record.Id);
                     TransferItems.Remove(oldItem);
+                    oldItem.Dispose();
                 }
             }
 
@@ -212,7 +217,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.SyncTab
 
         /// <summary>
         /// Returns 0 when the list is empty or its first item is not Processing. When every item is
-        /// Processing it also returns 0, which puts the new item at the top instead of the end.
+        /// Processing it returns the count, which puts the new item at the end.
         /// </summary>
         private int GetIndexOfFirstNonProcessing()
         {
@@ -225,6 +230,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.SyncTab
                         return i;
                     }
                 }
+                return TransferItems.Count;
             }
 
             return 0;
