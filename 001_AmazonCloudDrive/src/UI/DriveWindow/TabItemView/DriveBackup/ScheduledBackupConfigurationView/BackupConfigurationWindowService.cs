@@ -19,6 +19,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.ScheduledBack
         private readonly LateBound<BackupConfigurationViewModel> _backupConfigurationViewModel;
         private readonly IAllowedScheduleFolderStrategy _allowedFolderStrategy;
         private readonly IDriveWindowController _driveWindowController;
+        private NSObject _windowCloseObserver;
 
         public BackupConfigurationWindowService(
             IDriveWindowController driveWindowController,
@@ -67,18 +68,17 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.ScheduledBack
 
             // The observer is tied to this window only and is removed in OnWindowCloseHandler, so
             // it is added again on each show.
-            NSNotificationCenter.DefaultCenter.AddObserver(NSWindow.WillCloseNotification, OnWindowCloseHandler, WindowController.Window);
+            _windowCloseObserver = NSNotificationCenter.DefaultCenter.AddObserver(NSWindow.WillCloseNotification, OnWindowCloseHandler, WindowController.Window);
             _driveWindowController.BeginSheet(WindowController.Window);
         }
 
         protected override void OnWindowCloseHandler(NSNotification notification)
         {
-            // The notification is disposed before being handed to the base handler below.
-            notification?.Dispose();
-
-            if (WindowController?.Window != null)
+            // The notification is disposed after being handed to the base handler below.
+            if (_windowCloseObserver != null)
             {
-                NSNotificationCenter.DefaultCenter.RemoveObserver(WindowController.Window);
+                NSNotificationCenter.DefaultCenter.RemoveObserver(_windowCloseObserver);
+                _windowCloseObserver = null;
             }
 
             // Ends the sheet only when the window is still attached to a parent; a window shown
@@ -86,6 +86,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.ScheduledBack
             WindowController?.Window?.SheetParent?.EndSheet(WindowController?.Window);
 
             base.OnWindowCloseHandler(notification);
+            notification?.Dispose();
         }
     }
 }
