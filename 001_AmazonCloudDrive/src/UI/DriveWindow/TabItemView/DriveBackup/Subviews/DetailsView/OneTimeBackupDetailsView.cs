@@ -169,6 +169,13 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.Deta
                 _tableScrollViewTopConstraint = NSLayoutConstraint.Create(_tableScrollView, NSLayoutAttribute.Top, NSLayoutRelation.Equal, this, NSLayoutAttribute.Top, 1, 0),
                 NSLayoutConstraint.Create(_tableScrollView, NSLayoutAttribute.Bottom, NSLayoutRelation.Equal, _footerViewTopBorder, NSLayoutAttribute.Top, 1, 0),
             });
+
+            // While a banner is shown, the new table hangs below it instead of the view's top.
+            if (_errorBannerView != null && _errorBannerViewConstraints != null)
+            {
+                RemoveConstraint(_tableScrollViewTopConstraint);
+                AddConstraint(_errorBannerViewConstraints[4] = NSLayoutConstraint.Create(_errorBannerView, NSLayoutAttribute.Bottom, NSLayoutRelation.Equal, _tableScrollView, NSLayoutAttribute.Top, 1, 0));
+            }
         }
 
         public void AddErrorBanner([NotNull] string errorMessage)
