@@ -35,8 +35,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.Item
 				})
 				.WithScope<IDisposable>(Scope);
 
-			// Queued and in-progress changes are merged, so Enabled follows whichever count
-			// changed last rather than their sum.
+			// Queued and in-progress changes are merged, and Enabled is recomputed from both counts
+			// on any change.
 			backupItem.State.Stats
 				.ObservableForPropertyValue(x => x.QueuedCount)
 				.Merge(backupItem.State.Stats
@@ -44,7 +44,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.Item
 				.ObserveOn(RxApp.MainThreadScheduler)
 				.Subscribe(queuedOrInProgressItems =>
 				{
-					_cancelUploadsMenuItem.Enabled = queuedOrInProgressItems > 0;
+					_cancelUploadsMenuItem.Enabled = backupItem.State.Stats.QueuedCount > 0 ||
+						backupItem.State.Stats.InProgressCount > 0;
 				})
 				.WithScope<IDisposable>(Scope);
 
