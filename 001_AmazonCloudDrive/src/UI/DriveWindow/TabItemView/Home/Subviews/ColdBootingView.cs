@@ -121,12 +121,10 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews
 
         protected override void Dispose(bool disposing)
         {
-            // The spinner is stopped before disposal; this runs on the finalizer path too, where
-            // it touches a native view.
-            _indeterminateLoadingIndicator.StopAnimation(this);
-
             if (disposing)
             {
+                // The spinner is stopped before disposal, only on the explicit dispose path.
+                _indeterminateLoadingIndicator?.StopAnimation(this);
                 _loadingContentText?.Dispose();
                 _coldBootProgressView?.Dispose();
                 _indeterminateLoadingIndicator?.Dispose();
