@@ -149,9 +149,10 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews
             public override void PrepareLayout()
             {
                 // With no frame yet there is nothing to fit; the previous cache is kept, and if
-                // none exists the lookups below throw.
+                // none exists an empty one is created.
                 if (CollectionView.Frame.Size == CoreGraphics.CGSize.Empty)
                 {
+                    _attributesCache = _attributesCache ?? new Dictionary<NSIndexPath, NSCollectionViewLayoutAttributes>();
                     return;
                 }
 
