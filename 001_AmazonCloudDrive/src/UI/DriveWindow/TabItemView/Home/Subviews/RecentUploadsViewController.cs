@@ -55,6 +55,19 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews
         {
             var disposables = new CompositeDisposable();
 
+            // The browse button can be created by any refresh, so it is subscribed again after
+            // each one; the previous subscription is released when a new one is set.
+            var browseSubscription = new SerialDisposable();
+            disposables.Add(browseSubscription);
+            Action subscribeBrowse = () =>
+            {
+                browseSubscription.Disposable = View.BrowseAndBackup?
+                    .Subscribe(_ =>
+                    {
+                        recentUploadsViewModel.BrowseAndBackupCommand.Execute(null);
+                    });
+            };
+
             // Renders the current state before subscribing. Items already present when wiring
             // starts would otherwise never be shown.
             View.Refresh(recentUploadsViewModel);
@@ -64,7 +77,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews
                           h => recentUploadsViewModel.RecentUploads.CollectionChanged += h,
                           h => recentUploadsViewModel.RecentUploads.CollectionChanged -= h)
                       .ObserveOn(RxApp.MainThreadScheduler)
-                      .Subscribe(_ => { View.Refresh(recentUploadsViewModel); })
+                      .Subscribe(_ => { View.Refresh(recentUploadsViewModel); subscribeBrowse(); })
                       .WithScope(disposables);
 
             //CS events
@@ -75,14 +88,9 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews
                 })
                 .WithScope(disposables);
 
-            // Subscribed only if the empty view exists right now, meaning the list was empty at
-            // construction. A browse button created by a later refresh is not subscribed here.
-            View.BrowseAndBackup?
-                .Subscribe(_ =>
-                {
-                    recentUploadsViewModel.BrowseAndBackupCommand.Execute(null);
-                })
-                .WithScope(disposables);
+            // Subscribes the browse button if the empty view exists right now; later refreshes
+            // subscribe it again.
+            subscribeBrowse();
 
             return disposables;
         }
