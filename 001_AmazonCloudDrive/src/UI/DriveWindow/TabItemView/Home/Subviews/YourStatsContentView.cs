@@ -224,8 +224,12 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews
                 this.RemoveConstraints(this._navButtonsConstraints);
             }
 
+            this._forwardButton?.RemoveFromSuperview();
+            this._backwardButton?.RemoveFromSuperview();
             this._forwardButton?.Dispose();
             this._backwardButton?.Dispose();
+            this._forwardButton = null;
+            this._backwardButton = null;
 
             if (show)
             {
