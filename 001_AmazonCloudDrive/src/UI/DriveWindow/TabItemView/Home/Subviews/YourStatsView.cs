@@ -42,6 +42,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews
         {
             if (planCardHeader == null) throw new ArgumentNullException(nameof(planCardHeader));
             if (planCardSubHeader == null) throw new ArgumentNullException(nameof(planCardSubHeader));
+            YourPlanView?.RemoveFromSuperview();
+            YourPlanView?.Dispose();
             YourPlanView = new YourStatsContentView
             {
                 Identifier = nameof(YourPlanView),
@@ -61,6 +63,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews
         public void AddOrRefreshPhotosCountView([NotNull] string photosCountText)
         {
             if (photosCountText == null) throw new ArgumentNullException(nameof(photosCountText));
+            PhotosCountView?.RemoveFromSuperview();
+            PhotosCountView?.Dispose();
             PhotosCountView = new YourStatsContentView
             {
                 Identifier = nameof(PhotosCountView),
@@ -77,6 +81,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews
         public void AddOrRefreshVideosCountView([NotNull] string videosCountText)
         {
             if (videosCountText == null) throw new ArgumentNullException(nameof(videosCountText));
+            VideosCountView?.RemoveFromSuperview();
+            VideosCountView?.Dispose();
             VideosCountView = new YourStatsContentView
             {
                 Identifier = nameof(VideosCountView),
@@ -96,6 +102,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews
         {
             if (contentTitle == null) throw new ArgumentNullException(nameof(contentTitle));
             if (contentText == null) throw new ArgumentNullException(nameof(contentText));
+            FunStatsView?.RemoveFromSuperview();
+            FunStatsView?.Dispose();
             FunStatsView = new YourStatsContentView
             {
                 Identifier = nameof(FunStatsView),
@@ -245,7 +253,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews
             if (PhotosCountView != null)
                 _mainViewConstraints.AddRange(new[]
                 {
-                    NSLayoutConstraint.Create(PhotosCountView, NSLayoutAttribute.Leading, NSLayoutRelation.Equal, YourPlanView,NSLayoutAttribute.Trailing,1,0),
+                    NSLayoutConstraint.Create(PhotosCountView, NSLayoutAttribute.Leading, NSLayoutRelation.Equal, (NSObject)YourPlanView ?? this, YourPlanView != null ? NSLayoutAttribute.Trailing : NSLayoutAttribute.Leading,1,0),
                     NSLayoutConstraint.Create(PhotosCountView, NSLayoutAttribute.Top, NSLayoutRelation.Equal, _headerView, NSLayoutAttribute.Bottom,1,17.5f),
                     NSLayoutConstraint.Create(PhotosCountView, NSLayoutAttribute.Bottom, NSLayoutRelation.Equal, this, NSLayoutAttribute.Bottom,1, -17.5f),
                     NSLayoutConstraint.Create(PhotosCountView, NSLayoutAttribute.Width, NSLayoutRelation.Equal, this,NSLayoutAttribute.Width,mainWidthMultiplier,0),
