@@ -79,22 +79,25 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews
             _ctaSubscriptions = null;
 
             _mainViewSubscriptions = new CompositeDisposable();
+            var planClickSubscription = new SerialDisposable();
+            var photosClickSubscription = new SerialDisposable();
+            var videosClickSubscription = new SerialDisposable();
+            _mainViewSubscriptions.Add(planClickSubscription);
+            _mainViewSubscriptions.Add(photosClickSubscription);
+            _mainViewSubscriptions.Add(videosClickSubscription);
             
             yourStatsViewModel.ObservableForPropertyValue(x => x.PlanName)
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Subscribe(planName =>
                 {
                     View.AddorRefreshPlanView(planName, yourStatsViewModel.PlanSubHeader);
-                    // Each plan-name change adds another click subscription to the same bag, so
-                    // earlier ones stay active until the bag is disposed; one click can then run
-                    // the upsell command more than once.
-                    _ctaSubscriptions = _ctaSubscriptions ?? new CompositeDisposable();
-                    View.YourPlanView.IconButtonClick
+                    // Each plan-name change replaces the previous click subscription, so one
+                    // click runs the upsell command once.
+                    planClickSubscription.Disposable = View.YourPlanView.IconButtonClick
                         .Subscribe(_ =>
                         {
                             yourStatsViewModel.OpenUpsellCommand.Execute(null);
-                        })
-                        .WithScope(_ctaSubscriptions);
+                        });
                 })
                 .WithScope(_mainViewSubscriptions);
 
@@ -103,13 +106,11 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews
                 .Subscribe(photos =>
                 {
                     View.AddOrRefreshPhotosCountView(string.Format(Strings.clouddrive_desktop_hometab_yourphotostats_statscountformat, photos));
-                    _ctaSubscriptions = _ctaSubscriptions ?? new CompositeDisposable();
-                    View.PhotosCountView.IconButtonClick
+                    photosClickSubscription.Disposable = View.PhotosCountView.IconButtonClick
                         .Subscribe(_ =>
                         {
                             yourStatsViewModel.OpenWebWithPhotosFilter.Execute(null);
-                        })
-                        .WithScope(_ctaSubscriptions);
+                        });
                 })
                 .WithScope(_mainViewSubscriptions);
 
@@ -118,13 +119,11 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews
                 .Subscribe(videos =>
                 {
                     View.AddOrRefreshVideosCountView(string.Format(Strings.clouddrive_desktop_hometab_yourphotostats_statscountformat, videos));
-                    _ctaSubscriptions = _ctaSubscriptions ?? new CompositeDisposable();
-                    View.VideosCountView.IconButtonClick
+                    videosClickSubscription.Disposable = View.VideosCountView.IconButtonClick
                         .Subscribe(_ =>
                         {
                             yourStatsViewModel.OpenWebWithVideosFilter.Execute(null);
-                        })
-                        .WithScope(_ctaSubscriptions);
+                        });
                 })
                 .WithScope(_mainViewSubscriptions);
 
@@ -153,10 +152,10 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews
                         })
                         .WithScope(_ctaSubscriptions);
 
-                    // This bag is created once and is not cleared when a new category arrives, so
-                    // each non-None category adds another pair of IsRefreshing and
-                    // CurrentStatValue subscriptions to it.
-                    _funStatInnerSubscriptions = _funStatInnerSubscriptions ?? new CompositeDisposable();
+                    // This bag is replaced when a new category arrives, so only one pair of
+                    // IsRefreshing and CurrentStatValue subscriptions stays active.
+                    _funStatInnerSubscriptions?.Dispose();
+                    _funStatInnerSubscriptions = new CompositeDisposable();
 
                     yourStatsViewModel.StatProvider.ObservableForPropertyValue(x => x.IsRefreshing)
                        .ObserveOn(RxApp.MainThreadScheduler)
