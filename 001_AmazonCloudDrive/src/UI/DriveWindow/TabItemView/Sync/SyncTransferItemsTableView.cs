@@ -10,6 +10,7 @@ using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services;
 using System.Reactive.Disposables;
 using ObjCRuntime;
+using System.Runtime.CompilerServices;
 using Amazon.CloudDrive.Database;
 
 namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Sync
@@ -131,6 +132,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Sync
         {
             #region Private members
             private WeakReference<SyncItemsViewModel> _weakViewModel;
+            private readonly ConditionalWeakTable<TransferItemTimeCell, TransferItem> _boundDateItems = new ConditionalWeakTable<TransferItemTimeCell, TransferItem>();
             #endregion Private members
 
             #region Constructors
@@ -179,6 +181,13 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Sync
                         string dateStringValue = string.Empty;
 
                         // Remove handler from previous bound row item
+                        TransferItem previousItem;
+                        if (_boundDateItems.TryGetValue(dateCell, out previousItem))
+                        {
+                            previousItem.PropertyChanged -= dateCell.UpdateRemainingTime;
+                            _boundDateItems.Remove(dateCell);
+                        }
+
                         if (item.Status == TransferStatus.Completed || item.Status == TransferStatus.Errored)
                         {
                             item.PropertyChanged -= dateCell.UpdateRemainingTime;
@@ -187,6 +196,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Sync
                         else if (item.Status == TransferStatus.Processing)
                         {
                             item.PropertyChanged += dateCell.UpdateRemainingTime;
+                            _boundDateItems.Add(dateCell, item);
                             // A remaining time of -1 seconds means no estimate, so the cell stays
                             // empty rather than showing a negative time.
                             dateStringValue = item.RemainingTimeInSeconds.Equals(TimeSpan.FromSeconds(-1)) ? null : item.RemainingTimeInSeconds.ToRemainingShortString();
