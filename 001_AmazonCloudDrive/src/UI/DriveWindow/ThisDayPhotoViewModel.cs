@@ -111,14 +111,22 @@ namespace Amazon.CloudDrive.UI.DriveWindow
             _cloudDriveService = cloudDriveService;
 
             // Fetches a base thumbnail address with no node id so the web auth cookies can be set
-            // once in the background; CookieIsReady completes only after both steps succeed and
-            // never completes if either throws.
+            // once in the background; CookieIsReady completes with true only after both steps
+            // succeed, and with false if either throws.
             Task.Run(async () =>
             {
-                SelectedPhotoUrl = await _cloudDriveService.GetThumbnailUrl(string.Empty)
-                    .ConfigureAwait(false);
-                await SetWebAuthCookies(SelectedPhotoUrl).ConfigureAwait(false);
-                _cookieIsReady.SetResult(true);
+                try
+                {
+                    SelectedPhotoUrl = await _cloudDriveService.GetThumbnailUrl(string.Empty)
+                        .ConfigureAwait(false);
+                    await SetWebAuthCookies(SelectedPhotoUrl).ConfigureAwait(false);
+                    _cookieIsReady.SetResult(true);
+                }
+                catch (Exception ex)
+                {
+                    App.Logger.Error(ex, "Setting web auth cookies failed");
+                    _cookieIsReady.TrySetResult(false);
+                }
             });
 
             OpenThisDayView = new DelegateCommand(async o =>
@@ -165,9 +173,12 @@ namespace Amazon.CloudDrive.UI.DriveWindow
             {
                 _closeThisDayView.OnNext(Unit.Default);
                 // Clearing the last selection and going back to the first year sets up the next
-                // opening; this needs ThisDayInfo to be set.
+                // opening; the year is reset only when ThisDayInfo is set.
                 _previousSelectedPhoto = null;
-                SelectedYearIndex = 0;
+                if (ThisDayInfo != null)
+                {
+                    SelectedYearIndex = 0;
+                }
             });
 
             _refreshThumbnailCard = new Subject<int>();
@@ -349,6 +360,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow
         {
             var ownerId = ThisDayInfo.PhotoMetadatas[yearIndex].OwnerId;
             var tasks = new List<Task<ThisDayPhotoInfo>>();
+            var photoIndexes = new List<int>();
             var loadAmount = Math.Min(
                 ThisDayInfo.PhotoMetadatas[yearIndex].PhotoCollection.Count() - startPhotoIndex,
                 _appSettings.ThisDayPhotoMaxThumbnailsPerBatch);
@@ -365,6 +377,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow
                 var photo = ThisDayInfo.PhotoMetadatas[yearIndex].PhotoCollection.ElementAt(i);
                 
                 if (photo.ThumbnailPath == null || photo.ThumbnailPath == ""){
+                    photoIndexes.Add(i);
                     tasks.Add(GetThisDayThumbnailAsync(photo.NodeId,
                        ThisDayInfo.PhotoMetadatas[yearIndex].Year,
                        ownerId));
@@ -390,10 +403,10 @@ namespace Amazon.CloudDrive.UI.DriveWindow
                     if (yearIndex == SelectedYearIndex)
                     {
                         // i indexes the results, which only hold photos that still needed a
-                        // thumbnail, so it equals the card index only when the batch starts at 0
-                        // and no photo in it already had a path. The value is copied into a local
-                        // so the main-thread callback sees this iteration's number.
-                        var thumbnailIndex = i;
+                        // thumbnail, so photoIndexes maps it back to the card index. The value is
+                        // copied into a local so the main-thread callback sees this iteration's
+                        // number.
+                        var thumbnailIndex = photoIndexes[i];
                         InvokeOnMainThread(() => _refreshThumbnailCard?.OnNext(thumbnailIndex));
                     }
                 }
