@@ -200,6 +200,10 @@ namespace Amazon.CloudDrive.UI.ErrorWindow
                 {
                     columnView.AdditionalTextValue = string.Format("({0})", truncatedSize);
                 }
+                else
+                {
+                    columnView.AdditionalTextValue = string.Empty;
+                }
             }
 
             public override nfloat GetRowHeight(NSTableView tableView, nint row)
