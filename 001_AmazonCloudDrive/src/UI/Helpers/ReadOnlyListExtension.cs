@@ -21,10 +21,9 @@ namespace Amazon.CloudDrive.UI.Helpers
             if (searchItem == null) throw new ArgumentNullException(nameof(searchItem));
             if (keySelector == null) throw new ArgumentNullException(nameof(keySelector));
 
-            // An empty list returns 0, not a complement, so callers cannot tell "found at 0" from
-            // "insert at 0" here.
+            // An empty list returns the bitwise complement of insert position 0.
             if (items.Count == 0)
-                return 0;
+                return -1;
             lowerBound = lowerBound < 0 ? 0 : lowerBound;
             // Bounds are clamped into the list: with 5 items, lowerBound 9 becomes 4 and
             // upperBound -3 becomes 0.
