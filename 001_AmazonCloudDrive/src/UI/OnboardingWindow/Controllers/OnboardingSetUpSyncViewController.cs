@@ -134,10 +134,10 @@ namespace Amazon.CloudDrive.UI.OnboardingWindow.Controllers
 
         protected override void Dispose(bool disposing)
         {
-            // The menu items are created in LoadView, so this assumes the view has been loaded
-            // before disposal.
-            _syncFolderLocationItem.Dispose();
-            _otherItem.Dispose();
+            // The menu items are created in LoadView, so they are still null if the view was
+            // never loaded.
+            _syncFolderLocationItem?.Dispose();
+            _otherItem?.Dispose();
             _scope.Dispose();
             base.Dispose(disposing);
         }
