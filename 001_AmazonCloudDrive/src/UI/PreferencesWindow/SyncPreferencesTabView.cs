@@ -5,8 +5,6 @@ using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Resources;
 using AppKit;
 using Foundation;
-using MonoMac.AppKit;
-using MonoMac.Foundation;
 
 namespace Amazon.CloudDrive.UI.PreferencesWindow
 {
