@@ -130,8 +130,8 @@ namespace Amazon.CloudDrive.UI.StatusPopup
         }
 
         /// <summary>
-        /// Writes the backing fields directly, so no property-changed notification fires. Bindings
-        /// see the values set during construction but not later updates made here. States that
+        /// Sets the properties, so each change raises property-changed notification and bindings
+        /// see later updates made here. States that
         /// match no branch leave the values as they were.
         /// </summary>
         protected virtual void UpdateStatusIconAndText()
@@ -140,18 +140,18 @@ namespace Amazon.CloudDrive.UI.StatusPopup
 
             if (state.Completed() && state.WithoutErrors())
             {
-                _statusIcon = CompletedIcon;
-                _statusText = CompletedText;
+                StatusIcon = CompletedIcon;
+                StatusText = CompletedText;
             }
             else if (state.Completed() && state.WithErrors())
             {
-                _statusIcon = ErroredIcon;
-                _statusText = CompletedText;
+                StatusIcon = ErroredIcon;
+                StatusText = CompletedText;
             }
             else if (state.Pending())
             {
-                _statusIcon = TransferringIcon;
-                _statusText = TransferringText;
+                StatusIcon = TransferringIcon;
+                StatusText = TransferringText;
             }
         }
 
@@ -203,8 +203,8 @@ namespace Amazon.CloudDrive.UI.StatusPopup
         #region Event Wiring
 
         /// <summary>
-        /// Any change in any of the six counters triggers a status refresh. ActionType is set only
-        /// at construction and is not refreshed here.
+        /// Any change in any of the six counters triggers a status refresh. ActionType is refreshed
+        /// here as well.
         /// </summary>
         private void WireObservables()
         {
@@ -215,7 +215,7 @@ namespace Amazon.CloudDrive.UI.StatusPopup
                 .Merge(GlobalState.Stats.ObservableForPropertyValue(s => s.FailedCount).ToUnit())
                 .Merge(GlobalState.Stats.ObservableForPropertyValue(s => s.SuspendedCount).ToUnit())
                 .Merge(GlobalState.Stats.ObservableForPropertyValue(s => s.CompletedCount).ToUnit())
-                .Subscribe(_ => { UpdateStatusIconAndText(); })
+                .Subscribe(_ => { RefreshAction(); UpdateStatusIconAndText(); })
                 .WithScope(_scope);
         }
 
