@@ -144,8 +144,8 @@ namespace Amazon.CloudDrive.UI.StatusPopup.Views
          }
          else
          {
-            // The detail field and its constraints are created once and reused. Later refreshes
-            // only change the text.
+            // The detail field is created once and reused. Its constraints are rebuilt on each
+            // refresh, because the message view they anchor to is replaced.
             if (_detailView == null)
             {
                _detailView = new NSTextField
@@ -164,15 +164,19 @@ namespace Amazon.CloudDrive.UI.StatusPopup.Views
                // Same lowest compression resistance as the message, so details also truncate
                // rather than move the CTA.
                _detailView.SetContentCompressionResistancePriority(1, NSLayoutConstraintOrientation.Horizontal);
-
-               _detailConstraints = new[]
-               {
-                  _detailView.CenteredVertically(this),
-                  _detailView.ToTheRightOf(_messageView).Plus(5)
-               };
                AddSubview(_detailView);
-               AddConstraints(_detailConstraints);
             }
+
+            if (_detailConstraints != null)
+            {
+               RemoveConstraints(_detailConstraints);
+            }
+            _detailConstraints = new[]
+            {
+               _detailView.CenteredVertically(this),
+               _detailView.ToTheRightOf(_messageView).Plus(5)
+            };
+            AddConstraints(_detailConstraints);
 
             _detailView.StringValue = _detailView.ToolTip = details;
          }
