@@ -403,11 +403,13 @@ namespace Amazon.CloudDrive.UI.StatusPopup.Views
                 if (_nextYearButton != null)
                 {
                     _nextYearButton.Title = nextYear.ToString();
+                    _nextYearButton.Enabled = true;
                 }
 
                 if (_previousYearButton != null)
                 {
                     _previousYearButton.Title = previousYear.ToString();
+                    _previousYearButton.Enabled = true;
                 }
             }
         }
@@ -499,7 +501,7 @@ namespace Amazon.CloudDrive.UI.StatusPopup.Views
             // Tracks only the 400 by 225 photo rectangle, not the whole cell, and ActiveAlways
             // keeps hover working when the popup window is not key.
             _photoViewTrackingArea = new NSTrackingArea(
-                _thisDayPhotoView.Bounds,
+                _thisDayPhotoView.Frame,
                 NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.ActiveAlways,
                 this,
                 null);
