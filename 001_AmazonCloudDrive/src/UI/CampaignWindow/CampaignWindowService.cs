@@ -122,12 +122,12 @@ namespace Amazon.CloudDrive.UI.CampaignWindow
 				App.Logger.Error(ex, "Error occured while trying to load campaign.");
 				// Opening failed, so the caller is released at once rather than left waiting for a
 				// close that will never come.
-				_campaignCompletion.SetResult(true);
+				_campaignCompletion.TrySetResult(true);
 			}
             catch (UserCookieServiceCallFailedException ex)
             {
                 App.Logger.Error(ex, "Error occured while trying to access user's cookie.");
-                _campaignCompletion.SetResult(true);
+                _campaignCompletion.TrySetResult(true);
             }
         }
 

@@ -124,7 +124,7 @@ namespace Amazon.CloudDrive.UI.UpsellWindow
                     "Error occured while trying to load upsell window.");
 
                 // if an exception occured, we still need to unblock the UI
-                _upsellCompletion.SetResult(true);
+                _upsellCompletion.TrySetResult(true);
             }
         }
 
