@@ -409,14 +409,14 @@ namespace Amazon.CloudDrive.UI.Utilities
         {
             if (constraint is null) throw new ArgumentNullException(nameof(constraint));
 
-            // Multiplier and constant are reset to 1 and 0, so any earlier Plus or Times is lost.
-            // Call this first and refine afterwards.
+            // Multiplier and constant are carried over, so an earlier Plus, Times or fixed size is
+            // kept.
             return NSLayoutConstraint.Create(
                 constraint.FirstItem,
                 constraint.FirstAttribute,
                 NSLayoutRelation.LessThanOrEqual,
                 constraint.SecondItem,
-                constraint.SecondAttribute, 1, 0);
+                constraint.SecondAttribute, constraint.Multiplier, constraint.Constant);
         }
 
         /// <summary>
@@ -428,14 +428,14 @@ namespace Amazon.CloudDrive.UI.Utilities
         {
             if (constraint is null) throw new ArgumentNullException(nameof(constraint));
 
-            // As with OrLessThan, the multiplier and constant are reset, so apply Plus and Times
-            // after this call.
+            // As with OrLessThan, the multiplier and constant are carried over to the new
+            // constraint.
             return NSLayoutConstraint.Create(
                 constraint.FirstItem,
                 constraint.FirstAttribute,
                 NSLayoutRelation.GreaterThanOrEqual,
                 constraint.SecondItem,
-                constraint.SecondAttribute, 1, 0);
+                constraint.SecondAttribute, constraint.Multiplier, constraint.Constant);
         }
 
         #endregion
