@@ -357,6 +357,23 @@ namespace SolraBex.Tests
             Assert.Equal(Path.GetFileName(volume), offered.VolumeLabel);
         }
 
+        /// <summary>Job 28: two drives offered at once are offered one after the other: closing the first offer shows the second.</summary>
+        [Fact]
+        public void TwoDrivesOfferedAtOnceAreOfferedOneAfterTheOther()
+        {
+            var queue = _f.C.Resolve<Amazon.CloudDrive.UI.IWindowQueue<Amazon.CloudDrive.Services.FileSystem.DriveDetails>>();
+            var window = _f.C.Resolve<Amazon.CloudDrive.UI.AutoConnectWindow.IAutoConnectWindowService>();
+            var first = new Amazon.CloudDrive.Services.FileSystem.DriveDetails { Volume = "/Volumes/First", VolumeLabel = "First", IsExternal = true };
+            var second = new Amazon.CloudDrive.Services.FileSystem.DriveDetails { Volume = "/Volumes/Second", VolumeLabel = "Second", IsExternal = true };
+            var shown = queue.ShowNext(first);
+            queue.ShowNext(second);
+            WaitFor(() => window.IsOpen && queue.Current == first, "the first drive's offer");
+            window.Close();
+            WaitFor(() => window.IsOpen && queue.Current == second, "the second drive's offer");
+            window.Close();
+            WaitFor(() => shown.IsCompleted, "the queue to end");
+        }
+
         static int Run(string command, params string[] args)
         {
             using var p = System.Diagnostics.Process.Start(command, args);

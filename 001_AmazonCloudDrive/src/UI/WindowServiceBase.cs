@@ -55,9 +55,13 @@ namespace Amazon.CloudDrive.UI
             {
                 if (WindowController != null && ViewController != null)
                 {
+                    if (_tcs == null)
+                    {
+                        _tcs = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+                    }
                     return _tcs.Task;
                 }
-                _tcs = new TaskCompletionSource<bool>();
+                _tcs = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
                 Show(param);
                 return _tcs.Task;
             }
