@@ -41,14 +41,33 @@ namespace Foundation
             public Selector Selector;
         }
 
+        sealed class ObserverToken : NSObject
+        {
+            NSNotificationCenter center;
+
+            public ObserverToken(NSNotificationCenter center) { this.center = center; }
+
+            protected override void Dispose(bool disposing)
+            {
+                if (disposing && center != null)
+                {
+                    center.RemoveObserver(this);
+                    center = null;
+                }
+
+                base.Dispose(disposing);
+            }
+        }
+
         readonly List<Registration> registrations = new List<Registration>();
 
         public static NSNotificationCenter DefaultCenter { get; } = new NSNotificationCenter();
 
-        // Block observers: the returned token is the observer to remove.
+        // Block observers: the returned token is the observer to remove; disposing it removes it too, as in
+        // Xamarin.Mac.
         public NSObject AddObserver(NSString aName, Action<NSNotification> notify, NSObject fromObject)
         {
-            var token = new NSObject();
+            var token = new ObserverToken(this);
             Add(new Registration { Observer = token, Name = aName, Object = fromObject, Block = notify ?? throw new ArgumentNullException(nameof(notify)) });
             return token;
         }

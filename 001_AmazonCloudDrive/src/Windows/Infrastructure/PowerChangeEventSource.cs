@@ -16,6 +16,9 @@ namespace Amazon.CloudDrive.Windows.Infrastructure
         private readonly Subject<object> _sleeping;
         private readonly Subject<object> _resuming;
         private readonly Subject<object> _signingOut;
+        private NSObject _willSleepObserver;
+        private NSObject _willPowerOffObserver;
+        private NSObject _didWakeObserver;
 
         public PowerChangeEventSource()
         {
@@ -35,11 +38,11 @@ namespace Amazon.CloudDrive.Windows.Infrastructure
                     // autorelease pool that is drained when the block ends.
                     pool.InvokeOnMainThread(() =>
                     {
-                        NSWorkspace.Notifications.ObserveWillSleep(OnWillSleepEvent);
+                        _willSleepObserver = NSWorkspace.Notifications.ObserveWillSleep(OnWillSleepEvent);
                         // The power-off notification feeds SigningOut, not a separate shutdown
                         // stream.
-                        NSWorkspace.Notifications.ObserveWillPowerOff(OnWillPowerOffEvent);
-                        NSWorkspace.Notifications.ObserveDidWake(OnDidWakeEvent);
+                        _willPowerOffObserver = NSWorkspace.Notifications.ObserveWillPowerOff(OnWillPowerOffEvent);
+                        _didWakeObserver = NSWorkspace.Notifications.ObserveDidWake(OnDidWakeEvent);
                     });
                 }
             }
@@ -72,8 +75,8 @@ namespace Amazon.CloudDrive.Windows.Infrastructure
         }
 
         /// <summary>
-        /// Standard dispose pattern. Disposing the subjects completes nothing, and later
-        /// notifications would hit disposed subjects.
+        /// Standard dispose pattern. The workspace observers are removed before the subjects are
+        /// disposed; disposing the subjects completes nothing.
         /// </summary>
         public void Dispose()
         {
@@ -85,6 +88,9 @@ namespace Amazon.CloudDrive.Windows.Infrastructure
         {
             if (disposing)
             {
+                _willSleepObserver?.Dispose();
+                _willPowerOffObserver?.Dispose();
+                _didWakeObserver?.Dispose();
                 _sleeping?.Dispose();
                 _resuming?.Dispose();
                 _signingOut?.Dispose();
