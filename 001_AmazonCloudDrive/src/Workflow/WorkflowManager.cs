@@ -60,8 +60,8 @@ namespace Amazon.CloudDrive.Workflow
                             var run = await task.Run(args);
                             if (!run)
                             {
-                                // A task that returns false stops the later tasks, but with this
-                                // ContinueWith the overall result is still true.
+                                // A task that returns false stops the later tasks, and the
+                                // overall result is false.
                                 return false;
                             }
                         }
@@ -74,10 +74,10 @@ namespace Amazon.CloudDrive.Workflow
 
                     type = GetNextTask();
                 }
-                // ContinueWith reports only whether an exception occurred, so a missing
+                // ContinueWith reports false when an exception occurred, so a missing
                 // registration or a throwing task gives false.
                 return true;
-            }).ContinueWith(t => t.Exception == null);
+            }).ContinueWith(t => t.Exception == null && t.Result);
         }
     }
 }
