@@ -31,6 +31,7 @@ SERVER=stubs/Server/bin/Debug/net10.0/Server.dll
 
 mkdir -p "$DATA/files/config" "$HOME_DIR/Library/Application Support/SolraBex"
 LOG="$DATA/server.log"
+: >"$LOG"
 dotnet "$SERVER" --port 0 --data "$DATA" "${SERVER_ARGS[@]}" >"$LOG" 2>&1 &
 SERVER_PID=$!
 trap 'kill $SERVER_PID 2>/dev/null; wait $SERVER_PID 2>/dev/null || true' EXIT
