@@ -122,17 +122,17 @@ namespace Amazon.CloudDrive.Infrastructure
         public int CloudDriveEndpointsBetweenRetriesInSeconds => _db.AutoGet(60);
 
         /// <summary>
-        /// 2 GiB is 2147483648 bytes. The cast to long keeps the value out of int range limits.
+        /// 2 GiB is 2147483648 bytes; Gibibytes returns a long.
         /// </summary>
         [UsedImplicitly]
-        public long CloudDriveGetChangesDatabaseMaxBytesStoredInMemory => _db.AutoGet((long)2.Gibibytes());
+        public long CloudDriveGetChangesDatabaseMaxBytesStoredInMemory => _db.AutoGet(2.Gibibytes());
 
         /// <summary>
         /// 200 MiB is 209715200 bytes. This is the floor for
         /// CloudDriveGetChangesDatabaseBytesStoredInMemory.
         /// </summary>
         [UsedImplicitly]
-        public long CloudDriveGetChangesDatabaseMinBytesStoredInMemory => _db.AutoGet((long)200.Mebibytes());
+        public long CloudDriveGetChangesDatabaseMinBytesStoredInMemory => _db.AutoGet(200.Mebibytes());
 
         /// <summary>
         /// The float literal 0.125f widens exactly to a double of 0.125, so the double return type
@@ -163,7 +163,7 @@ namespace Amazon.CloudDrive.Infrastructure
         /// 999 MiB is 1047527424 bytes.
         /// </summary>
         [UsedImplicitly]
-        public long CloudDriveGetChangesCheckpointMaxSizeInBytes => _db.AutoGet((long)999.Mebibytes());
+        public long CloudDriveGetChangesCheckpointMaxSizeInBytes => _db.AutoGet(999.Mebibytes());
 
         [UsedImplicitly]
         public int CloudDriveGetChangesTimeInSeconds => _db.AutoGet(30 * 60);
@@ -196,7 +196,7 @@ namespace Amazon.CloudDrive.Infrastructure
         /// 4 KiB is 4096 bytes. Convert.ToInt32 narrows the long to the int return type.
         /// </summary>
         [UsedImplicitly]
-        public int CloudDriveServiceUploadNetworkBuffer => _db.AutoGet(Convert.ToInt32((long)4.Kibibytes()));
+        public int CloudDriveServiceUploadNetworkBuffer => _db.AutoGet(Convert.ToInt32(4.Kibibytes()));
 
         [UsedImplicitly]
         public int CloudDriveServiceUploadTimeoutInSeconds => _db.AutoGet(2 * 60);
@@ -220,7 +220,7 @@ namespace Amazon.CloudDrive.Infrastructure
         public TimeSpan MonitorTransferMetricsBuffer => _db.AutoGet(TimeSpan.FromSeconds(1));
 
         [UsedImplicitly]
-        public int CloudDriveServiceDownloadNetworkBuffer => _db.AutoGet(Convert.ToInt32((long)4.Kibibytes()));
+        public int CloudDriveServiceDownloadNetworkBuffer => _db.AutoGet(Convert.ToInt32(4.Kibibytes()));
 
         [UsedImplicitly]
         public int CloudDriveServiceDownloadTimeoutInSeconds => _db.AutoGet(2 * 60);
@@ -308,7 +308,7 @@ namespace Amazon.CloudDrive.Infrastructure
         /// 250 MiB is 262144000 bytes.
         /// </summary>
         [UsedImplicitly]
-        public long ParallelDownloadMinPartSizeInBytes => _db.AutoGet((long)250.Mebibytes());
+        public long ParallelDownloadMinPartSizeInBytes => _db.AutoGet(250.Mebibytes());
 
         [UsedImplicitly]
         public int ParallelDownloadMaxParts => _db.AutoGet(4);
@@ -359,7 +359,7 @@ namespace Amazon.CloudDrive.Infrastructure
         /// 50000 MiB is about 48.8 GiB, or 52428800000 bytes, which needs a long.
         /// </summary>
         [UsedImplicitly]
-        public long CloudDriveServiceUploadMaxFileSizeInBytes => _db.AutoGet((long)50000.Mebibytes());
+        public long CloudDriveServiceUploadMaxFileSizeInBytes => _db.AutoGet(50000.Mebibytes());
 
         /// <summary>
         /// Same rule as DownloadQueues, but capped by UploadMaxQueues. With 8 cores and factor 1.0
@@ -422,7 +422,7 @@ namespace Amazon.CloudDrive.Infrastructure
         /// 50 MiB is 52428800 bytes.
         /// </summary>
         [UsedImplicitly]
-        public long ResumableUploadsMinSizeInBytes => _db.AutoGet((long)50.Mebibytes());
+        public long ResumableUploadsMinSizeInBytes => _db.AutoGet(50.Mebibytes());
 
         [UsedImplicitly]
         public bool ResumableUploadsEnabled => _db.AutoGet(true);
@@ -638,7 +638,7 @@ namespace Amazon.CloudDrive.Infrastructure
         public double LowPriorityUploadDistributionFactor => _db.AutoGet(0.25);
 
         [UsedImplicitly]
-        public long FileSizeThreshold => _db.AutoGet((long)50.Mebibytes());
+        public long FileSizeThreshold => _db.AutoGet(50.Mebibytes());
 
         [UsedImplicitly]
         public int UploadRecordsCacheMaxSize => _db.AutoGet(150);
@@ -654,7 +654,7 @@ namespace Amazon.CloudDrive.Infrastructure
         /// always 64 KiB (65536 bytes).
         /// </summary>
         [UsedImplicitly]
-        public long MaxMetricBatchFileSizeInBytes => (long)64.Kibibytes();
+        public long MaxMetricBatchFileSizeInBytes => 64.Kibibytes();
 
         /// <summary>
         /// A fixed value, like the batch file size above: always 20 minutes, with no database
@@ -676,7 +676,7 @@ namespace Amazon.CloudDrive.Infrastructure
         /// The byte count is given as a long and returned as a double. 10 GiB is 10737418240 bytes.
         /// </summary>
         [UsedImplicitly]
-        public double NearQuotaValueInBytes => _db.AutoGet((long)10.Gibibytes());
+        public double NearQuotaValueInBytes => _db.AutoGet(10.Gibibytes());
 
         [UsedImplicitly]
         public bool EnableRebrandWelcomeView => _db.AutoGet(false);
@@ -691,19 +691,19 @@ namespace Amazon.CloudDrive.Infrastructure
         /// 168 hours is one week.
         /// </summary>
         [UsedImplicitly]
-        public int ReupdateIntervalInHours => _db.AutoGet((int)168);
+        public int ReupdateIntervalInHours => _db.AutoGet(168);
 
         [UsedImplicitly]
-        public int EnumerationMetricReportingIntervalInSeconds => _db.AutoGet((int)300);
+        public int EnumerationMetricReportingIntervalInSeconds => _db.AutoGet(300);
 
         [UsedImplicitly]
         public bool EnableDeploymentService => _db.AutoGet(false);
 
         [UsedImplicitly]
-        public int AppPerformanceAggregationIntervalInSeconds => _db.AutoGet((int)60);
+        public int AppPerformanceAggregationIntervalInSeconds => _db.AutoGet(60);
 
         [UsedImplicitly]
-        public int AppPerformanceAggregationIntervalReportingCount => _db.AutoGet((int)5);
+        public int AppPerformanceAggregationIntervalReportingCount => _db.AutoGet(5);
 
         /// <summary>
         /// Every read gets the same shared empty array as its default, so an unset value allocates
@@ -717,10 +717,10 @@ namespace Amazon.CloudDrive.Infrastructure
         /// Used with LaunchAgentHost.RestartApp to prevent starting Amazon Photos with a crash log already in the directory, which causes an endless crash loop
         /// </summary>
         [UsedImplicitly]
-        public int MaxCrashLogsToForceUploadOnStartup => _db.AutoGet((int)20);
+        public int MaxCrashLogsToForceUploadOnStartup => _db.AutoGet(20);
         
         [UsedImplicitly]
-        public bool EnableMqttTraceListener => _db.AutoGet((bool)true);
+        public bool EnableMqttTraceListener => _db.AutoGet(true);
 
         [UsedImplicitly]
         public string NotificationsEndpoint => _db.AutoGet("https://notifications.example/v1/desktop/notifications");
@@ -768,10 +768,10 @@ namespace Amazon.CloudDrive.Infrastructure
         public int DelighterNotificationForceDisplayCount => _db.AutoGet(6);
 
         [UsedImplicitly]
-        public int ThisDayNotificationWelcomeTextFadeTimeInSeconds => _db.AutoGet((int)3);
+        public int ThisDayNotificationWelcomeTextFadeTimeInSeconds => _db.AutoGet(3);
 
         [UsedImplicitly]
-        public int ThisDayNotificationScrollTimeInSeconds => _db.AutoGet((int)5);
+        public int ThisDayNotificationScrollTimeInSeconds => _db.AutoGet(5);
 
         [UsedImplicitly]
         public IEnumerable<ChangeIndicator> QuickScanChangeIndicatorCombinations =>
@@ -865,7 +865,7 @@ namespace Amazon.CloudDrive.Infrastructure
         public int MultipartUploadRetryFixedDelayInMilliseconds => _db.AutoGet(300);
 
         [UsedImplicitly]
-        public long MultipartUploadMinSizeInBytes => _db.AutoGet((long)50.Mebibytes());
+        public long MultipartUploadMinSizeInBytes => _db.AutoGet(50.Mebibytes());
 
         [UsedImplicitly]
         public int MultipartUploadMaxNumberOfConcurrentParts => _db.AutoGet(4);
