@@ -132,7 +132,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
                 // upload starts. It is only generated when the feature is on, the stream is
                 // seekable, its length is strictly greater than the configured minimum, and the
                 // record has no id yet. If the database write fails, the upload stops here.
-                if (_appSettings.ResumableUploadsEnabled && length > (long)_appSettings.ResumableUploadsMinSizeInBytes && string.IsNullOrWhiteSpace(record.LocalId) && !_filesSyncDatabase.GenerateLocalId(ref record))
+                if (_appSettings.ResumableUploadsEnabled && length > _appSettings.ResumableUploadsMinSizeInBytes && string.IsNullOrWhiteSpace(record.LocalId) && !_filesSyncDatabase.GenerateLocalId(ref record))
                 {
                     throw new Exception("could not update local_id in the database.");
                 }
@@ -152,14 +152,14 @@ namespace Amazon.CloudDrive.Services.FilesSync
             // Normally the MD5 is computed from the stream. When the retry reason is
             // ResumableCompleting, the hash already stored on the record is reused, so a resumed
             // upload can finish without reading the whole stream again.
-            var md5 = ((record.RetryReason != RetryReason.ResumableCompleting) ? ((!stream.ComputeHash(cancellationToken)) ? ((string)null) : stream.Md5Hash?.ToHexString()) : record.Md5);
+            var md5 = ((record.RetryReason != RetryReason.ResumableCompleting) ? ((!stream.ComputeHash(cancellationToken)) ? null : stream.Md5Hash?.ToHexString()) : record.Md5);
             cancellationToken.ThrowIfCancellationRequested();
             // The hash is computed again from the stream if the first attempt gave nothing. This
             // covers two cases: ComputeHash returned false, or the record had no stored Md5 while
             // finishing a resumable upload.
             if (md5 == null)
             {
-                md5 = ((!stream.ComputeHash(cancellationToken)) ? ((string)null) : stream.Md5Hash?.ToHexString());
+                md5 = ((!stream.ComputeHash(cancellationToken)) ? null : stream.Md5Hash?.ToHexString());
             }
             if (md5 == null)
             {
@@ -229,7 +229,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
             if (stream.CanSeek)
             {
                 long length = stream.Length;
-                if (_appSettings.ResumableUploadsEnabled && length > (long)_appSettings.ResumableUploadsMinSizeInBytes && string.IsNullOrWhiteSpace(record.LocalId) && !_filesSyncDatabase.GenerateLocalId(ref record))
+                if (_appSettings.ResumableUploadsEnabled && length > _appSettings.ResumableUploadsMinSizeInBytes && string.IsNullOrWhiteSpace(record.LocalId) && !_filesSyncDatabase.GenerateLocalId(ref record))
                 {
                     throw new Exception("could not update local_id in the database.");
                 }
@@ -240,11 +240,11 @@ namespace Amazon.CloudDrive.Services.FilesSync
             {
                 throw new FileSizeTooLargeException();
             }
-            var md5 = ((record.RetryReason != RetryReason.ResumableCompleting) ? ((!stream.ComputeHash(cancellationToken)) ? ((string)null) : stream.Md5Hash?.ToHexString()) : record.Md5);
+            var md5 = ((record.RetryReason != RetryReason.ResumableCompleting) ? ((!stream.ComputeHash(cancellationToken)) ? null : stream.Md5Hash?.ToHexString()) : record.Md5);
             cancellationToken.ThrowIfCancellationRequested();
             if (md5 == null)
             {
-                md5 = ((!stream.ComputeHash(cancellationToken)) ? ((string)null) : stream.Md5Hash?.ToHexString());
+                md5 = ((!stream.ComputeHash(cancellationToken)) ? null : stream.Md5Hash?.ToHexString());
             }
             if (md5 == null)
             {
