@@ -86,7 +86,7 @@ namespace Amazon.CloudDrive.Services.Photos
       // Push registration goes to the endpoint configured in app settings, not to the cached
       // metadata endpoint that the other calls use.
       HttpRequestMessage message = this.CreateRequest(HttpMethod.Post, this._appSettings.NotificationsEndpoint + "/register");
-      message.Content = (HttpContent) this.AddJsonObjectContent((object) registerRequest, (JsonSerializerSettings) null);
+      message.Content = this.AddJsonObjectContent(registerRequest, null);
       HttpResponseMessage response = await this.Client.SendAsync(message).ConfigureAwait(false);
       return await response.TryReadAsAmazonResponseAsync<Amazon.CloudDrive.Services.PushNotifications.Model.RegisterResponse>().ConfigureAwait(false);
     }
@@ -143,8 +143,8 @@ namespace Amazon.CloudDrive.Services.Photos
       System.Collections.Specialized.NameValueCollection queryValues = nameValueCollection;
       // The content path identifies the day as owner-month-day-year joined by hyphens, without
       // zero padding. For example, owner "A1" on 3 July 2019 gives "A1-7-3-2019".
-      string dateString = string.Format("{0}-{1}-{2}-{3}", (object) ownerId, (object) month, (object) day, (object) year);
-      string str = await GetUrl(string.Format("photoapp/apacs/v1/collections/this_day_filtered/{0}/contents", (object) dateString), queryValues.ToUrlEncodedQuery()).ConfigureAwait(false);
+      string dateString = string.Format("{0}-{1}-{2}-{3}", ownerId, month, day, year);
+      string str = await GetUrl(string.Format("photoapp/apacs/v1/collections/this_day_filtered/{0}/contents", dateString), queryValues.ToUrlEncodedQuery()).ConfigureAwait(false);
       HttpRequestMessage message = this.CreateRequest(HttpMethod.Get, str, new AmazonHttpRequestProperties()
       {
         MethodName = "GetThisDayContent"
@@ -168,7 +168,7 @@ namespace Amazon.CloudDrive.Services.Photos
 
     public async Task<AmazonHttpResponse<GetStoriesResponse>> GetStories()
     {
-      string str = await GetUrl("photoapp/apacs/v1/stories", (string) null).ConfigureAwait(false);
+      string str = await GetUrl("photoapp/apacs/v1/stories", null).ConfigureAwait(false);
       HttpRequestMessage message = this.CreateRequest(HttpMethod.Get, str, new AmazonHttpRequestProperties()
       {
         MethodName = "GetStories"
@@ -184,9 +184,9 @@ namespace Amazon.CloudDrive.Services.Photos
       // array is rejected.
       if (nodeIds == null)
         throw new ArgumentNullException(nameof (nodeIds));
-      string str = await GetUrl("photoapp/apacs/v1/collage/narratives", (string) null).ConfigureAwait(false);
+      string str = await GetUrl("photoapp/apacs/v1/collage/narratives", null).ConfigureAwait(false);
       HttpRequestMessage message = this.CreateRequest(HttpMethod.Post, str);
-      message.Content = (HttpContent) this.AddJsonObjectContent((object) new CollageNarrativeRequest(nodeIds), (JsonSerializerSettings) null);
+      message.Content = this.AddJsonObjectContent(new CollageNarrativeRequest(nodeIds), null);
       HttpResponseMessage response = await this.Client.SendAsync(message).ConfigureAwait(false);
       return await response.TryReadAsAmazonResponseAsync<CollageNarrativeResponse>().ConfigureAwait(false);
     }
