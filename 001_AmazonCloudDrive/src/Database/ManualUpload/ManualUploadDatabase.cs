@@ -1122,12 +1122,12 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
                 updateParams.Add(newRetryCount);
 
                 updateQuery.Append($", retry_timer_start = ?");
-                updateParams.Add(retryStartReset ? DateTimeOffset.Now : resetRetryCount ? (DateTimeOffset?)null : record.RetryTimerStart);
+                updateParams.Add(retryStartReset ? DateTimeOffset.Now : resetRetryCount ? null : record.RetryTimerStart);
 
                 updateQuery.Append($", next_retry = ?");
                 // next_retry is null unless a strategy was chosen. For example, with retry count
                 // n, the next attempt is due at now plus strategy.GetBackOff(n).
-                nextRetry = resetRetryCount ? (DateTimeOffset?) null : strategy == null ? (DateTimeOffset?)null : DateTimeOffset.Now + strategy.GetBackOff(newRetryCount);
+                nextRetry = resetRetryCount ? null : strategy == null ? (DateTimeOffset?)null : DateTimeOffset.Now + strategy.GetBackOff(newRetryCount);
                 updateParams.Add(nextRetry);
 
                 if (node != null)
