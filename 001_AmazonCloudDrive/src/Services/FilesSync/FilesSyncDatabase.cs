@@ -1489,7 +1489,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
                 case SyncStatus.Waiting:
                 case SyncStatus.Completing:
                     query = "update " + FilesSyncRecord.Files + " set status = ?, status_changed = ?, error_code = ?, retry_reason = ?, retries = ?, next_retry = ?";
-                    newRetries = (errorCode == TransferError.None) ? 0 : (int?)Read((SQLiteConnection conn) => conn.ExecuteScalar<int>("select retries + 1 from " + FilesSyncRecord.Files + " where id = ?", record.Id));
+                    newRetries = (errorCode == TransferError.None) ? 0 : Read((SQLiteConnection conn) => conn.ExecuteScalar<int>("select retries + 1 from " + FilesSyncRecord.Files + " where id = ?", record.Id));
                     var backoffStrategy = status == SyncStatus.Completing ? (retryReason == RetryReason.PendingNodeCompleting ? _pendingNodeNeedsCompletionBackoffStrategy : _waitForResumeCompletionBackoffStrategy) : _errorBackoffStrategy;
                     nextRetry = DateTimeOffset.Now + backoffStrategy.GetBackOff(newRetries.Value);
                     queryArgs.AddRange(new object[]
