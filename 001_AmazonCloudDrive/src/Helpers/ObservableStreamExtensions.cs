@@ -191,7 +191,7 @@ namespace Amazon.CloudDrive.Helpers
 
                                 // Rate covers only bytes since the last emission; example: 300,000
                                 // bytes over 1,200 ms gives 250,000 Bps.
-                                double bytesPerMs = (double) bytesRead / elapsed.TotalMilliseconds;
+                                double bytesPerMs = bytesRead / elapsed.TotalMilliseconds;
 
                                 long bps = Convert.ToInt64(bytesPerMs * 1000);
 
@@ -224,7 +224,7 @@ namespace Amazon.CloudDrive.Helpers
                             if (speedStopwatch.Elapsed.TotalMilliseconds == 0)
                                 return;
 
-                            double bytesPerMs = (double)bytesRead / speedStopwatch.Elapsed.TotalMilliseconds;
+                            double bytesPerMs = bytesRead / speedStopwatch.Elapsed.TotalMilliseconds;
 
                             long bps = Convert.ToInt64(bytesPerMs * 1000);
 
