@@ -207,7 +207,7 @@ namespace Amazon.CloudDrive.Infrastructure.Mqtt
             _logger.Information($"SUBSCRIBE {topic}");
             // The request is registered before sending so a SUBACK arriving immediately still
             // finds its completion source.
-            _client.Subscribe(messageId, new[] { topic }, new[] { (byte)MqttMsgBase.QOS_LEVEL_AT_LEAST_ONCE });
+            _client.Subscribe(messageId, new[] { topic }, new[] { MqttMsgBase.QOS_LEVEL_AT_LEAST_ONCE });
 
             // Whichever finishes first, the pending entry is removed; only a delay win on an
             // unfinished task turns into a TimeoutException.
