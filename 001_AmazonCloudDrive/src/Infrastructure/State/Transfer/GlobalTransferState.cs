@@ -78,11 +78,10 @@ namespace Amazon.CloudDrive.Infrastructure.State.Transfer
                             _ => Refresh()).WithScope(d);
 
             // WorkerState is set once, from the first added worker whose type matches exactly; the
-            // filter stops later additions from replacing it. A removal has no new items. WorkerStates
-            // must implement INotifyCollectionChanged or the cast throws on subscribe.
+            // filter stops later additions from replacing it. A removal has no new items.
             Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
-                h => ((INotifyCollectionChanged)workersStateMachine.WorkerStates).CollectionChanged += h,
-                h => ((INotifyCollectionChanged)workersStateMachine.WorkerStates).CollectionChanged -= h)
+                h => workersStateMachine.WorkerStates.CollectionChanged += h,
+                h => workersStateMachine.WorkerStates.CollectionChanged -= h)
                       .ObserveOn(schedulers.TaskpoolScheduler)
                       .Where(_ => WorkerState == null)
                       .Select(changedEvents => changedEvents.EventArgs.NewItems?
