@@ -64,10 +64,10 @@ namespace Amazon.CloudDrive.StartupTasks
             // observed, so exceptions inside HandleMissingNodes are not seen here.
             if (potentialMissingNodes.Any())
             {
-                Task.Run((Func<Task>) (async () =>
+                Task.Run(async () =>
                 {
                     await HandleMissingNodes(potentialMissingNodes);
-                }));
+                });
             }
         }
 
