@@ -120,7 +120,7 @@ namespace Amazon.CloudDrive.UI
                     };
                     // Measures the wrapped height at the shrunk width so the text can be centred
                     // vertically below.
-                    var measuredSize = (new NSString(notificationText) as NSString).GetBoundingRect(new CGSize(shrunkRect.Width, nfloat.MaxValue), NSStringDrawingOptions.UsesLineFragmentOrigin, attrs, null);
+                    var measuredSize = new NSString(notificationText).GetBoundingRect(new CGSize(shrunkRect.Width, nfloat.MaxValue), NSStringDrawingOptions.UsesLineFragmentOrigin, attrs, null);
 
                     // Can't use NSString.DrawInRect b/c X argument is ignored. Need to embed DrawAtPoint in SaveState -> ClipRect -> RestoreState magic
                     context.SaveState();
@@ -131,7 +131,7 @@ namespace Amazon.CloudDrive.UI
                     // Vertical centring: with a height of 8 and measured text 10, the y offset is
                     // (8 - 10) / 2 = -1, so taller text is shifted up and clipped evenly.
                     CGRect paddedDrawingRect = new CGRect(shrunkRect.GetMinX(), shrunkRect.GetMinY() + (shrunkRect.Height - measuredSize.Height) / 2f, shrunkRect.Width, measuredSize.Height);
-                    (new NSString(notificationText) as NSString).DrawString(paddedDrawingRect, attrs.Dictionary);
+                    new NSString(notificationText).DrawString(paddedDrawingRect, attrs.Dictionary);
 
                     // Must pair with SaveState, otherwise the clip would persist into later
                     // drawing in the same focus.
