@@ -241,7 +241,7 @@ namespace Amazon.CloudDrive.UI.Controls.TabControls
             _tabView.Remove(item);
             // The button is found by the item's old index, so this lookup has to use the index
             // read before Remove.
-            _tabSwitchingButtons.RemoveView((NSView)_tabSwitchingButtons.ViewWithTag(index));
+            _tabSwitchingButtons.RemoveView(_tabSwitchingButtons.ViewWithTag(index));
 
             // Buttons from the removed slot onward move left by one and are renumbered.
             for (var i = index; i < _tabSwitchingButtons.Views.Count(); i++)
@@ -303,7 +303,7 @@ namespace Amazon.CloudDrive.UI.Controls.TabControls
             // The button's own Tag is used as its position; if the tag has gone stale the lookup
             // misses and nothing is removed.
             nint index = view.Tag;
-            var existingButton = (NSView)_tabAccessoryButtons.ViewWithTag(index);
+            var existingButton = _tabAccessoryButtons.ViewWithTag(index);
             if (existingButton != null && existingButton == view)
             {
                 _tabAccessoryButtons.RemoveView(existingButton);
