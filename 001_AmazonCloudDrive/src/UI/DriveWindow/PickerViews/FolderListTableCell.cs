@@ -41,8 +41,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow.PickerViews
             get
             {
                 var baseSize = Frame;
-                var folderNameSize = ((NSView)_folderNameLabel).Frame;
-                var totalSizeSize = ((NSView)_totalSizeLabel).Frame;
+                var folderNameSize = _folderNameLabel.Frame;
+                var totalSizeSize = _totalSizeLabel.Frame;
                 var combinedSize = baseSize
                     .UnionWith(folderNameSize)
                     .UnionWith(totalSizeSize);
