@@ -46,7 +46,7 @@ namespace Amazon.CloudDrive.UI.PreferencesWindow
             this._scope = new CompositeDisposable();
             // The root view is set before the tabs are built, because Initialize adds them through
             // View.TabControl, which casts base.View to PreferencesView.
-            base.View = (NSView) new PreferencesView();
+            base.View = new PreferencesView();
             this._syncPreferencesTabView = new SyncPreferencesTabView();
             // This tab is created and disposed but is never added to the tab control, so it never
             // shows.
@@ -62,10 +62,10 @@ namespace Amazon.CloudDrive.UI.PreferencesWindow
             // Load runs before WireEvents. Seeding the controls therefore cannot fire the
             // subscriptions and write the values back into the view model.
             this.Load();
-            this.View.TabControl.Add((NSTabViewItem) this._generalPreferencesTabView);
-            this.View.TabControl.Add((NSTabViewItem) this._syncPreferencesTabView);
-            this.View.TabControl.Add((NSTabViewItem) this._bandwidthPreferencesTabView);
-            this.View.TabControl.Add((NSTabViewItem) this._proxyPreferencesTabView);
+            this.View.TabControl.Add(this._generalPreferencesTabView);
+            this.View.TabControl.Add(this._syncPreferencesTabView);
+            this.View.TabControl.Add(this._bandwidthPreferencesTabView);
+            this.View.TabControl.Add(this._proxyPreferencesTabView);
             this.WireEvents();
         }
 
