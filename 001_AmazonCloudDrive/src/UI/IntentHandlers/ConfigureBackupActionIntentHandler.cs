@@ -115,7 +115,7 @@ namespace Amazon.CloudDrive.UI.IntentHandlers
                         // SaveSchedule is shown over the drive window instead.
                         await SaveSchedule(record, backupItemInfo).ConfigureAwait(false);
 
-                        App.AddBusinessMetric(BusinessMetrics.BackupConfig, (long) 1, "Save", backupConfigurationMode);
+                        App.AddBusinessMetric(BusinessMetrics.BackupConfig, 1, "Save", backupConfigurationMode);
                     }
                     else
                     {
@@ -133,7 +133,7 @@ namespace Amazon.CloudDrive.UI.IntentHandlers
                     _backupConfigurationWindowService.Close();
                     record = backupItem.ScheduleRecord;
 
-                    App.AddBusinessMetric(BusinessMetrics.BackupConfig, (long) 1, "Cancel", backupConfigurationMode);
+                    App.AddBusinessMetric(BusinessMetrics.BackupConfig, 1, "Cancel", backupConfigurationMode);
                     break;
 
                 default:
@@ -225,9 +225,9 @@ namespace Amazon.CloudDrive.UI.IntentHandlers
             App.AddHealthMetric(nameof(ContentFilter), new Dictionary<string, long>() { { backupItemInfo.ContentFilterSelected.ToString(), 1 } });
             App.AddHealthMetric(nameof(IntervalOption), new Dictionary<string, long>() { { backupItemInfo.IntervalOptionSelected.ToString(), 1 } });
             App.AddHealthMetric(HealthMetrics.Schedules.DeduplicationSelected, backupItemInfo.AvoidDuplicates ? 1 : 0);
-            App.AddBusinessMetric(BusinessMetrics.BackupIntervalSelected, (long)1, backupItemInfo.IntervalOptionSelected.ToString());
-            App.AddBusinessMetric(BusinessMetrics.BackupDeduplicationSelected, backupItemInfo.AvoidDuplicates ? 1 : (long)0);
-            App.AddBusinessMetric(BusinessMetrics.FileTypeSelected, (long)1, backupItemInfo.ContentFilterSelected.ToString());
+            App.AddBusinessMetric(BusinessMetrics.BackupIntervalSelected, 1, backupItemInfo.IntervalOptionSelected.ToString());
+            App.AddBusinessMetric(BusinessMetrics.BackupDeduplicationSelected, backupItemInfo.AvoidDuplicates ? 1 : 0);
+            App.AddBusinessMetric(BusinessMetrics.FileTypeSelected, 1, backupItemInfo.ContentFilterSelected.ToString());
 
             // A paused schedule keeps its saved settings and watcher, but no scan starts until it
             // is resumed.

@@ -84,7 +84,7 @@ namespace Amazon.CloudDrive.UI.IntentHandlers
             {
                 // This is counted once the user confirms, even if deleting the record fails
                 // afterwards.
-                App.AddBusinessMetric(BusinessMetrics.NumOfDeletedSchedule, (long) 1);
+                App.AddBusinessMetric(BusinessMetrics.NumOfDeletedSchedule, 1);
 
                 var backupRecordToRemove = item.ToScheduleRecord();
                 // Cleanup runs only when the record was deleted. On a failed delete the watcher,

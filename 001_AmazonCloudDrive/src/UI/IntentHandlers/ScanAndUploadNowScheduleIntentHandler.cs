@@ -39,7 +39,7 @@ namespace Amazon.CloudDrive.UI.IntentHandlers
             if (value.Item == null) return;
 
             var record = value.Item.ToScheduleRecord();
-            App.AddBusinessMetric(BusinessMetrics.NumOfScanNowClick, (long) 1);
+            App.AddBusinessMetric(BusinessMetrics.NumOfScanNowClick, 1);
             // The reset runs before the scan request, so files deferred earlier are uploaded along
             // with the newly scanned ones.
             _manualUploadDatabase.ResetDeferredUploadsForSchedule(record.ScheduleId);

@@ -27,10 +27,10 @@ namespace Amazon.CloudDrive.UI.IntentHandlers
         {
             if (intent.SelectAll) {
                 _selectiveSyncWindow.SelectiveSyncWindowViewModel.SelectAllFolders();
-                App.AddBusinessMetric(BusinessMetrics.SelectiveSyncSelectAll, (long) 1);
+                App.AddBusinessMetric(BusinessMetrics.SelectiveSyncSelectAll, 1);
             } else {
                 _selectiveSyncWindow.SelectiveSyncWindowViewModel.UnselectAllFolders();
-                App.AddBusinessMetric(BusinessMetrics.SelectiveSyncDeselectAll, (long) 1);
+                App.AddBusinessMetric(BusinessMetrics.SelectiveSyncDeselectAll, 1);
             }
         }
     }
