@@ -88,7 +88,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.HomeTab
             ColdBootStatus = coldBootStatus;
             StatProvider = statProvider;
 
-            OpenUpsellCommand = new DelegateCommand(a => { ((IEventServiceBase<ICloudDriveEvent>) eventService).Publish(new ShowYourPlanIntent()); });
+            OpenUpsellCommand = new DelegateCommand(a => { eventService.Publish(new ShowYourPlanIntent()); });
 
             OpenWebWithPhotosFilter = new DelegateCommand(o => { HomeTabExtensions.OpenHomeTabLink(launchLinkCommand, CloudDriveLink.LaunchWithPhotosFilter, "Photos", Pivots.HomeTabEvent.Stats); });
             OpenWebWithVideosFilter = new DelegateCommand(o => { HomeTabExtensions.OpenHomeTabLink(launchLinkCommand, CloudDriveLink.LaunchWithVideosFilter, "Video", Pivots.HomeTabEvent.Stats); });
