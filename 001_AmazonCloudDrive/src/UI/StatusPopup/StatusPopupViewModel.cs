@@ -34,9 +34,9 @@ namespace Amazon.CloudDrive.UI.StatusPopup
             if (bindingOperations == null) throw new ArgumentNullException("bindingOperations", "[NullGuard] bindingOperations is null.");
             if (accountInfo == null) throw new ArgumentNullException("accountInfo", "[NullGuard] accountInfo is null.");
             if (appStatus == null) throw new ArgumentNullException("appStatus", "[NullGuard] appStatus is null.");
-            if ((object)backupStateRowViewModel == null) throw new ArgumentNullException("backupStateRowViewModel", "[NullGuard] backupStateRowViewModel is null.");
-            if ((object)downloadStateRowViewModel == null) throw new ArgumentNullException("downloadStateRowViewModel", "[NullGuard] downloadStateRowViewModel is null.");
-            if ((object)syncStateRowViewModel == null) throw new ArgumentNullException("syncStateRowViewModel", "[NullGuard] syncStateRowViewModel is null.");
+            if (backupStateRowViewModel == null) throw new ArgumentNullException("backupStateRowViewModel", "[NullGuard] backupStateRowViewModel is null.");
+            if (downloadStateRowViewModel == null) throw new ArgumentNullException("downloadStateRowViewModel", "[NullGuard] downloadStateRowViewModel is null.");
+            if (syncStateRowViewModel == null) throw new ArgumentNullException("syncStateRowViewModel", "[NullGuard] syncStateRowViewModel is null.");
             // The same lock object guards the local Add and Remove calls and is handed to
             // collection synchronization, so bound views and background publishers share one
             // guard.
