@@ -7,6 +7,9 @@ namespace Amazon.CloudDrive.UI.Feedback
 {
     public interface IFeedbackViewService
     {
+        /// <summary>
+        /// One campaign per call; what is shown depends on the campaign passed.
+        /// </summary>
         void Show([NotNull] FeedbackCampaign feedbackCampaign);
     }
 
