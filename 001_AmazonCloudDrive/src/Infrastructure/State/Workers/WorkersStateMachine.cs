@@ -839,18 +839,18 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
             // never produces a global Paused.
             bool allWorkersPaused(IEnumerable<IWorkerState> states)
             {
-                var val = false;
+                var anyPausable = false;
                 foreach (var workerState in states)
                 {
-                    if (workerState is IPausableWorkerState iter)
+                    if (workerState is IPausableWorkerState pausableState)
                     {
-                        if (((IWorkerState)iter).State != AggregatedWorkerState.Paused)
+                        if (((IWorkerState)pausableState).State != AggregatedWorkerState.Paused)
                             return false;
 
-                        val = true;
+                        anyPausable = true;
                     }
                 }
-                return val;
+                return anyPausable;
             }
 
             lock (_statesLock)
