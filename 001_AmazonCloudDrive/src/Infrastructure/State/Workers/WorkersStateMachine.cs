@@ -844,7 +844,7 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
                 {
                     if (workerState is IPausableWorkerState pausableState)
                     {
-                        if (((IWorkerState)pausableState).State != AggregatedWorkerState.Paused)
+                        if (pausableState.State != AggregatedWorkerState.Paused)
                             return false;
 
                         anyPausable = true;
