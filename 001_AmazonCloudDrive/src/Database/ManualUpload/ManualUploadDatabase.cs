@@ -913,11 +913,11 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
                 // are normalized and escaped before being placed in the SQL text.
                 foreach (var escapedPathBatch in paths.Batch(100))
                 {
-                    var deletQuery =
+                    var selectRecordsToRemoveQuery =
                         "select * from uploads where path in (" + 
                             string.Join(",", escapedPathBatch.Select(p => "'" + BaseDatabase.EscapeString(PathEx.NormalizePathWithoutTrailingSlash(p)) + "'")) +
                             ") and schedule_id = ?";
-                    var recordsToRemove = (conn.Query<UploadRecord>(deletQuery, scheduleId)); 
+                    var recordsToRemove = (conn.Query<UploadRecord>(selectRecordsToRemoveQuery, scheduleId)); 
                     var idsToRemove = recordsToRemove.Select(x => x.Id);
                     if (idsToRemove.Any())
                     {
