@@ -551,10 +551,10 @@ namespace Amazon.CloudDrive.Helpers
             }
             // Each component becomes at most the first 8 characters of its hash, so the depth of
             // the path stays visible while the names do not.
-            var beautifulLikeHash = SplitComponents(path)
+            var hashedComponents = SplitComponents(path)
                 .Select(c => c.ToHashString())
                 .Select(s => s.Substring(0, Math.Min(s.Length, 8)));
-            return Path.Combine(beautifulLikeHash.ToArray());
+            return Path.Combine(hashedComponents.ToArray());
         }
     }
 }
