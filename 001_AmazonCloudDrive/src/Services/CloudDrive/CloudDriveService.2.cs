@@ -137,7 +137,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                     var range = new RangeHeaderValue(byteFrom, byteTo);
                     httpRequestMessage.Headers.Range = range;
                 }
-                return await GetStreamAsync(httpRequestMessage, mtc: ObservableStreamTimeoutConfiguration.FromApplicationSettings(_appSettings), cancellationToken: cancellationToken);
+                return await GetStreamAsync(httpRequestMessage, timeoutConfiguration: ObservableStreamTimeoutConfiguration.FromApplicationSettings(_appSettings), cancellationToken: cancellationToken);
             }
             catch (Exception e)
             {

@@ -31,7 +31,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
         /// Fetches a signed download address (no credentials) and hands back the body as a stream
         /// that is cancelled on a stall or a too slow transfer; a failed reply has no Data.
         /// </summary>
-        private async Task<AmazonHttpResponse<ObservableStream>> GetStreamAsync(HttpRequestMessage request, ObservableStreamTimeoutConfiguration mtc, CancellationToken cancellationToken)
+        private async Task<AmazonHttpResponse<ObservableStream>> GetStreamAsync(HttpRequestMessage request, ObservableStreamTimeoutConfiguration timeoutConfiguration, CancellationToken cancellationToken)
         {
             var response = await _redirectedDownloadClient.SendAsync(request, cancellationToken).ConfigureAwait(false);
             var result = new AmazonHttpResponse<ObservableStream>
@@ -56,7 +56,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             var body = new DownloadStream(await response.Content.ReadAsStreamAsync().ConfigureAwait(false), response);
             body.SetLength(response.Content.Headers.ContentLength);
             var stream = new CancellableStream(body, cancellationToken, leaveOpen: false);
-            stream.SlidingReadTimeout(mtc.ReadTimeout, mtc.MinBytesPerSecond, mtc.MaxConsecutiveSlowTransferEvents, DownloadTimeout);
+            stream.SlidingReadTimeout(timeoutConfiguration.ReadTimeout, timeoutConfiguration.MinBytesPerSecond, timeoutConfiguration.MaxConsecutiveSlowTransferEvents, DownloadTimeout);
             result.Data = stream;
             return result;
         }
