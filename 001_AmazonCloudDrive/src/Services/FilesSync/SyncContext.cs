@@ -501,10 +501,10 @@ namespace Amazon.CloudDrive.Services.FilesSync
 
         private static void RemovePathFromQueue(string path, Queue<FilesSyncRecord> queue)
         {
-            var curretQueurArray = queue.ToArray();
-            var toKeep = curretQueurArray.Where(x => !x.LocalPath.IsPathChildOf(path)).ToList();
+            var queuedItems = queue.ToArray();
+            var toKeep = queuedItems.Where(x => !x.LocalPath.IsPathChildOf(path)).ToList();
 
-            if (toKeep.Count != curretQueurArray.Length)
+            if (toKeep.Count != queuedItems.Length)
             {
                 queue.Clear();
 
