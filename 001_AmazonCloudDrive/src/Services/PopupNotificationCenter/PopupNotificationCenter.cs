@@ -289,14 +289,14 @@ namespace Amazon.CloudDrive.Services.PopupNotificationCenter
 
                 // Elapsing manually cancels a pending timer. When the timer fires, it removes and
                 // disposes its own source.
-                if (_cancellations.TryGetValue(notification.Id, out var cancell))
+                if (_cancellations.TryGetValue(notification.Id, out var cancellation))
                 {
-                    if (!cancell.IsCancellationRequested)
+                    if (!cancellation.IsCancellationRequested)
                     {
-                        cancell.Cancel();
+                        cancellation.Cancel();
                     }
 
-                    cancell.Dispose();
+                    cancellation.Dispose();
                     _cancellations.Remove(notification.Id);
                 }
             }
