@@ -432,7 +432,7 @@ where node_id in ({nodeIds})";
         /// </summary>
         public IEnumerable<string> GetNodesWithNoCovers()
         {
-            var nodresults = Read(d =>
+            var nodesWithNoCovers = Read(d =>
             {
                 var query = @"select * from nodes 
 	                                  left join node_covers 
@@ -443,7 +443,7 @@ where node_id in ({nodeIds})";
                 return d.Query<Node>(query);
             });
 
-            var covernodeIds = nodresults.Select(n => n.NodeId);
+            var covernodeIds = nodesWithNoCovers.Select(n => n.NodeId);
             return covernodeIds;
         }
 
