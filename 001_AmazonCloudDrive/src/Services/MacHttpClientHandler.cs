@@ -29,7 +29,7 @@ namespace Amazon.CloudDrive.Services
             {
                 // Failures from a disposed CloudDriveHttpMessageHandler get their own status, 709,
                 // kept apart from real HTTP codes.
-                response = new HttpResponseMessage ((HttpStatusCode)709);
+                response = new HttpResponseMessage (Constants.LocalProxySwitchError);
             }
             catch (Exception exception) when (exception.IsExceptionOfType<WebException>() ||
                                               (exception.InnerException != null && exception.InnerException.IsExceptionOfType<WebException>()))

@@ -105,7 +105,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                             {
                                 RequestUrl = httpResponseMessage?.RequestMessage?.RequestUri?.ToString(),
                                 RequestMethod = httpResponseMessage?.RequestMessage?.Method?.ToString(),
-                                StatusCode = (HttpStatusCode)702,
+                                StatusCode = Constants.LocalNoNetworkDetected,
                                 Error = "Network Error",
                                 ErrorType = "NETWORK_ERROR",
                                 ErrorDetails = $"Network errored out on {DateTimeOffset.Now}.",
@@ -121,7 +121,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                             {
                                 RequestUrl = httpResponseMessage?.RequestMessage?.RequestUri?.ToString(),
                                 RequestMethod = httpResponseMessage?.RequestMessage?.Method?.ToString(),
-                                StatusCode = httpResponseMessage.IsSuccessStatusCode ? (HttpStatusCode)701 : httpResponseMessage.StatusCode,
+                                StatusCode = httpResponseMessage.IsSuccessStatusCode ? Constants.LocalServerReturnedNoContent : httpResponseMessage.StatusCode,
                                 Error = "Server returned no content.",
                                 ErrorType = "unknown",
                                 ErrorDetails = null,

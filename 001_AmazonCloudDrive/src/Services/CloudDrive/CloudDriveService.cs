@@ -239,7 +239,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                                     {
                                         RequestUrl = response?.RequestMessage?.RequestUri?.ToString(),
                                         RequestMethod = response?.RequestMessage?.Method?.ToString(),
-                                        StatusCode = (HttpStatusCode?)responseJsonObject?.StatusCode ?? (HttpStatusCode)700,
+                                        StatusCode = (HttpStatusCode?)responseJsonObject?.StatusCode ?? Constants.LocalHttpFailure,
                                         Error = "Unknown error occured",
                                         ErrorType = "unknown"
                                     }.ToException();
