@@ -133,7 +133,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.PickerViews
             }
 
             // Limit counts UTF-16 characters after trimming, so 280 passes and 281 is refused.
-            if (folderName.Length > 280)
+            if (folderName.Length > Constants.MaxFolderNameLength)
             {
                 View.StatusLabelText = Strings.clouddrive_desktop_clouddrivepicker_newfolderdialog_errornametoolong;
                 return false;
