@@ -338,16 +338,16 @@ namespace Amazon.CloudDrive.Services.MultipartUpload
                 [completingRecord.GetContentType()] = completingRecord.Size
             };
             // The pivot thresholds are 52428800 bytes (50 MiB) and 5368709120 bytes (5 GiB).
-            var pivot = completingRecord.GetPivotNameByFileSize(52428800L, 5368709120L);
+            var pivot = completingRecord.GetPivotNameByFileSize(Constants.MinBytesForMediumSizeFile, Constants.MaxBytesForMediumSizeFile);
             App.AddHealthMetric(completingRecord.GetTransferHealthMetricName(), multipartMetrics,
                 $"{PathEx.ObfuscatePath(completingRecord.Path)}", LogEventLevel.Information, new Enum[] { pivot });
             var multipartUploadType = completingRecord.GetTransferHealthMetricName();
             // A size of exactly 5368709120 bytes (5 GiB) still counts toward the non-5GB metrics,
             // because the test is <=.
-            var multipartBusinessMetrics = completingRecord.Size <= 5368709120L
+            var multipartBusinessMetrics = completingRecord.Size <= Constants.MaxBytesForMediumSizeFile
                 ? BusinessMetrics.MultipartUploadsSuccesfulCount
                 : BusinessMetrics.MultipartUploads5GBSuccesfulCount;
-            var multipartBusinessMetricsTime = completingRecord.Size <= 5368709120L
+            var multipartBusinessMetricsTime = completingRecord.Size <= Constants.MaxBytesForMediumSizeFile
                 ? BusinessMetrics.MultipartUploadsMediumCompletedTime
                 : BusinessMetrics.MultipartUploadsLargeCompletedTime;
             App.AddHealthMetric(HealthMetrics.MultipartUploads.Completed, 1, PathEx.ObfuscatePath(completingRecord.Path));
