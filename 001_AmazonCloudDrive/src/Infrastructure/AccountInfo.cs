@@ -148,11 +148,8 @@ namespace Amazon.CloudDrive.Infrastructure
                     return false;
                 }
 
-                // 1 TB is 2^40 bytes.
-                const long oneTerabyteInBytes = 1099511627776L;
-
                 // Below one terabyte the near quota check is based on the used percentage, above it on the available bytes.
-                if (Quota < oneTerabyteInBytes)
+                if (Quota < Constants.OneTeraByte)
                 {
                     // Example: Quota 100 GB, Available 10 GB gives 90 percent used. A Quota of
                     // zero gives NaN, and then falls to the range check.
