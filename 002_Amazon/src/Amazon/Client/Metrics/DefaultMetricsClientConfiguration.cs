@@ -7,9 +7,9 @@ namespace Amazon.Client.Metrics {
     internal class DefaultMetricsClientConfiguration : IMetricsClientConfiguration {
         public int MaxRetainFileCount => 20;
         public int MaxMetricEntriesPerBatch => 300;
-        public long MaxMetricBatchFileSizeInBytes => 1024 * 64;
+        public long MaxMetricBatchFileSizeInBytes => Constants.MaxMetricBatchFileSizeInBytes;
         public int MaxMetricBatchOpenTimeInMinutes => 30;
-        public int MinMetricBatchUploadIntervalInSeconds => 3600;
+        public int MinMetricBatchUploadIntervalInSeconds => Constants.OneHour;
         public int MaxMetricBatchExpirationTimeInDays => 7;
         public string MetricBatchEndPoint => Constants.DMSMetricBatchEndPoint;
     }
