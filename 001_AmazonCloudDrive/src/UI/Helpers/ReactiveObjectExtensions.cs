@@ -8,8 +8,8 @@ namespace Amazon.CloudDrive.UI.Helpers
     public static class ReactiveObjectExtensions
     {
         /// <summary>
-        /// Emits only later changes, not the current value, because ObservableForProperty is called
-        /// with beforeChange and skipInitialValue set to false.
+        /// Emits the current value at subscription and then each later change, because
+        /// ObservableForProperty is called with beforeChange and skipInitialValue set to false.
         /// </summary>
         public static IObservable<TValue> ObservableForPropertyValue<TViewModel, TValue>(this TViewModel source, Expression<Func<TViewModel, TValue>> property)
             where TViewModel : class

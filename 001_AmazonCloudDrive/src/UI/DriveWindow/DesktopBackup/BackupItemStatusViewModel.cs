@@ -27,8 +27,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
         protected BackupItemStatusViewModel([NotNull] IBackupTransferState state, [NotNull] IAppStatus appStatus)
         {
             WorkersStateMachine = appStatus.WorkersStateMachine;
-            // OnStateChanged runs only on later changes to State, not for the state at
-            // construction, so subclasses that need an initial status must set it themselves.
+            // OnStateChanged runs once at subscription with the current State and again on each
+            // later change.
             _stateChangeSubscriptions = state.ObservableForPropertyValue(x => x.State)
                 .Subscribe(newState =>
                 {

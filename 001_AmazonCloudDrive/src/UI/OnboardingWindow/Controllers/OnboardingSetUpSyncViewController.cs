@@ -91,8 +91,8 @@ namespace Amazon.CloudDrive.UI.OnboardingWindow.Controllers
             SyncFolderPopUpButton.Menu.AddItem(NSMenuItem.SeparatorItem);
             SyncFolderPopUpButton.Menu.AddItem(_otherItem);
 
-            // StartWith shows the current path at once; the property observable only reports later
-            // changes.
+            // The property observable already sends the current path at subscription; StartWith
+            // sends it once more.
             syncPage
                 .ObservableForPropertyValue(vm => vm.SyncFolderPath)
                 .StartWith(syncPage.SyncFolderPath)

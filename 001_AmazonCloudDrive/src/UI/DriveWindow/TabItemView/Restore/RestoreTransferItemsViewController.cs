@@ -346,8 +346,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Restore
         {
             _scope = new System.Reactive.Disposables.CompositeDisposable();
 
-            // There is no StartWith here, so the Retry button keeps its default state until
-            // RetryErroredEnabled first changes.
+            // The current RetryErroredEnabled is applied at subscription, then each change.
             _restoreTabViewModel
                 .ObservableForPropertyValue(model => model.RetryErroredEnabled)
                 .ObserveOn(RxApp.MainThreadScheduler)
