@@ -43,12 +43,7 @@ namespace Amazon.CloudDrive.Services.FileSystem.Model
             systemFileIdentifier = new SystemFileIdentifier(string.Empty, string.Empty);
             if (fileIdString == null)
             {
-                bool result = false;
-                if (systemFileIdentifier == null)
-                {
-                    throw new InvalidOperationException("[NullGuard] Out parameter 'systemFileIdentifier' is null.");
-                }
-                return result;
+                return false;
             }
             // Exactly one separator is required. "a_b" parses; "a", "a_b_c" or an identifier that
             // itself contains '_' fails. "_b" splits into an empty device part and still returns
@@ -57,20 +52,10 @@ namespace Amazon.CloudDrive.Services.FileSystem.Model
             if (array.Length != 2)
             {
                 App.Logger.Error("Failed to parse fileId. Either DeviceIdentifier or FileIdentifier is missing");
-                bool result2 = false;
-                if (systemFileIdentifier == null)
-                {
-                    throw new InvalidOperationException("[NullGuard] Out parameter 'systemFileIdentifier' is null.");
-                }
-                return result2;
+                return false;
             }
             systemFileIdentifier = new SystemFileIdentifier(array[0], array[1]);
-            bool result3 = true;
-            if (systemFileIdentifier == null)
-            {
-                throw new InvalidOperationException("[NullGuard] Out parameter 'systemFileIdentifier' is null.");
-            }
-            return result3;
+            return true;
         }
 
         /// <summary>
@@ -81,8 +66,7 @@ namespace Amazon.CloudDrive.Services.FileSystem.Model
             string systemFileIdentifier = _systemFileIdentifier;
             if (systemFileIdentifier == null)
             {
-                string text2 = (_systemFileIdentifier = $"{DeviceIdentifier}{'_'}{FileIdentifier}");
-                systemFileIdentifier = text2;
+                systemFileIdentifier = (_systemFileIdentifier = $"{DeviceIdentifier}{'_'}{FileIdentifier}");
             }
             return systemFileIdentifier ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.String Amazon.CloudDrive.Services.FileSystem.Model.SystemFileIdentifier::ToString()' is null.");
         }
@@ -120,8 +104,7 @@ namespace Amazon.CloudDrive.Services.FileSystem.Model
         public override int GetHashCode()
         {
             int deviceIdentifier = DeviceIdentifier?.GetHashCode() ?? 0;
-            int valueOrDefault = ((PrimeNumber * deviceIdentifier) ^ FileIdentifier?.GetHashCode()).GetValueOrDefault();
-            return valueOrDefault;
+            return ((PrimeNumber * deviceIdentifier) ^ FileIdentifier?.GetHashCode()).GetValueOrDefault();
         }
     }
 }
