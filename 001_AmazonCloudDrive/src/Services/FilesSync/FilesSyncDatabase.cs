@@ -588,8 +588,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
         {
             return Read(delegate (SQLiteConnection conn)
             {
-                List<ExcludedFolderRecord> result = conn.Query<ExcludedFolderRecord>("select * from \"excluded_folders\"");
-                return result;
+                return conn.Query<ExcludedFolderRecord>("select * from \"excluded_folders\"");
             }) ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.Collections.Generic.IReadOnlyCollection`1<Amazon.CloudDrive.Services.FilesSync.Model.ExcludedFolderRecord> Amazon.CloudDrive.Services.FilesSync.FilesSyncDatabase::ListExcludedFolders()' is null.");
         }
 
@@ -600,8 +599,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
             string path = PathEx.NormalizePathWithTrailingSlash(folderPath);
             return Read(delegate (SQLiteConnection conn)
             {
-                bool result = conn.Table<ExcludedFolderRecord>().Where((ExcludedFolderRecord x) => x.Path == path).Any();
-                return result;
+                return conn.Table<ExcludedFolderRecord>().Where((ExcludedFolderRecord x) => x.Path == path).Any();
             });
         }
 
@@ -613,8 +611,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
             string path = PathEx.NormalizePathWithTrailingSlash(folderPath);
             return Read(delegate (SQLiteConnection conn)
             {
-                ExcludedFolderRecord result = conn.Table<ExcludedFolderRecord>().Where((ExcludedFolderRecord x) => x.Path == path).FirstOrDefault();
-                return result;
+                return conn.Table<ExcludedFolderRecord>().Where((ExcludedFolderRecord x) => x.Path == path).FirstOrDefault();
             });
         }
 
@@ -703,8 +700,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
                 var insertedCount = 0;
                 excludedFolderRecords.ForEach(
                     delegate(ExcludedFolderRecord record) { insertedCount += conn.InsertOrReplace(record); });
-                bool isSuccess = insertedCount == excludedFolderRecords.Count;
-                return isSuccess;
+                return insertedCount == excludedFolderRecords.Count;
             });
             if (result)
             {
@@ -721,8 +717,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
             path = PathEx.NormalizePathWithoutTrailingSlash(path);
             return Read(delegate (SQLiteConnection conn)
             {
-                SyncStatus result = conn.ExecuteScalar<SyncStatus>("select reported_status from " + FilesSyncRecord.Files + " where local_path = ?", path);
-                return result;
+                return conn.ExecuteScalar<SyncStatus>("select reported_status from " + FilesSyncRecord.Files + " where local_path = ?", path);
             });
         }
 
@@ -743,8 +738,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
         {
             return Read(delegate (SQLiteConnection conn)
             {
-                FilesSyncRecord result = conn.Table<FilesSyncRecord>().Where((FilesSyncRecord x) => x.IsRoot).FirstOrDefault();
-                return result;
+                return conn.Table<FilesSyncRecord>().Where((FilesSyncRecord x) => x.IsRoot).FirstOrDefault();
             });
         }
 
@@ -756,8 +750,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
             path = PathEx.NormalizePathWithoutTrailingSlash(path);
             return Read(delegate (SQLiteConnection conn)
             {
-                string result = conn.ExecuteScalar<string>("select node_id from files where local_path = ? limit 1", path);
-                return result;
+                return conn.ExecuteScalar<string>("select node_id from files where local_path = ? limit 1", path);
             });
         }
 
@@ -769,8 +762,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
             path = PathEx.NormalizePathWithoutTrailingSlash(path);
             return Read(delegate (SQLiteConnection conn)
             {
-                FilesSyncRecord result = conn.Table<FilesSyncRecord>().Where((FilesSyncRecord x) => x.LocalPath == path).FirstOrDefault();
-                return result;
+                return conn.Table<FilesSyncRecord>().Where((FilesSyncRecord x) => x.LocalPath == path).FirstOrDefault();
             });
         }
 
@@ -781,8 +773,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
 
             return Read(delegate (SQLiteConnection conn)
             {
-                FilesSyncRecord result = conn.Table<FilesSyncRecord>().Where((FilesSyncRecord x) => x.NodeId == nodeId).FirstOrDefault();
-                return result;
+                return conn.Table<FilesSyncRecord>().Where((FilesSyncRecord x) => x.NodeId == nodeId).FirstOrDefault();
             });
         }
 
@@ -793,8 +784,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
 
             return Read(delegate (SQLiteConnection conn)
             {
-                FilesSyncRecord result = conn.Table<FilesSyncRecord>().Where((FilesSyncRecord x) => x.Uuid == uuid).FirstOrDefault();
-                return result;
+                return conn.Table<FilesSyncRecord>().Where((FilesSyncRecord x) => x.Uuid == uuid).FirstOrDefault();
             });
         }
 
@@ -804,8 +794,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
 
             return Read(delegate (SQLiteConnection conn)
             {
-                bool result = FilesSyncDatabase.IsLatestFileRecord(conn, record);
-                return result;
+                return FilesSyncDatabase.IsLatestFileRecord(conn, record);
             });
         }
 
@@ -833,8 +822,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
             parentPath = PathEx.NormalizePathWithoutTrailingSlash(parentPath);
             return Read(delegate (SQLiteConnection conn)
             {
-                int result = conn.Table<FilesSyncRecord>().Where((FilesSyncRecord x) => x.LocalParentPath == parentPath).Count();
-                return result;
+                return conn.Table<FilesSyncRecord>().Where((FilesSyncRecord x) => x.LocalParentPath == parentPath).Count();
             });
         }
 
@@ -1260,8 +1248,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
             long id = record.Id;
             bool result = Write(delegate (SQLiteConnection conn)
                                 {
-                                    bool result2 = conn.Execute(query, id) == 1;
-                                    return result2;
+                                    return conn.Execute(query, id) == 1;
                                 });
             return result;
         }
@@ -1276,8 +1263,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
             long id = record.Id;
             bool result = Write(delegate (SQLiteConnection conn)
                                 {
-                                    bool result2 = conn.Execute(query, newLocalId, now, id) == 1;
-                                    return result2;
+                                    return conn.Execute(query, newLocalId, now, id) == 1;
                                 });
             if (result)
             {
@@ -1744,8 +1730,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
             }
 
             var finalQueryString = errorCountClause + whereClause;
-            var errorCount = conn.ExecuteScalar<int>(finalQueryString, queryParams.ToArray());
-            return errorCount;
+            return conn.ExecuteScalar<int>(finalQueryString, queryParams.ToArray());
         }
 
         private TransferCompletedStats GetTransferCompletedStats(SQLiteConnection conn)
@@ -1874,8 +1859,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
 
             Node result = Read(delegate (SQLiteConnection conn)
             {
-                Node result2 = conn.Table<Node>().Where((Node x) => x.NodeId == nodeId).FirstOrDefault();
-                return result2;
+                return conn.Table<Node>().Where((Node x) => x.NodeId == nodeId).FirstOrDefault();
             });
             return result;
         }
@@ -1894,11 +1878,9 @@ namespace Amazon.CloudDrive.Services.FilesSync
                 "limit 1";
             List<Node> result = Read(delegate (SQLiteConnection conn)
             {
-                List<Node> result2 = conn.Query<Node>(query, childNodeId);
-                return result2;
+                return conn.Query<Node>(query, childNodeId);
             });
-            Node result3 = result.FirstOrDefault();
-            return result3;
+            return result.FirstOrDefault();
         }
 
         public List<Node> GetChildNodes(string nodeId, string kind = null, string status = "AVAILABLE")
@@ -1922,8 +1904,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
 
             List<Node> result = Read(delegate (SQLiteConnection conn)
             {
-                List<Node> result2 = conn.Query<Node>(query.ToString(), queryParams.ToArray());
-                return result2;
+                return conn.Query<Node>(query.ToString(), queryParams.ToArray());
             });
             return result ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.Collections.Generic.List`1<Amazon.CloudDrive.Services.CloudDrive.Model.Node> Amazon.CloudDrive.Services.FilesSync.FilesSyncDatabase::GetChildNodes(System.String,System.String,System.String)' is null.");
         }
