@@ -490,8 +490,7 @@ namespace Amazon.CloudDrive.Database.ManualDownload
                     query += " limit ?";
                     queryArgs.Add(count.Value);
                 }
-                List<DownloadRecord> result1 = conn.Query<DownloadRecord>(query, queryArgs.ToArray());
-                return new ReadOnlyCollection<DownloadRecord>(result1);
+                return new ReadOnlyCollection<DownloadRecord>(conn.Query<DownloadRecord>(query, queryArgs.ToArray()));
             }, 10, "GetAll") ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.Collections.Generic.IReadOnlyCollection`1<Amazon.CloudDrive.Database.ManualDownload.DownloadRecord> Amazon.CloudDrive.Database.ManualDownload.ManualDownloadDatabase::GetAll(System.DateTimeOffset,System.Nullable`1<Amazon.CloudDrive.Database.TransferStatus>,System.Nullable`1<System.Int32>,System.Boolean,System.Boolean)' is null.");
         }
 
