@@ -209,9 +209,7 @@ where node_id in ({nodeIds})";
                 cmdParameters.Add(kind);
             }
 
-            var result = Read<int>(conn => conn.ExecuteScalar<int>(cmdQuery.ToString(), cmdParameters.ToArray()));
-
-            return result;
+            return Read<int>(conn => conn.ExecuteScalar<int>(cmdQuery.ToString(), cmdParameters.ToArray()));
         }
 
         /// <summary>
@@ -293,9 +291,7 @@ where node_id in ({nodeIds})";
                             AND parent_record.kind = 'FOLDER'
                             limit 1";
 
-            var result = Read(conn => { return conn.Query<Node>(cmdQuery, childNodeId).FirstOrDefault(); });
-
-            return result;
+            return Read(conn => { return conn.Query<Node>(cmdQuery, childNodeId).FirstOrDefault(); });
         }
         
         [CanBeNull]
@@ -443,8 +439,7 @@ where node_id in ({nodeIds})";
                 return d.Query<Node>(query);
             });
 
-            var covernodeIds = nodesWithNoCovers.Select(n => n.NodeId);
-            return covernodeIds;
+            return nodesWithNoCovers.Select(n => n.NodeId);
         }
 
         protected override int LatestDatabaseVersion => 10;
@@ -797,8 +792,7 @@ where node_id in ({nodeIds})";
         [CanBeNull]
         public NodeImageRecord GetImageRecord(string nodeId)
         {
-            var result = Read(conn => conn.Table<NodeImageRecord>().Where(nr => nr.NodeId == nodeId)).FirstOrDefault();
-            return result;
+            return Read(conn => conn.Table<NodeImageRecord>().Where(nr => nr.NodeId == nodeId)).FirstOrDefault();
         }
 
         public bool HasVideoNodes()
