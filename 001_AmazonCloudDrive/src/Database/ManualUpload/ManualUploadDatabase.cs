@@ -110,8 +110,7 @@ namespace Amazon.CloudDrive.Database.ManualUpload
         [CanBeNull]
         public bool? DeleteMultipartUploadRecord([NotNull] MultipartUploadRecord record) => Safe(nameof(DeleteMultipartUploadRecord), () =>
         {
-            var result = TransactionWrite(conn => conn.Delete(record) == 1);
-            return result;
+            return TransactionWrite(conn => conn.Delete(record) == 1);
         });
 
         [CanBeNull]
@@ -1292,8 +1291,7 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
         public int GetReupdateNodesRemaining()
         {
             const string query = "select count (*) from uploads where retry_reason = ? and status < ?";
-            var result = Read(conn => conn.ExecuteScalar<int>(query, RetryReason.Reupdate, FinalizedTransferStatusStartValue));
-            return result;
+            return Read(conn => conn.ExecuteScalar<int>(query, RetryReason.Reupdate, FinalizedTransferStatusStartValue));
         }
 
         /// <summary>
@@ -1362,8 +1360,7 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
                 throw new ArgumentNullException(nameof(scheduleId));
             }
 
-            var numDeleted = Write(conn => conn.ExecuteScalar<int>("delete from uploads where schedule_id = ?", scheduleId));
-            return numDeleted;
+            return Write(conn => conn.ExecuteScalar<int>("delete from uploads where schedule_id = ?", scheduleId));
         }
 
         /// <summary>
@@ -1439,8 +1436,7 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
                 var backupNumDeferredUploads = conn.Execute("update backup set retry_reason = ? where schedule_id = ? and retry_reason = ? and status = ?", RetryReason.None, scheduleId, RetryReason.DeferredUploads, TransferStatus.Waiting);
                 // Uploads and backup are counted separately, and the larger count is reported so
                 // that the same item is not counted twice.
-                var numDeferredUploads = Math.Max(upploadsNumDeferredUploads, backupNumDeferredUploads);
-                return numDeferredUploads;
+                return Math.Max(upploadsNumDeferredUploads, backupNumDeferredUploads);
             });
         }
 
@@ -1933,9 +1929,7 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
             var query = $"update uploads set local_id = null, retry_timer_start = null where path = ? and {destinationPredicate} and status < ?";
             var path = record.Path;
 
-            var result = Write(conn => conn.Execute(query, path, FinalizedTransferStatusStartValue) >= 1);
-          
-            return result;
+            return Write(conn => conn.Execute(query, path, FinalizedTransferStatusStartValue) >= 1);
         }
 
         public bool GenerateLocalId([NotNull]ref UploadRecord record)
@@ -2162,8 +2156,7 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
 
         public IEnumerable<BackupTransferStatsValue> GetGlobalStats() => Read(conn =>
         {
-            var values = conn.Query<BackupTransferStatsValue>(GlobalStatsQuery);
-            return values;
+            return conn.Query<BackupTransferStatsValue>(GlobalStatsQuery);
         }) ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.Collections.Generic.IEnumerable`1<Amazon.CloudDrive.Infrastructure.State.Transfer.Stats.BackupTransferStatsValue> Amazon.CloudDrive.Database.ManualUpload.ManualUploadDatabase::GetGlobalStats()' is null.");
 
         public int GetRemainingFilesAndFoldersCount(bool filterScheduleId = false, string scheduleId = Constants.ManualUploadDefaultScheduleId, DateTimeOffset cutOffDate = default(DateTimeOffset))
@@ -2173,9 +2166,7 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
                 throw new ArgumentNullException(nameof(scheduleId));
             }
 
-            var count = Read(conn => GetRemainingFilesAndFoldersCount(conn, filterScheduleId, scheduleId, cutOffDate));
-
-            return count;
+            return Read(conn => GetRemainingFilesAndFoldersCount(conn, filterScheduleId, scheduleId, cutOffDate));
         }
 
         private int GetRemainingFilesAndFoldersCount(SQLiteConnection conn, bool filterScheduleId = false, string scheduleId = Constants.ManualUploadDefaultScheduleId, DateTimeOffset cutOffDate = default(DateTimeOffset), UploadSuspendedReason suspendedReason = UploadSuspendedReason.None)
@@ -2195,8 +2186,7 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
                 queryParams.Add(cutOffDate);
             }
 
-            var count = conn.ExecuteScalar<int>(queryString.ToString(), queryParams.ToArray());
-            return count;
+            return conn.ExecuteScalar<int>(queryString.ToString(), queryParams.ToArray());
         }
 
         public TransferRemainingStats GetTransferRemainingStats(bool filterScheduleId = false, string scheduleId = Constants.ManualUploadDefaultScheduleId, DateTimeOffset cutOffDate = default(DateTimeOffset), UploadSuspendedReason? suspendedReason = null)
@@ -2355,9 +2345,7 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
             var result = TransactionWrite(conn =>
             {
                 InternalSaveUploadRecord(uploadRecord, conn);
-                var backupResult = InternalSaveAutoSaveRecord(autoSaveRecord, conn);
-
-                return backupResult;
+                return InternalSaveAutoSaveRecord(autoSaveRecord, conn);
             }) == 1;
 
             if (result)

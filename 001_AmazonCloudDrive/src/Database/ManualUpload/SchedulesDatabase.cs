@@ -169,9 +169,7 @@ namespace Amazon.CloudDrive.Database.ManualUpload
 
             // Returns true only when exactly one row was deleted, so an id already gone returns
             // false.
-            bool affected = TransactionWrite(conn => conn.Execute("delete from schedules where id = ?", record.ScheduleId) == 1, 10, nameof(DeleteScheduleRecord));
-
-            return affected;
+            return TransactionWrite(conn => conn.Execute("delete from schedules where id = ?", record.ScheduleId) == 1, 10, nameof(DeleteScheduleRecord));
         }
 
         public IEnumerable<IScheduleRecord> GetAllSchedules()
@@ -207,9 +205,7 @@ namespace Amazon.CloudDrive.Database.ManualUpload
         /// </summary>
         public bool UpdateSchedulesPauseState(bool toPause)
         {
-            var result = Write<bool>(conn => conn.Execute("update schedules set paused = ?", toPause) > 0, 10, nameof(UpdateSchedulesPauseState));
-
-            return result;
+            return Write<bool>(conn => conn.Execute("update schedules set paused = ?", toPause) > 0, 10, nameof(UpdateSchedulesPauseState));
         }
     }
 }
