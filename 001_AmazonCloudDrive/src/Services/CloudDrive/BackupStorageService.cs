@@ -287,9 +287,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                 App.AddHealthMetric(HealthMetrics.CloudNodeUpdaterRetrieval.BackupLocalContentFound, 1);
             }
 
-            var node = await _storageService.UploadFile(record, stream, allowOverwrite, enforceContentVersion, previousContentVersion, cancellationToken).ConfigureAwait(false);
-
-            return node;
+            return await _storageService.UploadFile(record, stream, allowOverwrite, enforceContentVersion, previousContentVersion, cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>

@@ -36,8 +36,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             try
             {
                 var res = await Client.SendAsync(req).ConfigureAwait(false);
-                var result = await res.TryReadAsAmazonResponseAsync<AggregationResponse>().ConfigureAwait(false);
-                return result;
+                return await res.TryReadAsAmazonResponseAsync<AggregationResponse>().ConfigureAwait(false);
             }
             finally
             {
@@ -144,8 +143,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             try
             {
                 var res = await Client.SendAsync(req).ConfigureAwait(false);
-                var result = await res.TryReadAsAmazonResponseAsync<SearchKeyResponse>().ConfigureAwait(false);
-                return result;
+                return await res.TryReadAsAmazonResponseAsync<SearchKeyResponse>().ConfigureAwait(false);
             }
             finally
             {

@@ -31,8 +31,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             request.Content = this.AddJsonObjectContent(new { termsOfUse = "1.0.0", status = "ACTIVE" });
             // The setup request is a POST, while the other account calls are GETs without a body.
             var response = await Client.SendAsync(request).ConfigureAwait(continueOnCapturedContext: false);
-            AmazonHttpResponse result = await response.TryReadAsAmazonResponseAsync().ConfigureAwait(continueOnCapturedContext: false);
-            return result;
+            return await response.TryReadAsAmazonResponseAsync().ConfigureAwait(continueOnCapturedContext: false);
         }
 
         /// <summary>  
@@ -49,8 +48,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             var url = await GetAccountUrl("info").ConfigureAwait(continueOnCapturedContext: false);
             var request = this.CreateRequest(HttpMethod.Get, url, requestProperties);
             var response = await Client.SendAsync(request).ConfigureAwait(continueOnCapturedContext: false);
-            AmazonHttpResponse<GetAccountInfoResponse> result = await response.TryReadAsAmazonResponseAsync<GetAccountInfoResponse>().ConfigureAwait(continueOnCapturedContext: false);
-            return result;
+            return await response.TryReadAsAmazonResponseAsync<GetAccountInfoResponse>().ConfigureAwait(continueOnCapturedContext: false);
         }
 
         /// <summary>  
@@ -61,8 +59,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             var url = await GetAccountUrl("preferences").ConfigureAwait(continueOnCapturedContext: false);
             var request = this.CreateRequest(HttpMethod.Get, url);
             var response = await Client.SendAsync(request).ConfigureAwait(continueOnCapturedContext: false);
-            AmazonHttpResponse<GetPreferencesResponse> result = await response.TryReadAsAmazonResponseAsync<GetPreferencesResponse>().ConfigureAwait(continueOnCapturedContext: false);
-            return result;
+            return await response.TryReadAsAmazonResponseAsync<GetPreferencesResponse>().ConfigureAwait(continueOnCapturedContext: false);
         }
 
         /// <summary>  
@@ -78,8 +75,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             url += String.Format("?includeFamilyBenefit={0}", includeFamilyBenefit);
             var request = this.CreateRequest(HttpMethod.Get, url);
             var response = await Client.SendAsync(request).ConfigureAwait(continueOnCapturedContext: false);
-            AmazonHttpResponse<GetQuotaResponse> result = await response.TryReadAsAmazonResponseAsync<GetQuotaResponse>().ConfigureAwait(continueOnCapturedContext: false);
-            return result;
+            return await response.TryReadAsAmazonResponseAsync<GetQuotaResponse>().ConfigureAwait(continueOnCapturedContext: false);
         }
 
         /// <summary>  
@@ -90,8 +86,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             var url = await GetAccountUrl("usage").ConfigureAwait(continueOnCapturedContext: false);
             var request = this.CreateRequest(HttpMethod.Get, url);
             var response = await Client.SendAsync(request).ConfigureAwait(continueOnCapturedContext: false);
-            AmazonHttpResponse<GetUsageResponse> result = await response.TryReadAsAmazonResponseAsync<GetUsageResponse>().ConfigureAwait(continueOnCapturedContext: false);
-            return result;
+            return await response.TryReadAsAmazonResponseAsync<GetUsageResponse>().ConfigureAwait(continueOnCapturedContext: false);
         }
         #endregion
         #endregion

@@ -137,8 +137,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                 {
                     // The caller then gets the GetNode response instead of the move error, so a
                     // success here does not mean the node was moved by this call.
-                    var details = await GetNode(nodeId).ConfigureAwait(false);
-                    return details;
+                    return await GetNode(nodeId).ConfigureAwait(false);
                 }
             }
 

@@ -109,9 +109,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 			var request = CreateRequest(HttpMethod.Put, url);
 			var response = await Client.SendAsync(request).ConfigureAwait(false);
 
-			var result = await response.TryReadAsAmazonResponseAsync<Node>().ConfigureAwait(false);
-
-			return result;
+			return await response.TryReadAsAmazonResponseAsync<Node>().ConfigureAwait(false);
 		}
 
 		/// <summary>
@@ -135,9 +133,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 
 			// Failure statuses such as 409 come back inside the response rather than as
 			// exceptions.
-			var result = await response.TryReadAsAmazonResponseAsync<Node>().ConfigureAwait(false);
-
-			return result;
+			return await response.TryReadAsAmazonResponseAsync<Node>().ConfigureAwait(false);
 		}
 	}
 }

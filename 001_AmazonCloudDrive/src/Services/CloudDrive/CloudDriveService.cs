@@ -120,8 +120,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                 queryNameValues.Add("limit", limit.Value.ToString());
             }
 
-            var url = await GetMetadataUrl($"search?{queryNameValues.ToUrlEncodedQuery()}").ConfigureAwait(false);
-            return url;
+            return await GetMetadataUrl($"search?{queryNameValues.ToUrlEncodedQuery()}").ConfigureAwait(false);
         }
 
         /// <summary>
@@ -153,8 +152,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                 queryNameValues.Add("limit", limit.Value.ToString());
             }
 
-            var url = await GetMetadataUrl($"search/aggregation?{queryNameValues.ToUrlEncodedQuery()}").ConfigureAwait(false);
-            return url;
+            return await GetMetadataUrl($"search/aggregation?{queryNameValues.ToUrlEncodedQuery()}").ConfigureAwait(false);
         }
 
         /// <summary>

@@ -411,8 +411,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 
             nodes.Reverse();
 
-            var pathNodeList = new PathNodeList(nodes);
-            return pathNodeList;
+            return new PathNodeList(nodes);
         }
 
         /// <summary>

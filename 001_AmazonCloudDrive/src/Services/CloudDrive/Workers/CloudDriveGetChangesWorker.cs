@@ -361,8 +361,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive.Workers
 
                     tcs.TrySetResult(true);
                 }, cts.Token);
-            var result = await tcs.Task.ConfigureAwait(false);
-            return result;
+            return await tcs.Task.ConfigureAwait(false);
         }
 
         /// <summary>

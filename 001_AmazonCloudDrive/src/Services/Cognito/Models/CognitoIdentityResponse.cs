@@ -33,8 +33,7 @@ namespace Amazon.CloudDrive.Services.Cognito.Models
 
                     // Requires a parameterless constructor (new() constraint) so failures still
                     // return the caller's response type.
-                    var identityResponse = new T {Error = cognitoError};
-                    return identityResponse;
+                    return new T {Error = cognitoError};
                 } else
                 {
                     // On success Error stays unset, so IsSuccess is true unless the body itself

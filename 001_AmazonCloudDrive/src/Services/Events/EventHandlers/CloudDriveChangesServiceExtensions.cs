@@ -26,8 +26,7 @@ namespace Amazon.CloudDrive.Services.Events.EventHandlers
             }
 
             // The wait and this call are not atomic, so another request can start in between.
-            var result = await service.GetLatestChanges().ConfigureAwait(false);
-            return result;
+            return await service.GetLatestChanges().ConfigureAwait(false);
         }
     }
 }
