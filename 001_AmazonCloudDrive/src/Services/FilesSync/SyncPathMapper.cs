@@ -111,9 +111,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
 
             // This may go to the network when the node is not in the local database, so the call
             // can be slow or fail on connectivity.
-            var node = await _nodeService.GetNode(nodeId, NodeSource.NetworkIfNotInDatabase).ConfigureAwait(false);
-
-            return node;
+            return await _nodeService.GetNode(nodeId, NodeSource.NetworkIfNotInDatabase).ConfigureAwait(false);
         }
 
         /// <inheritdoc/>

@@ -149,9 +149,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
 
             _db.ResetNonFinalizedToWaiting();
 
-            var started = await Start().ConfigureAwait(false);
-
-            return started;
+            return await Start().ConfigureAwait(false);
         }
 
         /// <summary>

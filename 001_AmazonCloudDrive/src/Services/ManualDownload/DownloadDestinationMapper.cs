@@ -55,8 +55,7 @@ namespace Amazon.CloudDrive.Services.ManualDownload
             }
 
             // The result is one level below destinationPath; parent folders are not added here.
-            var localPath = Path.Combine(destinationPath, localName);
-            return localPath;
+            return Path.Combine(destinationPath, localName);
         }
 
         private static void ThrowIfNotValidNodeType(Node node)

@@ -295,8 +295,7 @@ namespace Amazon.CloudDrive.Services.ManualUpload
             else
             {
                 //if it's greater than, we have to interrupt ourselves and restart the worker to make things consistent.
-                var success = await ResetRunLoop().ConfigureAwait(false);
-                return success;
+                return await ResetRunLoop().ConfigureAwait(false);
             }
         }
 

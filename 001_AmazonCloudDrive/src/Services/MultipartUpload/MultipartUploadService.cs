@@ -189,8 +189,7 @@ namespace Amazon.CloudDrive.Services.MultipartUpload
                     using (var response = await Client.SendAsync(request, cancellationToken).ConfigureAwait(false))
                     {
                         App.Logger.Information($"Finished uploading part {multipartUploadRecord.PartId} for file {uploadRecord.Path}");
-                        var uploadPartResponse = await response.TryReadAsAmazonResponseAsync<UploadPartResponse>().ConfigureAwait(false);
-                        return uploadPartResponse;
+                        return await response.TryReadAsAmazonResponseAsync<UploadPartResponse>().ConfigureAwait(false);
                     }
                 }
             }

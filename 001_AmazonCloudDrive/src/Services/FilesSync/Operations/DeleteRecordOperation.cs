@@ -32,9 +32,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
 
         public override bool Persist()
         {
-            bool success = FilesSyncDatabase.DeleteFile(FileRecord, forceDelete: this.ForceDelete);
-
-            return success;
+            return FilesSyncDatabase.DeleteFile(FileRecord, forceDelete: this.ForceDelete);
         }
 
         /// <summary>

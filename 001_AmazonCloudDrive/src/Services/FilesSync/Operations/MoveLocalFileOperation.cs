@@ -47,8 +47,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
         protected override bool Move(string fromPath, string toPath)
         {
             // A false result makes the base class return false, and the record keeps its old path.
-            var success = _fileSystem.Move(fromPath, toPath);
-            return success;
+            return _fileSystem.Move(fromPath, toPath);
         }
     }
 }

@@ -23,8 +23,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
         /// </summary>
         protected override bool Move(string fromPath, string toPath)
         {
-            bool result = _fileSystem.Rename(fromPath, toPath);
-            return result;
+            return _fileSystem.Rename(fromPath, toPath);
         }
     }
 }

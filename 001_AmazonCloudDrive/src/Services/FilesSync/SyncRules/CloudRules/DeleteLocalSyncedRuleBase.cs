@@ -44,9 +44,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
 
             // The deletion check reads the database first and goes to the network only when the
             // node is not stored there.
-            var isDeleted = await _nodeService.IsNodeDeleted(cloudNode, NodeSource.NetworkIfNotInDatabase).ConfigureAwait(false);
-
-            return isDeleted;
+            return await _nodeService.IsNodeDeleted(cloudNode, NodeSource.NetworkIfNotInDatabase).ConfigureAwait(false);
         }
     }
 }

@@ -82,9 +82,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
             // The stored metadata must validate for the file on disk and name the same node as
             // both the record and the cloud node, so an unrelated file at that path is never
             // moved.
-            var isValid = _filesSyncMetadata.ValidateFileId(metadata, fileSyncRecord.LocalPath) && fileSyncRecord.NodeId == metadata.NodeId && cloudNode.NodeId == metadata.NodeId;
-
-            return isValid;
+            return _filesSyncMetadata.ValidateFileId(metadata, fileSyncRecord.LocalPath) && fileSyncRecord.NodeId == metadata.NodeId && cloudNode.NodeId == metadata.NodeId;
         }
     }
 }

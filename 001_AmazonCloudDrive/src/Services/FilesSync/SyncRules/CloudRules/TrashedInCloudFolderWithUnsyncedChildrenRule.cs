@@ -58,9 +58,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
 
             // Every condition must hold: deleted in the cloud, not empty on disk, and having
             // database children that were never synced.
-            bool result = folderIsNotEmpty && nodeIsDeleted && existsNonTrashedChildren;
-
-            return result;
+            return folderIsNotEmpty && nodeIsDeleted && existsNonTrashedChildren;
         }
     }
 }
