@@ -205,8 +205,7 @@ namespace Amazon.CloudDrive.Helpers
             try
             {
                 EnsureNotCancelled();
-                var result = base.Read( buffer, offset, count );
-                return result;
+                return base.Read( buffer, offset, count );
             }
             catch ( Exception exc ) when ( IsCanceled )
             {

@@ -198,9 +198,7 @@ namespace Amazon.CloudDrive.Helpers
 			var ivBytes = Encoding.UTF8.GetBytes(iv);
 
 			var textBytes = Encoding.UTF8.GetBytes(content);
-			var encryptedBytes = Encrypt(textBytes, keyBytes, ivBytes);
-
-			return encryptedBytes;
+			return Encrypt(textBytes, keyBytes, ivBytes);
 		}
 
 		/// <summary>
@@ -250,8 +248,7 @@ namespace Amazon.CloudDrive.Helpers
 
 			var decryptedBytes = Decrypt(content, keyBytes, ivBytes);
 
-			var cleanedContent = Encoding.UTF8.GetString(decryptedBytes).Trim('\0');
-			return cleanedContent;
+			return Encoding.UTF8.GetString(decryptedBytes).Trim('\0');
 		}
 
 		/// <summary>

@@ -85,9 +85,7 @@ namespace Amazon.CloudDrive.Helpers
             int startIndex = excludeLastSegmentFromRoot
                 ? rootPath.Length
                 : rootPath.LastIndexOfAny(PathEx.PathSeparatorChars) + 1;
-            string relativePath = path.Substring(startIndex);
-
-            return relativePath;
+            return path.Substring(startIndex);
         }
 
         [CanBeNull]

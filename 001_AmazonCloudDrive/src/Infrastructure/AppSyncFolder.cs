@@ -57,9 +57,7 @@ namespace Amazon.CloudDrive.Infrastructure
                 var iconImage = NSImage.ImageNamed("AD_Folder_Yosemite.icns");
                 // Returns the workspace's own success flag; any exception is logged and reported
                 // as false instead of being thrown.
-                var result = NSWorkspace.SharedWorkspace.SetIconforFile(iconImage, Path, NSWorkspaceIconCreationOptions.NSExcludeQuickDrawElements);
-
-                return result;
+                return NSWorkspace.SharedWorkspace.SetIconforFile(iconImage, Path, NSWorkspaceIconCreationOptions.NSExcludeQuickDrawElements);
             }
             catch (Exception e)
             {

@@ -408,8 +408,7 @@ namespace Amazon.CloudDrive.Infrastructure
             try
             {
                 var pathUrl = new NSUrl(path, isDirectory);
-                var result = GetFileSystemObject(pathUrl);
-                return result;
+                return GetFileSystemObject(pathUrl);
             }
             catch (Exception ex) when (ex is FileNotFoundException || ex is DirectoryNotFoundException)
             {
@@ -435,9 +434,7 @@ namespace Amazon.CloudDrive.Infrastructure
         {
             var fileManager = NSFileManager.DefaultManager;
             var isDirectory = false;
-            var exists = fileManager.FileExists(path, ref isDirectory);
-
-            return exists;
+            return fileManager.FileExists(path, ref isDirectory);
         }
 
         public string[] GetDirectoryNames(string path, [CanBeNull] string searchPattern = null,

@@ -146,8 +146,7 @@ namespace Amazon.CloudDrive.Infrastructure.Mqtt
 
                 // If the wait times out, the client's own connected flag is used as a fallback;
                 // with no client this gives false.
-                var closed = closedEvent.Wait(timeout) || _client?.IsConnected == false;
-                return closed;
+                return closedEvent.Wait(timeout) || _client?.IsConnected == false;
             }
             finally
             {
@@ -172,8 +171,7 @@ namespace Amazon.CloudDrive.Infrastructure.Mqtt
                 return false;
             }
 
-            var success = await SubscribeInternal(topic).ConfigureAwait(false);
-            return success;
+            return await SubscribeInternal(topic).ConfigureAwait(false);
         }
 
         private Task<bool> SubscribeInternal(string topic)
