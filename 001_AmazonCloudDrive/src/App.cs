@@ -937,8 +937,7 @@ namespace Amazon.CloudDrive {
         static string GetCrashType(Crash type)
         {
             // Gives for example "Managed_App" or "Managed_SuperSocket".
-            var crashType = $"Managed_{type}";
-            return crashType;
+            return $"Managed_{type}";
         }
 
         static string GetCrashArtifact(Exception e, [CanBeNull] string source)

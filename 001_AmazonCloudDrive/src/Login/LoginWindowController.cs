@@ -503,9 +503,7 @@ namespace Amazon.CloudDrive.Login
         {
             // Completes only when a redirect carries an auth code; there is no timeout or
             // cancellation here.
-            var result = await this._loginWebPolicyDelegate.AuthCodeReceived.Task;
-
-            return result;
+            return await this._loginWebPolicyDelegate.AuthCodeReceived.Task;
         }
     }// end of class
 }

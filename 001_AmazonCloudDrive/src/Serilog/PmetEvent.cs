@@ -44,8 +44,7 @@ namespace Serilog
             // note, counters or pivots turn into template tokens.
             var messageTemplate = parser.Parse(content);
             // The event timestamp is local, while the text carries UTC.
-            var source = new PmetEvent(timestamp.ToLocalTime(), level, null, messageTemplate, Array.Empty<LogEventProperty>());
-            return source;
+            return new PmetEvent(timestamp.ToLocalTime(), level, null, messageTemplate, Array.Empty<LogEventProperty>());
         }
 
         private static string FormatDictionary(IDictionary<string, long> dictionary)

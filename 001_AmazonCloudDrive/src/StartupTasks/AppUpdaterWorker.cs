@@ -171,8 +171,7 @@ namespace Amazon.CloudDrive.StartupTasks
 
                 if (incompatibilityReason == Services.CloudDrive.IncompatibilityReason.None)
                 {
-                    var success = await PerformCompatibleUpdate(settings, notify).ConfigureAwait(continueOnCapturedContext: false);
-                    return success;
+                    return await PerformCompatibleUpdate(settings, notify).ConfigureAwait(continueOnCapturedContext: false);
                 }
                 else
                 {
@@ -248,8 +247,7 @@ namespace Amazon.CloudDrive.StartupTasks
                 updateJson = await response.Content.TryReadAsJsonObjectAsync().ConfigureAwait(continueOnCapturedContext: false) ?? updateJson;
             }
 
-            var updateSettings = new S3UpdateSettings(updateJson, _localization.CustomerRegion, _appSettings);
-            return updateSettings;
+            return new S3UpdateSettings(updateJson, _localization.CustomerRegion, _appSettings);
         }
     }
 }

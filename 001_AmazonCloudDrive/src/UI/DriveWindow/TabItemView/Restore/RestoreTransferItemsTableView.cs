@@ -299,9 +299,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Restore
         private NSMenuItem CreateMenuItem(TransferItemFilter filter, ViewModelAssociatedWith viewModel)
         {
             var name = filter.EnumToLocalizedName(viewModel);
-            var menuItem = new NSMenuItem(name, OnStatusMenuItemSelected);
-
-            return menuItem;
+            return new NSMenuItem(name, OnStatusMenuItemSelected);
         }
 
         private void OnStatusMenuItemSelected(object sender, EventArgs e)

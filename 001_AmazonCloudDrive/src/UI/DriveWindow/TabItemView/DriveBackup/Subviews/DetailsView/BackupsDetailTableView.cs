@@ -193,8 +193,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.Deta
         private NSMenuItem CreateMenuItem(TransferItemFilter filter, ViewModelAssociatedWith viewModel)
         {
             string title = filter.EnumToLocalizedName(viewModel);
-            NSMenuItem menuItem = new NSMenuItem(title, OnStatusMenuItemSelected);
-            return menuItem;
+            return new NSMenuItem(title, OnStatusMenuItemSelected);
         }
 
         private void OnStatusMenuItemSelected(object sender, EventArgs e)
