@@ -151,7 +151,7 @@ namespace SolraBex.Tests
             File.WriteAllText(Path.Combine(folder, "added.txt"), "watched " + Guid.NewGuid());
             WaitFor(() => uploads.GetAll(filterScheduleId: true, scheduleId: record.ScheduleId, transferStatus: TransferStatus.Completed).Any(u => u.Path.EndsWith("added.txt")), "the watched file's upload");
         }
-        /// <summary>Job 29: the Restore tab downloads a cloud folder, and an album made in the cloud by another device, into the chosen folder.</summary>
+        /// <summary>The Restore tab downloads a cloud folder, and an album made in the cloud by another device, into the chosen folder.</summary>
         [Fact]
         public void TheRestoreTabDownloadsACloudFolderAndAnAlbumIntoTheChosenFolder()
         {
@@ -330,7 +330,7 @@ namespace SolraBex.Tests
             var log = TestEnvironment.FileBrowserLog;
             WaitFor(() => File.Exists(log) && File.ReadAllLines(log).Contains(folder), "the folder in the file browser");
         }
-        /// <summary>Job 28: a drive's volume mounted under /Volumes (here a folder bound there, which needs root) is
+        /// <summary>A drive's volume mounted under /Volumes (here a folder bound there, which needs root) is
         /// posted by the workspace, diskutil tells it is external, and the scanner offers to back the new drive up.</summary>
         [MountFact]
         public void AMountedExternalDriveIsOfferedForBackup()
@@ -357,7 +357,7 @@ namespace SolraBex.Tests
             Assert.Equal(Path.GetFileName(volume), offered.VolumeLabel);
         }
 
-        /// <summary>Job 28: two drives offered at once are offered one after the other: closing the first offer shows the second.</summary>
+        /// <summary>Two drives offered at once are offered one after the other: closing the first offer shows the second.</summary>
         [Fact]
         public void TwoDrivesOfferedAtOnceAreOfferedOneAfterTheOther()
         {
@@ -420,7 +420,7 @@ namespace SolraBex.Tests
             WaitFor(() => uploads.GetAll(filterScheduleId: true, scheduleId: paused.ScheduleId, transferStatus: TransferStatus.Completed).Any(u => u.Path.EndsWith("resumed.txt")), "the upload after resume");
         }
 
-        /// <summary>Job 26: a backup's details (its row clicked, or View details) list the files it backed up.</summary>
+        /// <summary>A backup's details (its row clicked, or View details) list the files it backed up.</summary>
         [Fact]
         public void ABackupsDetailsListTheFilesItBackedUp()
         {
@@ -438,7 +438,7 @@ namespace SolraBex.Tests
             WaitFor(() => details.DisplayNodes?.Any(n => n.FriendlyName == "kept.txt") == true, "the file in the details");
         }
 
-        /// <summary>Job 25: a file edited in a backed-up folder is uploaded again, and the server then holds its new bytes.</summary>
+        /// <summary>A file edited in a backed-up folder is uploaded again, and the server then holds its new bytes.</summary>
         [Fact]
         public void AnEditedFileInABackedUpFolderReachesTheServerWithItsNewBytes()
         {
@@ -457,7 +457,7 @@ namespace SolraBex.Tests
             WaitFor(() => CloudMd5() == md5, "the edited bytes at the server", 60);
         }
 
-        /// <summary>Job 39: a photo uploaded to the drive is among the Home tab's recent uploads, and the tab shows it.</summary>
+        /// <summary>A photo uploaded to the drive is among the Home tab's recent uploads, and the tab shows it.</summary>
         [Fact]
         public void AnUploadedPhotoShowsAmongTheHomeTabsRecentUploads()
         {

@@ -174,7 +174,7 @@ namespace SolraBex.Tests
             Assert.Single(restarts.Args);
         }
 
-        // Restore (job 29): a file of several parts (ParallelDownloadMinPartSizeInBytes 1000) is put back whole, leaving no part files behind.
+        // Restore: a file of several parts (ParallelDownloadMinPartSizeInBytes 1000) is put back whole, leaving no part files behind.
         [Fact]
         public async Task ARestoredFileDownloadedInSeveralPartsKeepsItsBytes()
         {
@@ -206,7 +206,7 @@ namespace SolraBex.Tests
             Assert.Empty(Directory.GetFiles(temp, "tmp*"));
         }
 
-        // Start (job 1): the uploader is added again after each changes feed; the removal that makes carries no new
+        // Start: the uploader is added again after each changes feed; the removal that makes carries no new
         // items and must not end a transfer state's watch for its own worker.
         [Fact]
         public async Task ATransferStateStillFindsItsWorkerAfterAnotherWorkerIsAddedAgain()
@@ -221,7 +221,7 @@ namespace SolraBex.Tests
             await machine.Stop<Amazon.CloudDrive.Services.ManualDownload.ManualDownloaderWorker>();
         }
 
-        // Start (job 1): a worker that cannot be resolved fails its own start and leaves the next worker free to start.
+        // Start: a worker that cannot be resolved fails its own start and leaves the next worker free to start.
         [Fact]
         public async Task AWorkerThatCannotBeResolvedDoesNotHoldUpTheNextWorker()
         {
@@ -249,7 +249,7 @@ namespace SolraBex.Tests
             public void Emit(Serilog.Events.LogEvent e) => Lines.Add(e.RenderMessage());
         }
 
-        // Restart (jobs 7, 8, 17): the program's own arguments are kept, less its start source and mode (ArgsFilter).
+        // Restart: the program's own arguments are kept, less its start source and mode (ArgsFilter).
         [Fact]
         public void ARestartKeepsTheProgramsArgumentsButNotItsSourceOrMode()
         {

@@ -147,7 +147,7 @@ namespace SolraBex.Tests
             }
         }
 
-        // Job 13: any served .kill file (all, this version, this version and device; whatever its body) shows the
+        // Any served .kill file (all, this version, this version and device; whatever its body) shows the
         // warning, opens the link when confirmed and quits.
         [Theory]
         [InlineData("all", "{\"Default\":{\"Message\":\"stop\",\"Link\":\"https://example.com/why\"}}", "stop", true)]
@@ -176,7 +176,7 @@ namespace SolraBex.Tests
             }
         }
 
-        // Job 12: the five settings files merge (most specific wins) into app-settings.json, which AppSettings reloads.
+        // The five settings files merge (most specific wins) into app-settings.json, which AppSettings reloads.
         [Fact]
         public void RemoteSettingsMergeMostSpecificLastAndReload()
         {
@@ -192,7 +192,7 @@ namespace SolraBex.Tests
             Assert.Equal(7, App.Settings.KillMessageShowTimeInSeconds);
         }
 
-        // Job 9: a native crash report of the app or its installer is converted, uploaded to DET by the startup task
+        // A native crash report of the app or its installer is converted, uploaded to DET by the startup task
         // and deleted on success; other programs' reports are left alone.
         [Theory]
         [InlineData("app", true, "Native_Foreground")]
@@ -225,7 +225,7 @@ namespace SolraBex.Tests
             Assert.Contains("CrashTimeUtc: 1767259230123\n", body);
         }
 
-        // Jobs 13/15: service.unavailable above this device's dial-up value pauses all workers; none served, a value
+        // service.unavailable above this device's dial-up value pauses all workers; none served, a value
         // no device is below, or an unreadable file keeps them running.
         [Theory]
         [InlineData("{\"Default\":{\"DialUpValue\":100}}", false)]
@@ -248,7 +248,7 @@ namespace SolraBex.Tests
             Until(() => workers.GlobalState == AggregatedWorkerState.Running);
         }
 
-        // Job 12: with no remote settings file served, the current settings stay.
+        // With no remote settings file served, the current settings stay.
         [Fact]
         public void SettingsStayWhenNoRemoteFileIsServed()
         {
@@ -260,7 +260,7 @@ namespace SolraBex.Tests
             Assert.Equal(server.Url, App.Settings.KillSwitchUrl);
         }
 
-        // Job 15: losing the network pauses the workers, getting it back resumes them.
+        // Losing the network pauses the workers, getting it back resumes them.
         [Fact]
         public void NetworkLossPausesAndReturnResumesTheWorkers()
         {
@@ -285,7 +285,7 @@ namespace SolraBex.Tests
             Until(() => workers.GlobalState == AggregatedWorkerState.Running);
         }
 
-        // Job 14: a compatible update is downloaded and its installer started, then the app quits; an incompatible
+        // A compatible update is downloaded and its installer started, then the app quits; an incompatible
         // system is only told (no install); a device outside the dial-up gets neither.
         [Theory]
         [InlineData("1.0", 100, "install")]
@@ -326,7 +326,7 @@ namespace SolraBex.Tests
             Assert.Equal(expected == "told" ? Amazon.CloudDrive.Services.CloudDrive.IncompatibilityReason.OS : (object)null, told?.Reason);
         }
 
-        // Job 10: health and business metrics go to the metrics database (testing mode), to the health and business
+        // Health and business metrics go to the metrics database (testing mode), to the health and business
         // logs uploaded to DET, and through 002's metric batches to the device-metrics host.
         [Fact]
         public void MetricsAreRecordedAndUploaded()
@@ -344,7 +344,7 @@ namespace SolraBex.Tests
             Until(() => Uploaded("det", "metrics", probe) && Uploaded("det", "business", probe) && Uploaded("metrics", null, probe), 20);
         }
 
-        // Job 10: the performance worker samples this process's counters and reports CPU, handles, threads and memory.
+        // The performance worker samples this process's counters and reports CPU, handles, threads and memory.
         [Fact]
         public void PerformanceMetricsAreReported()
         {
@@ -357,7 +357,7 @@ namespace SolraBex.Tests
             Get<Amazon.CloudDrive.Services.Diagnostics.AppPerformanceService>().Stop().Wait();
         }
 
-        // Job 11: "Send logs" asks for the diagnostic report and uploads the rolled app log (the report itself needs
+        // "Send logs" asks for the diagnostic report and uploads the rolled app log (the report itself needs
         // a signed-in customer's settings).
         [Fact]
         public void SendLogsUploadsTheRolledLog()
@@ -372,7 +372,7 @@ namespace SolraBex.Tests
             }
         }
 
-        // Job 11: a sent log with non-ASCII text declares its content length in the UTF-8 bytes its body carries.
+        // A sent log with non-ASCII text declares its content length in the UTF-8 bytes its body carries.
         [Fact]
         public async System.Threading.Tasks.Task SentLogsDeclareTheirContentLengthInBytes()
         {
@@ -400,7 +400,7 @@ namespace SolraBex.Tests
             Assert.Equal(carried, declared);
         }
 
-        // Job 16: the session ping task reports a Session ping on its timer.
+        // The session ping task reports a Session ping on its timer.
         [Fact]
         public void SessionPingIsReportedOnItsTimer()
         {

@@ -26,7 +26,7 @@ namespace SolraBex.Tests
         public void Dispose() => Server.Dispose();
     }
 
-    /// <summary>Jobs 3, 5-8 (upload path, URL, quit, sleep/wake, crashes) and the argument rules the start rests on.</summary>
+    /// <summary>The app's lifecycle (upload path, URL, quit, sleep/wake, crashes) and the argument rules the start rests on.</summary>
     public class LifecycleTests : IClassFixture<LifecycleHosts>
     {
         readonly LifecycleHosts _hosts;
@@ -336,7 +336,7 @@ namespace SolraBex.Tests
             Assert.Equal(source != "", records.All(r => r.DestinationNodeId != null));
         }
 
-        /// <summary>Job 4: a reopen is left to the system until the start has run; after it, the external steps show the drive window.</summary>
+        /// <summary>A reopen is left to the system until the start has run; after it, the external steps show the drive window.</summary>
         [Fact]
         public async System.Threading.Tasks.Task AReopenAfterTheStartShowsTheDriveWindow()
         {
@@ -368,7 +368,7 @@ namespace SolraBex.Tests
             }
         }
 
-        /// <summary>Job 20: sign-out deletes the refresh token, which the token worker's watcher sees as well; the app restarts once, as a sign-out.</summary>
+        /// <summary>Sign-out deletes the refresh token, which the token worker's watcher sees as well; the app restarts once, as a sign-out.</summary>
         [Fact]
         public async System.Threading.Tasks.Task SignOutRestartsOnceAsASignOut()
         {

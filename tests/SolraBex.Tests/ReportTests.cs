@@ -17,7 +17,7 @@ using Xunit;
 
 namespace SolraBex.Tests
 {
-    /// <summary>The diagnostic report asked for by push (job 11) reaches the stand-in server's DET endpoint.</summary>
+    /// <summary>The diagnostic report asked for by push reaches the stand-in server's DET endpoint.</summary>
     public class ReportTests
     {
         static T Get<T>() => (T)App.DependencyLocator.GetService(typeof(T));

@@ -30,7 +30,7 @@ namespace SolraBex.Tests
             Assert.Equal(System.Net.HttpStatusCode.Unauthorized, answer.StatusCode);
         }
 
-        /// <summary>Job 1: the start's steps, in the manager's order, as far as the first sign-in.</summary>
+        /// <summary>The start's steps, in the manager's order, as far as the first sign-in.</summary>
         [Fact]
         public void TheStartRunsItsStepsUpToTheFirstSignIn()
         {
@@ -71,7 +71,7 @@ namespace SolraBex.Tests
             }
         }
 
-        /// <summary>Job 2: the built program prints the bundle's version and ends with 0.</summary>
+        /// <summary>The built program prints the bundle's version and ends with 0.</summary>
         [Fact]
         public void TheProgramPrintsItsBundleVersion()
         {

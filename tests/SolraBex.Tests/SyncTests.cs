@@ -35,7 +35,7 @@ using Xunit;
 
 namespace SolraBex.Tests
 {
-    /// <summary>Sync, the changes feed and push notifications (jobs 30-36) against the stand-in server.</summary>
+    /// <summary>Sync, the changes feed and push notifications against the stand-in server.</summary>
     public class SyncTests : IClassFixture<SyncTests.SignedInServer>
     {
         readonly StandInServer _server;
@@ -83,7 +83,7 @@ namespace SolraBex.Tests
             }
         }
 
-        /// <summary>Job 31: a file made in new folders in the sync folder goes up, and a file another device adds comes down into the folder.</summary>
+        /// <summary>A file made in new folders in the sync folder goes up, and a file another device adds comes down into the folder.</summary>
         [Fact]
         public void TheSyncWorkersUploadANewLocalFileAndDownloadANewCloudFile()
         {
@@ -110,7 +110,7 @@ namespace SolraBex.Tests
             }
         }
 
-        /// <summary>Job 31: a synced file renamed in the sync folder while sync runs reaches the cloud under its new name; its old node goes to the trash and its old record goes.</summary>
+        /// <summary>A synced file renamed in the sync folder while sync runs reaches the cloud under its new name; its old node goes to the trash and its old record goes.</summary>
         [Fact]
         public void ALocalRenameIsPassedOnWhileSyncRuns()
         {
@@ -130,7 +130,7 @@ namespace SolraBex.Tests
             }
         }
 
-        /// <summary>Issue 28: a change the watcher finds to an item the sync engine has taken (Processing) leaves its record to the engine; saved as Waiting, the record was taken again while its upload ran, and uploaded twice.</summary>
+        /// <summary>A change the watcher finds to an item the sync engine has taken (Processing) leaves its record to the engine; saved as Waiting, the record was taken again while its upload ran, and uploaded twice.</summary>
         [Fact]
         public void TheWatcherLeavesARecordTheSyncEngineHasTakenToIt()
         {
@@ -161,7 +161,7 @@ namespace SolraBex.Tests
             }
         }
 
-        /// <summary>Job 30: started to turn sync on, the onboarding window opens on its sync page; Start sync creates the sync folder and turns sync on.</summary>
+        /// <summary>Started to turn sync on, the onboarding window opens on its sync page; Start sync creates the sync folder and turns sync on.</summary>
         [Fact]
         public void StartSyncInTheOnboardingWindowTurnsSyncOn()
         {
@@ -185,7 +185,7 @@ namespace SolraBex.Tests
             Assert.True(settings.AppMode.HasFlag(AppMode.Sync));
         }
 
-        /// <summary>Job 30: a sync folder chosen under "Other…" on the system drive is refused outside the home and taken inside it.</summary>
+        /// <summary>A sync folder chosen under "Other…" on the system drive is refused outside the home and taken inside it.</summary>
         [Fact]
         public void ASyncFolderOnTheSystemDriveIsTakenOnlyInsideTheHome()
         {
@@ -225,7 +225,7 @@ namespace SolraBex.Tests
             Assert.True(Poll(() => File.Exists(log) && File.ReadAllText(log).Contains(folder)));
         }
 
-        /// <summary>Job 35: sync turned off stays off when startup runs again (as turning it off reruns it) with the folder still there.</summary>
+        /// <summary>Sync turned off stays off when startup runs again (as turning it off reruns it) with the folder still there.</summary>
         [Fact]
         public void SyncIsTurnedOffWhenTheSyncFolderChanged()
         {

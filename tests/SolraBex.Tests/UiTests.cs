@@ -254,7 +254,7 @@ namespace SolraBex.Tests
             Locator.Current.GetService<IDriveWindowService>().Close();
         }
 
-        /// <summary>Job 14: an update found by the timed check while the drive window is open is told as a toast, with the
+        /// <summary>An update found by the timed check while the drive window is open is told as a toast, with the
         /// minutes until it installs itself.</summary>
         [Fact]
         public void AnUpdateFoundWhileTheDriveWindowIsOpenIsToldWithTheMinutesUntilItInstalls()
@@ -271,7 +271,7 @@ namespace SolraBex.Tests
             Locator.Current.GetService<IDriveWindowService>().Close();
         }
 
-        /// <summary>Job 30: Enable on the Preferences Sync tab asks first, closes Preferences, deletes the sync database and restarts into sync.</summary>
+        /// <summary>Enable on the Preferences Sync tab asks first, closes Preferences, deletes the sync database and restarts into sync.</summary>
         [Fact]
         public void EnablingSyncInPreferencesDeletesTheSyncDatabaseAndRestartsIntoSync()
         {
@@ -296,7 +296,7 @@ namespace SolraBex.Tests
             Assert.Equal(AppMode.Sync, StartupContext.Parse(Restarts.Args.Last()).Enable);
         }
 
-        /// <summary>Job 34: Preferences' selective sync sheet, "select none", Sync, OK and confirm: the cloud folder is excluded and sync hears of it.</summary>
+        /// <summary>Preferences' selective sync sheet, "select none", Sync, OK and confirm: the cloud folder is excluded and sync hears of it.</summary>
         [Fact]
         public void SelectiveSyncExcludesTheDeselectedCloudFolderWhenPreferencesAreSaved()
         {
