@@ -23,10 +23,10 @@ HOME_DIR=$(realpath -m "${HOME_DIR:-$(mktemp -d)}")
 # A new home gets a Mac user's standard folders (the first-run window offers Pictures and Movies to back up).
 [ -z "${NEW_HOME:-}" ] || mkdir -p "$HOME_DIR"/{Desktop,Documents,Downloads,Movies,Music,Pictures}
 DATA=$(realpath -m "${DATA:-$HOME_DIR/stand-in-server}")
-APP=$(pwd -P)/001_AmazonCloudDrive/src/bin/Debug/net10.0/SolraBex.dll
+APP=$(pwd -P)/SolraBex/bin/Debug/net10.0/SolraBex.dll
 SERVER=stubs/Server/bin/Debug/net10.0/Server.dll
 
-[ -f "$APP" ] || dotnet build 001_AmazonCloudDrive/src/SolraBex.csproj
+[ -f "$APP" ] || dotnet build SolraBex/SolraBex.csproj
 [ -f "$SERVER" ] || dotnet build stubs/Server/Server.csproj
 
 mkdir -p "$DATA/files/config" "$HOME_DIR/Library/Application Support/SolraBex"

@@ -413,7 +413,7 @@ namespace SolraBex.Tests
             };
             // --crash-exit: should the run go on and crash, it ends instead of relaunching itself.
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
-            start.ArgumentList.Add(TestEnvironment.Built("001_AmazonCloudDrive/src", "SolraBex.dll"));
+            start.ArgumentList.Add(TestEnvironment.Built("SolraBex", "SolraBex.dll"));
             start.ArgumentList.Add("--crash-exit");
             if (source != "")
             {

@@ -75,10 +75,10 @@ namespace SolraBex.Tests
         [Fact]
         public void TheProgramPrintsItsBundleVersion()
         {
-            var plist = XDocument.Load(TestEnvironment.Built("001_AmazonCloudDrive/src", "SolraBex.app/Contents/Info.plist"));
+            var plist = XDocument.Load(TestEnvironment.Built("SolraBex", "SolraBex.app/Contents/Info.plist"));
             string Key(string name) => ((XElement)plist.Descendants("key").First(k => k.Value == name).NextNode).Value;
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
-            start.ArgumentList.Add(TestEnvironment.Built("001_AmazonCloudDrive/src", "SolraBex.dll"));
+            start.ArgumentList.Add(TestEnvironment.Built("SolraBex", "SolraBex.dll"));
             start.ArgumentList.Add("--version");
             using var program = Process.Start(start);
             var output = program.StandardOutput.ReadToEnd();
