@@ -171,6 +171,10 @@ namespace Amazon.CloudDrive.UI.DriveWindow.PickerViews.AlbumCollectionViews
             /// </summary>
             private const float SpaceBetweenItems = 25.0f;
 
+            // The album of a tile that is not realized, read from the data source.
+            private static AlbumMetadataViewModel OffscreenAlbum(NSCollectionView collectionView, NSIndexPath path) =>
+                (collectionView.DataSource as AlbumCollectionViewDataSource)?.Data?.ElementAtOrDefault((int)path.Item);
+
             /// <summary>
             /// Fixed tile size. Every item is 243x186 regardless of index path.
             /// </summary>
@@ -251,7 +255,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.PickerViews.AlbumCollectionViews
                         }
                     }
                     else if (_apvm.TryGetTarget(out AlbumPickerViewModel offscreenApvm) &&
-                             (collectionView.DataSource as AlbumCollectionViewDataSource)?.Data?.ElementAtOrDefault((int)path.Item) is AlbumMetadataViewModel offscreenAlbum &&
+                             OffscreenAlbum(collectionView, path) is AlbumMetadataViewModel offscreenAlbum &&
                              !offscreenApvm.SelectedAlbums.Contains(offscreenAlbum))
                     {
                         offscreenApvm.SelectedAlbums.Add(offscreenAlbum);
@@ -296,7 +300,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.PickerViews.AlbumCollectionViews
                         }
                     }
                     else if (_apvm.TryGetTarget(out AlbumPickerViewModel offscreenApvm) &&
-                             (collectionView.DataSource as AlbumCollectionViewDataSource)?.Data?.ElementAtOrDefault((int)path.Item) is AlbumMetadataViewModel offscreenAlbum)
+                             OffscreenAlbum(collectionView, path) is AlbumMetadataViewModel offscreenAlbum)
                     {
                         offscreenApvm.SelectedAlbums.Remove(offscreenAlbum);
                     }
