@@ -37,7 +37,7 @@ namespace Foundation
             return Schedule(timer);
         }
 
-        internal static NSTimer Schedule(NSTimer timer)
+        static NSTimer Schedule(NSTimer timer)
         {
             MainLoop.AddTimer(timer);
             return timer;
@@ -92,7 +92,7 @@ namespace Foundation
     {
         public static NSRunLoop Main { get; } = new NSRunLoop();
 
-        public void AddTimer(NSTimer timer, NSRunLoopMode mode) => NSTimer.Schedule(timer);
+        public void AddTimer(NSTimer timer, NSRunLoopMode mode) => MainLoop.AddTimer(timer);
     }
 
     public class NSThread : NSObject
