@@ -54,9 +54,9 @@ namespace Amazon.CloudDrive.Helpers
 
 		protected override void Dispose(bool disposing)
 		{
-			base.Dispose(disposing);
 			// The lock and flag make completion signals fire only once when Dispose runs again or
-			// concurrently.
+			// concurrently; they fire before the inner stream is disposed, so subscribers still read
+			// its length and position.
 			lock(_disposeLock)
 			{
 				if(!_disposed)
@@ -66,6 +66,7 @@ namespace Amazon.CloudDrive.Helpers
 					_disposed = true;
 				}
 			}
+			base.Dispose(disposing);
 		}
 
 		public override int Read(byte[] buffer, int offset, int count)

@@ -206,6 +206,23 @@ namespace SolraBex.Tests
             Assert.Empty(Directory.GetFiles(temp, "tmp*"));
         }
 
+        // A download stopped part-way and disposed with the stream it owns reports that stream's length and no success.
+        [Fact]
+        public void ATransferDisposedPartWayReportsItsLengthAndNoSuccess()
+        {
+            var stream = new ObservableStream(new MemoryStream(new byte[1000]), disposeStream: true);
+            Amazon.CloudDrive.Services.Events.Models.FileDownloadCompletedEvent completed = null;
+            using (stream.TransferCompleted<Amazon.CloudDrive.Services.Events.Models.FileDownloadCompletedEvent>("part.jpg").Subscribe(e => completed = e))
+            {
+                Assert.Equal(400, stream.Read(new byte[400], 0, 400));
+                System.Threading.Thread.Sleep(5);
+                stream.Dispose();
+            }
+            Assert.Equal(400, completed.TransmittedBytes);
+            Assert.Equal(1000, completed.TotalBytes);
+            Assert.False(completed.Success);
+        }
+
         // Start: the uploader is added again after each changes feed; the removal that makes carries no new
         // items and must not end a transfer state's watch for its own worker.
         [Fact]
