@@ -21,7 +21,6 @@ namespace Amazon.CloudDrive.Helpers
         {
             if (reader == null) throw new ArgumentNullException(nameof(reader));
             if (objectType == null) throw new ArgumentNullException(nameof(objectType));
-            if (existingValue == null) throw new ArgumentNullException(nameof(existingValue));
             if (serializer == null) throw new ArgumentNullException(nameof(serializer));
 
             // Integer tokens arrive boxed as long and float tokens as double, so each needs its

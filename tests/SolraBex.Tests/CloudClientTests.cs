@@ -174,6 +174,15 @@ namespace SolraBex.Tests
             Assert.Single(restarts.Args);
         }
 
+        // Credentials' expiry comes as Unix epoch seconds; it is read also where no current value is passed in (a value on its own).
+        [Fact]
+        public void AnEpochExpiryIsReadWhereNoCurrentValueIsPassedIn()
+        {
+            var converter = new UnixDateTimeConverter();
+            Assert.Equal(new DateTimeOffset(1970, 1, 1, 0, 0, 1, 500, TimeSpan.Zero), Newtonsoft.Json.JsonConvert.DeserializeObject<DateTimeOffset>("1.5", converter));
+            Assert.Equal(DateTimeOffset.FromUnixTimeSeconds(1700000000), Newtonsoft.Json.JsonConvert.DeserializeObject<DateTimeOffset>("1700000000", converter));
+        }
+
         // Restore: a file of several parts (ParallelDownloadMinPartSizeInBytes 1000) is put back whole, leaving no part files behind.
         [Fact]
         public async Task ARestoredFileDownloadedInSeveralPartsKeepsItsBytes()
