@@ -156,16 +156,6 @@ namespace Amazon.CloudDrive.Helpers
                 throw new ArgumentNullException( nameof( buffer ), @"[NullGuard] buffer is null." );
             }
 
-            if ( callback == null )
-            {
-                throw new ArgumentNullException( nameof( callback ), @"[NullGuard] callback is null." );
-            }
-
-            if ( state == null )
-            {
-                throw new ArgumentNullException( nameof( state ), @"[NullGuard] state is null." );
-            }
-
             EnsureNotCancelled();
             return base.BeginWrite( buffer, offset, count, callback, state );
         }
@@ -176,16 +166,6 @@ namespace Amazon.CloudDrive.Helpers
             if ( buffer == null )
             {
                 throw new ArgumentNullException( nameof( buffer ), @"[NullGuard] buffer is null." );
-            }
-
-            if ( callback == null )
-            {
-                throw new ArgumentNullException( nameof( callback ), @"[NullGuard] callback is null." );
-            }
-
-            if ( state == null )
-            {
-                throw new ArgumentNullException( nameof( state ), @"[NullGuard] state is null." );
             }
 
             EnsureNotCancelled();

@@ -457,6 +457,21 @@ namespace SolraBex.Tests
             WaitFor(() => CloudMd5() == md5, "the edited bytes at the server", 60);
         }
 
+        /// <summary>An upload's stream takes an asynchronous write begun with no callback and no state, as any stream does.</summary>
+        [Fact]
+        public void TheUploadStreamTakesAWriteBegunWithNoCallbackOrState()
+        {
+            var inner = new MemoryStream();
+            using (var stream = new Amazon.CloudDrive.Helpers.CancellableStream(inner, System.Threading.CancellationToken.None, leaveOpen: true))
+            {
+                stream.EndWrite(stream.BeginWrite(new byte[] { 1, 2, 3 }, 0, 3, null, null));
+                stream.Position = 0;
+                var read = new byte[3];
+                Assert.Equal(3, stream.EndRead(stream.BeginRead(read, 0, 3, null, null)));
+                Assert.Equal(new byte[] { 1, 2, 3 }, read);
+            }
+        }
+
         /// <summary>A photo uploaded to the drive is among the Home tab's recent uploads, and the tab shows it.</summary>
         [Fact]
         public void AnUploadedPhotoShowsAmongTheHomeTabsRecentUploads()
