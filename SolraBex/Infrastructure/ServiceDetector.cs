@@ -204,8 +204,9 @@ namespace Amazon.CloudDrive.Infrastructure
 			using (_serviceAvailabilitySubject.Subscribe(arg => { tcs.TrySetResult(arg.IsAvailable); }))
 			{
 #pragma warning disable 4014
-				// kick off thread to check for service unavailability
-				Task.Run(() => InnerCheckAvailabilityAsync());
+				// kick off thread to check for service unavailability; a check that ends without a
+				// result (a timeout) gives the availability as it stands
+				Task.Run(() => InnerCheckAvailabilityAsync()).ContinueWith(t => tcs.TrySetResult(IsAvailable));
 #pragma warning restore 4014
 
 				// Waiting for the check to report its result

@@ -248,6 +248,35 @@ namespace SolraBex.Tests
             Until(() => workers.GlobalState == AggregatedWorkerState.Running);
         }
 
+        // A service.unavailable request that times out leaves the availability as it was, and the check
+        // still ends.
+        [Fact]
+        public void AServiceCheckThatTimesOutStillEnds()
+        {
+            var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            silent.Start();
+            var settings = JObject.Parse(File.ReadAllText(Settings));
+            var url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)silent.LocalEndpoint).Port;
+            try
+            {
+                settings["DownloadsUrl"] = url;
+                Write(Settings, settings.ToString());
+                Until(() => App.Settings.DownloadsUrl == url);
+                var detector = new Amazon.CloudDrive.Infrastructure.ServiceDetector(Get<Serilog.ILogger>(), Get<IAppInfo>(), Get<ILocalization>(),
+                    new System.Net.Http.HttpClient { Timeout = TimeSpan.FromSeconds(1) }, Get<INetworkDetector>(), Get<IAppSettings>());
+                var check = detector.CheckAvailability();
+                Assert.True(check.Wait(TimeSpan.FromSeconds(10)), "the check never ended");
+                Assert.False(check.Result);
+            }
+            finally
+            {
+                settings["DownloadsUrl"] = server.Url;
+                Write(Settings, settings.ToString());
+                Until(() => App.Settings.DownloadsUrl == server.Url);
+                silent.Stop();
+            }
+        }
+
         // With no remote settings file served, the current settings stay.
         [Fact]
         public void SettingsStayWhenNoRemoteFileIsServed()
