@@ -257,6 +257,39 @@ namespace SolraBex.Tests
             Assert.True(await machine.AddAndStart<Amazon.CloudDrive.Diagnostics.CrashReporterWorker>().WaitAsync(TimeSpan.FromSeconds(20)));
         }
 
+        // A worker that keeps crashing is restarted until WorkerMaxRestarts crashes within the window; the next
+        // step is restarting the app.
+        [Fact]
+        public async Task AWorkerThatKeepsCrashingEndsInAnAppRestart()
+        {
+            await Registered();
+            var c = _f.C;
+            var restarts = new RestartRecorder();
+            using var machine = new Amazon.CloudDrive.Infrastructure.State.Workers.WorkersStateMachine(c.Resolve<IAppSettings>(), c.Resolve<IClock>(),
+                () => restarts, c.Resolve<INetworkDetector>(), c.Resolve<IServiceDetector>(), c.Resolve<IObservable<ICloudDriveEvent>>(),
+                c.Resolve<ISchedulers>(), c.Resolve<Mutable<ICustomerSettings>>(), c.Resolve<TickTockTimer>(), c.Resolve<Serilog.ILogger>());
+            var worker = c.Resolve<Amazon.CloudDrive.Diagnostics.CrashReporterWorker>();
+            Assert.True(await machine.AddAndStart<Amazon.CloudDrive.Diagnostics.CrashReporterWorker>());
+            try
+            {
+                for (var crash = 1; crash < c.Resolve<IAppSettings>().WorkerMaxRestarts; crash++)
+                {
+                    var handler = worker.UnhandledException;
+                    handler(new InvalidOperationException("crash " + crash));
+                    // Restarted: the new start gives the worker a new crash handler.
+                    Until(() => worker.UnhandledException != handler);
+                }
+
+                Assert.Empty(restarts.Args);
+                worker.UnhandledException(new InvalidOperationException("the last crash"));
+                Until(() => restarts.Args.Count == 1);
+            }
+            finally
+            {
+                await machine.Stop<Amazon.CloudDrive.Diagnostics.CrashReporterWorker>();
+            }
+        }
+
         sealed class UnregisteredWorker : Amazon.CloudDrive.Workers.IWorker
         {
             public HealthMetrics.WorkerCrash WorkerCrashMetric => HealthMetrics.WorkerCrash.CrashReporter;

@@ -95,7 +95,14 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
             // added even if it has no state entry yet.
             var worker = Locator.Current.GetService<TWorker>();
 
-            var workerState = worker is IPausableWorker pausable ? new PausableWorkerState(pausable) : new WorkerState(worker);
+            // A worker restarted after a crash (ForceStopped) keeps its state, and with it the
+            // crashes counted against WorkerMaxRestarts; any other start gets a fresh state.
+            IWorkerState workerState;
+            lock (_statesLock)
+            {
+                workerState = WorkerStates.SingleOrDefault(x => x.Worker == worker && x.State == AggregatedWorkerState.ForceStopped);
+            }
+            workerState = workerState ?? (worker is IPausableWorker pausable ? new PausableWorkerState(pausable) : new WorkerState(worker));
             // async void so it can be passed as a crash callback. An exception escaping
             // OnWorkerCrashed is not observed by any caller.
             async void OnCrash(Exception e)
@@ -119,8 +126,9 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
                 WorkerStates.Add(workerState);
             }
             
-            // The new WorkerState keeps its initial state unless the start is confirmed, so a
-            // failed start leaves an entry for the health check to act on.
+            // The state keeps the one it had (Transitioning when new, ForceStopped after a crash)
+            // unless the start is confirmed, so a failed start leaves an entry for the health
+            // check to act on.
             if (isWorkerStarted)
                 workerState.Refresh(AggregatedWorkerState.Running);
 
