@@ -1,17 +1,19 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Amazon.CloudDrive.Helpers
 {
     /// <summary>
     /// Runs func for all concurrent Execute callers at most once at a time. Callers arriving during
-    /// a run wait for that run's next value.
+    /// a run wait for that run's next value, or, if it gives none, for a run started as it ends.
     /// </summary>
     public class InterlockedExecution<T>
     {
         private readonly Func<IObserver<T>, Task> _func;
         private readonly SubjectLite<T> _subject;
         private long _subjectLock;
+        private long _waiting;
 
         public InterlockedExecution(Func<IObserver<T>, Task> func)
         {
@@ -49,6 +51,10 @@ namespace Amazon.CloudDrive.Helpers
         public Task<T> Execute()
         {
             var tcs = new TaskCompletionSource<T>();
+            // Counted until this caller has its value; the count drops inside OnNext or OnError,
+            // before the run that gave the value can end.
+            Interlocked.Increment(ref _waiting);
+            tcs.Task.ContinueWith(t => Interlocked.Decrement(ref _waiting), TaskContinuationOptions.ExecuteSynchronously);
             var observer = new ExecuteObserver(tcs);
             //Subscribe to execution events
             var unsubscriber = _subject.Subscribe(observer);
@@ -89,8 +95,13 @@ namespace Amazon.CloudDrive.Helpers
             }
             finally
             {
-                // Unlocked even on failure so the next Execute can start a new run.
+                // Unlocked even on failure so the next Execute can start a new run. Callers that
+                // came after this run gave its value still wait, so a new run starts for them.
                 Reset();
+                if (Interlocked.Read(ref _waiting) > 0)
+                {
+                    Task.Run(InnerExecute);
+                }
             }
         }
 

@@ -83,6 +83,32 @@ namespace SolraBex.Tests
             }
         }
 
+        /// <summary>A changes-feed (or push connect) call that comes after the running call gave its result, but before it ended, gets a call of its own.</summary>
+        [Fact]
+        public void ACallAfterTheRunningOneGaveItsResultGetsARunOfItsOwn()
+        {
+            var given = new System.Threading.Tasks.TaskCompletionSource();
+            var ending = new System.Threading.Tasks.TaskCompletionSource();
+            var runs = 0;
+            var call = new Amazon.CloudDrive.Helpers.InterlockedExecution<int>(async subject =>
+            {
+                var run = Interlocked.Increment(ref runs);
+                subject.OnNext(run);
+                if (run == 1)
+                {
+                    given.SetResult();
+                    await ending.Task;
+                }
+            });
+            var first = call.Execute();
+            Assert.True(given.Task.Wait(TimeSpan.FromSeconds(5)));
+            var late = call.Execute();
+            ending.SetResult();
+            Assert.Equal(1, first.Result);
+            Assert.True(late.Wait(TimeSpan.FromSeconds(5)), "the late call got no result");
+            Assert.Equal(2, late.Result);
+        }
+
         /// <summary>A file made in new folders in the sync folder goes up, and a file another device adds comes down into the folder.</summary>
         [Fact]
         public void TheSyncWorkersUploadANewLocalFileAndDownloadANewCloudFile()
