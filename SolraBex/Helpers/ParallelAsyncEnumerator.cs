@@ -66,11 +66,11 @@ namespace Amazon.CloudDrive.Helpers
 
         /// <summary>
         /// Read without the lock; only the check inside TryStartParallelTask, which holds the lock,
-        /// is authoritative.
+        /// is authoritative. A limit of -1 (no limit) compares as the largest unsigned value.
         /// </summary>
-        public bool AreThereTooManyTasksRunning => _runningTasks.Count >= _options.EffectiveMaxDegreeOfParallelism;
+        public bool AreThereTooManyTasksRunning => (uint) _runningTasks.Count >= (uint) _options.EffectiveMaxDegreeOfParallelism;
 
-        public bool AreThereTooFewTasksRunning => _runningTasks.Count < _options.EffectiveMaxDegreeOfParallelism;
+        public bool AreThereTooFewTasksRunning => (uint) _runningTasks.Count < (uint) _options.EffectiveMaxDegreeOfParallelism;
 
         /// <summary>
         /// Cleanup runs on the thread pool, so Dispose returns before the source and token source

@@ -136,6 +136,17 @@ namespace SolraBex.Tests
             }
         }
 
+        /// <summary>Parallel work (as sync runs its operations) with the default options, no limit of its own and the default scheduler's none, runs every item.</summary>
+        [Fact]
+        public void ParallelWorkWithTheDefaultOptionsRunsEveryItem()
+        {
+            var done = new System.Collections.Concurrent.ConcurrentBag<int>();
+            var completions = Amazon.CloudDrive.Helpers.ParallelAsync.ForEach(Enumerable.Range(1, 5), new Amazon.CloudDrive.Helpers.ParallelAsyncOptions(),
+                (item, token) => { done.Add(item); return System.Threading.Tasks.Task.CompletedTask; }, e => throw e).Result;
+            Assert.Equal(Enumerable.Range(1, 5), done.OrderBy(i => i));
+            Assert.NotEmpty(completions);
+        }
+
         /// <summary>A synced file renamed in the sync folder while sync runs reaches the cloud under its new name; its old node goes to the trash and its old record goes.</summary>
         [Fact]
         public void ALocalRenameIsPassedOnWhileSyncRuns()
