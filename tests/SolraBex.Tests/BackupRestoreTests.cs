@@ -151,6 +151,31 @@ namespace SolraBex.Tests
             File.WriteAllText(Path.Combine(folder, "added.txt"), "watched " + Guid.NewGuid());
             WaitFor(() => uploads.GetAll(filterScheduleId: true, scheduleId: record.ScheduleId, transferStatus: TransferStatus.Completed).Any(u => u.Path.EndsWith("added.txt")), "the watched file's upload");
         }
+
+        /// <summary>A backup's other-files stats add up its folders and its other files, and its totals count each once.</summary>
+        [Fact]
+        public void ABackupsOtherFileStatsHoldItsFoldersAndItsOtherFilesAndItsTotalsCountEachOnce()
+        {
+            var folder = TempFolder();
+            Directory.CreateDirectory(Path.Combine(folder, "sub"));
+            File.WriteAllText(Path.Combine(folder, "sub", "notes.txt"), "stats " + Guid.NewGuid());
+            _f.StartBackupWorkers();
+            var record = new ScheduleRecord { LocalPath = folder, DestinationNodeId = _f.Root, ContentFilter = ContentFilter.Everything };
+            Assert.True(_f.C.Resolve<ISchedulesManager>().SaveScheduleRecord(record, ScheduleError.None));
+            _f.C.Resolve<IBackupScannerService>().RequestScan(new BackupScanRequest(record, BackupScanType.QuickScan));
+            var uploads = _f.C.Resolve<IManualUploadDatabase>();
+            WaitFor(() => uploads.GetAll(filterScheduleId: true, scheduleId: record.ScheduleId, transferStatus: TransferStatus.Completed).Count() == 3, "the two folders and the file uploaded");
+
+            // The folders come as one row of the database's stats, the file as another; both fall to other files.
+            var state = _f.C.Resolve<Amazon.CloudDrive.Infrastructure.State.Transfer.IGlobalBackupTransferState>();
+            Amazon.CloudDrive.Infrastructure.State.Transfer.IScheduledBackupTransferState backup = null;
+            WaitFor(() =>
+            {
+                state.Refresh();
+                return state.ScheduledBackupTransferStates.TryGetValue(record.ScheduleId, out backup) && backup.OtherStats.CompletedCount == 3;
+            }, "the other-files stats to hold all three");
+            Assert.Equal(3, backup.Stats.CompletedCount);
+        }
         /// <summary>The Restore tab downloads a cloud folder, and an album made in the cloud by another device, into the chosen folder.</summary>
         [Fact]
         public void TheRestoreTabDownloadsACloudFolderAndAnAlbumIntoTheChosenFolder()

@@ -338,6 +338,10 @@ namespace Amazon.CloudDrive.Infrastructure.State.Transfer
 				SuspendedBytes = stat.SuspendedBytes
 			};
 
+			// Stats gets this row's value alone, before the bucket's earlier rows are added to it.
+			// Clear must run first, or the totals carry over from the last refresh.
+			transferState.Stats.Add(value);
+
 			// The new database row is added onto whatever the bucket already holds before the
 			// bucket is replaced. For example, 3 queued images from one row plus 2 already present
 			// gives 5. Several rows can map to the same bucket, such as None, Sidecar and Other.
@@ -362,10 +366,6 @@ namespace Amazon.CloudDrive.Infrastructure.State.Transfer
 				default:
 					throw new ArgumentException($"Stats obtained for unknown ContentType = {stat.ContentType}");
 			}
-
-			// Stats gets only this row's combined value. Clear must run first, or the totals carry
-			// over from the last refresh.
-			transferState.Stats.Add(value);
 		}
 
 		private IBackupTransferState GetOrCreateBackupTransferState(string scheduleId)

@@ -7,9 +7,9 @@ namespace Amazon.CloudDrive.Infrastructure.State.Transfer.Stats
     public static class TransferStatsValueExtensions
     {
         /// <summary>
-        /// The receiver is a struct passed by value. The sums are made on that local copy.
+        /// The receiver is a struct passed by reference, so the sums change the caller's value.
         /// </summary>
-        public static void Add(this TransferStatsValue toStatsValue, ITransferStats statsToAdd)
+        public static void Add(this ref TransferStatsValue toStatsValue, ITransferStats statsToAdd)
         {
             // Only the stats argument is checked; the struct receiver cannot be null.
             if (statsToAdd == null)
