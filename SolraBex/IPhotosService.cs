@@ -16,7 +16,10 @@ public interface IPhotosService
    /// </summary>
    Task<AmazonHttpResponse<Deployment>> GetUpdate(string dsn, string deviceTypeId, string customerRegion, OSType osType, Version osVersion, Version appVersion);
    Task<AmazonHttpResponse<RegisterResponse>> RegisterPushNotifications(RegisterRequest registerRequest);
-   Task<AmazonHttpResponse<ListPhotoCollectionResponse>> GetThisDayCollection();
+   /// <summary>
+   /// A page after the first is asked for with the nextToken of the page before.
+   /// </summary>
+   Task<AmazonHttpResponse<ListPhotoCollectionResponse>> GetThisDayCollection(string nextToken = null);
    /// <summary>
    /// The date is passed as separate month, day and year values, and offset with limit page the
    /// results.

@@ -126,6 +126,53 @@ namespace SolraBex.Tests
             Until(() => AppKit.NSWorkspace.SharedWorkspace.Opened.Any(u => u.EndsWith("/photos/storage") || u.Contains("/photos/storage?")));
         }
 
+        // This Day asks for each page of the day's collections with the token of the page before; a failed page ends the list.
+        [Fact]
+        public async Task ThisDayAsksForEachPageWithTheTokenOfThePageBefore()
+        {
+            await Registered();
+            var photos = new PagedThisDay();
+            using var scope = _f.C.BeginLifetimeScope(b =>
+            {
+                b.RegisterInstance<IPhotosService>(photos);
+                b.RegisterType<Amazon.CloudDrive.Services.Photos.DelighterWorker>().ExternallyOwned(); // its Dispose would dispose the shared notification center
+            });
+
+            await scope.Resolve<Amazon.CloudDrive.Services.Photos.DelighterWorker>().GetThisDayNotification().WaitAsync(TimeSpan.FromSeconds(30));
+
+            Assert.Equal(new[] { null, "page2", "page3" }, photos.Tokens);
+        }
+
+        // Two pages of one collection each, then a failed third page; more asks than that mean a page was asked for again.
+        sealed class PagedThisDay : IPhotosService
+        {
+            public readonly System.Collections.Generic.List<string> Tokens = new();
+
+            public Task<AmazonHttpResponse<Amazon.CloudDrive.Services.Photos.Model.ListPhotoCollectionResponse>> GetThisDayCollection(string nextToken = null)
+            {
+                Tokens.Add(nextToken);
+                Assert.True(Tokens.Count <= 3, "a page was asked for again: " + string.Join(", ", Tokens));
+                var page = new Amazon.CloudDrive.Services.Photos.Model.ListPhotoCollectionResponse
+                {
+                    Collections = new() { new() { CoverPhoto = "cover" + Tokens.Count, OwnerId = "owner", Year = 2020 - Tokens.Count } },
+                    NextToken = "page" + (Tokens.Count + 1),
+                };
+                return Task.FromResult(new AmazonHttpResponse<Amazon.CloudDrive.Services.Photos.Model.ListPhotoCollectionResponse>
+                {
+                    StatusCode = Tokens.Count < 3 ? System.Net.HttpStatusCode.OK : System.Net.HttpStatusCode.InternalServerError,
+                    Data = Tokens.Count < 3 ? page : null,
+                });
+            }
+
+            public Task<AmazonHttpResponse<Amazon.CloudDrive.Services.Photos.Model.ThisDayContentResponse>> GetThisDayContent(string ownerId, int month, int day, int year, int offset, int limit) =>
+                Task.FromResult(new AmazonHttpResponse<Amazon.CloudDrive.Services.Photos.Model.ThisDayContentResponse> { StatusCode = System.Net.HttpStatusCode.NotFound });
+            public Task<AmazonHttpResponse<Deployment>> GetUpdate(string dsn, string deviceTypeId, string customerRegion, OSType osType, Version osVersion, Version appVersion) => throw new NotSupportedException();
+            public Task<AmazonHttpResponse<Amazon.CloudDrive.Services.PushNotifications.Model.RegisterResponse>> RegisterPushNotifications(Amazon.CloudDrive.Services.PushNotifications.Model.RegisterRequest registerRequest) => throw new NotSupportedException();
+            public Task<AmazonHttpResponse<Amazon.CloudDrive.Services.Photos.Model.GetStoriesResponse>> GetStories() => throw new NotSupportedException();
+            public Task<AmazonHttpResponse<Amazon.CloudDrive.Services.Photos.Model.AccountFeaturesResponse>> GetAccountFeatures() => throw new NotSupportedException();
+            public Task<AmazonHttpResponse<Amazon.CloudDrive.Services.Photos.Model.CollageNarrativeResponse>> CreateCollageNarrative(params string[] nodeIds) => throw new NotSupportedException();
+        }
+
         [Fact]
         public async Task TheTokenWorkerRenewsAnExpiredTokenAndRestartsWhenTheRefreshTokenIsDeleted()
         {

@@ -60,11 +60,12 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 
 
         /// <summary>
-        /// Parameterless calls have nothing to check and go straight into the retry wrapper.
+        /// The token may be null, for the first page, so there is nothing to check and the call
+        /// goes straight into the retry wrapper.
         /// </summary>
         public Task<AmazonHttpResponse<ListPhotoCollectionResponse>>
-            GetThisDayCollection() =>
-            Retriable(() => _base.GetThisDayCollection()) ??
+            GetThisDayCollection([AllowNull] string nextToken = null) =>
+            Retriable(() => _base.GetThisDayCollection(nextToken)) ??
             throw new InvalidOperationException(nameof(GetThisDayCollection) + " should never return null.");
 
         public Task<AmazonHttpResponse<AccountFeaturesResponse>>

@@ -163,11 +163,12 @@ namespace Amazon.CloudDrive.Services.Photos
             int endYear = Int32.MinValue;
             string nextToken = null;
 
-            // A failed first response leaves nextToken null and ends the loop with nothing
-            // collected.
+            // Each page after the first is asked for with the token of the page before. A failed
+            // response clears the token and ends the loop with what the earlier pages gave.
             do
             {
-                var thisDayCollectionResponse = await _photosService.GetThisDayCollection().ConfigureAwait(false);
+                var thisDayCollectionResponse = await _photosService.GetThisDayCollection(nextToken).ConfigureAwait(false);
+                nextToken = null;
 
                 if (thisDayCollectionResponse.IsSuccessStatusCode)
                 {

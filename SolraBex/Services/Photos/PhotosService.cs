@@ -91,7 +91,7 @@ namespace Amazon.CloudDrive.Services.Photos
       return await response.TryReadAsAmazonResponseAsync<Amazon.CloudDrive.Services.PushNotifications.Model.RegisterResponse>().ConfigureAwait(false);
     }
 
-    public async Task<AmazonHttpResponse<ListPhotoCollectionResponse>> GetThisDayCollection()
+    public async Task<AmazonHttpResponse<ListPhotoCollectionResponse>> GetThisDayCollection(string nextToken = null)
     {
       // Local time is used, so the collection requested follows the user's calendar day, not UTC.
       // Only day and month are sent, so the server matches the same date across years.
@@ -114,7 +114,7 @@ namespace Amazon.CloudDrive.Services.Photos
           "devicePlatform",
           DevicePlatform
         }
-      }.ToUrlEncodedQuery()).ConfigureAwait(false);
+      }.ToUrlEncodedQuery() + (nextToken == null ? "" : "&nextToken=" + Uri.EscapeDataString(nextToken))).ConfigureAwait(false);
       // MethodName labels the request for the shared request pipeline. It has no effect on the
       // URL.
       HttpRequestMessage message = this.CreateRequest(HttpMethod.Get, str, new AmazonHttpRequestProperties()
