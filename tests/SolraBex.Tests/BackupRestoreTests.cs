@@ -382,6 +382,23 @@ namespace SolraBex.Tests
             Assert.Equal(Path.GetFileName(volume), offered.VolumeLabel);
         }
 
+        /// <summary>A read-only drive's identifier, given when it is mounted, tags the backups on that drive and not
+        /// those on another drive whose name begins with its name.</summary>
+        [Fact]
+        public void ADrivesIdentifierTagsOnlyTheBackupsOnThatDrive()
+        {
+            var volumes = TempFolder();
+            var onCam = SavedSchedule(Directory.CreateDirectory(Path.Combine(volumes, "Cam", "dcim")).FullName);
+            var onCam2 = SavedSchedule(Directory.CreateDirectory(Path.Combine(volumes, "Cam2", "photos")).FullName);
+            var id = "CAM-" + Guid.NewGuid().ToString("N");
+
+            _f.C.Resolve<ISchedulesManager>().AddExternalDriveIdentifier(id, Path.Combine(volumes, "Cam"));
+
+            Assert.Equal(id, onCam.DriveIdentifier);
+            Assert.NotEqual(id, onCam2.DriveIdentifier);
+            Assert.NotEqual(id, _f.C.Resolve<ISchedulesDatabase>().GetAllSchedules().Single(s => s.ScheduleId == onCam2.ScheduleId).DriveIdentifier);
+        }
+
         /// <summary>Two drives offered at once are offered one after the other: closing the first offer shows the second.</summary>
         [Fact]
         public void TwoDrivesOfferedAtOnceAreOfferedOneAfterTheOther()

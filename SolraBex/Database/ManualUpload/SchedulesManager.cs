@@ -80,9 +80,9 @@ namespace Amazon.CloudDrive.Database.ManualUpload
             if (skipNonRetriableErrors != null && skipNonRetriableErrors.Value == true && !record.ErrorCode.IsRetriable())
                 return false;
 
-            // The prefix test is ordinal and so case-sensitive: "/Volumes/A" matches
-            // "/Volumes/ABC" as well as "/Volumes/A/x".
-            return string.IsNullOrEmpty(pathBeginning) || record.LocalPath.StartsWith(pathBeginning, StringComparison.Ordinal);
+            // The prefix test is ordinal and so case-sensitive: "/Volumes/A" matches itself and
+            // "/Volumes/A/x", not "/Volumes/ABC".
+            return string.IsNullOrEmpty(pathBeginning) || record.LocalPath == PathEx.NormalizePathWithoutTrailingSlash(pathBeginning) || record.LocalPath.StartsWith(PathEx.NormalizePathWithTrailingSlash(pathBeginning), StringComparison.Ordinal);
         }
 
         public IEnumerable<IScheduleRecord> ListSchedules(bool? isPaused = null, string driveIdentifier = null, int? count = null, DateTimeOffset? maxLastQuickScanTime = null, DateTimeOffset? maxLastDeepScanTime = null, string pathBeginning = null, bool? skipNonRetriableErrors = null)
