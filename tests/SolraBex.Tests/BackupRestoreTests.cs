@@ -514,6 +514,28 @@ namespace SolraBex.Tests
             }
         }
 
+        /// <summary>A backed-up folder renamed in the cloud gives its own records as changed in the cloud, and not those of
+        /// a sibling folder whose name begins with its name.</summary>
+        [Fact]
+        public void AFolderRenamedInTheCloudGivesItsRecordsAndNotThoseOfASiblingWhoseNameBeginsTheSame()
+        {
+            _f.StartBackupWorkers();
+            var folder = TempFolder();
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(folder, "Trip")).FullName, "a.txt"), "a " + Guid.NewGuid());
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(folder, "Trip2")).FullName, "b.txt"), "b " + Guid.NewGuid());
+            var record = SavedSchedule(folder);
+            _f.C.Resolve<IBackupScannerService>().RequestScan(new BackupScanRequest(record, BackupScanType.QuickScan));
+            var backedUp = _f.C.Resolve<IAutoSaveDatabase>();
+            WaitFor(() => backedUp.GetRecordsForScheduleId(record.ScheduleId).Count(r => r.NodeId != null && r.Version != 0) == 5, "the backed-up folders and files");
+            var trip = backedUp.GetRecordsForScheduleId(record.ScheduleId).Single(r => r.RelativePath == "Trip");
+            var renamed = _f.Drive.PatchNode(trip.NodeId, new RenameFileNodeChanges { name = "Trip renamed" }).Result.Data;
+            Assert.True(_f.C.Resolve<ICloudDriveDatabase>().SaveNode(renamed)); // as the cloud's changes bring it
+
+            var changed = _f.C.Resolve<IAutoSaveCloudChanges>().GetCloudChanges(record.ScheduleId);
+
+            Assert.Equal(new[] { "Trip", "Trip/a.txt" }, changed.Select(r => r.RelativePath).OrderBy(p => p, StringComparer.Ordinal));
+        }
+
         /// <summary>A photo uploaded to the drive is among the Home tab's recent uploads, and the tab shows it.</summary>
         [Fact]
         public void AnUploadedPhotoShowsAmongTheHomeTabsRecentUploads()
