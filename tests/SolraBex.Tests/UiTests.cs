@@ -341,6 +341,32 @@ namespace SolraBex.Tests
             }
         }
 
+        /// <summary>With sync on, a setting changed (the navigation menu collapsed) keeps the menu's one sync tab.</summary>
+        [Fact]
+        public void TheNavigationMenuKeepsItsSyncTabWhenASettingChangesWithSyncOn()
+        {
+            using var events = Wire();
+            var settings = Locator.Current.GetService<ICustomerSettings>();
+            settings.AppMode |= AppMode.Sync;
+            try
+            {
+                using var menu = new Amazon.CloudDrive.UI.NavigationMenu.MenuViewModel(Locator.Current.GetService<IAppSettings>(), settings, App.EventService);
+                var sync = menu.SyncItem;
+                Assert.NotNull(sync);
+                var changed = settings.Changed.Replay();
+                using var listening = changed.Connect();
+
+                menu.ToggleCollapsedCommand.Execute(null);
+
+                changed.Timeout(TimeSpan.FromSeconds(5)).FirstAsync().Wait(); // the menu hears each change before this later subscriber
+                Assert.Same(sync, menu.SyncItem);
+            }
+            finally
+            {
+                settings.AppMode &= ~AppMode.Sync;
+            }
+        }
+
         static void SyncTab(NSWindow preferences)
         {
             var tabs = Views(preferences.ContentView).OfType<NSTabView>().Single();

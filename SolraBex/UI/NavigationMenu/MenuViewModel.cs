@@ -94,7 +94,7 @@ namespace Amazon.CloudDrive.UI.NavigationMenu
                 customerSettings.Changed.StartWith(customerSettings).Subscribe(x =>
                 {
                     // Every settings change is handled, not only mode changes; ToggleSync with
-                    // true while already on builds a new sync item.
+                    // true while already on keeps the sync item it has.
                     var isSyncEnabled = customerSettings.AppMode.HasFlag(AppMode.Sync);
                     ToggleSync(isSyncEnabled);
                 });
@@ -219,12 +219,18 @@ namespace Amazon.CloudDrive.UI.NavigationMenu
 
         /// <summary>
         /// Adds the sync tab when enabled, or removes and disposes it when disabled; records a
-        /// metric on every call that gets past the early return.
+        /// metric on every call that gets past the early returns.
         /// </summary>
         private void ToggleSync(bool enableSync)
         {
             if (enableSync)
             {
+                // Already on: the sync item there stays; the metric is skipped too.
+                if (SyncItem != null)
+                {
+                    return;
+                }
+
                 SyncItem = new MenuItemViewModel(Str.clouddrive_desktop_navigationMenu_sync,
                     ImageType.NavMenuItemSync, ChangeScreenCommand(Screen.Sync, _eventService));
                 // A new item must take on the current collapse state, since earlier toggles only
