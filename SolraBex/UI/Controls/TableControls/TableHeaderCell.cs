@@ -36,13 +36,13 @@ namespace Amazon.CloudDrive.UI.Controls.TableControls
                 throw new ArgumentNullException(nameof(inView), $"[NullGuard] {nameof(inView)} is null.");
             }
 
-            base.DrawWithFrame(cellFrame, inView);
-
-			// Painted after the base drawing, so the background covers it; with no BackgroundColor
-			// the fill uses whatever colour was set last.
+			// Painted before the base drawing, so the title and icon show over it; with no
+			// BackgroundColor the fill uses whatever colour was set last.
 			BackgroundColor?.SetFill();
 			var nsBezierPath = NSBezierPath.FromRect(cellFrame);
 			nsBezierPath.Fill();
+
+            base.DrawWithFrame(cellFrame, inView);
         }
 
         public override void DrawInteriorWithFrame(CGRect cellFrame, NSView inView)
