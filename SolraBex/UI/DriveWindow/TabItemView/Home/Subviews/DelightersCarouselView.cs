@@ -114,16 +114,16 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews
 
         protected override void Dispose(bool disposing)
         {
-            // Native objects are disposed only on an explicit dispose. The properties are cleared
-            // on both paths, so the base view keeps no reference to them.
+            // Native objects are disposed and the properties cleared only on an explicit dispose,
+            // as AppKit refuses view properties set from the finalizer thread.
             if (disposing)
             {
                 DataSource?.Dispose();
                 CollectionViewLayout?.Dispose();
+                DataSource = null;
+                CollectionViewLayout = null;
             }
 
-            DataSource = null;
-            CollectionViewLayout = null;
             base.Dispose(disposing);
         }
 
