@@ -381,7 +381,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews
 
         /// <summary>
         /// The base views are released only when disposing is true, but the fields are cleared in
-        /// both cases. CleanUpContentViews is called last and uses the spinner.
+        /// both cases. CleanUpContentViews uses the spinner, so it is called before the spinner is
+        /// disposed.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
@@ -391,8 +392,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Home.Subviews
                 _headerView?.Dispose();
                 _headerBox?.Dispose();
                 _yourStatsTitleView?.Dispose();
-                _loadingViewIndicator?.Dispose();
                 CleanUpContentViews();
+                _loadingViewIndicator?.Dispose();
             }
             _shadow = null;
             _headerView = null;
