@@ -480,6 +480,26 @@ namespace SolraBex.Tests
             WaitFor(() => details.DisplayNodes?.Any(n => n.FriendlyName == "kept.txt") == true, "the file in the details");
         }
 
+        /// <summary>An error window's row reused for an error that has no fix offers Retry, not the fix of the error it showed before.</summary>
+        [Fact]
+        public void AnErrorRowReusedForAnErrorWithNoFixOffersRetry()
+        {
+            using var scope = _f.C.BeginLifetimeScope(b => b.RegisterType<Amazon.CloudDrive.UI.DriveWindow.DriveBackupTab.ErrorWindowViewModel>());
+            var viewModel = scope.Resolve<Amazon.CloudDrive.UI.DriveWindow.DriveBackupTab.ErrorWindowViewModel>(new NamedParameter("scheduleId", Guid.NewGuid().ToString("N")));
+            var table = new Amazon.CloudDrive.UI.ErrorWindow.BackupsErrorTableView<Amazon.CloudDrive.UI.IDisplayItem>(viewModel);
+            Amazon.CloudDrive.UI.IDisplayItem Failed(TransferError error) =>
+                new Amazon.CloudDrive.UI.UploadItem(new UploadRecord { Id = 1, Path = Path.Combine(TempFolder(), "failed.jpg"), Status = TransferStatus.Errored, ErrorCode = error });
+            string Cta() => UiTests.Views(table).OfType<Amazon.CloudDrive.UI.Controls.TableControls.StatusTable.ErrorWindowIconLabelTableCell>().Single().CtaButtonText;
+            var items = new Amazon.CloudDrive.UI.RangeObservableCollection<Amazon.CloudDrive.UI.IDisplayItem> { Failed(TransferError.CloudDriveOverQuota) };
+            table.LoadTable(items);
+            Assert.Equal(Amazon.CloudDrive.Resources.Strings.clouddrive_desktop_errorwindow_overquotaerrorcta, Cta());
+
+            items[0] = Failed(TransferError.NetworkError);
+            table.LoadTable(items);
+
+            Assert.Equal(Amazon.CloudDrive.Resources.Strings.clouddrive_desktop_retry, Cta());
+        }
+
         /// <summary>A file edited in a backed-up folder is uploaded again, and the server then holds its new bytes.</summary>
         [Fact]
         public void AnEditedFileInABackedUpFolderReachesTheServerWithItsNewBytes()

@@ -150,8 +150,8 @@ namespace Amazon.CloudDrive.UI.ErrorWindow
                         
                         Action fix;
                         // Auto-fixable errors get a fix button labelled from FixableErrors and run
-                        // the fix command. All other errors reuse the same button to retry the
-                        // record.
+                        // the fix command. All other errors reuse the same button, labelled
+                        // Retry, to retry the record.
                         if (AutoFixErrorHelper.IsAutoFixable(item.ErrorCode))
                         {
                             AutoFixErrorHelper.FixableErrors.TryGetValue(item.ErrorCode, out var buttonCtaText);
@@ -160,6 +160,7 @@ namespace Amazon.CloudDrive.UI.ErrorWindow
                         }
                         else
                         {
+                            nameColumnView.CtaButtonText = Strings.clouddrive_desktop_retry;
                             fix = () => table.ViewModel.RetryErroredRecordCommand.Execute(item.Id);   
                         }
 
