@@ -189,7 +189,7 @@ namespace Amazon.CloudDrive.UI.UpsellWindow
                     return;
                 }
 
-                if (action.HasFlag(NavigationResult.InApp))
+                if (action == NavigationResult.InApp)
                 {
                     DecideUse(decisionToken);
                 }
