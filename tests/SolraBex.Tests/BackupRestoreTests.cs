@@ -399,6 +399,25 @@ namespace SolraBex.Tests
             Assert.NotEqual(id, _f.C.Resolve<ISchedulesDatabase>().GetAllSchedules().Single(s => s.ScheduleId == onCam2.ScheduleId).DriveIdentifier);
         }
 
+        /// <summary>An unmounted drive's backups are marked as missing their drive and paused, and not those of a drive
+        /// whose path begins the same.</summary>
+        [Fact]
+        public void AnUnmountedDrivePausesOnlyTheBackupsOnThatDrive()
+        {
+            _f.StartBackupWorkers();
+            var volumes = TempFolder();
+            var onCam = SavedSchedule(Directory.CreateDirectory(Path.Combine(volumes, "Cam", "dcim")).FullName);
+            var onCam2 = SavedSchedule(Directory.CreateDirectory(Path.Combine(volumes, "Cam2", "photos")).FullName);
+            var schedules = _f.C.Resolve<ISchedulesDatabase>();
+
+            AppKit.NSWorkspace.Post(AppKit.NSWorkspace.DidUnmountNotification, Path.Combine(volumes, "Cam"));
+
+            WaitFor(() => schedules.GetAllSchedules().Single(s => s.ScheduleId == onCam.ScheduleId).IsPaused, "the unmounted drive's backup paused");
+            var other = schedules.GetAllSchedules().Single(s => s.ScheduleId == onCam2.ScheduleId);
+            Assert.False(other.IsPaused);
+            Assert.NotEqual(ScheduleError.ExternalDriveMissing, other.ErrorCode);
+        }
+
         /// <summary>Two drives offered at once are offered one after the other: closing the first offer shows the second.</summary>
         [Fact]
         public void TwoDrivesOfferedAtOnceAreOfferedOneAfterTheOther()

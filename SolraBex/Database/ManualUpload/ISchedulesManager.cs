@@ -21,7 +21,7 @@ namespace Amazon.CloudDrive.Database.ManualUpload
     void UpdateExternalDrivePath(IScheduleRecord scheduleRecord, DriveDetails driveDetails);
     void UpdateExternalDriveIdentifier(string oldExternalDriveId, string newExternalDriveId);
     /// <summary>
-    /// Tags the schedules whose local path starts with startingPath with the drive id.
+    /// Tags the schedules whose local path is startingPath or lies under it with the drive id.
     /// </summary>
     void AddExternalDriveIdentifier(string externalDriveId, string startingPath);
     IScheduleRecord GetScheduleRecordById(string scheduleId);
