@@ -82,7 +82,7 @@ namespace Amazon.CloudDrive.Database.ManualUpload
 
             // The prefix test is ordinal and so case-sensitive: "/Volumes/A" matches itself and
             // "/Volumes/A/x", not "/Volumes/ABC".
-            return string.IsNullOrEmpty(pathBeginning) || record.LocalPath == PathEx.NormalizePathWithoutTrailingSlash(pathBeginning) || record.LocalPath.StartsWith(PathEx.NormalizePathWithTrailingSlash(pathBeginning), StringComparison.Ordinal);
+            return string.IsNullOrEmpty(pathBeginning) || record.LocalPath.IsPathChildOf(pathBeginning);
         }
 
         public IEnumerable<IScheduleRecord> ListSchedules(bool? isPaused = null, string driveIdentifier = null, int? count = null, DateTimeOffset? maxLastQuickScanTime = null, DateTimeOffset? maxLastDeepScanTime = null, string pathBeginning = null, bool? skipNonRetriableErrors = null)

@@ -49,9 +49,9 @@ namespace Amazon.CloudDrive.Services.Schedules
             var result = BaseDatabase.Attach((BaseDatabase)_cloudDriveDatabase, (BaseDatabase)_manualUploadDatabase, attachAs, manUploadAttachAs, conn =>
             {
                 // The first half of the union returns every backup record at or below a folder
-                // whose node changed name, status or parents. The match takes the folder's full
-                // path and that path with a separator as a prefix, so a rename or move reaches all
-                // its descendants but no sibling whose name begins with the same characters.
+                // whose node changed name, status or parents. Both paths get a trailing separator
+                // and the folder's is matched as a prefix, so a rename or move reaches all its
+                // descendants but no sibling whose name begins with the same characters.
                 return conn.Query<AutoSaveRecord>($@"
                           select backup_original_folders.* from backup backup_original_folders,
                                      (select rtrim(backup_modified_folders.schedule_path || '{PathEx.DirectorySeparatorString}' || backup_modified_folders.relative_path, '{PathEx.DirectorySeparatorString}') as modified_parent_path from backup backup_modified_folders 
@@ -60,8 +60,7 @@ namespace Amazon.CloudDrive.Services.Schedules
                                         and backup_modified_folders.schedule_id = ?
                                         and (backup_modified_folders.local_name != nodes.name or nodes.status != 'AVAILABLE' or nodes.parents != backup_modified_folders.node_parents)
                                      )
-                                     where (rtrim(backup_original_folders.schedule_path || '{PathEx.DirectorySeparatorString}' || backup_original_folders.relative_path, '{PathEx.DirectorySeparatorString}') = modified_parent_path
-                                        or rtrim(backup_original_folders.schedule_path || '{PathEx.DirectorySeparatorString}' || backup_original_folders.relative_path, '{PathEx.DirectorySeparatorString}') like modified_parent_path || '{PathEx.DirectorySeparatorString}' || '%')
+                                     where rtrim(backup_original_folders.schedule_path || '{PathEx.DirectorySeparatorString}' || backup_original_folders.relative_path, '{PathEx.DirectorySeparatorString}') || '{PathEx.DirectorySeparatorString}' like modified_parent_path || '{PathEx.DirectorySeparatorString}' || '%'
                           union
                           select backup_modified_files.* from backup backup_modified_files 
                           join nodes on backup_modified_files.node_id = nodes.id

@@ -305,13 +305,14 @@ namespace Amazon.CloudDrive.Services.Schedules
 
             _fileSystem.ExpireDriveDetails(args.Path);
 
-            // Matching is by the volume's path itself or as a folder prefix, and ignores case, so
-            // /Volumes/Cam2 is no backup on /Volumes/Cam. The query is lazy and is evaluated again
-            // each time it is enumerated, including inside the background pause below.
+            // Matching is by path prefix with a trailing separator on both sides, and ignores case,
+            // so /Volumes/Cam2 is no backup on /Volumes/Cam. The query is lazy and is evaluated
+            // again each time it is enumerated, including inside the background pause below.
+            var volumePath = args.Path.NormalizePathWithTrailingSlash();
             var backupsOnExternalDrive =
                 _schedulesManager
                 .ListSchedules()
-                .Where(s => s.LocalPath.Equals(args.Path.NormalizePathWithoutTrailingSlash(), StringComparison.OrdinalIgnoreCase) || s.LocalPath.StartsWith(args.Path.NormalizePathWithTrailingSlash(), StringComparison.OrdinalIgnoreCase));
+                .Where(s => s.LocalPath.NormalizePathWithTrailingSlash().StartsWith(volumePath, StringComparison.OrdinalIgnoreCase));
 
             if (!backupsOnExternalDrive.Any()
                 && _customerSettings.EnableAutoConnect)
