@@ -507,9 +507,10 @@ namespace Amazon.CloudDrive.Services.ManualUpload
                 }
 
                 // The per-schedule source is linked with the run-loop token so that either a
-                // schedule suspension or a worker stop cancels this one upload.
+                // schedule suspension or a worker stop cancels this one upload. The link is disposed
+                // when the upload ends, so its registrations don't pile up on the run-loop token.
                 var combinedToken = GetScheduleCancellationToken(record.ScheduleId).Token;
-                var cts = CancellationTokenSource.CreateLinkedTokenSource(combinedToken, cancellationToken);
+                using var cts = CancellationTokenSource.CreateLinkedTokenSource(combinedToken, cancellationToken);
                 combinedToken = cts.Token;
 
                 // A schedule cancelled before this slot started is rejected here, before any
