@@ -345,6 +345,63 @@ namespace SolraBex.Tests
             Assert.Equal(1, asked);
             Assert.Equal(kept, schedules.GetScheduleRecordById(record.ScheduleId) != null);
         }
+        /// <summary>A backup's scan cancelled (as saving or removing the backup does) holds its schedule until it ends, so file events
+        /// for the schedule, during it and after it, are never walked alongside another scan of the schedule.</summary>
+        [Fact]
+        public void ACancelledScanHoldsItsScheduleUntilItEndsSoNoTwoScansOfTheScheduleWalkAtOnce()
+        {
+            var folder = TempFolder();
+            var file = Path.Combine(folder, "event.txt");
+            File.WriteAllText(file, "event");
+            var record = new ScheduleRecord { LocalPath = folder, DestinationNodeId = _f.Root, ContentFilter = ContentFilter.Everything };
+            var walker = new HeldWalker();
+            using var scope = _f.C.BeginLifetimeScope(b =>
+            {
+                b.RegisterInstance<Amazon.CloudDrive.Services.FileSystem.IFileSystemWalker>(walker);
+                b.RegisterType<Amazon.CloudDrive.Services.Enumeration.EnumerationService>();
+            });
+            var scans = scope.Resolve<Amazon.CloudDrive.Services.Enumeration.EnumerationService>();
+
+            scans.ProcessFileEvent(file, TargetType.File, record); // its walk is held
+            scans.CancelScheduleEnumeration(record).Wait();
+            scans.ProcessFileEvent(file, TargetType.File, record);
+            walker.Release(); // the cancelled scan ends
+            WaitFor(() => !scans.IsAnyScheduleEnumerating, "the cancelled scan's end");
+            scans.ProcessFileEvent(file, TargetType.File, record);
+            while (walker.Release()) { }
+
+            Assert.Equal(1, walker.MostAtOnce);
+        }
+
+        // Each walk is held until released, the oldest first, and returns nothing.
+        sealed class HeldWalker : Amazon.CloudDrive.Services.FileSystem.IFileSystemWalker
+        {
+            readonly List<TaskCompletionSource<IEnumerable<Amazon.CloudDrive.Services.FileSystem.WalkedFileSystemObject>>> _held = new();
+            public int Walking, MostAtOnce;
+
+            public async Task<IEnumerable<Amazon.CloudDrive.Services.FileSystem.WalkedFileSystemObject>> Walk(string path, string[] ignoredPaths = null, System.Threading.CancellationToken cancellationToken = default)
+            {
+                var held = new TaskCompletionSource<IEnumerable<Amazon.CloudDrive.Services.FileSystem.WalkedFileSystemObject>>();
+                lock (_held) { _held.Add(held); MostAtOnce = Math.Max(MostAtOnce, ++Walking); }
+                try { return await held.Task.ConfigureAwait(false); }
+                finally { lock (_held) Walking--; }
+            }
+
+            public bool Release()
+            {
+                TaskCompletionSource<IEnumerable<Amazon.CloudDrive.Services.FileSystem.WalkedFileSystemObject>> held;
+                lock (_held)
+                {
+                    if (_held.Count == 0) return false;
+                    held = _held[0];
+                    _held.RemoveAt(0);
+                }
+                held.SetResult(new Amazon.CloudDrive.Services.FileSystem.WalkedFileSystemObject[0]);
+                return true;
+            }
+
+            public System.Collections.Concurrent.BlockingCollection<Amazon.CloudDrive.Services.FileSystem.WalkedFileSystemObject> WalkAsync(string path, string[] ignoredPaths = null, int? capacity = null, System.Threading.CancellationToken cancellationToken = default) => throw new NotSupportedException();
+        }
         [Fact]
         public void RevealingABackupShowsItsFolderInTheFileBrowser()
         {

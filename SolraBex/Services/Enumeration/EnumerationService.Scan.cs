@@ -250,8 +250,8 @@ namespace Amazon.CloudDrive.Services.Enumeration
 
 
         /// <summary>
-        /// Only cancels a schedule that is being scanned. The claim is removed at once, before the
-        /// scan's own finally runs.
+        /// Only cancels a schedule that is being scanned. The claim stays until the scan's own
+        /// finally releases it, so a scan asked for meanwhile still sees the overlap.
         /// </summary>
         public Task CancelScheduleEnumeration([NotNull] IScheduleRecord record)
         {
@@ -261,7 +261,6 @@ namespace Amazon.CloudDrive.Services.Enumeration
                 if (_enumerations.Contains(record.ScheduleId))
                 {
                     record.RequestCancellation();
-                    _enumerations.Remove(record.ScheduleId);
                 }
                 else
                 {
