@@ -131,6 +131,25 @@ namespace SolraBex.Tests
             Assert.Throws<UniqueConstraintViolationException>(() => conn.Insert(node));
         }
 
+        /// <summary>An album change from the changes feed that has lost its last label and cover leaves the album with none.</summary>
+        [Fact]
+        public void AChangeThatRemovesANodesLastLabelAndCoverLeavesItNone()
+        {
+            var path = Path.Combine(TempFolder(), CloudDriveDatabase.DatabaseName);
+            var db = new CloudDriveDatabase(_f.C.Resolve<ICustomerInfo>(), new AppInfo(), path);
+            Newtonsoft.Json.Linq.JObject Album(string labels, string covers) => Newtonsoft.Json.Linq.JObject.Parse(
+                "{\"id\":\"a1\",\"name\":\"Trip\",\"kind\":\"VISUAL_COLLECTION\",\"status\":\"AVAILABLE\",\"parents\":[],\"labels\":[" + labels + "],\"collectionProperties\":{\"covers\":[" + covers + "]}}");
+
+            using var conn = new SQLiteConnection(path, SQLiteOpenFlags.ReadOnly);
+            (int, int) LabelsAndCovers() => (conn.ExecuteScalar<int>("select count(*) from node_labels where node_id = 'a1'"), db.GetCovers("a1").Count());
+
+            Assert.True(db.SaveNodeChanges(new[] { Album("\"trip\"", "{\"id\":\"p1\",\"ownerId\":\"o1\"}") }, false));
+            Assert.Equal((1, 1), LabelsAndCovers());
+            Assert.True(db.SaveNodeChanges(new[] { Album("", "") }, false));
+
+            Assert.Equal((0, 0), LabelsAndCovers());
+        }
+
         [Fact]
         public void AScheduledFolderIsScannedAndItsFilesUploaded()
         {

@@ -718,9 +718,9 @@ where node_id in ({nodeIds})";
 
             // labels
             var nodeLabels = nodes.SelectMany(n => n.Labels, (n, l) => new NodeLabelRecord() { NodeId = n.NodeId, Label = l }).ToList();
+            conn.Execute("delete from node_labels where node_id in (" + nodeIds + ")");
             if (nodeLabels.Count > 0)
             {
-                conn.Execute("delete from node_labels where node_id in (" + nodeIds + ")");
                 result = conn.InsertAll(nodeLabels, "OR REPLACE", false) == nodeLabels.Count;
             }
 
@@ -729,9 +729,9 @@ where node_id in ({nodeIds})";
 
             // covers
             var nodeCovers = nodes.Where(n => n.CollectionProperties != null).SelectMany(n => n.CollectionProperties.Covers, (n, c) => new NodeCoverRecord() { NodeId = n.NodeId, CoverNodeId = c.Id, OwnerId = c.OwnerId }).ToList();
+            conn.Execute("delete from node_covers where node_id in (" + nodeIds + ")");
             if (nodeCovers.Count > 0)
             {
-                conn.Execute("delete from node_covers where node_id in (" + nodeIds + ")");
                 result = conn.InsertAll(nodeCovers, "OR REPLACE", false) == nodeCovers.Count;
             }
 
