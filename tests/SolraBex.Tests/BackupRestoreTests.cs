@@ -241,6 +241,25 @@ namespace SolraBex.Tests
             WaitFor(() => File.Exists(Path.Combine(downloads, albumName, "a.jpg")), "the album's photo");
             Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(downloads, albumName, "a.jpg")));
         }
+        /// <summary>An album's covers made ready are set on the main thread when the picker's three-second batch is due.</summary>
+        [Fact]
+        public void AnAlbumsReadyCoversAreSetOnTheMainThreadWhenTheirBatchIsDue()
+        {
+            // The photos app's call makes an album; the cloud's changes would bring it to the database.
+            using var http = new System.Net.Http.HttpClient { BaseAddress = new Uri(_f.Server.Url + "/drive/v1/") };
+            http.DefaultRequestHeaders.Authorization = new("Bearer", _f.C.Resolve<ITokenProvider>().GetAccessToken().Value);
+            var albumId = (string)Newtonsoft.Json.Linq.JObject.Parse(http.PostAsync("nodes", new System.Net.Http.StringContent($"{{\"name\":\"Album-{Guid.NewGuid():N}\",\"kind\":\"VISUAL_COLLECTION\"}}")).Result.Content.ReadAsStringAsync().Result)["id"];
+            Assert.True(_f.C.Resolve<ICloudDriveDatabase>().SaveNode(_f.Drive.GetNode(albumId).Result.Data));
+            using var picker = _f.C.Resolve<Amazon.CloudDrive.UI.AlbumPicker.AlbumPickerViewModel>();
+            picker.LoadAlbums().Wait();
+            bool? onMainThread = null;
+            picker.Albums.Single(a => a.AlbumMetadata.NodeID == albumId).PropertyChanged += (_, e) => onMainThread = Foundation.NSThread.IsMain;
+
+            _f.C.Resolve<IEventService>().Publish(new Amazon.CloudDrive.Services.Events.Models.AlbumCoversReadyEvent(albumId, Amazon.CloudDrive.Services.Photos.Cover.AsEmptyAlbum()));
+
+            WaitFor(() => onMainThread.HasValue, "the covers set");
+            Assert.True(onMainThread);
+        }
         [Fact]
         public void FirstRunSetupBacksUpTheChosenPicturesFolder()
         {

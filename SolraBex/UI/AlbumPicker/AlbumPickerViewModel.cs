@@ -206,9 +206,9 @@ namespace Amazon.CloudDrive.UI.AlbumPicker
 
             cloudDriveEvents
                 .OfType<AlbumCoversReadyEvent>()
-                .ObserveOn(schedulers.MainThreadScheduler)
                 .Buffer(TimeSpan.FromSeconds(3), 10)
                 .Where(events => events.Any())
+                .ObserveOn(schedulers.MainThreadScheduler)
                 .Subscribe(events =>
                 {
                     lock (_albumsLock)
