@@ -98,6 +98,7 @@ namespace Amazon.CloudDrive.Infrastructure
 				ColdBootState =  s.IsColdBooting ? ColdBootState.InProgress : ColdBootState.Complete;
 				if (s.IsColdBooting)
 				{
+					_progressUpdateSubscription?.Dispose();
 					_progressUpdateSubscription =
 						_cloudDriveChangesService.NodesChanged.Where(nodes => nodes.Count > 0).Buffer(TimeSpan.FromSeconds(2)).ObserveOn(_schedulers.TaskpoolScheduler).Subscribe(_ => OnChangesReceived());
 				}

@@ -688,6 +688,57 @@ namespace SolraBex.Tests
             Assert.NotNull(photos.GetItem(Foundation.NSIndexPath.FromItemSection(0, 0))); // the newest, this photo, shows
         }
 
+        /// <summary>The Home tab's cold-boot progress watches the cloud's changes once however often the app status changes while
+        /// cold booting, and stops watching them when cold booting ends.</summary>
+        [Fact]
+        public void ColdBootProgressWatchesTheChangesOnceAndStopsWhenColdBootingEnds()
+        {
+            var changes = new ColdBootingStatus(true);
+            using var status = new ColdBootStatus(changes, _f.Drive, _f.C.Resolve<ICloudDriveDatabase>(), changes, _f.C.Resolve<ISchedulers>());
+            status.StartObservingColdBoot();
+
+            changes.Statuses.OnNext(changes);
+            changes.Statuses.OnNext(changes);
+            changes.Statuses.OnNext(new ColdBootingStatus(false));
+
+            WaitFor(() => status.ColdBootState == ColdBootState.Complete && changes.Watching == 0, "the changes no longer watched", seconds: 5);
+        }
+
+        // An app status, cold booting or not, that is also the changes service and counts who watches its changed nodes.
+        sealed class ColdBootingStatus : IAppStatus, ICloudDriveChangesService
+        {
+            public readonly System.Reactive.Subjects.Subject<IAppStatus> Statuses = new();
+            public int Watching;
+
+            public ColdBootingStatus(bool coldBooting) => IsColdBooting = coldBooting;
+
+            public bool IsColdBooting { get; }
+            public IObservable<IAppStatus> Changed => Statuses;
+            public IObservable<List<Newtonsoft.Json.Linq.JObject>> NodesChanged => System.Reactive.Linq.Observable.Create<List<Newtonsoft.Json.Linq.JObject>>(_ =>
+            {
+                System.Threading.Interlocked.Increment(ref Watching);
+                return () => System.Threading.Interlocked.Decrement(ref Watching);
+            });
+            public void UpdateStatus() => throw new NotSupportedException();
+            public int TotalErroredCount => 0;
+            public bool IsCustomerOverQuota => false;
+            public bool IsNetworkAvailable => true;
+            public bool IsServiceAvailable => true;
+            public bool IsCustomerSignedIn => true;
+            public bool IsSyncing => false;
+            public bool IsTransferring => false;
+            public bool IsSyncEnabled => false;
+            public bool HasUnreadNotifications => false;
+            public Amazon.CloudDrive.Infrastructure.State.Workers.IWorkersStateMachine WorkersStateMachine => throw new NotSupportedException();
+            public Task<bool> GetLatestChanges() => throw new NotSupportedException();
+            public bool IsGettingChanges => false;
+            public bool PushEnabled { get; set; }
+            public IObservable<bool> Completed => throw new NotSupportedException();
+            public IObservable<long> ChangesFound => throw new NotSupportedException();
+            public IObservable<bool> GetChangesStuck => throw new NotSupportedException();
+            public void ForceColdBoot() => throw new NotSupportedException();
+        }
+
         [Fact]
         public void APhotosOnlyScheduleQueuesItsPhotosAndNotItsOtherFiles()
         {
